@@ -13,7 +13,7 @@ using Newtonsoft.Json;
 
 namespace BrilaTro.DataProject
 {
-    public class MOIssueDocNegatives
+    public partial class MOIssueDocNegatives
     {
         private static readonly ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         private static string connString = ConfigurationManager.AppSettings["ERPConnStr"];

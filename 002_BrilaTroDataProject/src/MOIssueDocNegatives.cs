@@ -16,14 +16,8 @@ namespace BrilaTro.DataProject
     /// <summary>
     /// 材料出库单负数
     /// </summary>
-    public class MOIssueDocNegatives
+    public partial class MOIssueDocNegatives
     {
-        /// <summary>
-        /// Each plant gets its own connection, built by filling this setting's {0} placeholder with
-        /// the plant's WorkPoint value.
-        /// </summary>
-        private readonly static ILog log = LogManager.GetLogger(typeof(MOIssueDocNegatives));
-        private static string connString = System.Configuration.ConfigurationManager.AppSettings["28_DataBase"];
         public string Get(List<ICSMOIssueDocNegative> infos)
         {
             string json;

@@ -12,7 +12,7 @@ using System.Reflection;
 
 namespace BrilaTro.DataProject
 {
-    public class ManufactureReceiveDoc
+    public partial class ManufactureReceiveDoc
     {
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         static string connString = ConfigurationManager.AppSettings["ERPConnStr"];

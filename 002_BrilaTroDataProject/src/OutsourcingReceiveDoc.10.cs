@@ -12,7 +12,7 @@ using System.Security.Policy;
 
 namespace BrilaTro.DataProject
 {
-    public class OutsourcingReceiveDoc
+    public partial class OutsourcingReceiveDoc
     {
         private static ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         static string connString = ConfigurationManager.AppSettings["ERPConnStr"];

@@ -1,4 +1,3 @@
-using Common;
 using BrilaTro.Common;
 using BrilaTro.Entity;
 using Newtonsoft.Json;

@@ -12,10 +12,7 @@ namespace BrilaTro.DataProject {
     /// <summary>
     /// 从U8获取委外发料单信息
     /// </summary>
-    public class OutsourcingReceiveDoc {
-        private static ILog log = ILogConfigurator.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
-
-        private static string connString = DBHelper.ConnectionStr;
+    public partial class OutsourcingReceiveDoc {
         /// <summary>
         /// Takes one or more filter entries; each runs its own query against the database of its
         /// WorkPoint, and all rows found are merged into one table serialized as JSON. Throws on an

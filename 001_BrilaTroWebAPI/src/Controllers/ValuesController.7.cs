@@ -1,4 +1,3 @@
-using Common;
 using BrilaTro.DataProject;
 using BrilaTro.Entity;
 using log4net;

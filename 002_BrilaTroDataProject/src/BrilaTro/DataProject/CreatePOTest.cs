@@ -9,7 +9,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Reflection;
 
-namespace BrilaTro.DataProject.BrilaTro.DataProject
+namespace BrilaTro.DataProject
 {
     public class CreatePOTest
     {

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="BrilaTro.WebAPI.WebApiApplication" Language="C#" %>
