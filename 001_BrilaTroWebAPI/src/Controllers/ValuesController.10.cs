@@ -281,7 +281,6 @@ namespace BrilaTro.WebAPI.Controllers
 
         //其他出库单（杂发）（03 生成）
         //api/OtherOutDoc/Create
-        [Route("api/OtherOutDoc/Create")]
         [HttpPost]
         public HttpResponseMessage OtherOutDocCreate([FromBody] object JsonData)
         {
@@ -303,11 +302,11 @@ namespace BrilaTro.WebAPI.Controllers
                 {
                     try
                     {
-                        List<LANTAVIAOtherOutCreateDoc> Json = new List<LANTAVIAOtherOutCreateDoc>();
+                        List<LANTAVIABrrowDoc> Json = new List<LANTAVIABrrowDoc>();
                         try
                         {
-                            // On a parse failure CreateRd09 still receives the empty list.
-                            Json = JsonConvert.DeserializeObject<List<LANTAVIAOtherOutCreateDoc>>(JsonData.ToString());
+                            // On a parse failure ConfirmRd09W still receives the empty list.
+                            Json = JsonConvert.DeserializeObject<List<LANTAVIABrrowDoc>>(JsonData.ToString());
                         }
                         catch (Exception ex)
                         {
@@ -316,9 +315,9 @@ namespace BrilaTro.WebAPI.Controllers
                             r.Message = "JSON格式不正确！";
                         }
 
-                        OtherOutDoc OtherOutDoc = new OtherOutDoc();
+                        BrrowDoc OtherOutDoc = new BrrowDoc();
                         // A non-blank return is the new issue document code.
-                        String docCode = OtherOutDoc.CreateRd09(Json);
+                        String docCode = OtherOutDoc.ConfirmRd09W(Json);
                         if (!string.IsNullOrWhiteSpace(docCode))
                         {
                             r.Success = true;
@@ -328,7 +327,7 @@ namespace BrilaTro.WebAPI.Controllers
                         else
                         {
                             // No Message is set on this path. The caller gets Success false with
-                            // whatever value CreateRd09 returned in Data, and Message is left at
+                            // whatever value ConfirmRd09W returned in Data, and Message is left at
                             // its default unless the parse step above set it.
                             r.Success = false;
                             r.Data = docCode;

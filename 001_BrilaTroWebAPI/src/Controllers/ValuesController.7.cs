@@ -14,7 +14,6 @@ namespace BrilaTro.WebAPI.Controllers
     public partial class ValuesController : ApiController
     {
         #region 删除采购入库单
-        [Route("api/PurchaseReceiveDoc/Delete")]
         [HttpPost]
         //删除采购入库单
         public HttpResponseMessage DeleteOutsourcingReceiveDoc([FromBody] object JsonData)
