@@ -6,6 +6,7 @@ namespace BrilaTro.WebAPI.Areas.HelpPage
     using BrilaTro.WebAPI.Areas.HelpPage.Controllers;
     using BrilaTro.WebAPI.Areas.HelpPage.ModelDescriptions;
     using BrilaTro.WebAPI.Areas.HelpPage.Models;
+    using BrilaTro.WebAPI.Areas.HelpPage.SampleGeneration;
 
     /// <summary>
     /// Use this class to customize the Help Page.

@@ -199,5 +199,46 @@ namespace BrilaTro.WebAPI.Areas.HelpPage
                 new HelpPageSampleKey(SampleDirection.Response, controllerName, actionName, parameterNames),
                 type);
         }
+
+        /// <summary>
+        /// Gets the help page sample generator. It is made on first use and kept in the
+        /// configuration's properties.
+        /// </summary>
+        /// <param name="config">The <see cref="HttpConfiguration"/>.</param>
+        /// <returns>The help page sample generator.</returns>
+        public static HelpPageSampleGenerator GetHelpPageSampleGenerator(this HttpConfiguration config)
+        {
+            return (HelpPageSampleGenerator)config.Properties.GetOrAdd(
+                typeof(HelpPageSampleGenerator),
+                k => new HelpPageSampleGenerator());
+        }
+
+        /// <summary>
+        /// Gets the model of the API whose friendly id (see GetFriendlyId) is apiDescriptionId.
+        /// </summary>
+        /// <param name="config">The <see cref="HttpConfiguration"/>.</param>
+        /// <param name="apiDescriptionId">The API's friendly id.</param>
+        /// <returns>The model, or null when no API has that id.</returns>
+        public static HelpPageApiModel GetHelpPageApiModel(this HttpConfiguration config, string apiDescriptionId)
+        {
+            // A model once made is kept in the configuration's properties under ApiModelPrefix
+            // and the id, so samples set after the first view of that page are not shown.
+            object model;
+            string modelId = ApiModelPrefix + apiDescriptionId;
+            if (!config.Properties.TryGetValue(modelId, out model))
+            {
+                foreach (var apiDescription in config.Services.GetApiExplorer().ApiDescriptions)
+                {
+                    if (String.Equals(apiDescription.GetFriendlyId(), apiDescriptionId, StringComparison.OrdinalIgnoreCase))
+                    {
+                        model = new HelpPageApiModel(apiDescription, config.GetHelpPageSampleGenerator());
+                        config.Properties.TryAdd(modelId, model);
+                        break;
+                    }
+                }
+            }
+
+            return (HelpPageApiModel)model;
+        }
     }
 }
