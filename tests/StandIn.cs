@@ -1,4 +1,6 @@
 using System;
+using System.Configuration;
+using System.Text.RegularExpressions;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
@@ -9,13 +11,14 @@ namespace BrilaTro.Tests
 {
     /// <summary>
     /// The SQL Server stand-in (stubs/SqlServerStandIn, built by scripts/test) started for the test
-    /// run on port 14331 with a fresh data folder, and stopped at the end. Every test class in
+    /// run on the port of the tests' Web.config copy (14331 unless TestPort is set) with a fresh data folder, and stopped at the end. Every test class in
     /// collection "StandIn" shares it; the data layer reaches it through the tests' copy of
-    /// Web.config, whose port is 14331.
+    /// Web.config.
     /// </summary>
     public class StandIn : IDisposable
     {
-        public const int Port = 14331;
+        /// <summary>The port of the tests' copy of Web.config (TestPort at build time).</summary>
+        public static readonly int Port = int.Parse(Regex.Match(ConfigurationManager.AppSettings["ERPConnStr"], @"127\.0\.0\.1,(\d+)").Groups[1].Value);
 
         private readonly Process process;
         private readonly string data;
