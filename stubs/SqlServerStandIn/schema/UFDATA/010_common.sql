@@ -99,7 +99,8 @@ CREATE TABLE MaterialAppVouch (
     cDefine13 nvarchar(120) NULL,
     cDefine14 nvarchar(120) NULL,
     cDefine15 int NULL,
-    cDefine16 float NULL
+    cDefine16 float NULL,
+    iMQuantity decimal(20, 6) NULL
 )
 GO
 

@@ -58,6 +58,7 @@ CREATE TABLE rdrecord11 (
     iswfcontrolled int NULL,
     dnmaketime datetime NULL,
     dnmodifytime datetime NULL,
+    dModifyDate datetime NULL,
     dnverifytime datetime NULL,
     bredvouch int NULL,
     bmotran bit NULL,
@@ -189,6 +190,10 @@ CREATE TABLE MaterialAppVouchs (
     iQuantity decimal(20, 6) NULL,
     iNum decimal(20, 6) NULL,
     fOutQuantity decimal(20, 6) NULL,
+    iMPoIds int NULL,
+    cmocode nvarchar(30) NULL,
+    invcode nvarchar(60) NULL,
+    cItemCode nvarchar(60) NULL,
     iOMoDID int NULL,
     iOMoMID int NULL,
     comcode nvarchar(30) NULL,
@@ -332,7 +337,9 @@ CREATE TABLE mom_orderdetail (
     SortSeq int NULL,
     InvCode nvarchar(60) NULL,
     Qty decimal(20, 6) NULL,
-    CloseUser nvarchar(20) NULL
+    CloseUser nvarchar(20) NULL,
+    MDeptCode nvarchar(12) NULL,
+    Define29 nvarchar(120) NULL
 )
 GO
 

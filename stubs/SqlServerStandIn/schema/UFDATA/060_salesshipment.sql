@@ -240,6 +240,7 @@ GO
 
 CREATE TABLE Rd_Style (
     cRdCode nvarchar(5) NOT NULL PRIMARY KEY,
-    cRdName nvarchar(12) NULL
+    cRdName nvarchar(12) NULL,
+    bRdFlag tinyint NULL
 )
 GO
