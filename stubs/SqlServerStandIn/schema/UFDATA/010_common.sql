@@ -99,7 +99,10 @@ CREATE TABLE MaterialAppVouch (
     cDefine13 nvarchar(120) NULL,
     cDefine14 nvarchar(120) NULL,
     cDefine15 int NULL,
-    cDefine16 float NULL
+    cDefine16 float NULL,
+    cHandler nvarchar(20) NULL,
+    cvencode nvarchar(20) NULL,
+    cSource nvarchar(50) NULL
 )
 GO
 

@@ -64,7 +64,8 @@ CREATE TABLE rdrecord11 (
     bHYVouch bit NULL,
     iPrintCount int NULL,
     iMQuantity decimal(20, 6) NULL,
-    cSourceCodeLs nvarchar(30) NULL
+    cSourceCodeLs nvarchar(30) NULL,
+    dModifyDate datetime NULL
 )
 GO
 
@@ -156,14 +157,27 @@ CREATE TABLE OM_MOMain (
     cCode nvarchar(30) NULL,
     cDepCode nvarchar(12) NULL,
     cPersonCode nvarchar(20) NULL,
-    cVenCode nvarchar(20) NULL
+    cVenCode nvarchar(20) NULL,
+    csrccode nvarchar(30) NULL,
+    cMaker nvarchar(20) NULL,
+    cmaketime datetime NULL,
+    dCreateTime datetime NULL,
+    cVerifier nvarchar(20) NULL,
+    dVerifyTime datetime NULL,
+    cAuditTime datetime NULL,
+    cModifyTime datetime NULL
 )
 GO
 
 CREATE TABLE OM_MODetails (
     MODetailsID int NOT NULL PRIMARY KEY,
     MOID int NOT NULL,
+    iVouchRowNo int NULL,
     cInvCode nvarchar(60) NULL,
+    iQuantity decimal(20, 6) NULL,
+    iArrQTY decimal(20, 6) NULL,
+    dArriveDate datetime NULL,
+    iTaxPrice decimal(20, 6) NULL,
     csocode nvarchar(30) NULL,
     cbCloser nvarchar(20) NULL
 )
@@ -177,7 +191,8 @@ CREATE TABLE OM_MOMaterials (
     iQuantity decimal(20, 6) NULL,
     iNum decimal(20, 6) NULL,
     iSendQTY decimal(20, 6) NULL,
-    fsendapplyqty decimal(20, 6) NULL
+    fsendapplyqty decimal(20, 6) NULL,
+    iWIPtype int NULL
 )
 GO
 
@@ -192,6 +207,13 @@ CREATE TABLE MaterialAppVouchs (
     iOMoDID int NULL,
     iOMoMID int NULL,
     comcode nvarchar(30) NULL,
+    cWhCode nvarchar(10) NULL,
+    iopseq nvarchar(4) NULL,
+    cBCloser nvarchar(20) NULL,
+    iMPoIds int NULL,
+    cmocode nvarchar(30) NULL,
+    imoseq int NULL,
+    invcode nvarchar(60) NULL,
     cbMemo nvarchar(255) NULL,
     cItem_class nvarchar(10) NULL,
     cName nvarchar(255) NULL,
