@@ -899,10 +899,10 @@ namespace BrilaTro.WebAPI.Controllers
                             r.Message = "JSON格式不正确！";
                         }
                         OutsourcingIssueDoNegative outsourcingIssueDoNegative = new OutsourcingIssueDoNegative();
-                        // Here a non-empty return is treated as success, and no Data is set on the
-                        // reply.
+                        // An empty return is success, and any text is the error message; no Data
+                        // is set on the reply.
                         string a = outsourcingIssueDoNegative.Approve(list);
-                        if (!string.IsNullOrWhiteSpace(a))
+                        if (string.IsNullOrWhiteSpace(a))
                         {
                             r.Success = true;
                             r.Message = "接口调用成功！";

@@ -58,10 +58,9 @@ namespace BrilaTro.WebAPI.Controllers
                         }
                         OutsourcingIssueDoNegative processInstance = new OutsourcingIssueDoNegative();
                         string process = processInstance.Delete(icsall);
-                        // For this delete, a non-empty result from the data layer counts as
-                        // success and the text is not copied into Data. An empty or whitespace
-                        // result is reported as failure with that empty text as the message.
-                        if (!string.IsNullOrWhiteSpace(process))
+                        // For this delete, an empty result from the data layer counts as success,
+                        // and any text is reported as failure with that text as the message.
+                        if (string.IsNullOrWhiteSpace(process))
                         {
                             res.Success = true;
                             res.Message = "接口调用成功！";

@@ -152,10 +152,9 @@ namespace BrilaTro.WebAPI.Controllers
                         BrilaTro.DataProject.OutsourcingReturnBack dal = new BrilaTro.DataProject.OutsourcingReturnBack();
                         string B = dal.Get(model);
 
-                        // The return value is read the other way round here: an empty or blank
-                        // string counts as success, and any text from the data layer is passed
-                        // back to the caller as the failure message.
-                        if (String.IsNullOrWhiteSpace(B))
+                        // The rows found come back as Data; an empty or blank string is reported
+                        // as failure.
+                        if (!String.IsNullOrWhiteSpace(B))
                         {
                             resultmodel.Success = true;
                             resultmodel.Message = "接口调用成功！";
