@@ -1,6 +1,7 @@
 -- Outsourcing orders and material issues (OutsourcingOrderPick, OutsourcingReturnBack,
--- OutsourcingIssueDoNegative): the tables their SQL reads that no other file creates, only the columns it uses. The outsourcing
--- order, material issue and requisition tables are in 050_missing_classes.sql.
+-- OutsourcingIssueDoNegative): the tables their SQL reads that no other file creates, only the
+-- columns it uses. The outsourcing order, material issue and requisition tables are in
+-- 050_missing_classes.sql.
 
 -- Purchase requisitions (请购单), the source of an outsourcing order (OM_MOMain.csrccode)
 CREATE TABLE PU_AppVouch (
