@@ -100,7 +100,10 @@ CREATE TABLE MaterialAppVouch (
     cDefine14 nvarchar(120) NULL,
     cDefine15 int NULL,
     cDefine16 float NULL,
-    iMQuantity decimal(20, 6) NULL
+    iMQuantity decimal(20, 6) NULL,
+    cHandler nvarchar(20) NULL,
+    cvencode nvarchar(20) NULL,
+    cSource nvarchar(50) NULL
 )
 GO
 
