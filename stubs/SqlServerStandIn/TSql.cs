@@ -1141,10 +1141,30 @@ sealed class Engine
                 i++;
                 continue;
             }
+            if (k.Kind == K.Str && (i > a && IsRange(t[i - 1]) || i + 1 < b && IsRange(t[i + 1])))
+            {
+                sb.Append(' ').Append(DateLiteral(k.Text));
+                i++;
+                continue;
+            }
             sb.Append(' ').Append(k.Text);
             i++;
         }
         if (limit != null) sb.Append(" LIMIT ").Append(limit);
+    }
+
+    static bool IsRange(Tok t) => t.IsOp("<") || t.IsOp(">") || t.IsOp("<=") || t.IsOp(">=");
+
+    /// <summary>
+    /// Text compared by range with a datetime (dnverifytime >= '02/01/2024 08:00:00') is converted
+    /// to datetime by SQL Server, whatever the date form. The other side's type is not known here:
+    /// a literal compared by range that reads as a date, and is not a number, is written in the
+    /// stored form, so that the text comparison orders as dates do.
+    /// </summary>
+    static string DateLiteral(string literal)
+    {
+        string s = literal.Substring(1, literal.Length - 2).Replace("''", "'");
+        return !s.All(c => char.IsDigit(c) || c == '.') && Functions.TryDate(s, out _) ? Literal((string)Functions.Convert("datetime", s, null)) : literal;
     }
 
     /// <summary>The T-SQL functions that SQLite spells otherwise; false leaves the call as it is.</summary>
