@@ -322,7 +322,23 @@ GO
 -- Production orders (生产订单): header, lines, line dates, allocation lines; parts
 CREATE TABLE mom_order (
     MoId int NOT NULL PRIMARY KEY,
-    MoCode nvarchar(30) NULL
+    MoCode nvarchar(30) NULL,
+    Define1 nvarchar(20) NULL,
+    Define2 nvarchar(20) NULL,
+    Define3 nvarchar(20) NULL,
+    Define4 datetime NULL,
+    Define5 int NULL,
+    Define6 datetime NULL,
+    Define7 float NULL,
+    Define8 nvarchar(4) NULL,
+    Define9 nvarchar(8) NULL,
+    Define10 nvarchar(60) NULL,
+    Define11 nvarchar(120) NULL,
+    Define12 nvarchar(120) NULL,
+    Define13 nvarchar(120) NULL,
+    Define14 nvarchar(120) NULL,
+    Define15 int NULL,
+    Define16 float NULL
 )
 GO
 
@@ -332,7 +348,41 @@ CREATE TABLE mom_orderdetail (
     SortSeq int NULL,
     InvCode nvarchar(60) NULL,
     Qty decimal(20, 6) NULL,
-    CloseUser nvarchar(20) NULL
+    CloseUser nvarchar(20) NULL,
+    QualifiedInQty decimal(20, 6) NULL,
+    AuxQty decimal(20, 6) NULL,
+    MoClass tinyint NULL,
+    MDeptCode nvarchar(12) NULL,
+    Status tinyint NULL,
+    CloseTime datetime NULL,
+    CloseDate datetime NULL,
+    OrgClsDate datetime NULL,
+    OrgClsTime datetime NULL,
+    Remark nvarchar(255) NULL,
+    OrderDid int NULL,
+    OrderType tinyint NULL,
+    OrderCode nvarchar(30) NULL,
+    OrderSeq int NULL,
+    SoDId nvarchar(40) NULL,
+    SoType tinyint NULL,
+    SoCode nvarchar(40) NULL,
+    SoSeq int NULL,
+    Define22 nvarchar(60) NULL,
+    Define23 nvarchar(60) NULL,
+    Define24 nvarchar(60) NULL,
+    Define25 nvarchar(60) NULL,
+    Define26 float NULL,
+    Define27 float NULL,
+    Define28 nvarchar(120) NULL,
+    Define29 nvarchar(120) NULL,
+    Define30 nvarchar(120) NULL,
+    Define31 nvarchar(120) NULL,
+    Define32 nvarchar(120) NULL,
+    Define33 nvarchar(120) NULL,
+    Define34 int NULL,
+    Define35 int NULL,
+    Define36 datetime NULL,
+    Define37 datetime NULL
 )
 GO
 
@@ -388,6 +438,15 @@ CREATE TABLE mom_moallocate (
     PickingQty decimal(20, 6) NULL,
     PickingAuxQty decimal(20, 6) NULL,
     UpperMoQty decimal(20, 6) NULL,
-    InvAlloeFlag bit NULL
+    InvAlloeFlag bit NULL,
+    ProductType tinyint NULL,
+    MoallocateSubId int NULL,
+    Remark nvarchar(255) NULL,
+    Define22 nvarchar(60) NULL,
+    Define23 nvarchar(60) NULL,
+    Define24 nvarchar(60) NULL,
+    Define25 nvarchar(60) NULL,
+    Define26 float NULL,
+    Define27 float NULL
 )
 GO
