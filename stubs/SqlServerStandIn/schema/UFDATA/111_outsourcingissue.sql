@@ -53,6 +53,7 @@ GO
 
 -- Substitute items, joined by the kit check of an outsourcing return (CompleteVerification)
 CREATE TABLE Inventory_Sub (
-    cInvSubCode nvarchar(60) NOT NULL
+    cInvSubCode nvarchar(60) NOT NULL,
+    bInvKeyPart bit NULL
 )
 GO
