@@ -365,13 +365,14 @@ sealed class Engine
             if (body > 0 && !t[body].Is("SELECT")) { Dml(Tr(t)); return; }
         }
         var casts = t[0].Is("SELECT") ? CastTypes(t, k) : null;
+        var names = t[0].Is("SELECT") ? WrittenNames(t, k) : null;
         int into = FindTop(t, "INTO", 1);
         if (into > 0)
         {
             // SELECT ... INTO #t: the new table gets the result's SQL Server types.
             int end = ChainEnd(t, into + 1);
             string name = Tr(t.GetRange(into + 1, end - into - 1));
-            var (columns, values) = Query(Tr(t.Take(into).Concat(t.Skip(end)).ToList()), true, casts);
+            var (columns, values) = Query(Tr(t.Take(into).Concat(t.Skip(end)).ToList()), true, casts, names);
             if (columns.Any(c => c.Name.Length == 0)) throw new SqlError("An object or column name is missing or empty. For SELECT INTO statements, verify each column has a name.", 1038);
             NonQuery((t[into + 1].Kind == K.Temp ? "CREATE TEMP TABLE " : "CREATE TABLE ") + name + " ("
                 + string.Join(", ", columns.Select(c => Quote(c.Name) + " " + SqliteType(c.Type))) + ")");
@@ -388,7 +389,7 @@ sealed class Engine
             Done(values.Count, false);
             return;
         }
-        var (cols, rows) = Query(Tr(t), true, casts);
+        var (cols, rows) = Query(Tr(t), true, casts, names);
         reply?.Rows(cols, rows);
         Done(rows.Count, true);
     }
@@ -423,6 +424,24 @@ sealed class Engine
             types.Add(type);
         }
         return types;
+    }
+
+    /// <summary>
+    /// The names of the select list's plain column items (b.cInvCode) as written, by position:
+    /// SQL Server names such a column as the query spells it, SQLite as its table declares it.
+    /// Null when a * makes the positions unknown.
+    /// </summary>
+    static List<string> WrittenNames(List<Tok> t, int k)
+    {
+        int end = k;
+        while (end < t.Count && !(Depth(t, end) == 0 && (t[end].Is("FROM") || t[end].Is("INTO") || t[end].Is("WHERE") || t[end].Is("UNION") || t[end].Is("ORDER")))) end++;
+        var names = new List<string>();
+        foreach (var item in SplitTop(t, k, end))
+        {
+            if (item.Count == 0 || item[^1].IsOp("*")) return null;
+            names.Add(item[^1].IsName && ChainEnd(item, 0) == item.Count ? item[^1].Text : null);
+        }
+        return names;
     }
 
     /// <summary>
@@ -872,7 +891,7 @@ sealed class Engine
 
     bool Truth(List<Tok> cond) => Convert.ToInt64(Scalar("SELECT CASE WHEN " + Tr(Plus(cond)) + " THEN 1 ELSE 0 END")) == 1;
 
-    (List<Column>, List<object[]>) Query(string sql, bool typed, List<string> casts = null)
+    (List<Column>, List<object[]>) Query(string sql, bool typed, List<string> casts = null, List<string> names = null)
     {
         using var cmd = Command(sql);
         using var r = cmd.ExecuteReader();
@@ -894,7 +913,8 @@ sealed class Engine
                 type = DeclaredType(s["BaseCatalogName"] as string ?? "main", table, s["BaseColumnName"] as string);
             if (expr && casts != null && casts.Count == r.FieldCount) type = casts[i];
             if (type == null || !Known.Contains(Functions.ParseType(type).name)) type = TypeOfValues(rows, i);
-            cols.Add(new Column(expr && s["IsAliased"] is not true ? "" : r.GetName(i), type));
+            string written = names != null && names.Count == r.FieldCount ? names[i] : null;
+            cols.Add(new Column(expr && s["IsAliased"] is not true ? "" : written ?? r.GetName(i), type));
         }
         return (cols, rows);
     }
@@ -1141,10 +1161,27 @@ sealed class Engine
                 i++;
                 continue;
             }
+            if (k.Kind == K.Str && (i > a && IsOrdering(t[i - 1]) || i + 1 < b && IsOrdering(t[i + 1])) && DateText(k.Text) is string date)
+            {
+                // Text compared by order with a datetime is read as a datetime, as SQL Server
+                // does: the date is written in the form the datetimes are stored in.
+                sb.Append(' ').Append(Literal(date));
+                i++;
+                continue;
+            }
             sb.Append(' ').Append(k.Text);
             i++;
         }
         if (limit != null) sb.Append(" LIMIT ").Append(limit);
+    }
+
+    static bool IsOrdering(Tok x) => x.Kind == K.Op && x.Text is "<" or ">" or "<=" or ">=";
+
+    /// <summary>A literal that reads as a date ('01/31/2024 10:00:00', '2024-01-31'; not bare digits) in the stored form.</summary>
+    static string DateText(string literal)
+    {
+        string s = literal.Substring(1, literal.Length - 2).Replace("''", "'");
+        return s.Length >= 8 && !s.All(char.IsDigit) && Functions.TryDate(s, out var d) ? d.ToString(Functions.DateFormat, System.Globalization.CultureInfo.InvariantCulture) : null;
     }
 
     /// <summary>The T-SQL functions that SQLite spells otherwise; false leaves the call as it is.</summary>
