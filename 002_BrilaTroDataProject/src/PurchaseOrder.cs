@@ -332,7 +332,6 @@ namespace BrilaTro.DataProject
                             }
                         }
 
-                        cmd.Transaction.Commit();
                         SQL = @"select a.POID,a.cPOID,a.cVenCode,c.cVenName,
                             a.cDepCode,d.cDepName,a.cappcode,a.cMaker, 
                             a.cmaketime ,a.cVerifier,a.cAuditDate,b.ID,
