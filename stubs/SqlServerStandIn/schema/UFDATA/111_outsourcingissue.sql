@@ -4,18 +4,6 @@
 -- 050_missing_classes.sql.
 
 -- Purchase requisitions (请购单), the source of an outsourcing order (OM_MOMain.csrccode)
-CREATE TABLE PU_AppVouch (
-    ID int NOT NULL PRIMARY KEY,
-    cCode nvarchar(30) NULL
-)
-GO
-
-CREATE TABLE PU_AppVouchs (
-    AutoID int NOT NULL PRIMARY KEY,
-    ID int NOT NULL
-)
-GO
-
 -- Arrivals and returns (到货单/退货单); outsourcing returns have cBusType 委外加工
 CREATE TABLE PU_ArrivalVouch (
     ID int NOT NULL PRIMARY KEY,
@@ -42,12 +30,6 @@ CREATE TABLE PU_ArrivalVouchs (
     iQuantity decimal(20, 6) NULL,
     fValidInQuan decimal(20, 6) NULL,
     iPOsID int NULL
-)
-GO
-
-CREATE TABLE Vendor (
-    cVenCode nvarchar(20) NOT NULL PRIMARY KEY,
-    cVenName nvarchar(98) NULL
 )
 GO
 
