@@ -104,6 +104,7 @@ static class Functions
     {
         long l => l,
         double d => (long)Math.Truncate(d),
+        string s when s.Trim().Length == 0 => 0,   // CAST('' AS int) is 0
         string s when long.TryParse(s.Trim(), NumberStyles.Integer, Inv, out long l) => l,
         string s when double.TryParse(s.Trim(), NumberStyles.Float, Inv, out double d) && d == Math.Truncate(d) => (long)d,
         _ => throw new SqlError("Conversion failed when converting the value '" + ToText(v) + "' to data type int.", 245)
@@ -138,6 +139,7 @@ static class Functions
     public static DateTime ToDate(object v)
     {
         if (v is string s && TryDate(s, out var d)) return d;
+        if (v is string e && e.Trim().Length == 0) return new DateTime(1900, 1, 1);   // CAST('' AS datetime)
         if (v is long || v is double) return new DateTime(1900, 1, 1).AddDays(ToDouble(v));
         throw new SqlError("Conversion failed when converting date and/or time from character string '" + ToText(v) + "'.", 241);
     }
