@@ -330,8 +330,7 @@ namespace BrilaTro.DataProject
 
                         // ERPDB is a static field and is overwritten here with the second
                         // '_'-separated part of the work point. For example, "001_ABC_2020" gives
-                        // "ABC". A work point without '_' throws IndexOutOfRangeException. Approve
-                        // and Delete later use whatever value ERPDB holds at that moment.
+                        // "ABC". A work point without '_' throws IndexOutOfRangeException.
                         ERPDB = _POArriveMainInfo.WorkPoint.Split(new char[] { '_' })[1];
 
                         int Amount = (int)_POArriveMainInfo.details.Count();
@@ -2394,11 +2393,10 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                         {
                             throw new System.Exception("请输入正确的操作时间：" + item.MTime.ToString());
                         }
-                        // The database name comes from the static ERPDB, so it depends on
-                        // configuration or the last create call, not on the item's work point.
-                        // cAuditTime uses style 112, giving yyyymmdd text.
+                        // The database name is the item's work point. cAuditTime uses style 112,
+                        // giving yyyymmdd text.
                         DBHelper.CmdExecuteNonQuery(String.Format(@"UPDATE [{0}].dbo.RdRecord01 SET cVerifier ='" + SqlText(personInfo.UserName) + @"' ,
-                            cAuditTime=CONVERT(VARCHAR(50),GETDATE(),112),cAuditDate=GETDATE() WHERE ID='" + SqlText(item.ID) + "'", SqlName(ERPDB)), oCmd, "未查询到对应数据！");
+                            cAuditTime=CONVERT(VARCHAR(50),GETDATE(),112),cAuditDate=GETDATE() WHERE ID='" + SqlText(item.ID) + "'", SqlName(item.WorkPoint)), oCmd, "未查询到对应数据！");
                         oCmd.CommandType = CommandType.Text;
                         oCmd.Parameters.Clear();
                     }
@@ -2483,9 +2481,9 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                         {
                             throw new System.Exception("请输入正确的操作时间：" + item.MTime.ToString());
                         }
-                        // Only RdRecord01 is deleted here, in the database named by ERPDB; the
+                        // Only RdRecord01 is deleted here, in the item's work point; the
                         // statement touches no detail rows, stock or order counters.
-                        DBHelper.CmdExecuteNonQuery(String.Format(" DELETE [{1}].dbo.RdRecord01 WHERE ID='{0}'", SqlText(item.ID), SqlName(ERPDB)), oCmd, "未查询到对应数据！");
+                        DBHelper.CmdExecuteNonQuery(String.Format(" DELETE [{1}].dbo.RdRecord01 WHERE ID='{0}'", SqlText(item.ID), SqlName(item.WorkPoint)), oCmd, "未查询到对应数据！");
                         oCmd.CommandType = CommandType.Text;
                         oCmd.Parameters.Clear();
                     }

@@ -81,7 +81,7 @@ namespace BrilaTro.DataProject
                             }
                             if (!String.IsNullOrWhiteSpace(info.MTime.ToString()))
                             {
-                                strmin = strmin + " and ISNULL(b.cbCloseTime,ISNULL(a.cChangAuditTime,ISNULL(a.cAuditTime, ISNULL(a.cModifyTime, a.cmaketime))))>=@MTime";
+                                strmin = strmin + " and ISNULL(a.dnverifytime,ISNULL(a.dnmodifytime, a.dnmaketime))>=@MTime";
                             }
                             if (!String.IsNullOrWhiteSpace(info.User))
                             {
@@ -1783,9 +1783,9 @@ isnull(b.cFree10,'') as cFree10
                         {
                             throw new Exception("请输入正确的操作时间：" + info.MTime.ToString());
                         }
-                        ExecuteCommand(cmd, "delete  rdrecord11  where " +
-                            " rdrecord11.ID=@ID " + "delete  rdrecords11  where " +
-                            " rdrecords11.ID=@ID", "删除采购红字入库单失败！", CreateParameter("@ID", info.ID));
+                        ExecuteCommand(cmd, "delete  rdrecord01  where " +
+                            " rdrecord01.ID=@ID " + "delete  rdrecords01  where " +
+                            " rdrecords01.ID=@ID", "删除采购红字入库单失败！", CreateParameter("@ID", info.ID));
 
 
                         cmd.CommandType = CommandType.Text;

@@ -1081,13 +1081,13 @@ namespace BrilaTro.WebAPI.Controllers
 
                         BrilaTro.DataProject.PurchaseReceiveDoc create = new BrilaTro.DataProject.PurchaseReceiveDoc();
 
-                        // Delete returns a new document number after deletion, which is passed
-                        // back in Data. An empty string is reported as failure.
+                        // Delete returns an empty string once the receipts are deleted (it throws
+                        // on failure); any other text is reported as failure.
                         string vouch = create.Delete(modifyData);
 
                         // A null return throws on Length and is reported through the inner catch
                         // with the exception's message.
-                        if (vouch.Length > 0)
+                        if (vouch.Length == 0)
                         {
                             result.Success = true;
                             result.Message = "接口调用成功！";

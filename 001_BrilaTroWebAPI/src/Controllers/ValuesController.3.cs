@@ -60,10 +60,9 @@ namespace BrilaTro.WebAPI.Controllers
                         }
                         PurchaseReturnBack PurchaseReturnBack = new PurchaseReturnBack();
                         string error = PurchaseReturnBack.Get(LIST);
-                        // For this action an empty or whitespace return means success, and any
-                        // text is treated as the failure message. Data is therefore always empty
-                        // or whitespace on success.
-                        if (string.IsNullOrWhiteSpace(error))
+                        // Get returns the returns found as JSON (it throws when there are none);
+                        // that text is the success and is passed back as Data.
+                        if (!string.IsNullOrWhiteSpace(error))
                         {
                             result.Success = true;
                             result.Message = "接口调用成功！";
@@ -491,9 +490,10 @@ namespace BrilaTro.WebAPI.Controllers
                         }
                         PurchaseReceiveDoctNegative PurchaseReceiveDoctNegative = new PurchaseReceiveDoctNegative();
                         string error = PurchaseReceiveDoctNegative.Delete(LIST);
-                        // A non-empty return counts as success. An empty string gives a fixed
-                        // failure message, and a null return ends in the catch below.
-                        if (error.Length>0)
+                        // Delete returns an empty string once the red receipts are deleted (it
+                        // throws on failure); other text gives a fixed failure message, and a
+                        // null return ends in the catch below.
+                        if (error.Length==0)
                         {
                             result.Success = true;
                             result.Message = "接口调用成功！";
