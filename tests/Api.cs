@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Net.Http;
@@ -15,10 +16,17 @@ namespace BrilaTro.Tests
     /// </summary>
     public static class Api
     {
+        /// <summary>
+        /// BRILATRO_URL (e.g. http://127.0.0.1:8080/) runs the tests against the service started by
+        /// scripts/start instead, the tests built with TestPort=14330: see README.
+        /// </summary>
+        public static readonly string Url = Environment.GetEnvironmentVariable("BRILATRO_URL");
+
         private static readonly HttpClient client = NewClient();
 
         private static HttpClient NewClient()
         {
+            if (Url != null) return new HttpClient { BaseAddress = new Uri(Url) };
             var config = new HttpConfiguration();
             WebApiConfig.Register(config);
             return new HttpClient(new HttpServer(config));
@@ -28,7 +36,7 @@ namespace BrilaTro.Tests
         public static JObject Post(string route, object documents)
         {
             var content = new StringContent(JsonConvert.SerializeObject(documents), Encoding.UTF8, "application/json");
-            var response = client.PostAsync("http://localhost/" + route, content).Result;
+            var response = client.PostAsync(Url == null ? "http://localhost/" + route : route, content).Result;
             return JObject.Parse(response.Content.ReadAsStringAsync().Result);
         }
 

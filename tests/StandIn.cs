@@ -25,6 +25,8 @@ namespace BrilaTro.Tests
 
         public StandIn()
         {
+            // Against the started service (Api.Url set), the stand-in that scripts/start runs is used.
+            if (Api.Url != null) return;
             // tests/bin/ -> the repository root.
             string bin = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
             string root = Path.GetFullPath(Path.Combine(bin, "..", ".."));
@@ -65,6 +67,7 @@ namespace BrilaTro.Tests
         public void Dispose()
         {
             SqlConnection.ClearAllPools();
+            if (process == null) return;
             try
             {
                 if (!process.HasExited) process.Kill();
