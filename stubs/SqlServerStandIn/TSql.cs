@@ -876,7 +876,10 @@ sealed class Engine
     {
         using var cmd = Command(sql);
         using var r = cmd.ExecuteReader();
-        var schema = typed ? r.GetSchemaTable() : null;
+        DataTable schema = null;
+        // A recursive CTE's own columns name a table that SQLite cannot describe: those results
+        // are typed like expressions.
+        try { schema = typed ? r.GetSchemaTable() : null; } catch (SqliteException) { }
         var rows = new List<object[]>();
         while (r.Read())
         {
@@ -887,14 +890,14 @@ sealed class Engine
         var cols = new List<Column>();
         for (int i = 0; typed && i < r.FieldCount; i++)
         {
-            var s = schema.Rows[i];
+            var s = schema?.Rows[i];
             string type = null;
-            bool expr = s["IsExpression"] is true;
+            bool expr = s == null || s["IsExpression"] is true;
             if (!expr && s["BaseTableName"] is string table && table.Length > 0)
                 type = DeclaredType(s["BaseCatalogName"] as string ?? "main", table, s["BaseColumnName"] as string);
             if (expr && casts != null && casts.Count == r.FieldCount) type = casts[i];
             if (type == null || !Known.Contains(Functions.ParseType(type).name)) type = TypeOfValues(rows, i);
-            cols.Add(new Column(expr && s["IsAliased"] is not true ? "" : r.GetName(i), type));
+            cols.Add(new Column(expr && s != null && s["IsAliased"] is not true ? "" : r.GetName(i), type));
         }
         return (cols, rows);
     }
@@ -1141,10 +1144,25 @@ sealed class Engine
                 i++;
                 continue;
             }
-            sb.Append(' ').Append(k.Text);
+            sb.Append(' ').Append(k.Kind == K.Str && (i > a && IsComparison(t[i - 1]) || i + 1 < b && IsComparison(t[i + 1])) ? DateLiteral(k.Text) : k.Text);
             i++;
         }
         if (limit != null) sb.Append(" LIMIT ").Append(limit);
+    }
+
+    static bool IsComparison(Tok k) => k.Kind == K.Op && k.Text is "=" or "<" or ">" or "<=" or ">=" or "<>" or "!=" or "!<" or "!>";
+
+    /// <summary>
+    /// A text compared with a value: SQL Server compares a datetime with text as datetimes, and
+    /// datetimes are kept here as text "yyyy-MM-dd HH:mm:ss.fff", so a date written in another
+    /// form (a DateTime formatted by the client's culture, '01/15/2024 08:05:00') is written in
+    /// that form. ISO dates and other text stay as they are.
+    /// </summary>
+    static string DateLiteral(string literal)
+    {
+        string s = literal.Substring(1, literal.Length - 2).Replace("''", "'");
+        if (Regex.IsMatch(s, @"^\s*\d{4}-") || !Regex.IsMatch(s, @"[/:.]") || !Functions.TryDate(s, out var d)) return literal;
+        return Literal(d.ToString(Functions.DateFormat, System.Globalization.CultureInfo.InvariantCulture));
     }
 
     /// <summary>The T-SQL functions that SQLite spells otherwise; false leaves the call as it is.</summary>
