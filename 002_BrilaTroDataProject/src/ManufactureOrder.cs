@@ -82,7 +82,7 @@ namespace BrilaTro.DataProject
 
                         if (!string.IsNullOrWhiteSpace(order.User))
                         {
-                            SQlstr += "and a.CMAKER='{2}'";
+                            SQlstr += "and a.CreateUser='{2}'";
                         }
 
                         SQlstr = string.Format(SQlstr, (order.MOCode ?? string.Empty).Replace("'", "''"), order.MTime, (personinfo.UserName ?? string.Empty).Replace("'", "''"));
@@ -471,6 +471,8 @@ namespace BrilaTro.DataProject
                                 log.Error("生成生产顶订单表头失败！异常：" + ex.Message + "；SQL：\r\n" + SQLhead, ex);
                                 throw new Exception("生成生产顶订单表头失败！异常：" + ex.Message + "；SQL：\r\n" + SQLhead, ex);
                             }
+
+                            SinterID = SinterID - 1;
                         }
 
                         cmdCmd.CommandType = CommandType.Text;
@@ -674,6 +676,8 @@ namespace BrilaTro.DataProject
                                 log.Error("生产订单资料表失败！异常：" + ex.Message + "；SQL：\r\n" + SQLhead, ex);
                                 throw new Exception("生产订单资料表失败！异常：" + ex.Message + "；SQL：\r\n" + SQLhead, ex);
                             }
+
+                            SinterID = SinterID - 1;
                         }
 
                         SQLhead = @"  SELECT DISTINCT a.MoId AS IDs,a.MoId AS MoId,a.MoCode
@@ -686,7 +690,7 @@ namespace BrilaTro.DataProject
                             LEFT JOIN mom_orderdetail b on a.MOID=b.MOID
                             WHERE a.MOID in ({0})   ";
 
-                       SQLhead = string.Format(SQLhead, "'" + string.Join("','", FinterID) + "'");
+                       SQLhead = string.Format(SQLhead, "'" + string.Join("','", FinterID1) + "'");
 
                         if (DTDT != null)
                         {
@@ -768,7 +772,7 @@ namespace BrilaTro.DataProject
 
                         cmdCmd.Parameters.Clear();
                         cmdCmd.Parameters.Add(new SqlParameter("@ID", order.ID));
-                        DBHelper.CmdExecuteNonQuery(string.Format(@" DELETE [{0}].dbo.mom_order WHERE ID=@ID", (ERPDB ?? string.Empty).Replace("]", "]]")), cmdCmd, "未查询到对应数据！");
+                        DBHelper.CmdExecuteNonQuery(string.Format(@" DELETE [{0}].dbo.mom_order WHERE MoId=@ID", (i ?? string.Empty).Replace("]", "]]")), cmdCmd, "未查询到对应数据！");
 
                         cmdCmd.CommandType = CommandType.Text;
                         cmdCmd.Parameters.Clear();
