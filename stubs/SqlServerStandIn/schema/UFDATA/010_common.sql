@@ -99,7 +99,9 @@ CREATE TABLE MaterialAppVouch (
     cDefine13 nvarchar(120) NULL,
     cDefine14 nvarchar(120) NULL,
     cDefine15 int NULL,
-    cDefine16 float NULL
+    cDefine16 float NULL,
+    cHandler nvarchar(20) NULL,
+    cVenCode nvarchar(20) NULL
 )
 GO
 
