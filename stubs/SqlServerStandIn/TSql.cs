@@ -468,6 +468,13 @@ sealed class Engine
         if (end < t.Count && t[end].IsOp("("))   // a column list may qualify its names: (a.cInvCode, ...)
             for (int x = Match(t, end) - 2; x > end; x--)
                 if (t[x].IsName && t[x + 1].IsOp(".")) t.RemoveRange(x, 2);
+        if (end + 1 < t.Count && t[end].IsOp("(") && !t[end + 1].Is("SELECT"))   // SQLite takes a column named twice
+        {
+            var named = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var c in SplitTop(t, end + 1, Match(t, end)))
+                if (c.Count == 1 && !named.Add(c[0].Text))
+                    throw new SqlError("The column name '" + c[0].Text + "' is specified more than once in the SET clause or column list of an INSERT. A column cannot be assigned more than one value in the same clause.", 264);
+        }
         var parts = NameParts(t, 2, end);
         Dml(Tr(t));
         if (rowcount > 0 && t[2].Kind != K.Temp)
