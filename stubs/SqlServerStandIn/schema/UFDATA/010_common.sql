@@ -125,6 +125,8 @@ CREATE TABLE Inventory (
     bFree9 bit NULL,
     bFree10 bit NULL,
     fOutExcess float NULL,
-    cCAComUnitCode nvarchar(35) NULL
+    cCAComUnitCode nvarchar(35) NULL,
+    cInvName nvarchar(255) NULL,
+    cSAComUnitCode nvarchar(35) NULL
 )
 GO
