@@ -201,7 +201,8 @@ namespace BrilaTro.DataProject
                             DBHelper.GetAllRDCode("17", time.ToString(), "admin", "", bill.WorkPoint, theCommand);//必须与日期格式匹配
                             #region 生成订单头表
                             // The header is copied from the purchase order given by POID. Only the
-                            // customer, department, maker, ID and template come from the request.
+                            // customer, department, maker, ID, template and the caller's SOCode (in
+                            // cDefine12) come from the request; {0} is the site's database.
                             // If the POID matches no row, nothing is inserted and the check below
                             // throws.
                             stmt = string.Format(@"INSERT INTO  dbo.SO_SOMain
@@ -218,20 +219,20 @@ namespace BrilaTro.DataProject
                                   dcreatesystime ,dverifysystime ,bcashsale ,
                                   bmustbook ,cinvoicecompany ,cbcode)
                         SELECT '10',CONVERT(NVARCHAR(50),GETDATE(),23),a.cPOID,@cCusCode,@cDepCode,
-                        		(select cCusOAddress from {0}.dbo.Customer where cCusCode='@cCusCode'),a.cexch_name,a.nflat,a.iTaxRate,
+                        		(select cCusOAddress from {0}.dbo.Customer where cCusCode=@cCusCode),a.cexch_name,a.nflat,a.iTaxRate,
                         		a.cMemo,1,@cMaker,a.cVerifier,0,
                         		a.cDefine1,a.cDefine2,a.cDefine3,a.cDefine4,a.cDefine5,
                         		a.cDefine6,a.cDefine7,a.cDefine8,a.cDefine9,a.cDefine10,
-                        		0,(select cCusName from {0}.dbo.Customer where cCusCode='@cCusCode'),0,@ID,@iVTid,'普通销售',
+                        		0,(select cCusName from {0}.dbo.Customer where cCusCode=@cCusCode),0,@ID,@iVTid,'普通销售',
                         		a.cDefine11,'{1}',a.cDefine13,a.cDefine14,
                         		a.cDefine15,a.cDefine16,CONVERT(NVARCHAR(50),GETDATE(),23),CONVERT(NVARCHAR(50),GETDATE(),23),
                         		NULL,NULL,0,
-                        		0,a.cAuditDate,(select cCusPerson from {0}.dbo.Customer where cCusCode='@cCusCode'),
+                        		0,a.cAuditDate,(select cCusPerson from {0}.dbo.Customer where cCusCode=@cCusCode),
                         		GETDATE(),a.cAuditTime,0,
-                        		0,'@cCusCode','10'
+                        		0,@cCusCode,'10'
                         FROM  dbo.PO_Pomain a        
                              
-                        where a.POID=@POID");
+                        where a.POID=@POID", bill.WorkPoint, bill.SOCode);
                             #endregion
                             theCommand.Parameters.Clear();
                             theCommand.Parameters.Add(new SqlParameter("@ID", ifatherid));
@@ -300,7 +301,7 @@ namespace BrilaTro.DataProject
                             FROM dbo.PO_Podetails a 
                             LEFT JOIN dbo.Inventory b ON a.cInvCode=b.cInvCode
                             LEFT JOIN  dbo.PO_Pomain c ON a.POID=c.POID
-                            WHERE a.ID=@PODetailID");
+                            WHERE a.ID=@PODetailID", bill.WorkPoint);
                                 theCommand.Parameters.Clear();
                                 theCommand.Parameters.Add(new SqlParameter("@iSOsID", iSOsID));
                                 theCommand.Parameters.Add(new SqlParameter("@ID", ifatherid));
