@@ -93,13 +93,13 @@ namespace BrilaTro.DataProject
                              FROM dbo.DispatchList a 
                              INNER JOIN dbo.DispatchLists b ON a.DLID = b.DLID
                              LEFT JOIN dbo.Customer c ON a.cCusCode = c.cCusCode
-							 left join Department d on a.cDepCode=d.cDepCode ";
+							 left join Department d on a.cDepCode=d.cDepCode where 1=1 ";
 
                             Comm.Parameters.Clear();
                             if (!string.IsNullOrWhiteSpace(info.SDNCode))
                             {
                                 sql += " and a.cDLCode=@cDLCode";
-                                Comm.Parameters.Add(new SqlParameter("@cDLCode", (object)info.SOCode ?? DBNull.Value));
+                                Comm.Parameters.Add(new SqlParameter("@cDLCode", (object)info.SDNCode ?? DBNull.Value));
                             }
                             if (!string.IsNullOrWhiteSpace(info.MTime.ToString()))
                             {
@@ -108,7 +108,7 @@ namespace BrilaTro.DataProject
                             }
                             if (!string.IsNullOrWhiteSpace(info.User))
                             {
-                                sql += "and a.CMAKER=@CMAKER";
+                                sql += " and a.CMAKER=@CMAKER";
                                 Comm.Parameters.Add(new SqlParameter("@CMAKER", (object)userinfo.UserName ?? DBNull.Value));
                             }
 
@@ -214,7 +214,7 @@ namespace BrilaTro.DataProject
                                 (DLID , cDLCode , cVouchType  , cSTCode ,dDate
                                  , cDepCode  ,SBVID  , cSOCode , cCusCode , cPayCode 
                                  , cSCCode, cCusOAddress , cexch_name , iExchRate , iTaxRate , bFirst , bReturnFlag 
-                                 , bFirst , cMemo  , cVerifier , cMaker  , iSale, cCusName
+                                 , cMemo  , cVerifier , cMaker  , iSale, cCusName
                                  , iVTid , ufts , cBusType , cCloser , cAccounter , cCreChpName 
                                   , bIAFirst , ioutgolden , cgatheringplan , dCreditStart , dGatheringDate , icreditdays , bCredit 
                                   , caddcode , iverifystate , ireturncount  , iswfcontrolled , icreditstate , bARFirst 
@@ -230,7 +230,7 @@ namespace BrilaTro.DataProject
                                     @DLID , @cDLCode , @cVouchType  , cSTCode ,CONVERT(NVARCHAR(50),GETDATE(),23) 
                                     , @cDepCode  , 0  , @cSOCode , @cCusCode , cPayCode 
                                     , cSCCode, cCusOAddress , cexch_name , iExchRate , iTaxRate , 0 , 1 
-                                    , 0 , cMemo  , cVerifier , @cMaker  , 0 , (select cCusName from dbo.Customer where cCusCode=@cCusCode) 
+                                    , cMemo  , cVerifier , @cMaker  , 0 , (select cCusName from dbo.Customer where cCusCode=@cCusCode) 
                                     , @iVTid , ufts , cBusType , cCloser , NULL , NULL 
                                   , 0 , null , cgatheringplan , CONVERT(NVARCHAR(50),GETDATE(),23) ,NULL , NULL , 0 
                                   , caddcode , iverifystate , ireturncount  , iswfcontrolled , icreditstate , 0 
@@ -297,9 +297,9 @@ namespace BrilaTro.DataProject
       , fappretykpqty  , fappretykpsum  , fappretwkptbqty  , fappretykptbqty  , irtnappid  , crtnappcode , fretailrealamount 
       , fretailsettleamount  , cFactoryCode , GCSourceId , GCSourceIds , cConfirmer  , dConfirmDate )
        SELECT 
-       @AutoID , @DLID  ,null, @cWhCode , @cInvCode , @iQuantity , @iNum 
+       @AutoID , @DLID  ,null, NULL , @cInvCode , @iQuantity , @iNum 
       , iQuotedPrice , iUnitPrice , iTaxUnitPrice , iMoney , iTax , iSum , iDisCount  , iNatUnitPrice 
-      , iNatMoney , iNatTax  , iNatSum , iNatDisCount   , NULL , NULL 
+      , iNatMoney , iNatTax  , iNatSum , iNatDisCount   , NULL , NULL , NULL , NULL 
       , 0 , cMemo   , 0 , NULL , 0 , NULL , iSOsID , NULL 
       , KL , KL2 , cInvName , iTaxRate
       , fOutQuantity , fOutNum , cItemCode , cItem_class , fSaleCost , fSalePrice ,NUll 
@@ -356,7 +356,7 @@ namespace BrilaTro.DataProject
                                 Comm.Parameters.Add(new SqlParameter("@SODetailID", (object)detail.SODetailID ?? DBNull.Value));
                                 sql = @"UPDATE a SET a.foutquantity=ISNULL(a.foutquantity,0)+" + detail.Quantity.ToString() + @"
                                 FROM dbo.SO_SODetails a LEFT JOIN dbo.DispatchLists b ON a.iSOsID=b.iSOsID
-                                WHERE b.AutoID=@SODetailID";
+                                WHERE a.AutoID=@SODetailID";
                                 DBHelper.CmdExecuteNonQuery(sql, Comm, "回写销售订单累计发货数量失败！");
 
                                 //辅计量余数处理
@@ -483,7 +483,7 @@ namespace BrilaTro.DataProject
 
                             #region 插入表头
                             sql = string.Format(@"INSERT INTO  dbo.DispatchList
-                                (DLID,cDLCode,cVouchType,cSTCode,dDate,cRdCode,cDepCode,cPersonCode,SBVID,cSBVCode,cSOCode,cCusCode,cPayCode,cSCCode,cShipAddress
+                                (DLID,cDLCode,cVouchType,cSTCode,dDate,cRdCode,cDepCode,cPersonCode,SBVID,cSBVCode,cSOCode,cCusCode,cPayCode,cSCCode,cShipAddress,
 cexch_name,iExchRate,iTaxRate,bFirst,bReturnFlag,bSettleAll,cMemo,cDefine1,cDefine2,cDefine3,cDefine4,cDefine5,cDefine6,cDefine7,cDefine8,
 cDefine9,cDefine10,cVerifier,cMaker,iNetLock,iSale,cCusName,iVTid,cBusType,cAccounter,cCreChpName,cDefine11,cDefine12,cDefine13,cDefine14,
 cDefine15,cDefine16,bIAFirst,ioutgolden,cgatheringplan,dCreditStart,dGatheringDate,icreditdays,bCredit,caddcode,iverifystate,ireturncount,iswfcontrolled,icreditstate,
@@ -493,7 +493,7 @@ cEBweightUnit,cEBExpressCode,iEBExpressCoID,SeparateID,bNotToGoldTax,cEBTrnumber
 cInvoiceCusName,cweighter,dweighttime,cPickVouchCode,cGCRouteCode,cbcode,dhclosedate,dhclosesystime
 )
                                     SELECT 
-                                   @DLID,@cDLCode,@cVouchType,cSTCode,CONVERT(NVARCHAR(10),GETDATE(),23),cRdCode,cDepCode,cPersonCode,SBVID,cSBVCode,cSOCode,cCusCode,cPayCode,cSCCode,cShipAddress
+                                   @DLID,@cDLCode,@cVouchType,cSTCode,CONVERT(NVARCHAR(10),GETDATE(),23),cRdCode,cDepCode,cPersonCode,SBVID,cSBVCode,cSOCode,cCusCode,cPayCode,cSCCode,cShipAddress,
 cexch_name,iExchRate,iTaxRate,bFirst,1,bSettleAll,cMemo,cDefine1,cDefine2,cDefine3,cDefine4,cDefine5,cDefine6,cDefine7,cDefine8,
 cDefine9,cDefine10,@cMaker,@cMaker,iNetLock,iSale,cCusName,@iVTid,cBusType,cAccounter,cCreChpName,cDefine11,cDefine12,cDefine13,cDefine14,
 cDefine15,cDefine16,bIAFirst,ioutgolden,cgatheringplan,dCreditStart,dGatheringDate,icreditdays,bCredit,caddcode,iverifystate,ireturncount,iswfcontrolled,icreditstate,
@@ -552,7 +552,7 @@ cvmivencode,iexchsum,imoneysum,irowno,iExpiratDateCalcu,dExpirationdate,cExpirat
 cbatchproperty5,cbatchproperty6,cbatchproperty7,cbatchproperty8,cbatchproperty9,cbatchproperty10,dblPreExchMomey,dblPreMomey,idemandtype,cdemandcode,cdemandmemo,cdemandid,idemandseq,
 cvencode,cReasonCode,cInvSN,iInvSNCount,bsignover,bneedloss,b.AutoID
                                     FROM DispatchLists a
-left join rdrecords32 b on a.iDLsID=b.iDLsID
+left join (select AutoID,iDLsID from rdrecords32) b on a.iDLsID=b.iDLsID
                                     where b.AutoID =@iCorID");
                                 Comm.Parameters.Clear();
                                 Comm.Parameters.Add(new SqlParameter("@AutoID", iChildId));
