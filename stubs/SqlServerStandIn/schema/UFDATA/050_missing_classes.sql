@@ -157,14 +157,27 @@ CREATE TABLE OM_MOMain (
     cCode nvarchar(30) NULL,
     cDepCode nvarchar(12) NULL,
     cPersonCode nvarchar(20) NULL,
-    cVenCode nvarchar(20) NULL
+    cVenCode nvarchar(20) NULL,
+    csrccode nvarchar(30) NULL,
+    cMaker nvarchar(20) NULL,
+    cmaketime datetime NULL,
+    dCreateTime datetime NULL,
+    cVerifier nvarchar(20) NULL,
+    dVerifyTime datetime NULL,
+    cAuditTime datetime NULL,
+    cModifyTime datetime NULL
 )
 GO
 
 CREATE TABLE OM_MODetails (
     MODetailsID int NOT NULL PRIMARY KEY,
     MOID int NOT NULL,
+    iVouchRowNo int NULL,
     cInvCode nvarchar(60) NULL,
+    iQuantity decimal(20, 6) NULL,
+    iArrQTY decimal(20, 6) NULL,
+    dArriveDate datetime NULL,
+    iTaxPrice decimal(20, 6) NULL,
     csocode nvarchar(30) NULL,
     cbCloser nvarchar(20) NULL
 )
@@ -178,7 +191,8 @@ CREATE TABLE OM_MOMaterials (
     iQuantity decimal(20, 6) NULL,
     iNum decimal(20, 6) NULL,
     iSendQTY decimal(20, 6) NULL,
-    fsendapplyqty decimal(20, 6) NULL
+    fsendapplyqty decimal(20, 6) NULL,
+    iWIPtype int NULL
 )
 GO
 
@@ -197,6 +211,10 @@ CREATE TABLE MaterialAppVouchs (
     iOMoDID int NULL,
     iOMoMID int NULL,
     comcode nvarchar(30) NULL,
+    cWhCode nvarchar(10) NULL,
+    iopseq nvarchar(4) NULL,
+    cBCloser nvarchar(20) NULL,
+    imoseq int NULL,
     cbMemo nvarchar(255) NULL,
     cItem_class nvarchar(10) NULL,
     cName nvarchar(255) NULL,
@@ -327,7 +345,23 @@ GO
 -- Production orders (生产订单): header, lines, line dates, allocation lines; parts
 CREATE TABLE mom_order (
     MoId int NOT NULL PRIMARY KEY,
-    MoCode nvarchar(30) NULL
+    MoCode nvarchar(30) NULL,
+    Define1 nvarchar(20) NULL,
+    Define2 nvarchar(20) NULL,
+    Define3 nvarchar(20) NULL,
+    Define4 datetime NULL,
+    Define5 int NULL,
+    Define6 datetime NULL,
+    Define7 float NULL,
+    Define8 nvarchar(4) NULL,
+    Define9 nvarchar(8) NULL,
+    Define10 nvarchar(60) NULL,
+    Define11 nvarchar(120) NULL,
+    Define12 nvarchar(120) NULL,
+    Define13 nvarchar(120) NULL,
+    Define14 nvarchar(120) NULL,
+    Define15 int NULL,
+    Define16 float NULL
 )
 GO
 
@@ -339,7 +373,39 @@ CREATE TABLE mom_orderdetail (
     Qty decimal(20, 6) NULL,
     CloseUser nvarchar(20) NULL,
     MDeptCode nvarchar(12) NULL,
-    Define29 nvarchar(120) NULL
+    Define29 nvarchar(120) NULL,
+    QualifiedInQty decimal(20, 6) NULL,
+    AuxQty decimal(20, 6) NULL,
+    MoClass tinyint NULL,
+    Status tinyint NULL,
+    CloseTime datetime NULL,
+    CloseDate datetime NULL,
+    OrgClsDate datetime NULL,
+    OrgClsTime datetime NULL,
+    Remark nvarchar(255) NULL,
+    OrderDid int NULL,
+    OrderType tinyint NULL,
+    OrderCode nvarchar(30) NULL,
+    OrderSeq int NULL,
+    SoDId nvarchar(40) NULL,
+    SoType tinyint NULL,
+    SoCode nvarchar(40) NULL,
+    SoSeq int NULL,
+    Define22 nvarchar(60) NULL,
+    Define23 nvarchar(60) NULL,
+    Define24 nvarchar(60) NULL,
+    Define25 nvarchar(60) NULL,
+    Define26 float NULL,
+    Define27 float NULL,
+    Define28 nvarchar(120) NULL,
+    Define30 nvarchar(120) NULL,
+    Define31 nvarchar(120) NULL,
+    Define32 nvarchar(120) NULL,
+    Define33 nvarchar(120) NULL,
+    Define34 int NULL,
+    Define35 int NULL,
+    Define36 datetime NULL,
+    Define37 datetime NULL
 )
 GO
 
@@ -395,6 +461,15 @@ CREATE TABLE mom_moallocate (
     PickingQty decimal(20, 6) NULL,
     PickingAuxQty decimal(20, 6) NULL,
     UpperMoQty decimal(20, 6) NULL,
-    InvAlloeFlag bit NULL
+    InvAlloeFlag bit NULL,
+    ProductType tinyint NULL,
+    MoallocateSubId int NULL,
+    Remark nvarchar(255) NULL,
+    Define22 nvarchar(60) NULL,
+    Define23 nvarchar(60) NULL,
+    Define24 nvarchar(60) NULL,
+    Define25 nvarchar(60) NULL,
+    Define26 float NULL,
+    Define27 float NULL
 )
 GO
