@@ -129,6 +129,8 @@ CREATE TABLE Inventory (
     bFree10 bit NULL,
     fOutExcess float NULL,
     fInExcess float NULL,
-    cCAComUnitCode nvarchar(35) NULL
+    cCAComUnitCode nvarchar(35) NULL,
+    cInvName nvarchar(255) NULL,
+    cSAComUnitCode nvarchar(35) NULL
 )
 GO
