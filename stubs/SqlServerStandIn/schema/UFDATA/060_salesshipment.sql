@@ -168,6 +168,7 @@ CREATE TABLE DispatchLists (
     DLID int NOT NULL,
     iDLsID int NULL,
     iSOsID int NULL,
+    irowno int NULL,
     cInvCode nvarchar(60) NULL,
     iQuantity decimal(20, 6) NULL,
     iNum decimal(20, 6) NULL,
