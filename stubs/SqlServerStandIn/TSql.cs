@@ -1141,10 +1141,30 @@ sealed class Engine
                 i++;
                 continue;
             }
+            if (k.Kind == K.Str && (i > a && IsComparison(t[i - 1]) || i + 1 < b && IsComparison(t[i + 1])) && SlashDate(k.Text, out string date))
+            {
+                sb.Append(' ').Append(Literal(date));
+                i++;
+                continue;
+            }
             sb.Append(' ').Append(k.Text);
             i++;
         }
         if (limit != null) sb.Append(" LIMIT ").Append(limit);
+    }
+
+    static bool IsComparison(Tok k) => k.Kind == K.Op && k.Text is "=" or "<" or ">" or "<=" or ">=" or "<>" or "!=";
+
+    /// <summary>
+    /// A date written with slashes ('01/31/2024 00:00:00', as DateTime.ToString() writes it into
+    /// the text of a query) that a value is compared with: SQL Server converts it to the datetime
+    /// it meets, here it is written in the stored datetime form, so that text order is date order.
+    /// </summary>
+    static bool SlashDate(string literal, out string date)
+    {
+        string s = literal.Substring(1, literal.Length - 2);
+        date = s.Contains('/') && Functions.TryDate(s, out var d) ? d.ToString(Functions.DateFormat, System.Globalization.CultureInfo.InvariantCulture) : null;
+        return date != null;
     }
 
     /// <summary>The T-SQL functions that SQLite spells otherwise; false leaves the call as it is.</summary>
