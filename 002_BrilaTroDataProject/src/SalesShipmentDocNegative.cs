@@ -73,7 +73,7 @@ namespace BrilaTro.DataProject
                              b.AutoID,b.iRSRowNO ,b.cInvCode ,b.iQuantity ,b.iNum,e.AutoID    
                              from rdrecord32 a 
                              inner join rdrecords32 b on a.ID=b.ID
-							 left join DispatchLists e on a.cDLCode=e.DLID 
+							 left join DispatchLists e on b.iDLsID=e.iDLsID 
                              left join Customer  c on a.cCusCode=c.cCusCode
                              left join Warehouse d on a.cWhCode=d.cWhCode WHERE 1=1 and b.iquantity<0 ";
                         if (!string.IsNullOrWhiteSpace(LANTAVIASalesShipmentDocNegative_Model.SDNNEGCode))
