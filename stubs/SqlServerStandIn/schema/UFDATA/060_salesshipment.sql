@@ -353,7 +353,6 @@ CREATE TABLE DispatchLists (
     cvmivencode nvarchar(60) NULL,
     iexchsum decimal(20, 6) NULL,
     imoneysum decimal(20, 6) NULL,
-    irowno int NULL,
     frettbquantity decimal(20, 6) NULL,
     fretsum decimal(20, 6) NULL,
     iExpiratDateCalcu int NULL,
