@@ -157,10 +157,7 @@ namespace BrilaTro.Tests
                 } }
             });
 
-            // The data layer answers an empty string, which the action reports as a failure
-            // without a message; the orders are written all the same.
-            Assert.False((bool)result["Success"]);
-            Assert.Null((string)result["Message"]);
+            Assert.True((bool)result["Success"], (string)result["Message"]);
             var rows = Rows(@"SELECT a.MoCode, b.MoDId, a.CreateUser, b.SortSeq, b.InvCode, b.Qty, b.MDeptCode, b.BomId, b.PartId, c.StartDate, c.DueDate
                 FROM mom_order a JOIN mom_orderdetail b ON b.MoId = a.MoId JOIN mom_morder c ON c.MoDId = b.MoDId
                 WHERE b.InvCode IN ('FG13A', 'FG13B') ORDER BY a.MoId, b.SortSeq").Select(r => r.Split('|')).ToList();

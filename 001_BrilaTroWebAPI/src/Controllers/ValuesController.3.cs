@@ -650,9 +650,9 @@ namespace BrilaTro.WebAPI.Controllers
                         }
                         ManufactureOrder ManufactureOrder = new ManufactureOrder();
                         string error = ManufactureOrder.CreateManufactureOrder(LIST);
-                        // A non-blank return is success and is passed back as Data. A blank return
-                        // leaves Message unset.
-                        if (!string.IsNullOrWhiteSpace(error))
+                        // CreateManufactureOrder returns an empty string once the orders are
+                        // written (it throws on failure); any other text leaves Message unset.
+                        if (string.IsNullOrWhiteSpace(error))
                         {
                             result.Success = true;
                             result.Message = "接口调用成功！";
