@@ -282,7 +282,7 @@ namespace BrilaTro.DataProject
                                  ('',@cInvCode,@iQuantity,@iNum,@iUnitPrice,'','','',
                                  0,0,'','',@dArriveDate,
                                  '','',0,'',
-                                 0,@ID,'',0,'','','' NULL,@ivouchrowno,'')" + Environment.NewLine;
+                                 0,@ID,'',0,'','','',NULL,@ivouchrowno,'')" + Environment.NewLine;
                                 cmd.Parameters.Clear();
                                 cmd.Parameters.Add("@ID", cFatherCode);
                                 cmd.Parameters.Add("@cInvCode", de.InvCode);
@@ -293,6 +293,8 @@ namespace BrilaTro.DataProject
                                 cmd.Parameters.Add("@iUnitPrice", de.UnitPrice);
                                 cmd.Parameters.Add("@dArriveDate", de.ArriveDate);
                             }
+                            else
+                            {
                             SQL = @"INSERT INTO PO_Podetails
                                  (ID,cInvCode ,iQuantity ,iNum ,iUnitPrice ,iMoney ,iTax ,iSum ,
                                  iNatUnitPrice ,iNatMoney ,iNatTax ,iNatSum ,dArriveDate ,
@@ -316,6 +318,7 @@ namespace BrilaTro.DataProject
                             cmd.Parameters.Add("@iUnitPrice", de.UnitPrice);
                             cmd.Parameters.Add("@dArriveDate", de.ArriveDate);
                             cmd.Parameters.Add("@PRDetailID", de.PRDetailID);
+                            }
                             cmd.CommandText = SQL;
                             try
                             {

@@ -148,17 +148,20 @@ namespace BrilaTro.Tests
         {
             SeedRequisition(808, 2);
             StandIn.Execute("UFSystem", "INSERT INTO UA_Identity (cAcc_Id, cVouchType, iFatherId, iChildId) VALUES ('008', 'PoMain', 500, 5000)");
-            var result = Api.Post("api/PurchaseOrder/Create", new[] { 1, 2 }.Select(n => new { WorkPoint = Catalog, User = "P08", VenCode = "V08", DepCode = "D08", PRCode = "PR808",
-                details = new[] { new { Sequence = "1", InvCode = "I08" + n, Quantity = 3m * n, Amount = 0m, UnitPrice = 10m, ArriveDate = new DateTime(2024, 7, n), PRDetailID = "808" + n } } }).ToArray());
+            // The third order names no requisition: its line is taken as given.
+            var result = Api.Post("api/PurchaseOrder/Create", new[] { 1, 2, 3 }.Select(n => new { WorkPoint = Catalog, User = "P08", VenCode = "V08", DepCode = "D08", PRCode = n < 3 ? "PR808" : "",
+                details = new[] { new { Sequence = "1", InvCode = "I08" + n, Quantity = 3m * n, Amount = 0m, UnitPrice = 10m, ArriveDate = new DateTime(2024, 7, n), PRDetailID = n < 3 ? "808" + n : "" } } }).ToArray());
 
             AssertSuccess(result);
             string month = DateTime.Now.ToString("yyyyMM");
-            Assert.Equal(new[] { "501|" + month + "0001|8081", "502|" + month + "0002|8082" },
+            Assert.Equal(new[] { "501|" + month + "0001|8081", "502|" + month + "0002|8082", "503|" + month + "0003|0" },
                 JArray.Parse((string)result["Data"]).Select(r => r["POID"] + "|" + r["cPOID"] + "|" + r["ID"]));
             Assert.Equal(new[] { "501|" + month + "0001|V08|D08|采购员甲|808|急", "502|" + month + "0002|V08|D08|采购员甲|808|急" },
                 Rows("SELECT POID, cPOID, cVenCode, cDepCode, cMaker, cDefine14, cMemo FROM PO_Pomain WHERE POID IN (501, 502) ORDER BY POID"));
             Assert.Equal(new[] { "8081|501|I081|3|10|100|11.3|PR808|1|2024-07-01", "8082|502|I082|6|10|100|11.3|PR808|1|2024-07-02" },
                 Rows("SELECT ID, POID, cInvCode, iQuantity, iUnitPrice, iMoney, iTaxPrice, cupsocode, ivouchrowno, dArriveDate FROM PO_Podetails WHERE POID IN (501, 502) ORDER BY ID"));
+            Assert.Equal(new[] { "503|V08|I083|9|10|1|2024-07-03" },
+                Rows("SELECT a.POID, a.cVenCode, b.cInvCode, b.iQuantity, b.iUnitPrice, b.ivouchrowno, b.dArriveDate FROM PO_Pomain a JOIN PO_Podetails b ON b.POID = a.POID WHERE a.POID = 503"));
         }
 
         [Fact]
