@@ -138,6 +138,7 @@ static class Functions
     public static DateTime ToDate(object v)
     {
         if (v is string s && TryDate(s, out var d)) return d;
+        if (v is string e && e.Trim().Length == 0) return new DateTime(1900, 1, 1);   // '' is SQL Server's day 0
         if (v is long || v is double) return new DateTime(1900, 1, 1).AddDays(ToDouble(v));
         throw new SqlError("Conversion failed when converting date and/or time from character string '" + ToText(v) + "'.", 241);
     }

@@ -124,6 +124,7 @@ CREATE TABLE Inventory (
     bFree9 bit NULL,
     bFree10 bit NULL,
     fOutExcess float NULL,
+    fInExcess float NULL,
     cCAComUnitCode nvarchar(35) NULL
 )
 GO

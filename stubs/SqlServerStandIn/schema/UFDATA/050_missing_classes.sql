@@ -156,7 +156,30 @@ CREATE TABLE OM_MOMain (
     cCode nvarchar(30) NULL,
     cDepCode nvarchar(12) NULL,
     cPersonCode nvarchar(20) NULL,
-    cVenCode nvarchar(20) NULL
+    cVenCode nvarchar(20) NULL,
+    cPTCode nvarchar(2) NULL,
+    dDate datetime NULL,
+    cMemo nvarchar(255) NULL,
+    iTaxRate decimal(20, 6) NULL,
+    nflat decimal(20, 6) NULL,
+    cexch_name nvarchar(8) NULL,
+    cVenPUOMProtocol nvarchar(30) NULL,
+    cDefine1 nvarchar(20) NULL,
+    cDefine2 nvarchar(20) NULL,
+    cDefine3 nvarchar(20) NULL,
+    cDefine4 datetime NULL,
+    cDefine5 int NULL,
+    cDefine6 datetime NULL,
+    cDefine7 float NULL,
+    cDefine8 nvarchar(4) NULL,
+    cDefine9 nvarchar(8) NULL,
+    cDefine10 nvarchar(60) NULL,
+    cDefine11 nvarchar(120) NULL,
+    cDefine12 nvarchar(120) NULL,
+    cDefine13 nvarchar(120) NULL,
+    cDefine14 nvarchar(120) NULL,
+    cDefine15 int NULL,
+    cDefine16 float NULL
 )
 GO
 
@@ -165,7 +188,28 @@ CREATE TABLE OM_MODetails (
     MOID int NOT NULL,
     cInvCode nvarchar(60) NULL,
     csocode nvarchar(30) NULL,
-    cbCloser nvarchar(20) NULL
+    cbCloser nvarchar(20) NULL,
+    iVouchRowNo int NULL,
+    iQuantity decimal(20, 6) NULL,
+    iNum decimal(20, 6) NULL,
+    iReceivedQTY decimal(20, 6) NULL,
+    freceivedqty decimal(20, 6) NULL,
+    dbCloseTime datetime NULL,
+    dbCloseDate datetime NULL,
+    iUnitPrice decimal(20, 6) NULL,
+    iTaxPrice decimal(20, 6) NULL,
+    iNatUnitPrice decimal(20, 6) NULL,
+    iPerTaxRate decimal(20, 6) NULL,
+    iMainMoMaterialsID int NULL,
+    cItem_class nvarchar(10) NULL,
+    cItemCode nvarchar(60) NULL,
+    cItemName nvarchar(255) NULL,
+    cDefine22 nvarchar(60) NULL,
+    cDefine23 nvarchar(60) NULL,
+    cDefine24 nvarchar(60) NULL,
+    cDefine25 nvarchar(60) NULL,
+    cDefine26 float NULL,
+    cDefine27 float NULL
 )
 GO
 
@@ -177,7 +221,19 @@ CREATE TABLE OM_MOMaterials (
     iQuantity decimal(20, 6) NULL,
     iNum decimal(20, 6) NULL,
     iSendQTY decimal(20, 6) NULL,
-    fsendapplyqty decimal(20, 6) NULL
+    fsendapplyqty decimal(20, 6) NULL,
+    iWIPtype tinyint NULL,
+    cWhCode nvarchar(10) NULL,
+    cFree1 nvarchar(20) NULL,
+    cFree2 nvarchar(20) NULL,
+    cFree3 nvarchar(20) NULL,
+    cFree4 nvarchar(20) NULL,
+    cFree5 nvarchar(20) NULL,
+    cFree6 nvarchar(20) NULL,
+    cFree7 nvarchar(20) NULL,
+    cFree8 nvarchar(20) NULL,
+    cFree9 nvarchar(20) NULL,
+    cFree10 nvarchar(20) NULL
 )
 GO
 

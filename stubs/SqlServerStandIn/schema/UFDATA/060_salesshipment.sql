@@ -220,7 +220,9 @@ GO
 
 CREATE TABLE Warehouse (
     cWhCode nvarchar(10) NOT NULL PRIMARY KEY,
-    cWhName nvarchar(20) NULL
+    cWhName nvarchar(20) NULL,
+    bProxyWh bit NULL,
+    bWhAsset bit NULL
 )
 GO
 
