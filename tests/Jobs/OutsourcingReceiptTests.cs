@@ -27,7 +27,8 @@ namespace BrilaTro.Tests
                 if (!seeded)
                 {
                     // The cards and receive/dispatch categories of the receipts and their
-                    // back-flush issues, the person, and a vendor with 5 + 30 days' credit.
+                    // back-flush issues, the person, a vendor with 5 + 30 days' credit, and the
+                    // set check (齐套) over the materials.
                     StandIn.Execute(Catalog, @"
                         INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('24', N'采购入库单', 27), ('11', N'材料出库单', 65);
                         INSERT INTO Rd_Style (cRdCode, cRdName) VALUES ('12', N'委外入库'), ('22', N'委外发料');
@@ -35,7 +36,8 @@ namespace BrilaTro.Tests
                         INSERT INTO Department (cDepCode, cDepName) VALUES ('D12', N'委外部');
                         INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W12', N'成品库'), ('M12', N'材料库');
                         INSERT INTO Vendor (cVenCode, cVenName, cVenPUOMProtocol) VALUES ('V12', N'加工厂', 'AG12');
-                        INSERT INTO AA_Agreement (cCode, iLZYJ, iLZFS, iPLNum, dblZQNum) VALUES ('AG12', 10, 0, 5, 30);");
+                        INSERT INTO AA_Agreement (cCode, iLZYJ, iLZFS, iPLNum, dblZQNum) VALUES ('AG12', 10, 0, 5, 30);
+                        INSERT INTO AccInformation (cSysID, cName, cValue) VALUES ('ST', 'iMOProInCtrlBySet', '1');");
                     seeded = true;
                 }
             }
@@ -137,11 +139,15 @@ namespace BrilaTro.Tests
         [Fact]
         public void CreateFromTheOrderWritesTheReceiptItsBackflushIssueTheOrderQuantitiesAndStock()
         {
+            // Line 1 issues 8 of its 20 pieces of material here (4 sets), line 2 has all of its 20.
             Order(1, 0);
+            StandIn.Execute(Catalog, "UPDATE OM_MOMaterials SET iSendQTY = 20 WHERE MOMaterialsID = 102");
             JObject[] lines = TwoLines(1);
             lines[0]["detailss"] = new JArray(Line(new { Sequence = "1", InvCode = "M1A", Quantity = 8, PickID = "101", WHCode = "M12" }));
+            JObject receipt = JObject.FromObject(Receipt(1, "", lines));
+            receipt["CompleteVerification"] = true;
 
-            JObject head = (JObject)Assert.Single(Data(Api.Post("api/OutsourcingReceiveDoc/Create", new[] { Receipt(1, "", lines) })));
+            JObject head = (JObject)Assert.Single(Data(Api.Post("api/OutsourcingReceiveDoc/Create", new[] { receipt })));
 
             Assert.Equal(head["ORCVTCode"] + "|委外加工|委外订单|OO1|V12|W12|D12|钱七",
                 Rows("SELECT cCode, cBusType, cSource, cOrderCode, cVenCode, cWhCode, cDepCode, cMaker FROM RdRecord01 WHERE cOrderCode = 'OO1'"));
@@ -153,7 +159,7 @@ namespace BrilaTro.Tests
             Assert.Equal("委外倒冲|M12|" + head["ORCVTCode"] + "|M1A|8|101",
                 Rows("SELECT a.cBusType, a.cWhCode, a.cBusCode, b.cInvCode, b.iQuantity, b.iOMoMID FROM rdrecord11 a JOIN rdrecords11 b ON b.ID = a.ID WHERE a.cMPoCode = 'OO1'"));
             Assert.Equal("101|8", string.Join(";", head.SelectTokens("details[*].detailss[*]").Select(s => s["SourceDetailID"] + "|" + s["Quantity"])));
-            Assert.Equal("8|8;|", Rows("SELECT iSendQTY, fsendapplyqty FROM OM_MOMaterials WHERE MoId = 1 ORDER BY MOMaterialsID"));
+            Assert.Equal("8|8;20|", Rows("SELECT iSendQTY, fsendapplyqty FROM OM_MOMaterials WHERE MoId = 1 ORDER BY MOMaterialsID"));
             Assert.Equal("M1A|M12|-8|0;P1A|W12|4|0;P1B|W12|6|0", Stock(1));
         }
 

@@ -231,3 +231,9 @@ CREATE TABLE AA_Agreement (
     dblZQNum int NULL
 )
 GO
+
+-- Substitute items, joined by the set check (齐套) of a receipt (CompleteVerification)
+CREATE TABLE Inventory_Sub (
+    cInvSubCode nvarchar(60) NOT NULL
+)
+GO
