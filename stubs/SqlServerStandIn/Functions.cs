@@ -106,6 +106,7 @@ static class Functions
         double d => (long)Math.Truncate(d),
         string s when long.TryParse(s.Trim(), NumberStyles.Integer, Inv, out long l) => l,
         string s when double.TryParse(s.Trim(), NumberStyles.Float, Inv, out double d) && d == Math.Truncate(d) => (long)d,
+        string s when s.Trim().Length == 0 => 0,   // CAST('' AS int) is 0
         _ => throw new SqlError("Conversion failed when converting the value '" + ToText(v) + "' to data type int.", 245)
     };
 

@@ -326,7 +326,9 @@ namespace BrilaTro.Tests
         [Fact]
         public void NegativeApproveSetsTheHandlerAndTakesTheLinesOffStock()
         {
+            // Without credit terms the red notes are written with '' as their credit period.
             Documents(11, "rdrecord01", -1);
+            StandIn.Execute(Catalog, "UPDATE RdRecord01 SET iCreditPeriod = '' WHERE ID IN (90111, 90112)");
             StandIn.Execute(Catalog, @"INSERT INTO CurrentStock (cWhCode, cInvCode, ItemId, cBatch, cVMIVenCode, cFree1, cFree2, cFree3, cFree4, cFree5, cFree6, cFree7, cFree8, cFree9, cFree10, iQuantity)
                 VALUES ('W12', 'P11A', 0, '', '', '', '', '', '', '', '', '', '', '', '', 10), ('W12', 'P11B', 0, '', '', '', '', '', '', '', '', '', '', '', '', 10)");
 
