@@ -222,7 +222,8 @@ CREATE TABLE Warehouse (
     cWhCode nvarchar(10) NOT NULL PRIMARY KEY,
     cWhName nvarchar(20) NULL,
     bProxyWh bit NULL,
-    bWhAsset bit NULL
+    bWhAsset bit NULL,
+    bInCost bit NULL
 )
 GO
 
@@ -242,6 +243,7 @@ GO
 
 CREATE TABLE Rd_Style (
     cRdCode nvarchar(5) NOT NULL PRIMARY KEY,
-    cRdName nvarchar(12) NULL
+    cRdName nvarchar(12) NULL,
+    bRdFlag tinyint NULL
 )
 GO
