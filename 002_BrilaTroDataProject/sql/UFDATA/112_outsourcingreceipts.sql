@@ -1,30 +1,30 @@
--- The service's own procedures of the outsourcing receipts (OutsourcingReceiveDoc,
--- OutsourcingReceiveDocNegative).
+-- Outsourcing receipts (OutsourcingReceiveDoc, OutsourcingReceiveDocNegative): the service's own
+-- procedure that the receipts made from outsourcing arrivals run after each line is written.
 
--- The prices of a receipt's lines (rdrecords01 of receipt @ID) from the outsourcing order lines
--- they come from (iOMoDID): the order line's unit prices and tax rate, the amounts for the
--- receipt line's quantity (negative on a red receipt), and the local-currency figures at the
--- order's exchange rate. The receipts insert their lines with zero prices and run this after
--- each line.
+-- The lines of receipt @ID take their prices from the outsourcing order lines they come from
+-- (iOMoDID): the unit prices and tax rate as on the order, the amounts as quantity x price, so a
+-- red receipt (negative quantity) gets negative amounts. Native amounts use the order's exchange
+-- rate (nflat).
 CREATE PROCEDURE LANTAVIAProcedureUpdatePriceOMToRdRecord01
     @ID int
 AS
 BEGIN
-    UPDATE a SET
-        iOriCost = b.iUnitPrice,
-        iOriTaxCost = b.iTaxPrice,
-        iOriMoney = ROUND(b.iTaxPrice * a.iQuantity / (1 + ISNULL(b.iPerTaxRate, 0) / 100), 2),
-        iOriTaxPrice = ROUND(b.iTaxPrice * a.iQuantity, 2) - ROUND(b.iTaxPrice * a.iQuantity / (1 + ISNULL(b.iPerTaxRate, 0) / 100), 2),
-        ioriSum = ROUND(b.iTaxPrice * a.iQuantity, 2),
-        iTaxRate = b.iPerTaxRate,
-        iUnitCost = ROUND(b.iTaxPrice / (1 + ISNULL(b.iPerTaxRate, 0) / 100) * ISNULL(c.nflat, 1), 2),
-        iPrice = ROUND(ROUND(b.iTaxPrice * a.iQuantity / (1 + ISNULL(b.iPerTaxRate, 0) / 100), 2) * ISNULL(c.nflat, 1), 2),
-        iAPrice = ROUND(ROUND(b.iTaxPrice * a.iQuantity / (1 + ISNULL(b.iPerTaxRate, 0) / 100), 2) * ISNULL(c.nflat, 1), 2),
-        iTaxPrice = ROUND((ROUND(b.iTaxPrice * a.iQuantity, 2) - ROUND(b.iTaxPrice * a.iQuantity / (1 + ISNULL(b.iPerTaxRate, 0) / 100), 2)) * ISNULL(c.nflat, 1), 2),
-        iSum = ROUND(ROUND(b.iTaxPrice * a.iQuantity, 2) * ISNULL(c.nflat, 1), 2)
-    FROM rdrecords01 a
-    INNER JOIN OM_MODetails b ON a.iOMoDID = b.MODetailsID
-    INNER JOIN OM_MOMain c ON b.MOID = c.MOID
-    WHERE a.ID = @ID
+    UPDATE b SET
+        iOriCost = d.iUnitPrice,
+        iOriTaxCost = d.iTaxPrice,
+        iTaxRate = d.iPerTaxRate,
+        iOriMoney = ROUND(b.iQuantity * d.iUnitPrice, 2),
+        ioriSum = ROUND(b.iQuantity * d.iTaxPrice, 2),
+        iOriTaxPrice = ROUND(b.iQuantity * d.iTaxPrice, 2) - ROUND(b.iQuantity * d.iUnitPrice, 2),
+        iUnitCost = d.iNatUnitPrice,
+        fACost = d.iNatUnitPrice,
+        iPrice = ROUND(b.iQuantity * d.iNatUnitPrice, 2),
+        iAPrice = ROUND(b.iQuantity * d.iNatUnitPrice, 2),
+        iSum = ROUND(b.iQuantity * d.iTaxPrice * ISNULL(m.nflat, 1), 2),
+        iTaxPrice = ROUND(b.iQuantity * d.iTaxPrice * ISNULL(m.nflat, 1), 2) - ROUND(b.iQuantity * d.iNatUnitPrice, 2)
+    FROM rdrecords01 b
+    INNER JOIN OM_MODetails d ON d.MODetailsID = b.iOMoDID
+    INNER JOIN OM_MOMain m ON m.MOID = d.MOID
+    WHERE b.ID = @ID
 END
 GO
