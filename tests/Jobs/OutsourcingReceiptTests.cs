@@ -281,8 +281,7 @@ namespace BrilaTro.Tests
 
             JObject result = Api.Post("api/OutsourcingReceiveDoc/Approve", Two(8, id => new { ID = "90" + id, User = "P12", MTime = DateTime.Now, WorkPoint = Catalog }));
 
-            // Approve answers no text on success, which its action reports as 接口调用失败.
-            Assert.Equal("False|接口调用失败", result["Success"] + "|" + result["Message"]);
+            Assert.Equal("True|接口调用成功！", result["Success"] + "|" + result["Message"]);
             string today = DateTime.Now.ToString("yyyy-MM-dd");
             Assert.Equal("钱七|" + today + "|" + today + ";钱七|" + today + "|" + today,
                 Rows("SELECT cHandler, CONVERT(nvarchar(10), dnverifytime, 23), CONVERT(nvarchar(10), dVeriDate, 23) FROM RdRecord01 WHERE ID IN (9081, 9082) ORDER BY ID"));

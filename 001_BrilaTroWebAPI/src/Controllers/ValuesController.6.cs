@@ -863,22 +863,21 @@ namespace BrilaTro.WebAPI.Controllers
                         }
                         OutsourcingReceiveDoc processInstance = new OutsourcingReceiveDoc();
                         string process = processInstance.Approve(icsall);
-                        // Success here depends only on the returned text having at least one
-                        // character. A whitespace-only string still counts as success. If Approve
-                        // returns null, reading Length throws, and the inner catch reports that
-                        // exception's message.
-                        if (process.Length > 0)
+                        // Approve returns empty text once every entry is approved (a failure
+                        // throws), so a zero-length result is success. If Approve returns null,
+                        // reading Length throws, and the inner catch reports that exception's
+                        // message.
+                        if (process.Length == 0)
                         {
                             res.Success = true;
                             res.Message = "接口调用成功！";
-                            // The approval result text is returned in Data on success.
                             res.Data = process;
                         }
                         else
                         {
                             res.Success = false;
-                            // A zero-length result is reported with a fixed failure message, not
-                            // the data layer's text.
+                            // Any returned text is reported with a fixed failure message, not the
+                            // data layer's text.
                             res.Message = "接口调用失败";
                         }
                     }
