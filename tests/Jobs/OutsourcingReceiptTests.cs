@@ -69,6 +69,26 @@ namespace BrilaTro.Tests
                     VALUES ({0}1, {0}, 1, 'P{0}A', {1} * 4, {1} * 8, 2, 13, {0}1, {0}1), ({0}2, {0}, 2, 'P{0}B', {1} * 6, NULL, 2, 13, {0}2, {0}2);", n, sign));
         }
 
+        /// <summary>
+        /// Two documents 90n1 and 90n2 (codes R{n}1, R{n}2) of outsourcing (委外加工) made by 钱七 in
+        /// June in the table given (rdrecord01 or rdrecord11), each with a line of 3 and 2 of the
+        /// sign given.
+        /// </summary>
+        private static void Documents(int n, string table, int sign)
+        {
+            StandIn.Execute(Catalog, string.Format(@"
+                INSERT INTO {2} (ID, cCode, cBusType, cWhCode, cDepCode, cMaker, dnmaketime)
+                    VALUES (90{0}1, 'R{0}1', N'委外加工', 'W12', 'D12', N'钱七', '2024-06-01'), (90{0}2, 'R{0}2', N'委外加工', 'W12', 'D12', N'钱七', '2024-06-01');
+                INSERT INTO {3} (AutoID, ID, irowno, cInvCode, iQuantity)
+                    VALUES (90{0}11, 90{0}1, 1, 'P{0}A', {1} * 3), (90{0}21, 90{0}2, 1, 'P{0}B', {1} * 2);", n, sign, table, table.Insert(8, "s")));
+        }
+
+        /// <summary>The two documents of Documents(n) as posted: by their codes' numbers n1, n2.</summary>
+        private static object[] Two(int n, Func<int, object> document)
+        {
+            return new[] { document(n * 10 + 1), document(n * 10 + 2) };
+        }
+
         /// <summary>A line as the clients send it: empty text where there is no value.</summary>
         private static JObject Line(object fields)
         {
@@ -242,26 +262,6 @@ namespace BrilaTro.Tests
                 "b.iArrsId, b.iOMoDID, b.iProductType, b.cMainInvCode, b.iMainMoDetailsID, b.ioriSum"));
             Assert.Equal("4|4;6|6", Rows("SELECT a.freceivedqty, b.fValidInQuan FROM OM_MODetails a JOIN PU_ArrivalVouchs b ON b.iPOsID = a.MODetailsID WHERE a.MOID = 6 ORDER BY a.MODetailsID"));
             Assert.Equal("P6A|W12|4|-4;P6B|W12|6|-6", Stock(6));
-        }
-
-        /// <summary>
-        /// Two documents 90n1 and 90n2 (codes R{n}1, R{n}2) of outsourcing (委外加工) made by 钱七 in
-        /// June in the table given (rdrecord01 or rdrecord11), each with a line of 3 and 2 of the
-        /// sign given.
-        /// </summary>
-        private static void Documents(int n, string table, int sign)
-        {
-            StandIn.Execute(Catalog, string.Format(@"
-                INSERT INTO {2} (ID, cCode, cBusType, cWhCode, cDepCode, cMaker, dnmaketime)
-                    VALUES (90{0}1, 'R{0}1', N'委外加工', 'W12', 'D12', N'钱七', '2024-06-01'), (90{0}2, 'R{0}2', N'委外加工', 'W12', 'D12', N'钱七', '2024-06-01');
-                INSERT INTO {3} (AutoID, ID, irowno, cInvCode, iQuantity)
-                    VALUES (90{0}11, 90{0}1, 1, 'P{0}A', {1} * 3), (90{0}21, 90{0}2, 1, 'P{0}B', {1} * 2);", n, sign, table, table.Insert(8, "s")));
-        }
-
-        /// <summary>The two documents of Documents(n) as posted: by their codes' numbers n1, n2.</summary>
-        private static object[] Two(int n, Func<int, object> document)
-        {
-            return new[] { document(n * 10 + 1), document(n * 10 + 2) };
         }
 
         [Fact]
