@@ -254,7 +254,8 @@ CREATE TABLE RdRecord01 (
     dGatheringDate datetime NULL,
     cVerifier nvarchar(20) NULL,
     cAuditTime datetime NULL,
-    cAuditDate datetime NULL
+    cAuditDate datetime NULL,
+    cSourceCodeLs nvarchar(30) NULL
 )
 GO
 
@@ -333,7 +334,19 @@ CREATE TABLE RdRecords01 (
     cDefine34 int NULL,
     cDefine35 int NULL,
     cDefine36 datetime NULL,
-    cDefine37 datetime NULL
+    cDefine37 datetime NULL,
+    cItem_class nvarchar(10) NULL,
+    cName nvarchar(255) NULL,
+    iOMoDID int NULL,
+    iordertype tinyint NULL,
+    iordercode nvarchar(30) NULL,
+    iMPoIds int NULL,
+    bgift bit NULL,
+    iProcessFee decimal(28, 6) NULL,
+    iProcessCost decimal(28, 6) NULL,
+    iMainMoDetailsID int NULL,
+    cMainInvCode nvarchar(60) NULL,
+    iProductType tinyint NULL
 )
 GO
 

@@ -26,7 +26,24 @@ CREATE TABLE PU_ArrivalVouch (
     cMakeTime datetime NULL,
     cModifyTime datetime NULL,
     cVerifier nvarchar(20) NULL,
-    cAuditTime datetime NULL
+    cAuditTime datetime NULL,
+    iExchRate float NULL,
+    cDefine1 nvarchar(20) NULL,
+    cDefine2 nvarchar(20) NULL,
+    cDefine3 nvarchar(20) NULL,
+    cDefine4 datetime NULL,
+    cDefine5 int NULL,
+    cDefine6 datetime NULL,
+    cDefine7 float NULL,
+    cDefine8 nvarchar(4) NULL,
+    cDefine9 nvarchar(8) NULL,
+    cDefine10 nvarchar(60) NULL,
+    cDefine11 nvarchar(120) NULL,
+    cDefine12 nvarchar(120) NULL,
+    cDefine13 nvarchar(120) NULL,
+    cDefine14 nvarchar(120) NULL,
+    cDefine15 int NULL,
+    cDefine16 float NULL
 )
 GO
 
@@ -52,7 +69,21 @@ CREATE TABLE PU_ArrivalVouchs (
     cFree7 nvarchar(120) NULL,
     cFree8 nvarchar(120) NULL,
     cFree9 nvarchar(120) NULL,
-    cFree10 nvarchar(120) NULL
+    cFree10 nvarchar(120) NULL,
+    ivouchrowno int NULL,
+    iCost money NULL,
+    iTaxRate decimal(8,2) NULL,
+    iMainMoDetailsID int NULL,
+    cMainInvCode nvarchar(60) NULL,
+    iProductType tinyint NULL,
+    cItem_class nvarchar(10) NULL,
+    cItemName nvarchar(255) NULL,
+    cDefine22 nvarchar(60) NULL,
+    cDefine23 nvarchar(60) NULL,
+    cDefine24 nvarchar(60) NULL,
+    cDefine25 nvarchar(60) NULL,
+    cDefine26 float NULL,
+    cDefine27 float NULL
 )
 GO
 
