@@ -239,6 +239,40 @@ INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 
             Assert.Equal(new[] { 8m, 7m }, new[] { OnHand("W18", "C1"), OnHand("W18", "C2") });
         }
 
+        /// <summary>The other receipt or issue of a transfer order TV{id} approved today, and stock of its items expected in (08) or out (09).</summary>
+        private static void FromTransfer(string type, int id, params (int autoId, string inv, decimal qty)[] lines)
+        {
+            StandIn.Execute(Catalog, string.Format("INSERT INTO TransVouch (ID, cTVCode, dVerifyDate) VALUES ({0}, 'TV{0}', CONVERT(NVARCHAR(10), GETDATE(), 23))", id));
+            Record(type, id, "TV" + id, lines);
+            foreach (var l in lines)
+            {
+                Stock("W18", l.inv, 10);
+                StandIn.Execute(Catalog, string.Format("UPDATE CurrentStock SET {0} = {1} WHERE cWhCode = 'W18' AND cInvCode = '{2}'", type == "08" ? "fInQuantity" : "fOutQuantity", l.qty, l.inv));
+            }
+        }
+
+        [Fact]
+        public void TwoStepTransferInApproveSetsTheHandlerAndTurnsTheExpectedStockIntoStock()
+        {
+            FromTransfer("08", 18301, (183011, "D1", 2), (183012, "D2", 3));
+            var result = Api.Post("api/TwoStepTransferDocIn/Approve", new[] { Approval(18301, true) });
+
+            Assert.Equal(new[] { "18301|True|" }, Outcome(result));
+            Assert.Equal(new[] { "仓管员" }, Column("SELECT cHandler FROM RdRecord08 WHERE ID = 18301 AND dnverifytime IS NOT NULL"));
+            Assert.Equal(new[] { "D1|12|0", "D2|13|0" }, Column("SELECT cInvCode, iQuantity, fInQuantity FROM CurrentStock WHERE cWhCode = 'W18' AND cInvCode IN ('D1', 'D2') ORDER BY cInvCode"));
+        }
+
+        [Fact]
+        public void TwoStepTransferOutApproveSetsTheHandlerAndTakesTheStockToBeIssued()
+        {
+            FromTransfer("09", 18401, (184011, "E1", 2), (184012, "E2", 3));
+            var result = Api.Post("api/TwoStepTransferDocOut/Approve", new[] { Approval(18401, true) });
+
+            Assert.Equal(new[] { "18401|True|" }, Outcome(result));
+            Assert.Equal(new[] { "仓管员" }, Column("SELECT cHandler FROM RdRecord09 WHERE ID = 18401 AND dnverifytime IS NOT NULL"));
+            Assert.Equal(new[] { "E1|8|0", "E2|7|0" }, Column("SELECT cInvCode, iQuantity, fOutQuantity FROM CurrentStock WHERE cWhCode = 'W18' AND cInvCode IN ('E1', 'E2') ORDER BY cInvCode"));
+        }
+
         [Fact]
         public void OtherOutApproveOfAMissingIssueAnswersItsMessage()
         {
