@@ -26,8 +26,8 @@ namespace BrilaTro.Tests
 INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P18', N'仓管员', 'D18');
 INSERT INTO Department (cDepCode, cDepName) VALUES ('D18', N'仓储部');
 INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W18', N'成品仓'), ('W18B', N'半成品仓');
-INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('0301', N'其他入库单', 38), ('0302', N'其他出库单', 39);
-INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 1), ('42', N'其他出库', 0);");
+INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('0301', N'其他入库单', 38), ('0302', N'其他出库单', 39), ('0304', N'调拨单', 40);
+INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 1), ('42', N'其他出库', 0), ('43', N'调拨出库', 0), ('44', N'调拨入库', 1);");
                 seeded = true;
             }
         }
@@ -279,6 +279,120 @@ INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 
             var result = Api.Post("api/OtherOutDoc/Approve", new[] { Approval(18299) });
 
             Assert.Equal(new[] { "18299|False|单据ID：18299在U8中不存在！" }, Outcome(result));
+        }
+
+        // ---- transfers (TransferDoc) ----
+
+        /// <summary>An open transfer order TV{id} from W18 to W18B: lines (autoID, item, quantity).</summary>
+        private static void Transfer(int id, params (int autoId, string inv, decimal qty)[] lines)
+        {
+            StandIn.Execute(Catalog, string.Format("INSERT INTO TransVouch (ID, cTVCode, dTVDate, cOWhCode, cIWhCode, cODepCode, cIDepCode, cMaker) "
+                + "VALUES ({0}, 'TV{0}', CONVERT(NVARCHAR(10), GETDATE(), 23), 'W18', 'W18B', 'D18', 'D18', N'仓管员')", id)
+                + string.Concat(lines.Select((l, i) => string.Format(" INSERT INTO TransVouchs (autoID, ID, cTVCode, irowno, cInvCode, iTVQuantity, cTVBatch) "
+                    + "VALUES ({0}, {1}, 'TV{1}', {2}, '{3}', {4}, '')", l.autoId, id, i + 1, l.inv, l.qty))));
+        }
+
+        private static JObject TransferBill(string taCode, string fromDep, params JObject[] lines)
+        {
+            return new JObject
+            {
+                ["WorkPoint"] = Catalog, ["User"] = "P18", ["TACode"] = taCode, ["FromWHCode"] = "W18", ["ToWHCode"] = "W18B",
+                ["FromDepCode"] = fromDep, ["ToDepCode"] = fromDep, ["UpdateStock"] = true, ["details"] = new JArray(lines)
+            };
+        }
+
+        /// <summary>The other issue (09, from W18) or receipt (08, into W18B) of a transfer: its lines (row, item, quantity, transfer line).</summary>
+        private static string[] Posted(string type, string tvCode)
+        {
+            var head = Column("SELECT ID, cWhCode, cBusType, cSource, cHandler FROM RdRecord" + type + " WHERE cBusCode = '" + tvCode + "'");
+            var fields = Assert.Single(head).Split('|');
+            Assert.Equal((type == "09" ? "W18|调拨出库" : "W18B|调拨入库") + "|调拨|仓管员", string.Join("|", fields.Skip(1)));
+            return Column("SELECT irowno, cInvCode, iQuantity, iTrIds FROM rdrecords" + type + " WHERE ID = " + fields[0] + " ORDER BY irowno");
+        }
+
+        /// <summary>The transfer order the answer lists: verified by 仓管员, its lines (row, item, quantity, request line) as stored.</summary>
+        private static string AssertTransfer(JToken doc, params string[] lines)
+        {
+            string code = (string)doc["TransCode"];
+            Assert.Matches("^" + DateTime.Now.ToString("yyyyMM") + @"\d{4}$", code);
+            Assert.Equal("仓管员", (string)doc["Checker"]);
+            Assert.Equal(new[] { "W18|W18B|仓管员|仓管员" }, Column("SELECT cOWhCode, cIWhCode, cMaker, cVerifyPerson FROM TransVouch WHERE cTVCode = '" + code + "'"));
+            Assert.Equal(lines, doc["details"].OrderBy(d => (int)d["Sequence"]).Select(d => d["Sequence"] + "|" + d["InvCode"] + "|" + (decimal)d["Quantity"] + "|" + d["TADetailID"]));
+            Assert.Equal(lines, Column("SELECT irowno, cInvCode, iTVQuantity, iTRIds FROM TransVouchs WHERE cTVCode = '" + code + "' ORDER BY irowno"));
+            return code;
+        }
+
+        [Fact]
+        public void OneStepTransferApproveVerifiesTheTransferAndMovesTheStock()
+        {
+            Transfer(18501, (185011, "F1", 2), (185012, "F2", 3));
+            Stock("W18", "F1", 10);
+            Stock("W18", "F2", 10);
+            var result = Api.Post("api/OneStepTransferDocIn/Approve", new[] { Approval(18501) });
+
+            Assert.Equal(new[] { "18501|True|" }, Outcome(result));
+            Assert.Equal(new[] { "仓管员" }, Column("SELECT cVerifyPerson FROM TransVouch WHERE ID = 18501 AND dVerifyDate IS NOT NULL"));
+            Assert.Equal(new[] { "1|F1|2|185011", "2|F2|3|185012" }, Posted("09", "TV18501"));
+            Assert.Equal(new[] { "1|F1|2|185011", "2|F2|3|185012" }, Posted("08", "TV18501"));
+            Assert.Equal(new[] { 8m, 7m, 2m, 3m }, new[] { OnHand("W18", "F1"), OnHand("W18", "F2"), OnHand("W18B", "F1"), OnHand("W18B", "F2") });
+        }
+
+        [Fact]
+        public void OneStepTransferApproveOfAVerifiedTransferAnswersItsMessage()
+        {
+            Transfer(18502, (185021, "F3", 2));
+            StandIn.Execute(Catalog, "UPDATE TransVouch SET cVerifyPerson = N'仓管员' WHERE ID = 18502");
+            var result = Api.Post("api/OneStepTransferDocIn/Approve", new[] { Approval(18502) });
+
+            Assert.Equal(new[] { "18502|False|调拨单ID：18502不是开立状态！" }, Outcome(result));
+        }
+
+        [Fact]
+        public void OneStepTransferInCreateWritesAVerifiedTransferAndItsReceipt()
+        {
+            var doc = Assert.Single(Data(Api.Post("api/OneStepTransferDocIn/Create", new[] { TransferBill(null, "D18", Line(1, "G1", 2), Line(2, "G2", 3)) })));
+
+            string code = AssertTransfer(doc, "1|G1|2|", "2|G2|3|");
+            Assert.Equal(new[] { "D18|D18" }, Column("SELECT cODepCode, cIDepCode FROM TransVouch WHERE cTVCode = '" + code + "'"));
+            Assert.Equal(2, Posted("08", code).Length);
+            Assert.Empty(Column("SELECT ID FROM RdRecord09 WHERE cBusCode = '" + code + "'"));
+            Assert.Equal(new[] { 2m, 3m }, new[] { OnHand("W18B", "G1"), OnHand("W18B", "G2") });
+        }
+
+        [Fact]
+        public void OneStepNoTransferInCreateWritesAVerifiedTransferItsIssueAndReceipt()
+        {
+            Stock("W18", "H1", 10);
+            Stock("W18", "H2", 10);
+            var doc = Assert.Single(Data(Api.Post("api/OneStepNoTransferDocIn/Create", new[] { TransferBill(null, null, Line(1, "H1", 2), Line(2, "H2", 3)) })));
+
+            string code = AssertTransfer(doc, "1|H1|2|", "2|H2|3|");
+            Assert.Equal(2, Posted("09", code).Length);
+            Assert.Equal(2, Posted("08", code).Length);
+            Assert.Equal(new[] { 8m, 7m, 2m, 3m }, new[] { OnHand("W18", "H1"), OnHand("W18", "H2"), OnHand("W18B", "H1"), OnHand("W18B", "H2") });
+        }
+
+        [Fact]
+        public void OneStepTransferCreateFromARequestWritesTheTransferAndTheTransferredQuantities()
+        {
+            StandIn.Execute(Catalog, @"INSERT INTO ST_AppTransVouch (ID, cTVCode, cODepCode, cIDepCode, cORdCode, cIRdCode) VALUES (18701, 'TA18701', 'D18', 'D18', '43', '44');
+INSERT INTO ST_AppTransVouchs (autoID, ID, irowno, cInvCode, iTVQuantity, iTvSumQuantity, iMPoIds) VALUES (187011, 18701, 1, 'K1', 5, 1, 187011), (187012, 18701, 2, 'K2', 5, 0, NULL);
+INSERT INTO mom_moallocate (AllocateId, MoDId, InvCode, Qty, TransQty) VALUES (187011, 18701, 'K1', 5, 0);");
+            Stock("W18", "K1", 10);
+            Stock("W18", "K2", 10);
+            var line1 = Line(1, "K1", 2);
+            line1["TADetailID"] = "187011";
+            var line2 = Line(2, "K2", 3);
+            line2["TADetailID"] = "187012";
+            var doc = Assert.Single(Data(Api.Post("api/OneStepTransferDoc/Create", new[] { TransferBill("TA18701", null, line1, line2) })));
+
+            string code = AssertTransfer(doc, "1|K1|2|187011", "2|K2|3|187012");
+            Assert.Equal(new[] { "D18|D18|43|44" }, Column("SELECT cODepCode, cIDepCode, cORdCode, cIRdCode FROM TransVouch WHERE cTVCode = '" + code + "'"));
+            Assert.Equal(new[] { "3", "3" }, Column("SELECT iTvSumQuantity FROM ST_AppTransVouchs WHERE ID = 18701 ORDER BY autoID"));
+            Assert.Equal(new[] { "2" }, Column("SELECT TransQty FROM mom_moallocate WHERE AllocateId = 187011"));
+            Assert.Equal(2, Posted("09", code).Length);
+            Assert.Equal(2, Posted("08", code).Length);
+            Assert.Equal(new[] { 8m, 7m, 2m, 3m }, new[] { OnHand("W18", "K1"), OnHand("W18", "K2"), OnHand("W18B", "K1"), OnHand("W18B", "K2") });
         }
     }
 }

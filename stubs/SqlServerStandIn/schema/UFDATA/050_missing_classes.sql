@@ -415,11 +415,27 @@ CREATE TABLE rdrecords08 (
 )
 GO
 
--- Transfer orders (调拨单): only the approval date that bounds the month of approval
+-- Transfer orders (调拨单): header (lines in 118_stock.sql)
 CREATE TABLE TransVouch (
     ID int NOT NULL PRIMARY KEY,
     cTVCode nvarchar(30) NULL,
-    dVerifyDate datetime NULL
+    dVerifyDate datetime NULL,
+    dTVDate datetime NULL,
+    cOWhCode nvarchar(10) NULL,
+    cIWhCode nvarchar(10) NULL,
+    cODepCode nvarchar(12) NULL,
+    cIDepCode nvarchar(12) NULL,
+    cORdCode nvarchar(5) NULL,
+    cIRdCode nvarchar(5) NULL,
+    cTranRequestCode nvarchar(30) NULL,
+    cMaker nvarchar(20) NULL,
+    cVerifyPerson nvarchar(20) NULL,
+    VT_ID int NULL,
+    itransflag nvarchar(4) NULL,
+    iswfcontrolled int NULL,
+    iPrintCount int NULL,
+    dnmaketime datetime NULL,
+    dnverifytime datetime NULL
 )
 GO
 

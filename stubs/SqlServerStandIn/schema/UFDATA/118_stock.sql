@@ -31,3 +31,73 @@ CREATE TABLE HY_DZ_BorrowOutBacks (
     iQtyRK decimal(20, 6) NULL
 )
 GO
+
+-- Transfer order lines (调拨单)
+CREATE TABLE TransVouchs (
+    autoID int NOT NULL PRIMARY KEY,
+    ID int NOT NULL,
+    cTVCode nvarchar(30) NULL,
+    irowno int NULL,
+    cInvCode nvarchar(60) NULL,
+    iTVQuantity decimal(20, 6) NULL,
+    iTVNum decimal(20, 6) NULL,
+    cTVBatch nvarchar(60) NULL,
+    iTVPCost decimal(20, 6) NULL,
+    iTVPPrice decimal(20, 6) NULL,
+    bCosting bit NULL,
+    cItemCode nvarchar(60) NULL,
+    cAssUnit nvarchar(35) NULL,
+    iinvexchrate decimal(20, 6) NULL,
+    iExpiratDateCalcu smallint NULL,
+    iTRIds int NULL,
+    iMPoIds int NULL,
+    cmocode nvarchar(30) NULL,
+    imoseq int NULL,
+    cbMemo nvarchar(255) NULL,
+    cFree1 nvarchar(20) NULL,
+    cFree2 nvarchar(20) NULL,
+    cFree3 nvarchar(20) NULL,
+    cFree4 nvarchar(20) NULL,
+    cFree5 nvarchar(20) NULL,
+    cFree6 nvarchar(20) NULL,
+    cFree7 nvarchar(20) NULL,
+    cFree8 nvarchar(20) NULL,
+    cFree9 nvarchar(20) NULL,
+    cFree10 nvarchar(20) NULL
+)
+GO
+
+-- Transfer request (调拨申请单): header, lines with the quantity transferred so far
+CREATE TABLE ST_AppTransVouch (
+    ID int NOT NULL PRIMARY KEY,
+    cTVCode nvarchar(30) NULL,
+    cODepCode nvarchar(12) NULL,
+    cIDepCode nvarchar(12) NULL,
+    cORdCode nvarchar(5) NULL,
+    cIRdCode nvarchar(5) NULL
+)
+GO
+
+CREATE TABLE ST_AppTransVouchs (
+    autoID int NOT NULL PRIMARY KEY,
+    ID int NOT NULL,
+    irowno int NULL,
+    cInvCode nvarchar(60) NULL,
+    iTVQuantity decimal(20, 6) NULL,
+    iTvSumQuantity decimal(20, 6) NULL,
+    iTVSumNum decimal(20, 6) NULL,
+    iMPoIds int NULL,
+    cmocode nvarchar(30) NULL,
+    imoseq int NULL,
+    cbMemo nvarchar(255) NULL
+)
+GO
+
+-- Budget lines of other issues
+CREATE TABLE rdrecords09sub (
+    AutoID int NOT NULL PRIMARY KEY,
+    ID int NOT NULL,
+    iBG_Ctrl smallint NULL,
+    iBGSTSum decimal(20, 6) NULL
+)
+GO
