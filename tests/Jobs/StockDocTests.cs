@@ -26,8 +26,9 @@ namespace BrilaTro.Tests
 INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P18', N'仓管员', 'D18');
 INSERT INTO Department (cDepCode, cDepName) VALUES ('D18', N'仓储部');
 INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W18', N'成品仓'), ('W18B', N'半成品仓');
-INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('0301', N'其他入库单', 38), ('0302', N'其他出库单', 39), ('0304', N'调拨单', 40);
-INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 1), ('42', N'其他出库', 0), ('43', N'调拨出库', 0), ('44', N'调拨入库', 1);");
+INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('0301', N'其他入库单', 38), ('0302', N'其他出库单', 39), ('0304', N'调拨单', 40), ('0305', N'形态转换单', 41);
+INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 1), ('42', N'其他出库', 0), ('43', N'调拨出库', 0), ('44', N'调拨入库', 1),
+    ('45', N'形态转换入库', 1), ('46', N'形态转换出库', 0);");
                 seeded = true;
             }
         }
@@ -304,7 +305,7 @@ INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 
         /// <summary>The other issue (09, from W18) or receipt (08, into W18B) of a transfer: its lines (row, item, quantity, transfer line).</summary>
         private static string[] Posted(string type, string tvCode)
         {
-            var head = Column("SELECT ID, cWhCode, cBusType, cSource, cHandler FROM RdRecord" + type + " WHERE cBusCode = '" + tvCode + "'");
+            var head = Column("SELECT ID, cWhCode, cBusType, cSource, cHandler FROM RdRecord" + type + " WHERE cBusCode = '" + tvCode + "' AND cSource = N'调拨'");
             var fields = Assert.Single(head).Split('|');
             Assert.Equal((type == "09" ? "W18|调拨出库" : "W18B|调拨入库") + "|调拨|仓管员", string.Join("|", fields.Skip(1)));
             return Column("SELECT irowno, cInvCode, iQuantity, iTrIds FROM rdrecords" + type + " WHERE ID = " + fields[0] + " ORDER BY irowno");
@@ -355,7 +356,7 @@ INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 
             string code = AssertTransfer(doc, "1|G1|2|", "2|G2|3|");
             Assert.Equal(new[] { "D18|D18" }, Column("SELECT cODepCode, cIDepCode FROM TransVouch WHERE cTVCode = '" + code + "'"));
             Assert.Equal(2, Posted("08", code).Length);
-            Assert.Empty(Column("SELECT ID FROM RdRecord09 WHERE cBusCode = '" + code + "'"));
+            Assert.Empty(Column("SELECT ID FROM RdRecord09 WHERE cBusCode = '" + code + "' AND cSource = N'调拨'"));
             Assert.Equal(new[] { 2m, 3m }, new[] { OnHand("W18B", "G1"), OnHand("W18B", "G2") });
         }
 
@@ -393,6 +394,97 @@ INSERT INTO mom_moallocate (AllocateId, MoDId, InvCode, Qty, TransQty) VALUES (1
             Assert.Equal(2, Posted("09", code).Length);
             Assert.Equal(2, Posted("08", code).Length);
             Assert.Equal(new[] { 8m, 7m, 2m, 3m }, new[] { OnHand("W18", "K1"), OnHand("W18", "K2"), OnHand("W18B", "K1"), OnHand("W18B", "K2") });
+        }
+
+        // ---- form conversion (CreateAssemVouch) and disassembly (DisassemblyDoc) ----
+
+        private static JObject SlipLine(int sequence, string type, string inv, string wh, decimal qty)
+        {
+            var line = Line(sequence, inv, qty);
+            line["GroupNO"] = "1";
+            line["Type"] = type;
+            line["WHCode"] = wh;
+            return line;
+        }
+
+        private static JObject Conversion(params JObject[] lines)
+        {
+            return new JObject
+            {
+                ["WorkPoint"] = Catalog, ["User"] = "P18", ["MTime"] = DateTime.Now, ["DepCode"] = "D18", ["cMemo"] = "改制",
+                ["OutWhCode"] = "W18", ["InWhCode"] = "W18B", ["UpdateStock"] = true, ["details"] = new JArray(lines)
+            };
+        }
+
+        [Fact]
+        public void ConversionCreateWritesTheSlipItsIssueAndReceiptAndMovesTheStock()
+        {
+            Stock("W18", "M1", 10);
+            var doc = Assert.Single(Data(Api.Post("api/MorphologicalTransformationDoc/Create", new[] { Conversion(
+                SlipLine(1, "转换前", "M1", "W18", 4), SlipLine(2, "转换后", "M2", "W18B", 4)) })));
+
+            string code = (string)doc["MTCode"];
+            Assert.Matches("^" + DateTime.Now.ToString("yyyyMM") + @"\d{4}$", code);
+            Assert.Equal(new[] { "D18|45|46|仓管员|仓管员|改制" }, Column("SELECT cDepCode, cIRdCode, cORdCode, cMaker, cVerifyPerson, cAVMemo FROM AssemVouch WHERE cAVCode = '" + code + "'"));
+            var lines = doc["details"].OrderBy(d => (int)d["Sequence"]).Select(d => (int)d["DetailID"]).ToArray();
+            Assert.Equal(new[] { "1|转换前|M1|W18|4", "2|转换后|M2|W18B|4" },
+                Column("SELECT irowno, bAVType, cInvCode, cWhCode, iAVQuantity FROM AssemVouchs WHERE cAVCode = '" + code + "' ORDER BY irowno"));
+            Assert.Equal(new[] { "W18|转换出库|形态转换|46|M1|4|" + lines[0] },
+                Column("SELECT a.cWhCode, a.cBusType, a.cSource, a.cRdCode, b.cInvCode, b.iQuantity, b.iTrIds FROM RdRecord09 a JOIN rdrecords09 b ON a.ID = b.ID WHERE a.cBusCode = '" + code + "' AND a.cSource = N'形态转换'"));
+            Assert.Equal(new[] { "W18B|转换入库|形态转换|45|M2|4|" + lines[1] },
+                Column("SELECT a.cWhCode, a.cBusType, a.cSource, a.cRdCode, b.cInvCode, b.iQuantity, b.iTrIds FROM RdRecord08 a JOIN rdrecords08 b ON a.ID = b.ID WHERE a.cBusCode = '" + code + "' AND a.cSource = N'形态转换'"));
+            Assert.Equal(new[] { 6m, 4m }, new[] { OnHand("W18", "M1"), OnHand("W18B", "M2") });
+        }
+
+        [Fact]
+        public void ConversionCreateOfAnItemWithoutStockAnswersItsMessage()
+        {
+            var result = Api.Post("api/MorphologicalTransformationDoc/Create", new[] { Conversion(
+                SlipLine(1, "转换前", "M3", "W18", 1), SlipLine(2, "转换后", "M2", "W18B", 1)) });
+
+            Assert.False((bool)result["Success"]);
+            Assert.Equal("物料:M3在现存量表中不存在!", (string)result["Message"]);
+        }
+
+        /// <summary>
+        /// An open disassembly slip AV{id}: line {id}1 taken out of W18 on an open other issue,
+        /// lines {id}2 and {id}3 put into W18B on an open other receipt.
+        /// </summary>
+        private static void Disassembly(int id, string outInv, decimal outQty, string inInv1, decimal inQty1, string inInv2, decimal inQty2)
+        {
+            StandIn.Execute(Catalog, string.Format(@"
+INSERT INTO AssemVouch (ID, cAVCode, cVouchType, dAVDate, cMaker, dnmaketime) VALUES ({0}, 'AV{0}', '14', CONVERT(NVARCHAR(10), GETDATE(), 23), N'仓管员', GETDATE());
+INSERT INTO AssemVouchs (autoID, ID, cAVCode, cInvCode, iAVQuantity) VALUES ({0}1, {0}, 'AV{0}', '{1}', {2}), ({0}2, {0}, 'AV{0}', '{3}', {4}), ({0}3, {0}, 'AV{0}', '{5}', {6});
+INSERT INTO RdRecord09 (ID, cBusCode, cBusType, cWhCode, dDate) VALUES ({0}, 'AV{0}', N'拆卸出库', 'W18', GETDATE());
+INSERT INTO rdrecords09 (AutoID, ID, cInvCode, iQuantity, iTrIds, cBatch, cFree1, cFree2, cFree3, cFree4, cFree5, cFree6, cFree7, cFree8, cFree9, cFree10)
+    VALUES ({0}1, {0}, '{1}', {2}, {0}1, '', '', '', '', '', '', '', '', '', '', '');
+INSERT INTO RdRecord08 (ID, cBusCode, cBusType, cWhCode, dDate) VALUES ({0}, 'AV{0}', N'拆卸入库', 'W18B', GETDATE());
+INSERT INTO rdrecords08 (AutoID, ID, cInvCode, iQuantity, iTrIds, cBatch, cFree1, cFree2, cFree3, cFree4, cFree5, cFree6, cFree7, cFree8, cFree9, cFree10)
+    VALUES ({0}2, {0}, '{3}', {4}, {0}2, '', '', '', '', '', '', '', '', '', '', ''), ({0}3, {0}, '{5}', {6}, {0}3, '', '', '', '', '', '', '', '', '', '', '');",
+                id, outInv, outQty, inInv1, inQty1, inInv2, inQty2));
+        }
+
+        [Fact]
+        public void DisassemblyApproveVerifiesTheSlipItsIssueAndReceiptAndMovesTheStock()
+        {
+            Disassembly(18901, "N1", 1, "N2", 2, "N3", 3);
+            Stock("W18", "N1", 5);
+            var result = Api.Post("api/DisassemblyDoc/Approve", new[] { new { WorkPoint = Catalog, User = "P18", MTime = DateTime.Now, ID = "18901", UpdateStock = true } });
+
+            Assert.True((bool)result["Success"], (string)result["Message"]);
+            Assert.Equal(new[] { "仓管员" }, Column("SELECT cVerifyPerson FROM AssemVouch WHERE ID = 18901 AND dVerifyDate IS NOT NULL"));
+            Assert.Equal(new[] { "仓管员|仓管员" }, Column("SELECT a.cHandler, b.cHandler FROM RdRecord09 a, RdRecord08 b WHERE a.ID = 18901 AND b.ID = 18901"));
+            Assert.Equal(new[] { 4m, 2m, 3m }, new[] { OnHand("W18", "N1"), OnHand("W18B", "N2"), OnHand("W18B", "N3") });
+            Assert.Equal(new[] { "189012|拆卸入库", "189013|拆卸入库" }, Column("SELECT IDSUN, cBustypeUN FROM IA_ST_UnAccountVouch08 WHERE IDUN = 18901 ORDER BY IDSUN"));
+        }
+
+        [Fact]
+        public void DisassemblyApproveOfAMissingSlipAnswersItsMessage()
+        {
+            var result = Api.Post("api/DisassemblyDoc/Approve", new[] { new { WorkPoint = Catalog, User = "P18", MTime = DateTime.Now, ID = "18999", UpdateStock = true } });
+
+            Assert.False((bool)result["Success"]);
+            Assert.Equal("单据ID：18999在U8中不存在！", (string)result["Message"]);
         }
     }
 }

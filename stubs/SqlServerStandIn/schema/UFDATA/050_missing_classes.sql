@@ -449,7 +449,16 @@ CREATE TABLE AssemVouch (
     cVerifyPerson nvarchar(20) NULL,
     dVerifyDate datetime NULL,
     dnmaketime datetime NULL,
-    dnverifytime datetime NULL
+    dnverifytime datetime NULL,
+    cDepCode nvarchar(12) NULL,
+    cIRdCode nvarchar(5) NULL,
+    cORdCode nvarchar(5) NULL,
+    cAVMemo nvarchar(255) NULL,
+    iNetLock int NULL,
+    bTransFlag bit NULL,
+    VT_ID int NULL,
+    iPrintCount int NULL,
+    ctransflag nvarchar(2) NULL
 )
 GO
 
@@ -458,7 +467,29 @@ CREATE TABLE AssemVouchs (
     ID int NOT NULL,
     cAVCode nvarchar(30) NULL,
     cInvCode nvarchar(60) NULL,
-    iAVQuantity decimal(20, 6) NULL
+    iAVQuantity decimal(20, 6) NULL,
+    bAVType nvarchar(10) NULL,
+    cWhCode nvarchar(10) NULL,
+    cAVBatch nvarchar(60) NULL,
+    iAVNum decimal(20, 6) NULL,
+    iAVPCost decimal(20, 6) NULL,
+    iAVPPrice decimal(20, 6) NULL,
+    bCosting bit NULL,
+    iExpiratDateCalcu smallint NULL,
+    cItemCode nvarchar(60) NULL,
+    cAssUnit nvarchar(35) NULL,
+    irowno int NULL,
+    iGroupNO int NULL,
+    cFree1 nvarchar(20) NULL,
+    cFree2 nvarchar(20) NULL,
+    cFree3 nvarchar(20) NULL,
+    cFree4 nvarchar(20) NULL,
+    cFree5 nvarchar(20) NULL,
+    cFree6 nvarchar(20) NULL,
+    cFree7 nvarchar(20) NULL,
+    cFree8 nvarchar(20) NULL,
+    cFree9 nvarchar(20) NULL,
+    cFree10 nvarchar(20) NULL
 )
 GO
 
