@@ -1138,7 +1138,8 @@ sealed class Engine
                     continue;
                 }
                 if (call && Call(u, t, i, sb)) { i = Match(t, i + 1) + 1; continue; }
-                if (i + 1 < b && t[i + 1].IsOp(".")) { i = TrName(t, i, b, sb); continue; }
+                // FROM .dbo.T: a keyword before a name of the current database is not its first part.
+                if (i + 1 < b && t[i + 1].IsOp(".") && !Reserved.Contains(k.Text)) { i = TrName(t, i, b, sb); continue; }
                 sb.Append(' ').Append(k.Text);
                 i++;
                 continue;
