@@ -44,11 +44,12 @@ INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 
                     + " INSERT INTO HY_DZ_BorrowOutBacks (AutoID, ID, cInvCode, iQuantity, iQtyRK) VALUES ({0}, {1}, '{2}', {3}, 0)", l.autoId, id, l.inv, l.qty))));
         }
 
-        /// <summary>An open other receipt (08) or issue (09) in W18 dated today: lines (AutoID, item, quantity).</summary>
+        /// <summary>An open receipt or issue (RdRecord08, 09, 10, 11) in W18 dated today: lines (AutoID, item, quantity).</summary>
         private static void Record(string type, int id, string busCode, params (int autoId, string inv, decimal qty)[] lines)
         {
-            StandIn.Execute(Catalog, string.Format("INSERT INTO RdRecord{0} (ID, cVouchType, cCode, cWhCode, cBusCode, dDate, cMaker, dnmaketime) "
-                + "VALUES ({1}, '{0}', 'R{1}', 'W18', {2}, CONVERT(NVARCHAR(10), GETDATE(), 23), N'仓管员', GETDATE())", type, id, busCode == null ? "NULL" : "'" + busCode + "'")
+            StandIn.Execute(Catalog, string.Format("INSERT INTO RdRecord{0} (ID, cVouchType, cCode, cWhCode, dDate, cMaker, dnmaketime) "
+                + "VALUES ({1}, '{0}', 'R{1}', 'W18', CONVERT(NVARCHAR(10), GETDATE(), 23), N'仓管员', GETDATE())", type, id)
+                + (busCode == null ? "" : string.Format(" UPDATE RdRecord{0} SET cBusCode = '{1}' WHERE ID = {2}", type, busCode, id))
                 + string.Concat(lines.Select((l, i) => string.Format(" INSERT INTO rdrecords{0} (AutoID, ID, irowno, cInvCode, iQuantity, cBatch, "
                     + "cFree1, cFree2, cFree3, cFree4, cFree5, cFree6, cFree7, cFree8, cFree9, cFree10) VALUES ({1}, {2}, {3}, '{4}', {5}, '', '', '', '', '', '', '', '', '', '', '')",
                     type, l.autoId, id, i + 1, l.inv, l.qty))));
@@ -485,6 +486,78 @@ INSERT INTO rdrecords08 (AutoID, ID, cInvCode, iQuantity, iTrIds, cBatch, cFree1
 
             Assert.False((bool)result["Success"]);
             Assert.Equal("单据ID：18999在U8中不存在！", (string)result["Message"]);
+        }
+
+        // ---- approval of receipts, backflush issues and other receipts (RD1011) ----
+
+        [Fact]
+        public void Rd1011ApproveSetsTheHandlerOfEachKindAndChangesTheStock()
+        {
+            Record("10", 19001, null, (190011, "Q1", 2));
+            Record("11", 19002, null, (190021, "Q2", 3));
+            Record("08", 19003, null, (190031, "Q3", 4));
+            Stock("W18", "Q1", 0);
+            StandIn.Execute(Catalog, "UPDATE CurrentStock SET fInQuantity = 2 WHERE cWhCode = 'W18' AND cInvCode = 'Q1'");
+            Stock("W18", "Q2", 10);
+            var result = Api.Post("api/Rd1011/Approve", new[] { "入库", "倒冲", "其他入" }.Select((type, i) => new {
+                WorkPoint = Catalog, User = "P18", MTime = DateTime.Now, ID = (19001 + i).ToString(), Type = type, UpdateStock = true, UpdateTodoQuantity = type == "入库" }));
+
+            Assert.True((bool)result["Success"], (string)result["Message"]);
+            Assert.Equal(new[] { "仓管员|仓管员|仓管员" }, Column("SELECT a.cHandler, b.cHandler, c.cHandler FROM rdrecord10 a, rdrecord11 b, RdRecord08 c "
+                + "WHERE a.ID = 19001 AND b.ID = 19002 AND c.ID = 19003 AND a.dnverifytime IS NOT NULL AND b.dnverifytime IS NOT NULL AND c.dnverifytime IS NOT NULL"));
+            Assert.Equal(new[] { "Q1|2|0", "Q2|7|0", "Q3|4|0" }, Column("SELECT cInvCode, iQuantity, ISNULL(fInQuantity, 0) + ISNULL(fOutQuantity, 0) FROM CurrentStock WHERE cWhCode = 'W18' AND cInvCode IN ('Q1', 'Q2', 'Q3') ORDER BY cInvCode"));
+        }
+
+        [Fact]
+        public void Rd1011ApproveOfAnApprovedReceiptAnswersItsMessage()
+        {
+            Record("10", 19004, null, (190041, "Q4", 1));
+            StandIn.Execute(Catalog, "UPDATE rdrecord10 SET cHandler = N'仓管员' WHERE ID = 19004");
+            var result = Api.Post("api/Rd1011/Approve", new[] { new { WorkPoint = Catalog, User = "P18", MTime = DateTime.Now, ID = "19004", Type = "入库", UpdateStock = true } });
+
+            Assert.False((bool)result["Success"]);
+            Assert.Equal("单据ID：19004不是开立状态！", (string)result["Message"]);
+        }
+
+        // ---- items (CreateInventory) ----
+
+        private static JObject Item(string code, string group, string unit)
+        {
+            return new JObject
+            {
+                ["WorkPoint"] = Catalog, ["cInvCode"] = code, ["cInvName"] = "物料" + code, ["cInvCCode"] = "01", ["cInvStd"] = "规格", ["cGroupCode"] = group,
+                ["cInvDepCode"] = "D18", ["cComUnitCode"] = unit, ["cDefWareHouse"] = "W18", ["iPlanDefault"] = 1, ["iInvAdvance"] = 3, ["bSale"] = true,
+                ["bPurchase"] = true, ["bSelf"] = false, ["bComsume"] = true, ["fSupplyMulti"] = 1, ["fMinSupply"] = 1, ["iSafeNum"] = 5, ["bProxyForeign"] = false,
+                ["iTopSum"] = 100, ["iLowSum"] = 1, ["bInvBatch"] = false, ["fMaxSupply"] = 50, ["bFree1"] = ""
+            };
+        }
+
+        [Fact]
+        public void CreateInventoryWritesTheItemsTheirSubRowsAndParts()
+        {
+            StandIn.Execute(Catalog, @"INSERT INTO ComputationGroup (cGroupCode, iGroupType) VALUES ('001', 0), ('G18', 1);
+INSERT INTO ComputationUnit (cComunitCode, cGroupCode, bMainUnit, iChangRate) VALUES ('PCS18', '001', 1, 1), ('BOX18', 'G18', 1, 1), ('PCK18', 'G18', 0, 12);");
+            var result = Api.Post("api/CreateInventory/Create", new[] { Item("INV1801", "001", "PCS18"), Item("INV1802", "G18", null) });
+
+            Assert.True((bool)result["Success"], (string)result["Message"]);
+            Assert.Equal(new[] { "INV1801|物料INV1801", "INV1802|物料INV1802" },
+                JObject.Parse((string)result["Data"])["Table"].Select(r => r["cInvCode"] + "|" + r["cInvName"]).OrderBy(x => x));
+            Assert.Equal(new[] { "INV1801|0|001|PCS18||True|01|W18", "INV1802|1|G18|BOX18|PCK18|True|01|W18" },
+                Column("SELECT cInvCode, iGroupType, cGroupCode, cComUnitCode, ISNULL(cCAComUnitCode, ''), bPurchase, cInvCCode, cDefWareHouse FROM Inventory WHERE cInvCode IN ('INV1801', 'INV1802') ORDER BY cInvCode"));
+            Assert.Equal(new[] { "INV1801", "INV1802" }, Column("SELECT cInvSubCode FROM Inventory_Sub WHERE cInvSubCode IN ('INV1801', 'INV1802') ORDER BY cInvSubCode"));
+            var parts = Column("SELECT InvCode, PartId FROM bas_part WHERE InvCode IN ('INV1801', 'INV1802') ORDER BY InvCode");
+            Assert.Equal(new[] { "INV1801", "INV1802" }, parts.Select(p => p.Split('|')[0]));
+            Assert.Equal(parts[0].Split('|')[1], (int.Parse(parts[1].Split('|')[1]) - 1).ToString());
+        }
+
+        [Fact]
+        public void CreateInventoryOfAnExistingItemAnswersItsMessage()
+        {
+            StandIn.Execute(Catalog, "INSERT INTO Inventory (cInvCode) VALUES ('INV1803')");
+            var result = Api.Post("api/CreateInventory/Create", new[] { Item("INV1803", "001", "PCS18") });
+
+            Assert.False((bool)result["Success"]);
+            Assert.Equal("料品已存在,料号：INV1803！", (string)result["Message"]);
         }
     }
 }

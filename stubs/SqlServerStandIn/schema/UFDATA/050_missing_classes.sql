@@ -147,7 +147,9 @@ GO
 
 CREATE TABLE ComputationUnit (
     cComunitCode nvarchar(35) NOT NULL PRIMARY KEY,
-    iChangRate decimal(20, 6) NULL
+    iChangRate decimal(20, 6) NULL,
+    cGroupCode nvarchar(35) NULL,
+    bMainUnit bit NULL
 )
 GO
 
@@ -570,7 +572,23 @@ GO
 
 CREATE TABLE bas_part (
     PartId int NOT NULL PRIMARY KEY,
-    InvCode nvarchar(60) NULL
+    InvCode nvarchar(60) NULL,
+    bVirtual bit NULL,
+    LLC int NULL,
+    iSurenessType smallint NULL,
+    RoundingFactor decimal(20, 6) NULL,
+    FreeStockFlag bit NULL,
+    bFreeStop bit NULL,
+    Free1 nvarchar(120) NULL,
+    Free2 nvarchar(120) NULL,
+    Free3 nvarchar(120) NULL,
+    Free4 nvarchar(120) NULL,
+    Free5 nvarchar(120) NULL,
+    Free6 nvarchar(120) NULL,
+    Free7 nvarchar(120) NULL,
+    Free8 nvarchar(120) NULL,
+    Free9 nvarchar(120) NULL,
+    Free10 nvarchar(120) NULL
 )
 GO
 

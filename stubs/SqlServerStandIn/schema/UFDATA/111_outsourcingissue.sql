@@ -8,6 +8,26 @@
 -- Substitute items, joined by the kit check of an outsourcing return (CompleteVerification)
 CREATE TABLE Inventory_Sub (
     cInvSubCode nvarchar(60) NOT NULL,
-    bInvKeyPart bit NULL
+    bInvKeyPart bit NULL,
+    iSurenessType smallint NULL,
+    bInByProCheck bit NULL,
+    iRequireTrackStyle smallint NULL,
+    iBOMExpandUnitType smallint NULL,
+    iAcceptDelayDays int NULL,
+    iAcceptEarlyDays int NULL,
+    iDrawType smallint NULL,
+    bSCkeyProjections bit NULL,
+    iSupplyPeriodType smallint NULL,
+    iAvailabilityDate smallint NULL,
+    bImport bit NULL,
+    bCheckSubitemCost bit NULL,
+    fRoundFactor float NULL,
+    bConsiderFreeStock bit NULL,
+    bSuitRetail bit NULL,
+    dInvCreateDatetime datetime NULL,
+    fInvCIQExch float NULL,
+    iMaterialsCycle int NULL,
+    fBuyExcess float NULL,
+    fInvOutUpLimit float NULL
 )
 GO

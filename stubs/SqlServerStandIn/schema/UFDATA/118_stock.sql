@@ -101,3 +101,10 @@ CREATE TABLE rdrecords09sub (
     iBGSTSum decimal(20, 6) NULL
 )
 GO
+
+-- Unit groups (计量单位组) of the items; their units are in ComputationUnit
+CREATE TABLE ComputationGroup (
+    cGroupCode nvarchar(35) NOT NULL PRIMARY KEY,
+    iGroupType tinyint NULL
+)
+GO
