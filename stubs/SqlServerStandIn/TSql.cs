@@ -487,6 +487,13 @@ sealed class Engine
         if (end < t.Count && t[end].IsOp("("))   // a column list may qualify its names: (a.cInvCode, ...)
             for (int x = Match(t, end) - 2; x > end; x--)
                 if (t[x].IsName && t[x + 1].IsOp(".")) t.RemoveRange(x, 2);
+        if (end + 1 < t.Count && t[end].IsOp("(") && !t[end + 1].Is("SELECT"))   // SQLite takes a column named twice
+        {
+            var named = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var c in SplitTop(t, end + 1, Match(t, end)))
+                if (c.Count == 1 && !named.Add(c[0].Text))
+                    throw new SqlError("The column name '" + c[0].Text + "' is specified more than once in the SET clause or column list of an INSERT. A column cannot be assigned more than one value in the same clause.", 264);
+        }
         var parts = NameParts(t, 2, end);
         Dml(Tr(t));
         if (rowcount > 0 && t[2].Kind != K.Temp)
@@ -895,7 +902,10 @@ sealed class Engine
     {
         using var cmd = Command(sql);
         using var r = cmd.ExecuteReader();
-        var schema = typed ? r.GetSchemaTable() : null;
+        DataTable schema = null;
+        // A recursive CTE's own columns name a table that SQLite cannot describe: those results
+        // are typed like expressions.
+        try { schema = typed ? r.GetSchemaTable() : null; } catch (SqliteException) { }
         var rows = new List<object[]>();
         while (r.Read())
         {
@@ -906,15 +916,15 @@ sealed class Engine
         var cols = new List<Column>();
         for (int i = 0; typed && i < r.FieldCount; i++)
         {
-            var s = schema.Rows[i];
+            var s = schema?.Rows[i];
             string type = null;
-            bool expr = s["IsExpression"] is true;
+            bool expr = s == null || s["IsExpression"] is true;
             if (!expr && s["BaseTableName"] is string table && table.Length > 0)
                 type = DeclaredType(s["BaseCatalogName"] as string ?? "main", table, s["BaseColumnName"] as string);
             if (expr && casts != null && casts.Count == r.FieldCount) type = casts[i];
             if (type == null || !Known.Contains(Functions.ParseType(type).name)) type = TypeOfValues(rows, i);
             string written = names != null && names.Count == r.FieldCount ? names[i] : null;
-            cols.Add(new Column(expr && s["IsAliased"] is not true ? "" : written ?? r.GetName(i), type));
+            cols.Add(new Column(expr && s != null && s["IsAliased"] is not true ? "" : written ?? r.GetName(i), type));
         }
         return (cols, rows);
     }
@@ -1162,30 +1172,25 @@ sealed class Engine
                 i++;
                 continue;
             }
-            if (k.Kind == K.Str && (i > a && IsRange(t[i - 1]) || i + 1 < b && IsRange(t[i + 1])))
-            {
-                sb.Append(' ').Append(DateLiteral(k.Text));
-                i++;
-                continue;
-            }
-            sb.Append(' ').Append(k.Text);
+            sb.Append(' ').Append(k.Kind == K.Str && (i > a && IsComparison(t[i - 1]) || i + 1 < b && IsComparison(t[i + 1])) ? DateLiteral(k.Text) : k.Text);
             i++;
         }
         if (limit != null) sb.Append(" LIMIT ").Append(limit);
     }
 
-    static bool IsRange(Tok t) => t.IsOp("<") || t.IsOp(">") || t.IsOp("<=") || t.IsOp(">=");
+    static bool IsComparison(Tok k) => k.Kind == K.Op && k.Text is "=" or "<" or ">" or "<=" or ">=" or "<>" or "!=" or "!<" or "!>";
 
     /// <summary>
-    /// Text compared by range with a datetime (dnverifytime >= '02/01/2024 08:00:00') is converted
-    /// to datetime by SQL Server, whatever the date form. The other side's type is not known here:
-    /// a literal compared by range that reads as a date, and is not a number, is written in the
-    /// stored form, so that the text comparison orders as dates do.
+    /// A text compared with a value: SQL Server compares a datetime with text as datetimes, and
+    /// datetimes are kept here as text "yyyy-MM-dd HH:mm:ss.fff", so a date written in another
+    /// form (a DateTime formatted by the client's culture, '01/15/2024 08:05:00') is written in
+    /// that form. ISO dates and other text stay as they are.
     /// </summary>
     static string DateLiteral(string literal)
     {
         string s = literal.Substring(1, literal.Length - 2).Replace("''", "'");
-        return !s.All(c => char.IsDigit(c) || c == '.') && Functions.TryDate(s, out _) ? Literal((string)Functions.Convert("datetime", s, null)) : literal;
+        if (s.All(c => char.IsDigit(c) || c == '.') || Regex.IsMatch(s, @"^\s*\d{4}-") || !Regex.IsMatch(s, @"[/:.]") || !Functions.TryDate(s, out var d)) return literal;
+        return Literal(d.ToString(Functions.DateFormat, System.Globalization.CultureInfo.InvariantCulture));
     }
 
     /// <summary>The T-SQL functions that SQLite spells otherwise; false leaves the call as it is.</summary>
