@@ -149,7 +149,9 @@ GO
 
 CREATE TABLE ComputationUnit (
     cComunitCode nvarchar(35) NOT NULL PRIMARY KEY,
-    iChangRate decimal(20, 6) NULL
+    iChangRate decimal(20, 6) NULL,
+    cGroupCode nvarchar(35) NULL,
+    bMainUnit bit NULL
 )
 GO
 
@@ -304,7 +306,34 @@ CREATE TABLE RdRecord09 (
     cMaker nvarchar(20) NULL,
     dVeriDate datetime NULL,
     dnmaketime datetime NULL,
-    dnverifytime datetime NULL
+    dnverifytime datetime NULL,
+    bRdFlag tinyint NULL,
+    cVouchType nvarchar(2) NULL,
+    cSource nvarchar(50) NULL,
+    cRdCode nvarchar(5) NULL,
+    cDepCode nvarchar(12) NULL,
+    cMemo nvarchar(255) NULL,
+    bTransFlag bit NULL,
+    bpufirst bit NULL,
+    biafirst bit NULL,
+    VT_ID int NULL,
+    bIsSTQc bit NULL,
+    bOMFirst bit NULL,
+    bFromPreYear bit NULL,
+    bIsComplement smallint NULL,
+    iDiscountTaxType tinyint NULL,
+    iBG_OverFlag smallint NULL,
+    cBG_Auditor nvarchar(20) NULL,
+    cBG_AuditTime nvarchar(40) NULL,
+    ControlResult smallint NULL,
+    ireturncount int NULL,
+    iverifystate int NULL,
+    iswfcontrolled int NULL,
+    cModifyPerson nvarchar(20) NULL,
+    iPrintCount int NULL,
+    bredvouch int NULL,
+    cSourceLs nvarchar(50) NULL,
+    ctransflag nvarchar(2) NULL
 )
 GO
 
@@ -316,6 +345,31 @@ CREATE TABLE rdrecords09 (
     iNum decimal(20, 6) NULL,
     cBatch nvarchar(60) NULL,
     iTrIds int NULL,
+    irowno int NULL,
+    iDebitIDs int NULL,
+    iSOutQuantity decimal(20, 6) NULL,
+    iSOutNum decimal(20, 6) NULL,
+    iFlag tinyint NULL,
+    iNQuantity decimal(20, 6) NULL,
+    iNNum decimal(20, 6) NULL,
+    cItemCode nvarchar(60) NULL,
+    cMassUnit smallint NULL,
+    bLPUseFree bit NULL,
+    iRSRowNO int NULL,
+    iOriTrackID int NULL,
+    bCosting bit NULL,
+    bVMIUsed bit NULL,
+    iExpiratDateCalcu smallint NULL,
+    iordertype tinyint NULL,
+    isotype int NULL,
+    iposflag int NULL,
+    cbaccounter nvarchar(30) NULL,
+    iPUnitCost decimal(20, 6) NULL,
+    iPPrice decimal(20, 6) NULL,
+    iinvexchrate decimal(20, 6) NULL,
+    cAssUnit nvarchar(35) NULL,
+    cbMemo nvarchar(255) NULL,
+    iGroupNO int NULL,
     cFree1 nvarchar(20) NULL,
     cFree2 nvarchar(20) NULL,
     cFree3 nvarchar(20) NULL,
@@ -340,7 +394,34 @@ CREATE TABLE RdRecord08 (
     cMaker nvarchar(20) NULL,
     dVeriDate datetime NULL,
     dnmaketime datetime NULL,
-    dnverifytime datetime NULL
+    dnverifytime datetime NULL,
+    bRdFlag tinyint NULL,
+    cVouchType nvarchar(2) NULL,
+    cSource nvarchar(50) NULL,
+    cRdCode nvarchar(5) NULL,
+    cDepCode nvarchar(12) NULL,
+    cMemo nvarchar(255) NULL,
+    bTransFlag bit NULL,
+    bpufirst bit NULL,
+    biafirst bit NULL,
+    VT_ID int NULL,
+    bIsSTQc bit NULL,
+    bOMFirst bit NULL,
+    bFromPreYear bit NULL,
+    bIsComplement smallint NULL,
+    iDiscountTaxType tinyint NULL,
+    iBG_OverFlag smallint NULL,
+    cBG_Auditor nvarchar(20) NULL,
+    cBG_AuditTime nvarchar(40) NULL,
+    ControlResult smallint NULL,
+    ireturncount int NULL,
+    iverifystate int NULL,
+    iswfcontrolled int NULL,
+    cModifyPerson nvarchar(20) NULL,
+    iPrintCount int NULL,
+    bredvouch int NULL,
+    cSourceLs nvarchar(50) NULL,
+    ctransflag nvarchar(2) NULL
 )
 GO
 
@@ -352,6 +433,31 @@ CREATE TABLE rdrecords08 (
     iNum decimal(20, 6) NULL,
     cBatch nvarchar(60) NULL,
     iTrIds int NULL,
+    irowno int NULL,
+    iDebitIDs int NULL,
+    iSOutQuantity decimal(20, 6) NULL,
+    iSOutNum decimal(20, 6) NULL,
+    iFlag tinyint NULL,
+    iNQuantity decimal(20, 6) NULL,
+    iNNum decimal(20, 6) NULL,
+    cItemCode nvarchar(60) NULL,
+    cMassUnit smallint NULL,
+    bLPUseFree bit NULL,
+    iRSRowNO int NULL,
+    iOriTrackID int NULL,
+    bCosting bit NULL,
+    bVMIUsed bit NULL,
+    iExpiratDateCalcu smallint NULL,
+    iordertype tinyint NULL,
+    isotype int NULL,
+    iposflag int NULL,
+    cbaccounter nvarchar(30) NULL,
+    iPUnitCost decimal(20, 6) NULL,
+    iPPrice decimal(20, 6) NULL,
+    iinvexchrate decimal(20, 6) NULL,
+    cAssUnit nvarchar(35) NULL,
+    cbMemo nvarchar(255) NULL,
+    iGroupNO int NULL,
     cFree1 nvarchar(20) NULL,
     cFree2 nvarchar(20) NULL,
     cFree3 nvarchar(20) NULL,
@@ -365,11 +471,27 @@ CREATE TABLE rdrecords08 (
 )
 GO
 
--- Transfer orders (调拨单): only the approval date that bounds the month of approval
+-- Transfer orders (调拨单): header (lines in 118_stock.sql)
 CREATE TABLE TransVouch (
     ID int NOT NULL PRIMARY KEY,
     cTVCode nvarchar(30) NULL,
-    dVerifyDate datetime NULL
+    dVerifyDate datetime NULL,
+    dTVDate datetime NULL,
+    cOWhCode nvarchar(10) NULL,
+    cIWhCode nvarchar(10) NULL,
+    cODepCode nvarchar(12) NULL,
+    cIDepCode nvarchar(12) NULL,
+    cORdCode nvarchar(5) NULL,
+    cIRdCode nvarchar(5) NULL,
+    cTranRequestCode nvarchar(30) NULL,
+    cMaker nvarchar(20) NULL,
+    cVerifyPerson nvarchar(20) NULL,
+    VT_ID int NULL,
+    itransflag nvarchar(4) NULL,
+    iswfcontrolled int NULL,
+    iPrintCount int NULL,
+    dnmaketime datetime NULL,
+    dnverifytime datetime NULL
 )
 GO
 
@@ -383,7 +505,16 @@ CREATE TABLE AssemVouch (
     cVerifyPerson nvarchar(20) NULL,
     dVerifyDate datetime NULL,
     dnmaketime datetime NULL,
-    dnverifytime datetime NULL
+    dnverifytime datetime NULL,
+    cDepCode nvarchar(12) NULL,
+    cIRdCode nvarchar(5) NULL,
+    cORdCode nvarchar(5) NULL,
+    cAVMemo nvarchar(255) NULL,
+    iNetLock int NULL,
+    bTransFlag bit NULL,
+    VT_ID int NULL,
+    iPrintCount int NULL,
+    ctransflag nvarchar(2) NULL
 )
 GO
 
@@ -392,7 +523,29 @@ CREATE TABLE AssemVouchs (
     ID int NOT NULL,
     cAVCode nvarchar(30) NULL,
     cInvCode nvarchar(60) NULL,
-    iAVQuantity decimal(20, 6) NULL
+    iAVQuantity decimal(20, 6) NULL,
+    bAVType nvarchar(10) NULL,
+    cWhCode nvarchar(10) NULL,
+    cAVBatch nvarchar(60) NULL,
+    iAVNum decimal(20, 6) NULL,
+    iAVPCost decimal(20, 6) NULL,
+    iAVPPrice decimal(20, 6) NULL,
+    bCosting bit NULL,
+    iExpiratDateCalcu smallint NULL,
+    cItemCode nvarchar(60) NULL,
+    cAssUnit nvarchar(35) NULL,
+    irowno int NULL,
+    iGroupNO int NULL,
+    cFree1 nvarchar(20) NULL,
+    cFree2 nvarchar(20) NULL,
+    cFree3 nvarchar(20) NULL,
+    cFree4 nvarchar(20) NULL,
+    cFree5 nvarchar(20) NULL,
+    cFree6 nvarchar(20) NULL,
+    cFree7 nvarchar(20) NULL,
+    cFree8 nvarchar(20) NULL,
+    cFree9 nvarchar(20) NULL,
+    cFree10 nvarchar(20) NULL
 )
 GO
 
@@ -546,7 +699,23 @@ GO
 
 CREATE TABLE bas_part (
     PartId int NOT NULL PRIMARY KEY,
-    InvCode nvarchar(60) NULL
+    InvCode nvarchar(60) NULL,
+    bVirtual bit NULL,
+    LLC int NULL,
+    iSurenessType smallint NULL,
+    RoundingFactor decimal(20, 6) NULL,
+    FreeStockFlag bit NULL,
+    bFreeStop bit NULL,
+    Free1 nvarchar(120) NULL,
+    Free2 nvarchar(120) NULL,
+    Free3 nvarchar(120) NULL,
+    Free4 nvarchar(120) NULL,
+    Free5 nvarchar(120) NULL,
+    Free6 nvarchar(120) NULL,
+    Free7 nvarchar(120) NULL,
+    Free8 nvarchar(120) NULL,
+    Free9 nvarchar(120) NULL,
+    Free10 nvarchar(120) NULL
 )
 GO
 
