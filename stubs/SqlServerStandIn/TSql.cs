@@ -1233,6 +1233,16 @@ sealed class Engine
         }
         else if (parts.Count >= 2 && parts[0] != null && parts[0].Text.Equals("dbo", StringComparison.OrdinalIgnoreCase))
             rest = parts.Skip(1);
+        if (parts.Count == 2 && parts[0] != null && parts[0].Text.Equals("INFORMATION_SCHEMA", StringComparison.OrdinalIgnoreCase)
+            && parts[1] != null && parts[1].Text.Equals("COLUMNS", StringComparison.OrdinalIgnoreCase))
+        {
+            // The catalog's columns, from SQLite's own catalog (its names compare as SQL Server's do).
+            bool alias = end < b && (t[end].Is("AS") || t[end].Kind == K.Quoted || t[end].Kind == K.Word && !Reserved.Contains(t[end].Text));
+            sb.Append(" (SELECT 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, p.name COLLATE NOCASE AS COLUMN_NAME, p.cid + 1 AS ORDINAL_POSITION"
+                + " FROM main.sqlite_master m, pragma_table_info(m.name) p WHERE m.type IN ('table', 'view') AND m.name NOT LIKE '!_!_%' ESCAPE '!')")
+                .Append(alias ? "" : " AS COLUMNS");
+            return end;
+        }
         sb.Append(' ').Append(prefix).Append(string.Join(".", rest.Select(Part)));
         return end;
     }
