@@ -129,6 +129,10 @@ CREATE TABLE Inventory (
     bFree10 bit NULL,
     fOutExcess float NULL,
     fInExcess float NULL,
-    cCAComUnitCode nvarchar(35) NULL
+    cCAComUnitCode nvarchar(35) NULL,
+    cInvName nvarchar(255) NULL,
+    cInvStd nvarchar(255) NULL,
+    cInvCCode nvarchar(12) NULL,
+    iGroupType tinyint NULL
 )
 GO

@@ -147,7 +147,8 @@ GO
 
 CREATE TABLE ComputationUnit (
     cComunitCode nvarchar(35) NOT NULL PRIMARY KEY,
-    iChangRate decimal(20, 6) NULL
+    iChangRate decimal(20, 6) NULL,
+    cComUnitName nvarchar(20) NULL
 )
 GO
 
@@ -179,7 +180,8 @@ CREATE TABLE OM_MODetails (
     dArriveDate datetime NULL,
     iTaxPrice decimal(20, 6) NULL,
     csocode nvarchar(30) NULL,
-    cbCloser nvarchar(20) NULL
+    cbCloser nvarchar(20) NULL,
+    iReceivedQTY decimal(20, 6) NULL
 )
 GO
 
@@ -192,7 +194,9 @@ CREATE TABLE OM_MOMaterials (
     iNum decimal(20, 6) NULL,
     iSendQTY decimal(20, 6) NULL,
     fsendapplyqty decimal(20, 6) NULL,
-    iWIPtype int NULL
+    iWIPtype int NULL,
+    irowno int NULL,
+    iProductType tinyint NULL
 )
 GO
 
