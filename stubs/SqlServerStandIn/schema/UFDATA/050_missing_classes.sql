@@ -151,7 +151,8 @@ CREATE TABLE ComputationUnit (
     cComunitCode nvarchar(35) NOT NULL PRIMARY KEY,
     iChangRate decimal(20, 6) NULL,
     cGroupCode nvarchar(35) NULL,
-    bMainUnit bit NULL
+    bMainUnit bit NULL,
+    cComUnitName nvarchar(20) NULL
 )
 GO
 
@@ -248,7 +249,9 @@ CREATE TABLE OM_MOMaterials (
     cFree7 nvarchar(20) NULL,
     cFree8 nvarchar(20) NULL,
     cFree9 nvarchar(20) NULL,
-    cFree10 nvarchar(20) NULL
+    cFree10 nvarchar(20) NULL,
+    irowno int NULL,
+    iProductType tinyint NULL
 )
 GO
 
