@@ -361,6 +361,7 @@ sealed class Engine
         }
         if (t[0].Is("WITH"))
         {
+            t = AnchorTyped(t);
             int body = Enumerable.Range(1, t.Count - 1).FirstOrDefault(i => Depth(t, i) == 0 && (t[i].Is("SELECT") || t[i].Is("INSERT") || t[i].Is("UPDATE") || t[i].Is("DELETE")));
             if (body > 0 && !t[body].Is("SELECT")) { Dml(Tr(t)); return; }
         }
@@ -392,6 +393,81 @@ sealed class Engine
         var (cols, rows) = Query(Tr(t), true, casts, names);
         reply?.Rows(cols, rows);
         Done(rows.Count, true);
+    }
+
+    /// <summary>
+    /// WITH x AS (anchor UNION ALL a part that reads x): SQL Server gives a recursive CTE's
+    /// columns the types of its anchor; SQLite gives them an affinity only where every part
+    /// agrees on one, and a function call (tsql_add, tsql_convert) agrees with none, so that
+    /// x.[Level] = '0' would compare an integer with text. The other parts' computed items are
+    /// cast, with SQLite's own CAST, to the affinity of the anchor's types (found by running the
+    /// anchor, with the CTEs before it).
+    /// </summary>
+    List<Tok> AnchorTyped(List<Tok> t)
+    {
+        var o = new List<Tok>(t);
+        for (int i = 1; i + 2 < o.Count && o[i].IsName;)
+        {
+            int open = o[i + 1].IsOp("(") ? Match(o, i + 1) + 2 : i + 2;   // x [(columns)] AS (
+            if (open >= o.Count || !o[open - 1].Is("AS") || !o[open].IsOp("(")) break;
+            int close = Match(o, open);
+            var body = o.GetRange(open + 1, close - open - 1);
+            var unions = Enumerable.Range(0, body.Count).Where(x => body[x].Is("UNION") && Depth(body, x) == 0).ToList();
+            string name = o[i].Text;
+            bool recursive = unions.Count > 0 && Enumerable.Range(unions[0] + 1, body.Count - unions[0] - 1)
+                .Any(x => body[x].IsName && string.Equals(body[x].Text, name, StringComparison.OrdinalIgnoreCase) && (body[x - 1].Is("FROM") || body[x - 1].Is("JOIN") || body[x - 1].IsOp(",")));
+            if (recursive && unions[0] > 1)
+            {
+                var anchor = body.GetRange(0, unions[0]);
+                var before = i > 1 ? o.GetRange(0, i - 1) : new List<Tok>();
+                var (types, _) = Query(Tr(before.Concat(anchor).ToList()), true, CastTypes(anchor, anchor[1].Is("DISTINCT") ? 2 : 1));
+                var typed = new List<Tok>();
+                int pos = 0;
+                for (int u = 0; u < unions.Count; u++)
+                {
+                    int k = unions[u] + (body[unions[u] + 1].Is("ALL") ? 2 : 1) + 1;
+                    if (k < body.Count && body[k].Is("DISTINCT")) k++;
+                    int end = u + 1 < unions.Count ? unions[u + 1] : body.Count;
+                    int from = FindTop(body, "FROM", k);
+                    if (from > 0 && from < end) end = from;
+                    var items = SplitTop(body, k, end);
+                    if (items.Count != types.Count) continue;
+                    typed.AddRange(body.GetRange(pos, k - pos));
+                    for (int j = 0; j < items.Count; j++)
+                    {
+                        if (j > 0) typed.Add(Op(","));
+                        var item = items[j];
+                        int alias = item.Count > 2 && item[^2].Is("AS") ? item.Count - 2
+                            : item.Count > 1 && item[^1].IsName && !Reserved.Contains(item[^1].Text) && !item[^2].IsOp(".") && (item[^2].IsName || item[^2].Kind is K.Num or K.Str || item[^2].IsOp(")")) ? item.Count - 1 : item.Count;
+                        var expr = item.GetRange(0, alias);
+                        string affinity = Affinity(types[j].Type);
+                        if (affinity == null || ChainEnd(expr, 0) == expr.Count && expr[^1].IsName || expr.Count == 1 && expr[0].Is("NULL")) { typed.AddRange(item); continue; }
+                        typed.Add(Op("CAST("));   // SQLite's CAST as plain text: a CAST word Tr would make tsql_convert
+                        typed.AddRange(expr);
+                        typed.Add(Op("AS " + affinity + ")"));
+                        typed.AddRange(item.Skip(alias));
+                    }
+                    pos = end;
+                }
+                typed.AddRange(body.Skip(pos));
+                o.RemoveRange(open + 1, close - open - 1);
+                o.InsertRange(open + 1, typed);
+                close = open + 1 + typed.Count;
+            }
+            i = close + 1;
+            if (i < o.Count && o[i].IsOp(",")) i++;
+            else break;
+        }
+        return o;
+    }
+
+    /// <summary>The SQLite affinity that a value of the SQL Server type keeps here; null for none of INTEGER, REAL and TEXT.</summary>
+    static string Affinity(string type)
+    {
+        string name = Functions.ParseType(type).name;
+        if (name is "int" or "bigint" or "smallint" or "tinyint" or "bit") return "INTEGER";
+        if (name is "decimal" or "numeric" or "money" or "smallmoney" or "float" or "real") return "REAL";
+        return name.Contains("char") || name.Contains("text") || name is "sysname" or "datetime" or "smalldatetime" or "date" or "datetime2" ? "TEXT" : null;
     }
 
     /// <summary>
