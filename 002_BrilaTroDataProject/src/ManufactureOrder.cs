@@ -310,7 +310,7 @@ namespace BrilaTro.DataProject
                             SQLhead = string.Format(@"SELECT c.InvCode AS PInvCode,0 AS [Level],	CAST(1 AS nvarchar(MAX)) AS SEQ,CAST(1 AS nvarchar(MAX)) AS Sort,
 	                                        d.MoDId,a.SortSeq,a.OpSeq,a.ComponentId,
 	                                        a.FVFlag,a.BaseQtyN,a.BaseQtyD,'0' AS ParentScrap,a.CompScrap,
-	                                        CAST(d.Qty AS DECIMAL(28,6)) AS Qty,'0' AS IssQty,'0' AS DeclaredQty, '@StartDate' AS StartDemDate, '@DueDate' AS EndDemDate,
+	                                        CAST(d.Qty AS DECIMAL(28,6)) AS Qty,'0' AS IssQty,'0' AS DeclaredQty, @StartDate AS StartDemDate, @DueDate AS EndDemDate,
 	                                        NULL AS WhCode,NULL AS LotNo,e.WIPType,a.ByproductFlag,'0' AS QcFlag,
 	                                        '0' AS Offset,a.Free1,a.Free2,a.Free3,
 	                                        a.Free4,a.Free5,a.Free6,a.Free7,a.Free8,
@@ -336,7 +336,7 @@ namespace BrilaTro.DataProject
                                         SELECT  row_number() OVER (partition by c.InvCode ORDER BY c.InvCode,d.SortSeq) AS SEQ,c.InvCode AS PInvCode,f.InvCode AS InvCode,
 	                                        d.SortSeq,d.OpSeq,d.ComponentId,
 	                                        d.FVFlag,d.BaseQtyN,d.BaseQtyD,'0' AS ParentScrap,d.CompScrap,
-	                                        CAST(d.BaseQtyN/d.BaseQtyD AS DECIMAL(28,6)) AS Qty,'0' AS IssQty,'0' AS DeclaredQty, '@StartDate' AS StartDemDate, '@DueDate' AS EndDemDate,
+	                                        CAST(d.BaseQtyN/d.BaseQtyD AS DECIMAL(28,6)) AS Qty,'0' AS IssQty,'0' AS DeclaredQty, @StartDate AS StartDemDate, @DueDate AS EndDemDate,
 	                                        NULL AS WhCode,NULL AS LotNo,e.WIPType,d.ByproductFlag,'0' AS QcFlag,
 	                                        '0' AS Offset,d.Free1,d.Free2,d.Free3,
 	                                        d.Free4,d.Free5,d.Free6,d.Free7,d.Free8,
@@ -418,44 +418,8 @@ namespace BrilaTro.DataProject
                                         )
                                         SELECT row_number() OVER (ORDER BY Sort) AS RowIndex,* INTO #TempMOAll{0} FROM LANTAVIABomALL WHERE [Level]<>'0' AND WIPType<>'4' ORDER BY Sort", FinterID, SinterID);
 
-                            SQLhead = SQLhead + string.Format(@" INSERT INTO mom_moallocate (AllocateId,MoDId,SortSeq,OpSeq,ComponentId,
-                                    FVFlag,BaseQtyN,BaseQtyD,ParentScrap,CompScrap,
-                                    Qty,IssQty,DeclaredQty,StartDemDate,EndDemDate,
-                                    WhCode,LotNo,WIPType,ByproductFlag,QcFlag,
-                                    Offset,InvCode,Free1,Free2,Free3,
-                                    Free4,Free5,Free6,Free7,Free8,
-                                    Free9,Free10,OpComponentId,Define22,Define23,
-                                    Define24,Define25,Define26,Define27,Define28,
-                                    Define29,Define30,Define31,Define32,Define33,
-                                    Define34,Define35,Define36,Define37,ReplenishQty,
-                                    Remark,TransQty,ProductType,SoType,SoDId,
-                                    SoCode,SoSeq,DemandCode,QmFlag,OrgQty,
-                                    OrgAuxQty,CostItemCode,CostItemName,RequisitionFlag,RequisitionQty,
-                                    RequisitionIssQty,CostWIPRel,cSubSysBarCode,PickingQty,
-                                    PickingAuxQty,UpperMoQty,InvAlloeFlag,FactoryCode)
-                                    SELECT RowIndex,MoDId,SortSeq,OpSeq,ComponentId,
-                                    FVFlag,BaseQtyN,BaseQtyD,ParentScrap,CompScrap,
-                                    Qty,IssQty,DeclaredQty,StartDemDate,EndDemDate,
-                                    WhCode,LotNo,WIPType,ByproductFlag,QcFlag,
-                                    Offset,InvCode,Free1,Free2,Free3,
-                                    Free4,Free5,Free6,Free7,Free8,
-                                    Free9,Free10,OpComponentId,Define22,Define23,
-                                    Define24,Define25,Define26,Define27,Define28,
-                                    Define29,Define30,Define31,Define32,Define33,
-                                    Define34,Define35,Define36,Define37,ReplenishQty,
-                                    Remark,TransQty,ProductType,SoType,SoDId,
-                                    SoCode,SoSeq,DemandCode,QmFlag,OrgQty,
-                                    OrgAuxQty,CostItemCode,CostItemName,RequisitionFlag,RequisitionQty,
-                                    RequisitionIssQty,CostWIPRel,cSubSysBarCode,PickingQty,
-                                    PickingAuxQty,UpperMoQty,InvAlloeFlag,FactoryCode
-                                    FROM #TempMOAll{0}" + Environment.NewLine, FinterID);
-
-                            SQLhead = SQLhead + string.Format(@" DROP TABLE  #TempMOAll{0}" + Environment.NewLine, FinterID);
-
-                            SQLhead = SQLhead + string.Format(@" DROP TABLE  #TempBOMP{0}" + Environment.NewLine, FinterID);
-
-                            SQLhead = SQLhead + string.Format(@" DROP TABLE  #TempBOM{0}" + Environment.NewLine, FinterID);
-
+                            cmdCmd.Parameters.Add(new SqlParameter("@StartDate", orderdetail.StartDate));
+                            cmdCmd.Parameters.Add(new SqlParameter("@DueDate", orderdetail.DueDate));
                             cmdCmd.CommandText = SQLhead;
 
                             try
@@ -471,6 +435,50 @@ namespace BrilaTro.DataProject
                                 log.Error("生成生产顶订单表头失败！异常：" + ex.Message + "；SQL：\r\n" + SQLhead, ex);
                                 throw new Exception("生成生产顶订单表头失败！异常：" + ex.Message + "；SQL：\r\n" + SQLhead, ex);
                             }
+
+                            //用料ID：按展开的子件行数取号
+                            int AllocateCount = Convert.ToInt32(DBHelper.SQlReturnData(string.Format("SELECT COUNT(*) FROM #TempMOAll{0}", FinterID), cmdCmd).Rows[0][0]);
+                            var AllocateId = Convert.ToInt32(DBHelper.GetAllCode(ERPDB ?? string.Empty, "mom_moallocate", AllocateCount.ToString(), order.WorkPoint, cmdCmd)["iChildId"].ToString()) - AllocateCount;
+
+                            SQLhead = string.Format(@" INSERT INTO mom_moallocate (AllocateId,MoDId,SortSeq,OpSeq,ComponentId,
+                                    FVFlag,BaseQtyN,BaseQtyD,ParentScrap,CompScrap,
+                                    Qty,IssQty,DeclaredQty,StartDemDate,EndDemDate,
+                                    WhCode,LotNo,WIPType,ByproductFlag,QcFlag,
+                                    Offset,InvCode,Free1,Free2,Free3,
+                                    Free4,Free5,Free6,Free7,Free8,
+                                    Free9,Free10,OpComponentId,Define22,Define23,
+                                    Define24,Define25,Define26,Define27,Define28,
+                                    Define29,Define30,Define31,Define32,Define33,
+                                    Define34,Define35,Define36,Define37,ReplenishQty,
+                                    Remark,TransQty,ProductType,SoType,SoDId,
+                                    SoCode,SoSeq,DemandCode,QmFlag,OrgQty,
+                                    OrgAuxQty,CostItemCode,CostItemName,RequisitionFlag,RequisitionQty,
+                                    RequisitionIssQty,CostWIPRel,cSubSysBarCode,PickingQty,
+                                    PickingAuxQty,UpperMoQty,InvAlloeFlag,FactoryCode)
+                                    SELECT RowIndex+{1},MoDId,SortSeq,OpSeq,ComponentId,
+                                    FVFlag,BaseQtyN,BaseQtyD,ParentScrap,CompScrap,
+                                    Qty,IssQty,DeclaredQty,StartDemDate,EndDemDate,
+                                    WhCode,LotNo,WIPType,ByproductFlag,QcFlag,
+                                    Offset,InvCode,Free1,Free2,Free3,
+                                    Free4,Free5,Free6,Free7,Free8,
+                                    Free9,Free10,OpComponentId,Define22,Define23,
+                                    Define24,Define25,Define26,Define27,Define28,
+                                    Define29,Define30,Define31,Define32,Define33,
+                                    Define34,Define35,Define36,Define37,ReplenishQty,
+                                    Remark,TransQty,ProductType,SoType,SoDId,
+                                    SoCode,SoSeq,DemandCode,QmFlag,OrgQty,
+                                    OrgAuxQty,CostItemCode,CostItemName,RequisitionFlag,RequisitionQty,
+                                    RequisitionIssQty,CostWIPRel,cSubSysBarCode,PickingQty,
+                                    PickingAuxQty,UpperMoQty,InvAlloeFlag,FactoryCode
+                                    FROM #TempMOAll{0}" + Environment.NewLine, FinterID, AllocateId);
+
+                            SQLhead = SQLhead + string.Format(@" DROP TABLE  #TempMOAll{0}" + Environment.NewLine, FinterID);
+
+                            SQLhead = SQLhead + string.Format(@" DROP TABLE  #TempBOMP{0}" + Environment.NewLine, FinterID);
+
+                            SQLhead = SQLhead + string.Format(@" DROP TABLE  #TempBOM{0}" + Environment.NewLine, FinterID);
+
+                            DBHelper.ExecuteNonQuery(SQLhead, cmdCmd);
 
                             SinterID = SinterID - 1;
                         }

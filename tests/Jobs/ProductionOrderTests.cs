@@ -32,9 +32,11 @@ namespace BrilaTro.Tests
                     INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W13', N'原料库');
                     INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('0412', N'材料出库单', 65);
                     INSERT INTO Rd_Style (cRdCode, cRdName) VALUES ('21', N'生产领料');
-                    INSERT INTO bas_part (PartId, InvCode) VALUES (1301, 'FG13A'), (1302, 'FG13B'), (1303, 'FG13C'), (1304, 'FG13D'), (1305, 'RM13P1'), (1306, 'RM13P2');
+                    INSERT INTO bas_part (PartId, InvCode) VALUES (1301, 'FG13A'), (1302, 'FG13B'), (1303, 'FG13C'), (1304, 'FG13D'), (1305, 'RM13P1'), (1306, 'RM13P2'), (1307, 'RM13A1'), (1308, 'RM13A2');
                     INSERT INTO bom_bom (BomId, BomType, VersionEndDate) VALUES (1301, 1, '2099-12-31'), (1302, 1, '2099-12-31');
-                    INSERT INTO bom_parent (BomId, ParentId) VALUES (1301, 1301), (1302, 1302)");
+                    INSERT INTO bom_parent (BomId, ParentId) VALUES (1301, 1301), (1302, 1302);
+                    INSERT INTO bom_opcomponent (OpComponentId, BomId, SortSeq, OpSeq, ComponentId, BaseQtyN, BaseQtyD, OptionsId) VALUES (1301, 1301, 10, '0000', 1307, 2, 1, 1301), (1302, 1301, 20, '0000', 1308, 1, 4, 1302);
+                    INSERT INTO bom_opcomponentopt (OptionsId, WIPType) VALUES (1301, 3), (1302, 3)");
                 seeded = true;
             }
         }
@@ -165,6 +167,16 @@ namespace BrilaTro.Tests
                 rows.Select(r => string.Join("|", r.Skip(2))));
             Assert.Equal(new[] { rows[0][0], rows[0][0], (long.Parse(rows[0][0]) + 1).ToString() }, rows.Select(r => r[0]));
             Assert.Equal(3, rows.Select(r => r[1]).Distinct().Count());
+
+            // FG13A's bill of material (RM13A1 2/1, RM13A2 1/4) gives each of its lines two allocation lines
+            var allocations = Rows(@"SELECT a.AllocateId, a.MoDId, a.SortSeq, a.InvCode, a.ComponentId, a.BaseQtyN, a.BaseQtyD, a.Qty, a.WIPType, a.StartDemDate, a.EndDemDate
+                FROM mom_moallocate a JOIN mom_orderdetail b ON b.MoDId = a.MoDId WHERE b.InvCode IN ('FG13A', 'FG13B') ORDER BY b.MoId, a.SortSeq").Select(r => r.Split('|')).ToList();
+            Assert.Equal(new[]
+            {
+                rows[0][1] + "|10|RM13A1|1307|2|1|20|3|2024-06-03|2024-06-10", rows[0][1] + "|20|RM13A2|1308|1|4|2.5|3|2024-06-03|2024-06-10",
+                rows[2][1] + "|10|RM13A1|1307|2|1|6|3|2024-06-04|2024-06-11", rows[2][1] + "|20|RM13A2|1308|1|4|0.75|3|2024-06-04|2024-06-11"
+            }, allocations.Select(r => string.Join("|", r.Skip(1))));
+            Assert.Equal(4, allocations.Select(r => r[0]).Distinct().Count());
         }
 
         [Fact]
