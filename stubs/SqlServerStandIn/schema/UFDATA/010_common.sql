@@ -124,6 +124,9 @@ CREATE TABLE Inventory (
     bFree9 bit NULL,
     bFree10 bit NULL,
     fOutExcess float NULL,
-    cCAComUnitCode nvarchar(35) NULL
+    cCAComUnitCode nvarchar(35) NULL,
+    iMassDate int NULL,
+    cMassUnit smallint NULL,
+    cDefWareHouse nvarchar(10) NULL
 )
 GO

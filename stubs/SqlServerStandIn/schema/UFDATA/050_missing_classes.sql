@@ -156,7 +156,14 @@ CREATE TABLE OM_MOMain (
     cCode nvarchar(30) NULL,
     cDepCode nvarchar(12) NULL,
     cPersonCode nvarchar(20) NULL,
-    cVenCode nvarchar(20) NULL
+    cVenCode nvarchar(20) NULL,
+    cPTCode nvarchar(2) NULL,
+    cPayCode nvarchar(3) NULL,
+    cexch_name nvarchar(8) NULL,
+    nflat float NULL,
+    iTaxRate float NULL,
+    cMemo nvarchar(255) NULL,
+    iPrintCount int NULL
 )
 GO
 
@@ -165,7 +172,16 @@ CREATE TABLE OM_MODetails (
     MOID int NOT NULL,
     cInvCode nvarchar(60) NULL,
     csocode nvarchar(30) NULL,
-    cbCloser nvarchar(20) NULL
+    cbCloser nvarchar(20) NULL,
+    iVouchRowNo int NULL,
+    iQuantity decimal(28,6) NULL,
+    iNum decimal(28,6) NULL,
+    iUnitPrice decimal(28,6) NULL,
+    iTaxPrice decimal(28,6) NULL,
+    iPerTaxRate decimal(28,6) NULL,
+    iArrQTY decimal(28,6) NULL,
+    iArrMoney money NULL,
+    iNatArrMoney money NULL
 )
 GO
 
@@ -177,7 +193,8 @@ CREATE TABLE OM_MOMaterials (
     iQuantity decimal(20, 6) NULL,
     iNum decimal(20, 6) NULL,
     iSendQTY decimal(20, 6) NULL,
-    fsendapplyqty decimal(20, 6) NULL
+    fsendapplyqty decimal(20, 6) NULL,
+    iWIPtype int NULL
 )
 GO
 
