@@ -135,6 +135,9 @@ static class Functions
             || (s.Length >= 8 && DateTime.TryParse(s, Inv, DateTimeStyles.AllowWhiteSpaces, out d));
     }
 
+    /// <summary>The stored date text of a literal in the m/d/y form with slashes; null for any other text.</summary>
+    public static string SlashDate(string s) => s.Contains('/') && TryDate(s, out var d) ? d.ToString(DateFormat, Inv) : null;
+
     public static DateTime ToDate(object v)
     {
         if (v is string s && TryDate(s, out var d)) return d;

@@ -1141,6 +1141,15 @@ sealed class Engine
                 i++;
                 continue;
             }
+            if (k.Kind == K.Str && i > a && t[i - 1].Kind == K.Op && t[i - 1].Text is "=" or "<>" or "!=" or "<" or ">" or "<=" or ">="
+                && Functions.SlashDate(k.Text.Substring(1, k.Text.Length - 2).Replace("''", "'")) is string date)
+            {
+                // A DateTime that the client formatted into the text ('03/15/2024 10:00:00')
+                // compares as the date it is, in the stored date form.
+                sb.Append(' ').Append(Literal(date));
+                i++;
+                continue;
+            }
             sb.Append(' ').Append(k.Text);
             i++;
         }
