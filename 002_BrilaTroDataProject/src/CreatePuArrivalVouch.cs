@@ -103,7 +103,7 @@ namespace BrilaTro.DataProject
                     }
                     if (!string.IsNullOrWhiteSpace(bill.User))
                     {
-                        sql += "and a.CMAKER=@User";
+                        sql += " and a.CMAKER=@User";
                     }
                     sqlcmd.Parameters.Clear();
                     // All three parameters are always added, even when the SQL does not reference
@@ -377,7 +377,7 @@ cBatch,cDefine33, cDefine37, fKPQuantity, finValidQuantity, fRefuseQuantity, iPr
 SELECT @cWhCode,@Autoid, @ID1, @cInvCode, @iQuantity,pd.iUnitPrice,pd.iTaxPrice,round((pd.iTaxPrice*@iQuantity)/(1+pd.iPerTaxRate/100),2),
 round(pd.iTaxPrice*@iQuantity,2)-round((pd.iTaxPrice*@iQuantity)/(1+pd.iPerTaxRate/100),2),round(pd.iTaxPrice*@iQuantity,2),round((pd.iTaxPrice/(1+pd.iPerTaxRate/100)*b.nflat),2),
 round(round((pd.iTaxPrice*@iQuantity)/(1+pd.iPerTaxRate/100),2)*b.nflat,2),
-round((round(pd.iTaxPrice*@iQuantity,2)-round((pd.iTaxPrice*@iQuantity)/(1+pd.iPerTaxRate/100),2))*b.nflat,2),round(round(pd.iTaxPrice*3402,2)*b.nflat,2),pd.iPerTaxRate,
+round((round(pd.iTaxPrice*@iQuantity,2)-round((pd.iTaxPrice*@iQuantity)/(1+pd.iPerTaxRate/100),2))*b.nflat,2),round(round(pd.iTaxPrice*@iQuantity,2)*b.nflat,2),pd.iPerTaxRate,
 pd.ID, 0, @iQuantity, @iQuantity, 0, 0, 0, null, null, null, 1,
 0, null, 0, b.cPOID, 0, 0, 0, @ivouchrowno, 0,
 @cFree1, @cFree2, @cFree3, @cFree4, @cFree5, @cFree6, @cFree7, @cFree8, @cFree9, @cFree10,@cItemCode,
@@ -420,7 +420,7 @@ cBatch,cDefine33, cDefine37, fKPQuantity, finValidQuantity, fRefuseQuantity, iPr
 SELECT @Autoid, @ID1, @cInvCode, @iQuantity,pd.iUnitPrice,pd.iTaxPrice,round((pd.iTaxPrice*@iQuantity)/(1+pd.iPerTaxRate/100),2),
 round(pd.iTaxPrice*@iQuantity,2)-round((pd.iTaxPrice*@iQuantity)/(1+pd.iPerTaxRate/100),2),round(pd.iTaxPrice*@iQuantity,2),round((pd.iTaxPrice/(1+pd.iPerTaxRate/100)*b.nflat),2),
 round(round((pd.iTaxPrice*@iQuantity)/(1+pd.iPerTaxRate/100),2)*b.nflat,2),
-round((round(pd.iTaxPrice*@iQuantity,2)-round((pd.iTaxPrice*@iQuantity)/(1+pd.iPerTaxRate/100),2))*b.nflat,2),round(round(pd.iTaxPrice*3402,2)*b.nflat,2),pd.iPerTaxRate,
+round((round(pd.iTaxPrice*@iQuantity,2)-round((pd.iTaxPrice*@iQuantity)/(1+pd.iPerTaxRate/100),2))*b.nflat,2),round(round(pd.iTaxPrice*@iQuantity,2)*b.nflat,2),pd.iPerTaxRate,
 pd.ID, 0, @iQuantity, @iQuantity, 0, 0, 0, null, null, null, 1,
 0, null, 0, b.cPOID, 0, 0, 0, @ivouchrowno, 0,
 @cFree1, @cFree2, @cFree3, @cFree4, @cFree5, @cFree6, @cFree7, @cFree8, @cFree9, @cFree10,@cItemCode,
@@ -768,10 +768,6 @@ FROM PU_ArrivalVouch WHERE 1=1 AND cCode = @headID ";
                                        sqlcmd);
 
 
-                                    // This path decrements before inserting, so the first row uses
-                                    // one less than the child ID that GetAllCode returned.
-                                    iChildId = iChildId - 1;
-
                                     // This path uses TOP 1 with left joins to the subcontract
                                     // order, so a row with no matching order line still inserts
                                     // one row. It carries NULL prices from the missing order.
@@ -784,7 +780,7 @@ cBatch, cDefine37, fKPQuantity, finValidQuantity, fRefuseQuantity, iProductType,
 SELECT top 1 @Autoid, @ID1, @cInvCode, @iQuantity,pd.iUnitPrice,pd.iTaxPrice,round((pd.iTaxPrice*@iQuantity)/(1+pd.iPerTaxRate/100),2),
 round(pd.iTaxPrice*@iQuantity,2)-round((pd.iTaxPrice*@iQuantity)/(1+pd.iPerTaxRate/100),2),round(pd.iTaxPrice*@iQuantity,2),round((pd.iTaxPrice/(1+pd.iPerTaxRate/100)*b.nflat),2),
 round(round((pd.iTaxPrice*@iQuantity)/(1+pd.iPerTaxRate/100),2)*b.nflat,2),
-round((round(pd.iTaxPrice*@iQuantity,2)-round((pd.iTaxPrice*@iQuantity)/(1+pd.iPerTaxRate/100),2))*b.nflat,2),round(round(pd.iTaxPrice*3402,2)*b.nflat,2),pd.iPerTaxRate,
+round((round(pd.iTaxPrice*@iQuantity,2)-round((pd.iTaxPrice*@iQuantity)/(1+pd.iPerTaxRate/100),2))*b.nflat,2),round(round(pd.iTaxPrice*@iQuantity,2)*b.nflat,2),pd.iPerTaxRate,
 pd.MODetailsID, 0, @iQuantity, @iQuantity, 0, 0, 0, null, null, null, 1,
 0, null, 0, b.ccode, 0, 0, 0, @ivouchrowno, 0,
 @cFree1, @cFree2, @cFree3, @cFree4, @cFree5, @cFree6, @cFree7, @cFree8, @cFree9, @cFree10,@cItemCode,
@@ -910,6 +906,7 @@ EXEC LANTAVIAProcedureUpdatePriceOMToPUArrivalVouchs @ID= @ID1
 
                                     sqlcmd.CommandText = str;
                                     sqlcmd.ExecuteNonQuery();
+                                    iChildId = iChildId - 1;
                                 }
                                 // The subcontract result has no IsSuccess or Message columns,
                                 // because failures are thrown instead of reported.
@@ -1053,7 +1050,8 @@ isnull(b.cFree10,'') as cFree10
         public string Delete(List<ICSPUArrivalVouch> infos)
         {
             // Delete removes rows by ID, one transaction per site. A bill that matches nothing
-            // fails its site, and sites already processed stay committed.
+            // fails its site, and sites already processed stay committed. It answers the deleted
+            // IDs, which the route reads as success.
             List<ICSPUArrivalVouch> Vouchs = new List<ICSPUArrivalVouch>();
             if (infos.Count <= 0)
             { throw new Exception("传送数据为空！"); }
@@ -1082,10 +1080,11 @@ isnull(b.cFree10,'') as cFree10
                             {
                                 throw new Exception("请输入正确的操作时间：" + bill.MTime.ToString());
                             }
-                            str = @" DELETE PU_AppVouch WHERE ID=@ID";
+                            str = @" DELETE PU_ArrivalVouch WHERE ID=@ID";
                             sqlcmd.Parameters.Clear();
                             sqlcmd.Parameters.Add(new SqlParameter("@ID", (object)bill.ID ?? DBNull.Value));
                             DBHelper.CmdExecuteNonQuery(str, sqlcmd, "未查询到对应数据！");
+                            Returnstr += bill.ID + ",";
                             sqlcmd.CommandType = CommandType.Text;
                             sqlcmd.Parameters.Clear();
                         }
@@ -1112,7 +1111,7 @@ isnull(b.cFree10,'') as cFree10
                 }
 
             }
-            return Returnstr;
+            return Returnstr.TrimEnd(',');
         }
         private void LogInfo(List<ICSPUArrivalVouch> Bills)
         {

@@ -381,12 +381,10 @@ EXEC LANTAVIAProcedureUpdatePriceOMToPUArrivalVouchs @ID= @ID1";
                             currentComm.Parameters.Add(new SqlParameter("@cmassunit", cMassUnit));
                             currentComm.Parameters.Add(new SqlParameter("@Batch", d.BatchCode));
                             currentComm.Parameters.Add(new SqlParameter("@cItemCode", d.ProjectCode));
-                            // MTime is shifted back by today's day-of-month minus one, then one
-                            // month is added and one second taken away. Example: if MTime falls on
-                            // the 20th and today is the 5th, it moves back 4 days to the 16th. The
-                            // stored value is then the 15th of the next month at 23:59:59. It
-                            // lands on a month end only when MTime's day matches today's day.
-                            currentComm.Parameters.Add(new SqlParameter("@cDefine37", bill.MTime.AddDays(1 - DateTime.Now.Day).AddMonths(1).AddSeconds(-1)));
+                            // The last second of MTime's month: back to its 1st, one month on, one
+                            // second back. Example: MTime on the 20th of March gives March 31 at
+                            // 23:59:59.
+                            currentComm.Parameters.Add(new SqlParameter("@cDefine37", bill.MTime.Date.AddDays(1 - bill.MTime.Day).AddMonths(1).AddSeconds(-1)));
                             // An empty free attribute is stored as NULL, not as an empty string.
                             if (d.cFree1 == ""){
                                 currentComm.Parameters.Add(new SqlParameter("@cFree1", DBNull.Value));
