@@ -185,6 +185,7 @@ namespace BrilaTro.Tests
         {
             PurchaseOrder(9201, 10);
             Arrivals("DN", 0, "普通采购", 10, 9201, 9202);
+            // One source arrival DN9201 with both lines.
             Seed("UPDATE PU_ArrivalVouchs SET ID = 9201 WHERE Autoid = 9202 DELETE FROM PU_ArrivalVouch WHERE ID = 9202");
             var heads = Data(Api.Post("api/CreatePuArrivalVouch/Create", new[] { new { DNCode = "DN9201", ID = "9201", User = "P09", MTime = "2024-03-15T10:00:00", WorkPoint = Catalog,
                 Vouchs = new[] {
@@ -244,6 +245,7 @@ namespace BrilaTro.Tests
         {
             OutsourcingOrder(9251);
             Arrivals("ODN", 0, "委外加工", 10, 9251, 9252);
+            // One source arrival ODN9251 with both lines.
             Seed("UPDATE PU_ArrivalVouchs SET ID = 9251 WHERE Autoid = 9252 DELETE FROM PU_ArrivalVouch WHERE ID = 9252");
             var heads = Data(Api.Post("api/CreateWPuArrivalVouch/CreateNew", new[] { new { ODNCode = "ODN9251", User = "P09", MTime = "2024-03-15T10:00:00", WorkPoint = Catalog,
                 Vouchs = new[] {
