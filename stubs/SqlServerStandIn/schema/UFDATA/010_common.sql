@@ -184,6 +184,8 @@ CREATE TABLE Inventory (
     cInvDefine6 nvarchar(60) NULL,
     cCreatePerson nvarchar(20) NULL,
     cModifyPerson nvarchar(20) NULL,
-    dModifyDate datetime NULL
+    dModifyDate datetime NULL,
+    iMassDate int NULL,
+    cMassUnit smallint NULL
 )
 GO

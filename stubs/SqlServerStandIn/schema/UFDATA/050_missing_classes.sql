@@ -193,7 +193,9 @@ CREATE TABLE OM_MOMain (
     cDefine13 nvarchar(120) NULL,
     cDefine14 nvarchar(120) NULL,
     cDefine15 int NULL,
-    cDefine16 float NULL
+    cDefine16 float NULL,
+    cPayCode nvarchar(3) NULL,
+    iPrintCount int NULL
 )
 GO
 
@@ -225,7 +227,9 @@ CREATE TABLE OM_MODetails (
     cDefine24 nvarchar(60) NULL,
     cDefine25 nvarchar(60) NULL,
     cDefine26 float NULL,
-    cDefine27 float NULL
+    cDefine27 float NULL,
+    iArrMoney money NULL,
+    iNatArrMoney money NULL
 )
 GO
 

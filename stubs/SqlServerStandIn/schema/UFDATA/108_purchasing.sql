@@ -124,7 +124,8 @@ CREATE TABLE PO_Pomain (
     cDefine12 nvarchar(120) NULL,
     cDefine13 nvarchar(120) NULL,
     cDefine15 int NULL,
-    cDefine16 float NULL
+    cDefine16 float NULL,
+    cPayCode nvarchar(3) NULL
 )
 GO
 
@@ -182,7 +183,11 @@ CREATE TABLE PO_Podetails (
     cDefine34 int NULL,
     cDefine35 int NULL,
     cDefine36 datetime NULL,
-    cDefine37 datetime NULL
+    cDefine37 datetime NULL,
+    iArrQTY decimal(28,6) NULL,
+    iArrMoney money NULL,
+    iNatArrMoney money NULL,
+    fPoRefuseQuantity decimal(28,6) NULL
 )
 GO
 
