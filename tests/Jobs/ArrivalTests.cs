@@ -14,23 +14,16 @@ namespace BrilaTro.Tests
     public class ArrivalTests
     {
         private const string Catalog = "UFDATA_009_2024";
-        private static readonly object seedLock = new object();
-        private static bool seeded;
 
-        public ArrivalTests()
+        static ArrivalTests()
         {
-            lock (seedLock)
-            {
-                if (seeded) return;
-                Seed("INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P09', N'张三', 'D09')"
-                    + " INSERT INTO Department (cDepCode, cDepName) VALUES ('D09', N'采购部')"
-                    + " INSERT INTO Vendor (cVenCode, cVenName) VALUES ('V09', N'供应商九')"
-                    + " INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('26', N'到货单', 8169)"
-                    + " INSERT INTO Inventory (cInvCode, iMassDate, cMassUnit) VALUES ('INV91', 6, 2)"
-                    + " INSERT INTO Inventory (cInvCode) VALUES ('INV92')"
-                    + " INSERT INTO AccInformation (cSysID, cName, cValue) VALUES ('PU', 'iMOProInCtrlBySet', '1')");
-                seeded = true;
-            }
+            Seed("INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P09', N'张三', 'D09')"
+                + " INSERT INTO Department (cDepCode, cDepName) VALUES ('D09', N'采购部')"
+                + " INSERT INTO Vendor (cVenCode, cVenName) VALUES ('V09', N'供应商九')"
+                + " INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('26', N'到货单', 8169)"
+                + " INSERT INTO Inventory (cInvCode, iMassDate, cMassUnit) VALUES ('INV91', 6, 2)"
+                + " INSERT INTO Inventory (cInvCode) VALUES ('INV92')"
+                + " INSERT INTO AccInformation (cSysID, cName, cValue) VALUES ('PU', 'iMOProInCtrlBySet', '1')");
         }
 
         private static void Seed(string sql)

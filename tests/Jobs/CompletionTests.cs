@@ -16,18 +16,11 @@ namespace BrilaTro.Tests
     public class CompletionTests
     {
         private const string Catalog = "UFDATA_019_2024";
-        private static readonly object seedLock = new object();
-        private static bool seeded;
 
-        public CompletionTests()
+        static CompletionTests()
         {
-            lock (seedLock)
-            {
-                if (seeded) return;
-                // The set check counts by operation (按工序控制).
-                StandIn.Execute(Catalog, "INSERT INTO AccInformation (cSysID, cName, cValue) VALUES ('MO', 'iMOProInCtrlBySet', '1')");
-                seeded = true;
-            }
+            // The set check counts by operation (按工序控制).
+            StandIn.Execute(Catalog, "INSERT INTO AccInformation (cSysID, cName, cValue) VALUES ('MO', 'iMOProInCtrlBySet', '1')");
         }
 
         // The rows of a query, each as its values joined by |.

@@ -16,24 +16,17 @@ namespace BrilaTro.Tests
     {
         private const string Cat = "UFDATA_011_2024";
         private const string Since = "2024-01-01T00:00:00";
-        private static readonly object seedLock = new object();
-        private static bool seeded;
 
-        public OutsourcingIssueTests()
+        static OutsourcingIssueTests()
         {
-            lock (seedLock)
-            {
-                if (seeded) return;
-                StandIn.Execute(Cat, @"
-                    INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P11', N'王委外', 'D11')
-                    INSERT INTO Department (cDepCode, cDepName) VALUES ('D11', N'委外部')
-                    INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W11', N'原料库')
-                    INSERT INTO Vendor (cVenCode, cVenName) VALUES ('V11', N'加工商')
-                    INSERT INTO ComputationUnit (cComunitCode, iChangRate) VALUES ('U11', 2)
-                    INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('0412', N'材料出库单', 30)
-                    INSERT INTO Rd_Style (cRdCode, cRdName) VALUES ('21', N'生产领料'), ('22', N'委外发料')");
-                seeded = true;
-            }
+            StandIn.Execute(Cat, @"
+                INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P11', N'王委外', 'D11')
+                INSERT INTO Department (cDepCode, cDepName) VALUES ('D11', N'委外部')
+                INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W11', N'原料库')
+                INSERT INTO Vendor (cVenCode, cVenName) VALUES ('V11', N'加工商')
+                INSERT INTO ComputationUnit (cComunitCode, iChangRate) VALUES ('U11', 2)
+                INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('0412', N'材料出库单', 30)
+                INSERT INTO Rd_Style (cRdCode, cRdName) VALUES ('21', N'生产领料'), ('22', N'委外发料')");
         }
 
         /// <summary>

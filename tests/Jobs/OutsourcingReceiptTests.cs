@@ -17,30 +17,21 @@ namespace BrilaTro.Tests
     public class OutsourcingReceiptTests
     {
         private const string Catalog = "UFDATA_012_2024";
-        private static readonly object seedLock = new object();
-        private static bool seeded;
 
-        public OutsourcingReceiptTests()
+        static OutsourcingReceiptTests()
         {
-            lock (seedLock)
-            {
-                if (!seeded)
-                {
-                    // The cards and receive/dispatch categories of the receipts and their
-                    // back-flush issues, the person, a vendor with 5 + 30 days' credit, and the
-                    // set check (齐套) over the materials.
-                    StandIn.Execute(Catalog, @"
-                        INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('24', N'采购入库单', 27), ('11', N'材料出库单', 65);
-                        INSERT INTO Rd_Style (cRdCode, cRdName) VALUES ('12', N'委外入库'), ('22', N'委外发料');
-                        INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P12', N'钱七', 'D12');
-                        INSERT INTO Department (cDepCode, cDepName) VALUES ('D12', N'委外部');
-                        INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W12', N'成品库'), ('M12', N'材料库');
-                        INSERT INTO Vendor (cVenCode, cVenName, cVenPUOMProtocol) VALUES ('V12', N'加工厂', 'AG12');
-                        INSERT INTO AA_Agreement (cCode, iLZYJ, iLZFS, iPLNum, dblZQNum) VALUES ('AG12', 10, 0, 5, 30);
-                        INSERT INTO AccInformation (cSysID, cName, cValue) VALUES ('ST', 'iMOProInCtrlBySet', '1');");
-                    seeded = true;
-                }
-            }
+            // The cards and receive/dispatch categories of the receipts and their
+            // back-flush issues, the person, a vendor with 5 + 30 days' credit, and the
+            // set check (齐套) over the materials.
+            StandIn.Execute(Catalog, @"
+                INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('24', N'采购入库单', 27), ('11', N'材料出库单', 65);
+                INSERT INTO Rd_Style (cRdCode, cRdName) VALUES ('12', N'委外入库'), ('22', N'委外发料');
+                INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P12', N'钱七', 'D12');
+                INSERT INTO Department (cDepCode, cDepName) VALUES ('D12', N'委外部');
+                INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W12', N'成品库'), ('M12', N'材料库');
+                INSERT INTO Vendor (cVenCode, cVenName, cVenPUOMProtocol) VALUES ('V12', N'加工厂', 'AG12');
+                INSERT INTO AA_Agreement (cCode, iLZYJ, iLZFS, iPLNum, dblZQNum) VALUES ('AG12', 10, 0, 5, 30);
+                INSERT INTO AccInformation (cSysID, cName, cValue) VALUES ('ST', 'iMOProInCtrlBySet', '1');");
         }
 
         /// <summary>

@@ -16,29 +16,22 @@ namespace BrilaTro.Tests
     public class ProductionOrderTests
     {
         private const string Catalog = "UFDATA_013_2024";
-        private static readonly object seedLock = new object();
-        private static bool seeded;
 
         // The person, department, warehouse, issue card and category, parts and bills of
         // material that every test uses, made once.
-        public ProductionOrderTests()
+        static ProductionOrderTests()
         {
-            lock (seedLock)
-            {
-                if (seeded) return;
-                StandIn.Execute(Catalog, @"
-                    INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P13', N'王领料', 'D13');
-                    INSERT INTO Department (cDepCode, cDepName) VALUES ('D13', N'装配车间');
-                    INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W13', N'原料库');
-                    INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('0412', N'材料出库单', 65);
-                    INSERT INTO Rd_Style (cRdCode, cRdName) VALUES ('21', N'生产领料');
-                    INSERT INTO bas_part (PartId, InvCode) VALUES (1301, 'FG13A'), (1302, 'FG13B'), (1303, 'FG13C'), (1304, 'FG13D'), (1305, 'RM13P1'), (1306, 'RM13P2'), (1307, 'RM13A1'), (1308, 'RM13A2');
-                    INSERT INTO bom_bom (BomId, BomType, VersionEndDate) VALUES (1301, 1, '2099-12-31'), (1302, 1, '2099-12-31');
-                    INSERT INTO bom_parent (BomId, ParentId) VALUES (1301, 1301), (1302, 1302);
-                    INSERT INTO bom_opcomponent (OpComponentId, BomId, SortSeq, OpSeq, ComponentId, BaseQtyN, BaseQtyD, OptionsId) VALUES (1301, 1301, 10, '0000', 1307, 2, 1, 1301), (1302, 1301, 20, '0000', 1308, 1, 4, 1302);
-                    INSERT INTO bom_opcomponentopt (OptionsId, WIPType) VALUES (1301, 3), (1302, 3)");
-                seeded = true;
-            }
+            StandIn.Execute(Catalog, @"
+                INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P13', N'王领料', 'D13');
+                INSERT INTO Department (cDepCode, cDepName) VALUES ('D13', N'装配车间');
+                INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W13', N'原料库');
+                INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('0412', N'材料出库单', 65);
+                INSERT INTO Rd_Style (cRdCode, cRdName) VALUES ('21', N'生产领料');
+                INSERT INTO bas_part (PartId, InvCode) VALUES (1301, 'FG13A'), (1302, 'FG13B'), (1303, 'FG13C'), (1304, 'FG13D'), (1305, 'RM13P1'), (1306, 'RM13P2'), (1307, 'RM13A1'), (1308, 'RM13A2');
+                INSERT INTO bom_bom (BomId, BomType, VersionEndDate) VALUES (1301, 1, '2099-12-31'), (1302, 1, '2099-12-31');
+                INSERT INTO bom_parent (BomId, ParentId) VALUES (1301, 1301), (1302, 1302);
+                INSERT INTO bom_opcomponent (OpComponentId, BomId, SortSeq, OpSeq, ComponentId, BaseQtyN, BaseQtyD, OptionsId) VALUES (1301, 1301, 10, '0000', 1307, 2, 1, 1301), (1302, 1301, 20, '0000', 1308, 1, 4, 1302);
+                INSERT INTO bom_opcomponentopt (OptionsId, WIPType) VALUES (1301, 3), (1302, 3)");
         }
 
         /// <summary>A production order of one line (made by 王领料 on 2024-05-01, dates 2024-06-03..10) with its allocation lines (AllocateId, item, quantity).</summary>

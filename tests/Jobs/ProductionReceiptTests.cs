@@ -15,27 +15,18 @@ namespace BrilaTro.Tests
     public class ProductionReceiptTests
     {
         private const string Catalog = "UFDATA_015_2024";
-        private static readonly object seedLock = new object();
-        private static bool seeded;
 
-        public ProductionReceiptTests()
+        static ProductionReceiptTests()
         {
-            lock (seedLock)
-            {
-                if (!seeded)
-                {
-                    // The cards, receive/dispatch categories and the person of the receipts, and
-                    // the set check (齐套) over all materials.
-                    StandIn.Execute(Catalog, @"
-                        INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('0411', N'产成品入库单', 63), ('0412', N'材料出库单', 65);
-                        INSERT INTO Rd_Style (cRdCode, cRdName) VALUES ('102', N'生产入库'), ('202', N'生产领料');
-                        INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P15', N'赵六', 'D15');
-                        INSERT INTO Department (cDepCode, cDepName) VALUES ('D15', N'装配车间');
-                        INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W15', N'成品库'), ('W16', N'原料库');
-                        INSERT INTO AccInformation (cSysID, cName, cValue) VALUES ('ST', 'iMOProInCtrlBySet', '1');");
-                    seeded = true;
-                }
-            }
+            // The cards, receive/dispatch categories and the person of the receipts, and
+            // the set check (齐套) over all materials.
+            StandIn.Execute(Catalog, @"
+                INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('0411', N'产成品入库单', 63), ('0412', N'材料出库单', 65);
+                INSERT INTO Rd_Style (cRdCode, cRdName) VALUES ('102', N'生产入库'), ('202', N'生产领料');
+                INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P15', N'赵六', 'D15');
+                INSERT INTO Department (cDepCode, cDepName) VALUES ('D15', N'装配车间');
+                INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W15', N'成品库'), ('W16', N'原料库');
+                INSERT INTO AccInformation (cSysID, cName, cValue) VALUES ('ST', 'iMOProInCtrlBySet', '1');");
         }
 
         /// <summary>A receipt line as the clients send it: empty text where there is no value.</summary>

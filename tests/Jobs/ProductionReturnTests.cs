@@ -11,13 +11,10 @@ namespace BrilaTro.Tests
     public class ProductionReturnTests
     {
         private const string Catalog = "UFDATA_014_2024";
-        private static bool seeded;
         private static int next;
 
-        public ProductionReturnTests()
+        static ProductionReturnTests()
         {
-            if (seeded) return;
-            seeded = true;
             StandIn.Execute(Catalog, @"
 INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P14', N'李四', 'D14');
 INSERT INTO Department (cDepCode, cDepName) VALUES ('D14', N'一车间');

@@ -16,22 +16,15 @@ namespace BrilaTro.Tests
     {
         private const string Catalog = "UFDATA_010_2024";
         private static readonly DateTime Since = DateTime.Today.AddDays(-1);
-        private static readonly object seedLock = new object();
-        private static bool seeded;
 
-        public PurchaseReceiptTests()
+        static PurchaseReceiptTests()
         {
-            lock (seedLock)
-            {
-                if (seeded) return;
-                StandIn.Execute(Catalog, @"INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P10', N'采购员甲', 'D10')
-                    INSERT INTO Department (cDepCode, cDepName) VALUES ('D10', N'采购部')
-                    INSERT INTO Vendor (cVenCode, cVenName) VALUES ('V10', N'供应商甲')
-                    INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W10', N'原料仓')
-                    INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('24', N'采购入库单', 27)
-                    INSERT INTO Rd_Style (cRdCode, cRdName) VALUES ('11', N'采购入库')");
-                seeded = true;
-            }
+            StandIn.Execute(Catalog, @"INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P10', N'采购员甲', 'D10')
+                INSERT INTO Department (cDepCode, cDepName) VALUES ('D10', N'采购部')
+                INSERT INTO Vendor (cVenCode, cVenName) VALUES ('V10', N'供应商甲')
+                INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W10', N'原料仓')
+                INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('24', N'采购入库单', 27)
+                INSERT INTO Rd_Style (cRdCode, cRdName) VALUES ('11', N'采购入库')");
         }
 
         // ---- made-up rows ----

@@ -12,21 +12,14 @@ namespace BrilaTro.Tests
     {
         private const string Catalog = "UFDATA_008_2024";
         private static readonly DateTime MTime = new DateTime(2024, 1, 1);
-        private static readonly object seedLock = new object();
-        private static bool seeded;
 
-        public PurchasingTests()
+        static PurchasingTests()
         {
-            lock (seedLock)
-            {
-                if (seeded) return;
-                StandIn.Execute(Catalog, "INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P08', N'采购员甲', 'D08');"
-                    + "INSERT INTO Department (cDepCode, cDepName) VALUES ('D08', N'采购部');"
-                    + "INSERT INTO Vendor (cVenCode, cVenName, cVenPerson) VALUES ('V08', N'甲供应商', N'李四');"
-                    + "INSERT INTO Ven_Contact (cContactCode, cContactName) VALUES ('C08', N'李四');"
-                    + "INSERT INTO hr_hi_person (cPsn_Num, cDept_num) VALUES ('P08', 'D08')");
-                seeded = true;
-            }
+            StandIn.Execute(Catalog, "INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P08', N'采购员甲', 'D08');"
+                + "INSERT INTO Department (cDepCode, cDepName) VALUES ('D08', N'采购部');"
+                + "INSERT INTO Vendor (cVenCode, cVenName, cVenPerson) VALUES ('V08', N'甲供应商', N'李四');"
+                + "INSERT INTO Ven_Contact (cContactCode, cContactName) VALUES ('C08', N'李四');"
+                + "INSERT INTO hr_hi_person (cPsn_Num, cDept_num) VALUES ('P08', 'D08')");
         }
 
         // A requisition made by 采购员甲 on 2024-05-01, its lines AutoID id*10+n of quantity n.

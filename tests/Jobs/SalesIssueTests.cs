@@ -17,23 +17,16 @@ namespace BrilaTro.Tests
     {
         private const string Cat = "UFDATA_017_2024";
         private const string Since = "2024-01-01T00:00:00";
-        private static readonly object seedLock = new object();
-        private static bool seeded;
 
-        public SalesIssueTests()
+        static SalesIssueTests()
         {
-            lock (seedLock)
-            {
-                if (seeded) return;
-                StandIn.Execute(Cat, @"
-                    INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P17', N'王销售', 'D17')
-                    INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W17', N'成品库')
-                    INSERT INTO Customer (cCusCode, cCusName) VALUES ('C17', N'客户甲')
-                    INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('0303', N'销售出库单', 39)
-                    INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('21', N'销售出库', 0)
-                    INSERT INTO AccInformation (cSysID, cName, cValue) VALUES ('ST', 'BSAcreat', 'TRUE')");
-                seeded = true;
-            }
+            StandIn.Execute(Cat, @"
+                INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P17', N'王销售', 'D17')
+                INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W17', N'成品库')
+                INSERT INTO Customer (cCusCode, cCusName) VALUES ('C17', N'客户甲')
+                INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('0303', N'销售出库单', 39)
+                INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('21', N'销售出库', 0)
+                INSERT INTO AccInformation (cSysID, cName, cValue) VALUES ('ST', 'BSAcreat', 'TRUE')");
         }
 
         /// <summary>

@@ -14,13 +14,10 @@ namespace BrilaTro.Tests
     public class SalesOrderTests
     {
         private const string Catalog = "UFDATA_016_2024";
-        private static bool seeded;
         private static int next;
 
-        public SalesOrderTests()
+        static SalesOrderTests()
         {
-            if (seeded) return;
-            seeded = true;
             StandIn.Execute(Catalog, @"
 INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P16', N'王五', 'D16'), ('Q16', N'赵六', 'D16');
 INSERT INTO Department (cDepCode, cDepName) VALUES ('D16', N'销售部');

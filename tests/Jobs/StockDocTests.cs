@@ -14,23 +14,16 @@ namespace BrilaTro.Tests
     public class StockDocTests
     {
         private const string Catalog = "UFDATA_018_2024";
-        private static readonly object seedLock = new object();
-        private static bool seeded;
 
-        public StockDocTests()
+        static StockDocTests()
         {
-            lock (seedLock)
-            {
-                if (seeded) return;
-                StandIn.Execute(Catalog, @"
+            StandIn.Execute(Catalog, @"
 INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P18', N'仓管员', 'D18');
 INSERT INTO Department (cDepCode, cDepName) VALUES ('D18', N'仓储部');
 INSERT INTO Warehouse (cWhCode, cWhName) VALUES ('W18', N'成品仓'), ('W18B', N'半成品仓');
 INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('0301', N'其他入库单', 38), ('0302', N'其他出库单', 39), ('0304', N'调拨单', 40), ('0305', N'形态转换单', 41);
 INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 1), ('42', N'其他出库', 0), ('43', N'调拨出库', 0), ('44', N'调拨入库', 1),
-    ('45', N'形态转换入库', 1), ('46', N'形态转换出库', 0);");
-                seeded = true;
-            }
+('45', N'形态转换入库', 1), ('46', N'形态转换出库', 0);");
         }
 
         // ---- made-up rows ----
