@@ -91,7 +91,7 @@ namespace BrilaTro.DataProject
                         {
                             issavewxc = issavewxc + "单据不存在,单号："+Bill.SourceCode+"！";
                         }
-                        else if (dts.Rows[0]["cHandler"].ToString() != "")
+                        else if (dts.Rows[0]["cHandler"].ToString() == "")
                         {
                             issavewxc = issavewxc + "单据未审核,单号：" + Bill.SourceCode + "！";
                         }

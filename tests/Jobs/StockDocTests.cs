@@ -28,10 +28,10 @@ INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 
 
         // ---- made-up rows ----
 
-        /// <summary>A loan-out document BO{id} (借出借用单): lines (AutoID, item, quantity), also as return lines.</summary>
+        /// <summary>An approved loan-out document BO{id} (借出借用单): lines (AutoID, item, quantity), also as return lines.</summary>
         private static void Loan(int id, params (int autoId, string inv, decimal qty)[] lines)
         {
-            StandIn.Execute(Catalog, string.Format("INSERT INTO HY_DZ_BorrowOut (ID, ccode) VALUES ({0}, 'BO{0}')", id)
+            StandIn.Execute(Catalog, string.Format("INSERT INTO HY_DZ_BorrowOut (ID, ccode, cHandler) VALUES ({0}, 'BO{0}', N'仓管员')", id)
                 + string.Concat(lines.Select(l => string.Format(
                     " INSERT INTO HY_DZ_BorrowOuts (AutoID, ID, cInvCode, iQuantity, iQtyOut) VALUES ({0}, {1}, '{2}', {3}, 0)"
                     + " INSERT INTO HY_DZ_BorrowOutBacks (AutoID, ID, cInvCode, iQuantity, iQtyRK) VALUES ({0}, {1}, '{2}', {3}, 0)", l.autoId, id, l.inv, l.qty))));
@@ -155,6 +155,17 @@ INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 
 
             Assert.False((bool)result["Success"]);
             Assert.Equal("单据不存在,单号：BO-NONE！", (string)result["Message"]);
+        }
+
+        [Fact]
+        public void BrrowCreateForAnUnapprovedLoanAnswersItsMessage()
+        {
+            Loan(1804, (18041, "B1", 10));
+            StandIn.Execute(Catalog, "UPDATE HY_DZ_BorrowOut SET cHandler = NULL WHERE ID = 1804");
+            var result = Api.Post("api/BrrowDoc/Create", new[] { Bill("BO1804", Line(1, "B1", 1, 18041)) });
+
+            Assert.False((bool)result["Success"]);
+            Assert.Equal("单据未审核,单号：BO1804！", (string)result["Message"]);
         }
 
         [Fact]
