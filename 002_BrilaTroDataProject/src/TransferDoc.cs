@@ -1650,10 +1650,10 @@ isnull(b.cFree10,'') as cFree10
                         mysql = @"INSERT INTO dbo.TransVouch
                             (cTVCode,dTVDate,cOWhCode,cIWhCode,cODepCode,cIDepCode,cIRdCode,cORdCode,cMaker,ID
                             ,VT_ID,itransflag,dnmaketime
-                            ,iswfcontrolled,iPrintCount)
+                            ,iswfcontrolled,iPrintCount,cTranRequestCode)
                             SELECT  @cTVCode,CONVERT(NVARCHAR(10),@GETDATE,23),@cOWhCode,@cIWhCode,cODepCode,cIDepCode,cIRdCode,cORdCode,@cMaker,@ID
                             ,@VT_ID,'正向',@GETDATE
-                            ,0,0 
+                            ,0,0,@cTranRequestCode
 FROM ST_AppTransVouch
 WHERE cTVCode='" + SqlText(transDoc.TACode) + @"'
 ";
@@ -1662,6 +1662,7 @@ WHERE cTVCode='" + SqlText(transDoc.TACode) + @"'
                         cmd.Parameters.Add(new SqlParameter("@ID", FatherID));
                         cmd.Parameters.Add(new SqlParameter("@cTVCode", code));
                         cmd.Parameters.Add(new SqlParameter("@cMaker", cUserInfo.UserName));
+                        cmd.Parameters.Add(new SqlParameter("@cTranRequestCode", transDoc.TACode));
                         cmd.Parameters.Add(new SqlParameter("@VT_ID", OutTempCode));
                         cmd.Parameters.Add(new SqlParameter("@cOWhCode", transDoc.FromWHCode));
                         cmd.Parameters.Add(new SqlParameter("@cIWhCode", transDoc.ToWHCode));

@@ -393,7 +393,8 @@ INSERT INTO mom_moallocate (AllocateId, MoDId, InvCode, Qty, TransQty) VALUES (1
             var doc = Assert.Single(Data(Api.Post("api/OneStepTransferDoc/Create", new[] { TransferBill("TA18701", null, line1, line2) })));
 
             string code = AssertTransfer(doc, "1|K1|2|187011", "2|K2|3|187012");
-            Assert.Equal(new[] { "D18|D18|43|44" }, Column("SELECT cODepCode, cIDepCode, cORdCode, cIRdCode FROM TransVouch WHERE cTVCode = '" + code + "'"));
+            Assert.Equal("TA18701", (string)doc["TACode"]);
+            Assert.Equal(new[] { "D18|D18|43|44|TA18701" }, Column("SELECT cODepCode, cIDepCode, cORdCode, cIRdCode, cTranRequestCode FROM TransVouch WHERE cTVCode = '" + code + "'"));
             Assert.Equal(new[] { "3", "3" }, Column("SELECT iTvSumQuantity FROM ST_AppTransVouchs WHERE ID = 18701 ORDER BY autoID"));
             Assert.Equal(new[] { "2" }, Column("SELECT TransQty FROM mom_moallocate WHERE AllocateId = 187011"));
             Assert.Equal(2, Posted("09", code).Length);
