@@ -423,8 +423,8 @@ namespace BrilaTro.DataProject
                                 cmd.Parameters.Add(new SqlParameter("@ID", ID));
                                 cmd.Parameters.Add(new SqlParameter("@cWhCode", t.WHCode));
                                 cmd.Parameters.Add(new SqlParameter("@cCode", ccode1));
-                                cmd.Parameters.Add(new SqlParameter("@cHandler", t.User));
-                                cmd.Parameters.Add(new SqlParameter("@cMaker", t.User));
+                                cmd.Parameters.Add(new SqlParameter("@cHandler", user.UserName));
+                                cmd.Parameters.Add(new SqlParameter("@cMaker", user.UserName));
                                 cmd.Parameters.Add(new SqlParameter("@VT_ID", VT_ID));
                                 if (IsTimeREP == "1")
                                 {

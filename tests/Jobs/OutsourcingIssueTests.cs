@@ -272,6 +272,28 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
+        public void ReturnCreateFromARequisitionIsFoundByGet()
+        {
+            SeedOrder(20, 4);
+            StandIn.Execute(Cat, @"
+                INSERT INTO MaterialAppVouch (ID, cCode, cRdCode, cDepCode, cPersonCode, cHandler, cvencode) VALUES (200, 'MA20', '22', 'D11', 'P11', N'王委外', 'V11')
+                INSERT INTO MaterialAppVouchs (AutoID, ID, cInvCode, iQuantity, fOutQuantity, iOMoDID, iOMoMID, comcode)
+                VALUES (2001, 200, 'A20', 10, 4, 201, 2001, 'OO20'), (2002, 200, 'B20', 20, 4, 201, 2002, 'OO20')");
+
+            JObject result = Ok("api/OutsourcingIssueDoNegative/Create", new[]
+            {
+                new { SourceType = "委外领料申请单", SourceCode = "MA20", WHCode = "W11", User = "P11", WorkPoint = Cat, UpdateStock = true,
+                    details = new[] { Line("A20", 3, 2001), Line("B20", 2, 2002) } }
+            });
+            string code = (string)JArray.Parse((string)result["Data"]).Single()["IssueNEGCode"];
+
+            result = Ok("api/OutsourcingIssueDoNegative/Get", new[] { new { IssueCode = code, User = "P11", WorkPoint = Cat, MTime = Since } });
+
+            Assert.Equal(new[] { code + "|王委外|王委外|A20|-3", code + "|王委外|王委外|B20|-2" },
+                JArray.Parse((string)result["Data"]).Select(r => string.Join("|", r["cCode"], r["cMaker"], r["cHandler"], r["cInvCode"], (decimal)r["iQuantity"])).OrderBy(r => r));
+        }
+
+        [Fact]
         public void ReturnApproveSetsTheApproverAndPutsBackTheStock()
         {
             SeedOrder(13, 0);
