@@ -107,7 +107,7 @@ namespace BrilaTro.DataProject
                         dt = DBHelper.SQlReturnData(SQL, cmd);
                         if (dt.Rows.Count <= 0 || dt == null)
                         {
-                            throw new Exception("采购订单：" + info.PRCode + "，无信息！");
+                            throw new Exception("采购订单：" + info.POCode + "，无信息！");
 
                         }
                         else
@@ -224,7 +224,7 @@ namespace BrilaTro.DataProject
                             cmd.Parameters.Add("@cVenCode", info.VenCode);
                             cmd.Parameters.Add("@POID", cFatherCode);
                             cmd.Parameters.Add("@cMaker", user.UserName);
-                            cmd.Parameters.Add("@cDepCode", "''");
+                            cmd.Parameters.Add("@cDepCode", info.DepCode);
                         }
                         else
                         {
@@ -269,6 +269,7 @@ namespace BrilaTro.DataProject
                         }
                         foreach (var de in info.details)
                         {
+                            cChildCode--;
                             if (string.IsNullOrWhiteSpace(info.PRCode))
                             {
                                 SQL = @"
@@ -279,12 +280,13 @@ namespace BrilaTro.DataProject
                                  bGsp ,POID ,iTaxPrice ,bTaxCost ,cSource ,SoType ,cupsocode ,
                                  iordertype ,ivouchrowno ,bgift)
                                  VALUES 
-                                 ('',@cInvCode,@iQuantity,@iNum,@iUnitPrice,'','','',
+                                 (@AutoID,@cInvCode,@iQuantity,@iNum,@iUnitPrice,'','','',
                                  0,0,'','',@dArriveDate,
                                  '','',0,'',
                                  0,@ID,'',0,'','','',NULL,@ivouchrowno,'')" + Environment.NewLine;
                                 cmd.Parameters.Clear();
                                 cmd.Parameters.Add("@ID", cFatherCode);
+                                cmd.Parameters.Add("@AutoID", cChildCode);
                                 cmd.Parameters.Add("@cInvCode", de.InvCode);
                                 cmd.Parameters.Add("@Code", info.PRCode);
                                 cmd.Parameters.Add("@ivouchrowno", de.Sequence);
@@ -302,7 +304,7 @@ namespace BrilaTro.DataProject
                                  bGsp ,POID ,iTaxPrice ,bTaxCost ,cSource ,SoType ,cupsocode ,
                                  iordertype ,ivouchrowno ,bgift)
 
-                                 SELECT AutoID ,@cInvCode ,@iQuantity ,@iNum ,@iUnitPrice ,iMoney ,iOriTaxPrice,iOriSum ,
+                                 SELECT @AutoID ,@cInvCode ,@iQuantity ,@iNum ,@iUnitPrice ,iMoney ,iOriTaxPrice,iOriSum ,
                                  0  ,0 ,iTaxPrice  ,'' ,@dArriveDate ,
                                  iReceivedQTY ,iReceivedNum ,0 ,iPerTaxRate ,
                                  0 ,@ID ,iOriTaxCost ,0 ,cSource ,SoType ,@Code ,
@@ -310,6 +312,7 @@ namespace BrilaTro.DataProject
 		                         FROM PU_AppVouchs  WHERE AutoID=@PRDetailID";
                             cmd.Parameters.Clear();
                             cmd.Parameters.Add("@ID", cFatherCode);
+                            cmd.Parameters.Add("@AutoID", cChildCode);
                             cmd.Parameters.Add("@cInvCode", de.InvCode);
                             cmd.Parameters.Add("@Code", info.PRCode);
                             cmd.Parameters.Add("@ivouchrowno", de.Sequence);

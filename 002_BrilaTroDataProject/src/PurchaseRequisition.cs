@@ -174,12 +174,13 @@ namespace BrilaTro.DataProject
                                     GETDATE(),GETDATE()
                                     )" + Environment.NewLine;
 
+                        LANTAVIAUserInfo uu = DBHelper.GetPersonInfo(item.User, cmd);
                         cmd.Parameters.Clear();
                         cmd.Parameters.Add(new SqlParameter("@ID", ID));
                         cmd.Parameters.Add(new SqlParameter("@ccode", ccode));
                         cmd.Parameters.Add(new SqlParameter("@cdepcode", item.DepCode));
-                        cmd.Parameters.Add(new SqlParameter("@cverifier", item.User));
-                        cmd.Parameters.Add(new SqlParameter("@cmaker", item.User));
+                        cmd.Parameters.Add(new SqlParameter("@cverifier", uu.UserName));
+                        cmd.Parameters.Add(new SqlParameter("@cmaker", uu.UserName));
                         #endregion
                         cmd.CommandText = sql1;
                         try
@@ -204,16 +205,16 @@ namespace BrilaTro.DataProject
                             //执行表体SQL语句start
                             AutoID--;
                             #region sql语句
-                            sql1 += @"IF NOT EXISTS(
+                            sql1 = @"IF NOT EXISTS(
 	                                SELECT cInvCode 
 	                                FROM Inventory
-	                                WHERE cInvCode='@cInvCode'
+	                                WHERE cInvCode=@cInvCode
                                 )
                                 BEGIN
-	                                RAISERROR('存货编码：@cInvCode 不存在！',16,0)
+	                                RAISERROR('存货编码：%s 不存在！',16,0,@cInvCode)
                                 END" + Environment.NewLine;
 
-                            sql1 = @"Insert Into PU_AppVouchs
+                            sql1 += @"Insert Into PU_AppVouchs
                                         (id,autoid,cvencode,cinvcode,fquantity,
                                         funitprice,ipertaxrate,ftaxprice,fmoney,drequirdate,
                                         darrivedate,iReceivedQTY,cdefine22,cdefine23,btaxcost,
@@ -252,7 +253,7 @@ namespace BrilaTro.DataProject
                             catch (Exception exmx)
                             {
                                 log.Error("请购单表体失败" + sql1, exmx);
-                                throw new Exception("请购单表体失败 " + sql1, exmx);
+                                throw new Exception("请购单表体失败 " + exmx.Message + " " + sql1, exmx);
                             }
                         }  //执行表体SQL语句end
                        

@@ -19,7 +19,8 @@ namespace BrilaTro.Tests
                 + "INSERT INTO Department (cDepCode, cDepName) VALUES ('D08', N'采购部');"
                 + "INSERT INTO Vendor (cVenCode, cVenName, cVenPerson) VALUES ('V08', N'甲供应商', N'李四');"
                 + "INSERT INTO Ven_Contact (cContactCode, cContactName) VALUES ('C08', N'李四');"
-                + "INSERT INTO hr_hi_person (cPsn_Num, cDept_num) VALUES ('P08', 'D08')");
+                + "INSERT INTO hr_hi_person (cPsn_Num, cDept_num) VALUES ('P08', 'D08');"
+                + "INSERT INTO Inventory (cInvCode) VALUES ('I08A'), ('I08B')");
         }
 
         // A requisition made by 采购员甲 on 2024-05-01, its lines AutoID id*10+n of quantity n.
@@ -65,9 +66,23 @@ namespace BrilaTro.Tests
             string code = DateTime.Now.ToString("yyyyMM") + "0001";
             Assert.Equal(new[] { code + "|1001|采购部", code + "|1000|采购部" },
                 JArray.Parse((string)result["Data"]).Select(r => r["cCode"] + "|" + r["AutoID"] + "|" + r["cDepName"]));
-            Assert.Equal(new[] { "101|" + code + "|D08|P08|P08|2" }, Rows("SELECT ID, cCode, cDepCode, cMaker, cVerifier, iverifystateex FROM PU_AppVouch WHERE ID = 101"));
+            Assert.Equal(new[] { "101|" + code + "|D08|采购员甲|采购员甲|2" }, Rows("SELECT ID, cCode, cDepCode, cMaker, cVerifier, iverifystateex FROM PU_AppVouch WHERE ID = 101"));
             Assert.Equal(new[] { "1000|2|I08B|2.5|2024-06-06|人民币", "1001|1|I08A|5|2024-06-05|人民币" },
                 Rows("SELECT AutoID, ivouchrowno, cInvCode, fQuantity, dArriveDate, cExch_Name FROM PU_AppVouchs WHERE ID = 101 ORDER BY AutoID"));
+            var found = Api.Post("api/PurchaseRequisition/Get", new[] { new { WorkPoint = Catalog, User = "P08", PRCode = code, MTime } });
+            AssertSuccess(found);
+            Assert.Equal(new[] { "1000|I08B", "1001|I08A" }, JArray.Parse((string)found["Data"]).Select(r => r["AutoID"] + "|" + r["cInvCode"]).OrderBy(r => r));
+        }
+
+        [Fact]
+        public void PurchaseRequisitionCreateRefusesAnUnknownItem()
+        {
+            var result = Api.Post("api/PurchaseRequisition/Create", new[] { new { WorkPoint = Catalog, User = "P08", DepCode = "D08", details = new[] {
+                new { Sequence = "1", InvCode = "I08X", Quantity = 1m, RequirDate = new DateTime(2024, 6, 1), ArriveDate = new DateTime(2024, 6, 5) } } } });
+
+            Assert.False((bool)result["Success"]);
+            Assert.Contains("存货编码：I08X 不存在！", (string)result["Message"]);
+            Assert.Equal(new[] { "0" }, Rows("SELECT COUNT(*) FROM PU_AppVouchs WHERE cInvCode = 'I08X'"));
         }
 
         [Fact]
@@ -137,6 +152,15 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
+        public void PurchaseOrderGetOfAnUnknownOrderNamesIt()
+        {
+            var result = Api.Post("api/PurchaseOrder/Get", new[] { new { WorkPoint = Catalog, User = "P08", POCode = "PO999", MTime } });
+
+            Assert.False((bool)result["Success"]);
+            Assert.Equal("采购订单：PO999，无信息！", (string)result["Message"]);
+        }
+
+        [Fact]
         public void PurchaseOrderCreateCopiesTheRequisitionLines()
         {
             SeedRequisition(808, 2);
@@ -147,14 +171,17 @@ namespace BrilaTro.Tests
 
             AssertSuccess(result);
             string month = DateTime.Now.ToString("yyyyMM");
-            Assert.Equal(new[] { "501|" + month + "0001|8081", "502|" + month + "0002|8082", "503|" + month + "0003|0" },
+            Assert.Equal(new[] { "501|" + month + "0001|5000", "502|" + month + "0002|5001", "503|" + month + "0003|5002" },
                 JArray.Parse((string)result["Data"]).Select(r => r["POID"] + "|" + r["cPOID"] + "|" + r["ID"]));
             Assert.Equal(new[] { "501|" + month + "0001|V08|D08|采购员甲|808|急", "502|" + month + "0002|V08|D08|采购员甲|808|急" },
                 Rows("SELECT POID, cPOID, cVenCode, cDepCode, cMaker, cDefine14, cMemo FROM PO_Pomain WHERE POID IN (501, 502) ORDER BY POID"));
-            Assert.Equal(new[] { "8081|501|I081|3|10|100|11.3|PR808|1|2024-07-01", "8082|502|I082|6|10|100|11.3|PR808|1|2024-07-02" },
+            Assert.Equal(new[] { "5000|501|I081|3|10|100|11.3|PR808|1|2024-07-01", "5001|502|I082|6|10|100|11.3|PR808|1|2024-07-02" },
                 Rows("SELECT ID, POID, cInvCode, iQuantity, iUnitPrice, iMoney, iTaxPrice, cupsocode, ivouchrowno, dArriveDate FROM PO_Podetails WHERE POID IN (501, 502) ORDER BY ID"));
-            Assert.Equal(new[] { "503|V08|I083|9|10|1|2024-07-03" },
-                Rows("SELECT a.POID, a.cVenCode, b.cInvCode, b.iQuantity, b.iUnitPrice, b.ivouchrowno, b.dArriveDate FROM PO_Pomain a JOIN PO_Podetails b ON b.POID = a.POID WHERE a.POID = 503"));
+            Assert.Equal(new[] { "503|V08|D08|5002|I083|9|10|1|2024-07-03" },
+                Rows("SELECT a.POID, a.cVenCode, a.cDepCode, b.ID, b.cInvCode, b.iQuantity, b.iUnitPrice, b.ivouchrowno, b.dArriveDate FROM PO_Pomain a JOIN PO_Podetails b ON b.POID = a.POID WHERE a.POID = 503"));
+            var found = Api.Post("api/PurchaseOrder/Get", new[] { new { WorkPoint = Catalog, User = "P08", POCode = month + "0003", MTime } });
+            AssertSuccess(found);
+            Assert.Equal(new[] { month + "0003|I083|采购部" }, JArray.Parse((string)found["Data"]).Select(r => r["CPOID"] + "|" + r["CINVCODE"] + "|" + r["CDEPNAME"]));
         }
 
         [Fact]
