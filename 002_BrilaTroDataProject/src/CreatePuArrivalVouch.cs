@@ -721,6 +721,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                                 int iChildId = Convert.ToInt32(dictionary["iChildId"].ToString());
                                 DateTime datetime = DateTime.Now;
                                 string Department = DBHelper.GetAllRDCode(vouch, datetime.ToString(), "admin", "", imp.WorkPoint, sqlcmd);
+                                string vtid = DBHelper.GetDefaultTemplate(vouch, sqlcmd);
                                 //表头
                                 str = @"INSERT INTO PU_ArrivalVouch
 (iVTid, ID, cCode, cPTCode, dDate, cVenCode, cDepCode, cPersonCode, cPayCode, cexch_name, iExchRate, iTaxRate,  cMemo, cBusType, cMaker, bNegative,
@@ -729,8 +730,7 @@ SELECT @iVTid, @ID, @cCode, cPTCode, CONVERT(NVARCHAR(10), GETDATE(), 23), cVenC
 iDiscountTaxType, 2, GETDATE(), CONVERT(NVARCHAR(10), GETDATE(), 23), GETDATE(), @User, 2, 0, 0, iPrintCount, null
 FROM PU_ArrivalVouch WHERE 1=1 AND cCode = @headID ";
                                 sqlcmd.Parameters.Clear();
-                                // Here the child ID is passed as @iVTid, not a template ID.
-                                sqlcmd.Parameters.Add(new SqlParameter("@iVTid", iChildId));
+                                sqlcmd.Parameters.Add(new SqlParameter("@iVTid", vtid));
                                 sqlcmd.Parameters.Add(new SqlParameter("@ID", iFatherId));
                                 sqlcmd.Parameters.Add(new SqlParameter("@cCode", Department));
                                 sqlcmd.Parameters.Add(new SqlParameter("@User", user.UserName));
@@ -896,12 +896,13 @@ EXEC LANTAVIAProcedureUpdatePriceOMToPUArrivalVouchs @ID= @ID1
                                         throw new Exception("生成委外拒收单表体失败！委外到货单：" + imp.ODNCode + "；异常：" + ex.Message + "；SQL：\r\n" + str, ex);
                                     }
 
-                                    // Only the refused quantity on the PO_Podetails line reached
-                                    // through iPOsID is raised. The arrival row's own refused
-                                    // total is not changed here.
-                                    str = string.Format(@"update pd set pd.fPoRefuseQuantity = isnull(pd.fPoRefuseQuantity,0)+{0}
-  from dbo.PU_ArrivalVouchs a LEFT JOIN dbo.PO_Podetails pd ON a.iPOsID= pd.ID
-  where a.Autoid=@ODNDetailID ", item.Quantity);
+                                    // The rejected quantity is removed from the arrived quantity of
+                                    // the outsourcing order line reached through iPOsID and added
+                                    // to the arrival row's refused total.
+                                    sqlcmd.Parameters.Add(new SqlParameter("@Quantity", item.Quantity));
+                                    str = @"update pd set pd.iArrQTY=isnull(pd.iArrQTY,0)-@Quantity
+  from dbo.PU_ArrivalVouchs a LEFT JOIN dbo.OM_MODetails pd ON a.iPOsID= pd.MODetailsID
+  where a.Autoid=@ODNDetailID update a set a.fRefuseQuantity = isnull(a.fRefuseQuantity,0)+@Quantity from PU_ArrivalVouchs a where a.Autoid=@ODNDetailID ";
 
 
                                     sqlcmd.CommandText = str;

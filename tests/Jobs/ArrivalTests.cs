@@ -239,20 +239,23 @@ namespace BrilaTro.Tests
             OutsourcingOrder(9251);
             Arrivals("ODN", 0, "委外加工", 10, 9251, 9252);
             // One source arrival ODN9251 with both lines.
-            Seed("UPDATE PU_ArrivalVouchs SET ID = 9251 WHERE Autoid = 9252 DELETE FROM PU_ArrivalVouch WHERE ID = 9252");
+            Seed("UPDATE PU_ArrivalVouchs SET ID = 9251 WHERE Autoid = 9252 DELETE FROM PU_ArrivalVouch WHERE ID = 9252 UPDATE OM_MODetails SET iArrQTY = 10 WHERE MOID = 9251");
             var heads = Data(Api.Post("api/CreateWPuArrivalVouch/CreateNew", new[] { new { ODNCode = "ODN9251", User = "P09", MTime = "2024-03-15T10:00:00", WorkPoint = Catalog,
                 Vouchs = new[] {
                     new { Sequence = "1", InvCode = "INV91", Quantity = 2m, ODNDetailID = "9251" },
                     new { Sequence = "2", InvCode = "INV92", Quantity = 1m, ODNDetailID = "9252" } } } }));
 
             var head = (JObject)Assert.Single(heads);
-            var h = Rows("SELECT cCode, iBillType, cBusType, cverifier FROM PU_ArrivalVouch WHERE ID = " + (int)head["ID"]).Rows[0];
-            Assert.Equal(new object[] { (string)head["RJTCode"], (byte)2, "委外加工", "张三" }, h.ItemArray);
+            var h = Rows("SELECT cCode, iBillType, cBusType, cverifier, iVTid FROM PU_ArrivalVouch WHERE ID = " + (int)head["ID"]).Rows[0];
+            Assert.Equal(new object[] { (string)head["RJTCode"], (byte)2, "委外加工", "张三", 8169 }, h.ItemArray);
             var lines = Rows("SELECT Autoid, iCorId, cordercode, iQuantity, iOriSum, iOriCost FROM PU_ArrivalVouchs WHERE ID = " + (int)head["ID"] + " ORDER BY ivouchrowno");
             Assert.Equal(LastLineIds(), Col(lines, "Autoid"));
             Assert.Equal(Col(lines, "Autoid"), string.Join("|", head["details"].Select(d => (int)d["DetailID"]).OrderByDescending(x => x)));
             Assert.Equal("9251|9252 OM9251|OM9251", Col(lines, "iCorId") + " " + Col(lines, "cordercode"));
             Assert.Equal(new[] { -2m, -1m, -22.6m, -5.65m, 10m, 5m }, Nums(lines, "iQuantity", "iOriSum", "iOriCost"));
+
+            Assert.Equal(new[] { 8m, 9m }, Nums(Rows("SELECT iArrQTY FROM OM_MODetails WHERE MOID = 9251 ORDER BY MODetailsID"), "iArrQTY"));
+            Assert.Equal(new[] { 2m, 1m }, Nums(Rows("SELECT fRefuseQuantity FROM PU_ArrivalVouchs WHERE Autoid IN (9251, 9252) ORDER BY Autoid"), "fRefuseQuantity"));
         }
 
         [Fact]
