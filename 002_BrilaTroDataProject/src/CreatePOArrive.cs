@@ -888,7 +888,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                         }
                         else
                         {
-                            sql = @" DELETE dbo.PU_ArrivalVouch WHERE ID=@ID";
+                            sql = @" DELETE dbo.PU_ArrivalVouch WHERE ID=@ID DELETE dbo.PU_ArrivalVouchs WHERE ID=@ID";
                             com.Parameters.Clear();
                             com.Parameters.Add(new SqlParameter("@ID", item.ID));
 

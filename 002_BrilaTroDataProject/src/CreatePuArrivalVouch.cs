@@ -1080,7 +1080,7 @@ isnull(b.cFree10,'') as cFree10
                             {
                                 throw new Exception("请输入正确的操作时间：" + bill.MTime.ToString());
                             }
-                            str = @" DELETE PU_ArrivalVouch WHERE ID=@ID";
+                            str = @" DELETE PU_ArrivalVouch WHERE ID=@ID DELETE PU_ArrivalVouchs WHERE ID=@ID";
                             sqlcmd.Parameters.Clear();
                             sqlcmd.Parameters.Add(new SqlParameter("@ID", (object)bill.ID ?? DBNull.Value));
                             DBHelper.CmdExecuteNonQuery(str, sqlcmd, "未查询到对应数据！");

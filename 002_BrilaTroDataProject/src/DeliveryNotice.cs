@@ -794,10 +794,11 @@ isnull(b.cFree10,'') as cFree10
                                 throw new Exception("请输入正确的操作时间：" + info.MTime.ToString());
                             }
 
-                            // The delete targets the header row by ID, within the site
+                            // The delete targets the header row and its lines by ID, within the site
                             // transaction. A failure on any item rolls back every delete already
                             // made for that site.
-                            DBHelper.CmdExecuteNonQuery(string.Format(@" DELETE dbo.PU_ArrivalVouch WHERE ID='{0}'", SqlQuote(info.ID)), currentComm, "未查询到对应数据！");
+                            currentComm.Parameters.Add(new SqlParameter("@ID", (object)info.ID ?? DBNull.Value));
+                            DBHelper.CmdExecuteNonQuery(string.Format(@" DELETE dbo.PU_ArrivalVouch WHERE ID='{0}' DELETE dbo.PU_ArrivalVouchs WHERE ID=@ID", SqlQuote(info.ID)), currentComm, "未查询到对应数据！");
 
                             currentComm.CommandType = CommandType.Text;
                             currentComm.Parameters.Clear();

@@ -499,7 +499,8 @@ namespace BrilaTro.DataProject
                             throw new Exception("请输入正确的操作时间：" + info.MTime);
                         }
                         //sql删除语句
-                        DBHelper.CmdExecuteNonQuery(string.Format(@" DELETE  PO_POMAIN WHERE POID='{0}'", EscapeSql(info.ID)), cmd, "未查询到对应数据！");
+                        cmd.Parameters.Add(new SqlParameter("@POID", (object)info.ID ?? DBNull.Value));
+                        DBHelper.CmdExecuteNonQuery(string.Format(@" DELETE  PO_POMAIN WHERE POID='{0}' DELETE  PO_Podetails WHERE POID=@POID", EscapeSql(info.ID)), cmd, "未查询到对应数据！");
                         cmd.CommandType = CommandType.Text;
                         cmd.Parameters.Clear();
                         #endregion

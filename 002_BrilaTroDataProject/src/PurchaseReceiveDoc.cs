@@ -2481,9 +2481,10 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                         {
                             throw new System.Exception("请输入正确的操作时间：" + item.MTime.ToString());
                         }
-                        // Only RdRecord01 is deleted here, in the item's work point; the
-                        // statement touches no detail rows, stock or order counters.
-                        DBHelper.CmdExecuteNonQuery(String.Format(" DELETE [{1}].dbo.RdRecord01 WHERE ID='{0}'", SqlText(item.ID), SqlName(item.WorkPoint)), oCmd, "未查询到对应数据！");
+                        // RdRecord01 and its rdrecords01 lines are deleted here, in the item's work
+                        // point; the statement touches no stock or order counters.
+                        oCmd.Parameters.Add(new SqlParameter("@ID", (object)item.ID ?? DBNull.Value));
+                        DBHelper.CmdExecuteNonQuery(String.Format(" DELETE [{1}].dbo.RdRecord01 WHERE ID='{0}' DELETE [{1}].dbo.rdrecords01 WHERE ID=@ID", SqlText(item.ID), SqlName(item.WorkPoint)), oCmd, "未查询到对应数据！");
                         oCmd.CommandType = CommandType.Text;
                         oCmd.Parameters.Clear();
                     }

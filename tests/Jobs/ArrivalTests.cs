@@ -156,6 +156,7 @@ namespace BrilaTro.Tests
 
             Assert.True((bool)result["Success"], (string)result["Message"]);
             Assert.Equal(0, Rows("SELECT ID FROM PU_ArrivalVouch WHERE ID IN (9141, 9142)").Rows.Count);
+            Assert.Equal(0, Rows("SELECT ID FROM PU_ArrivalVouchs WHERE ID IN (9141, 9142)").Rows.Count);
         }
 
         [Fact]
@@ -231,6 +232,7 @@ namespace BrilaTro.Tests
             Assert.True((bool)result["Success"], (string)result["Message"]);
             Assert.Equal("9241,9242", (string)result["Data"]);
             Assert.Equal(0, Rows("SELECT ID FROM PU_ArrivalVouch WHERE ID IN (9241, 9242)").Rows.Count);
+            Assert.Equal(0, Rows("SELECT ID FROM PU_ArrivalVouchs WHERE ID IN (9241, 9242)").Rows.Count);
         }
 
         [Fact]
@@ -323,6 +325,7 @@ namespace BrilaTro.Tests
 
             Assert.True((bool)result["Success"], (string)result["Message"]);
             Assert.Equal(0, Rows("SELECT ID FROM PU_ArrivalVouch WHERE ID IN (9341, 9342)").Rows.Count);
+            Assert.Equal(0, Rows("SELECT ID FROM PU_ArrivalVouchs WHERE ID IN (9341, 9342)").Rows.Count);
         }
 
         [Fact]

@@ -182,15 +182,16 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
-        public void DeleteRemovesTheReceipts()
+        public void DeleteRemovesTheReceiptsAndTheirLines()
         {
-            Receipt(900901, "采购员甲", (900911, "K1", 2));
+            Receipt(900901, "采购员甲", (900911, "K1", 2), (900912, "K2", 1));
             Receipt(900902, "采购员甲", (900921, "K2", 3));
             var result = Api.Post("api/PurchaseReceiveDoc/Delete", new[] { 900901, 900902 }.Select(id => new {
                 WorkPoint = Catalog, User = "P10", MTime = Since, ID = id.ToString() }));
 
             Assert.True((bool)result["Success"], (string)result["Message"]);
             Assert.Empty(Column("SELECT ID FROM RdRecord01 WHERE ID IN (900901, 900902)"));
+            Assert.Empty(Column("SELECT ID FROM rdrecords01 WHERE ID IN (900901, 900902)"));
         }
 
         [Fact]

@@ -173,16 +173,16 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
-        public void PurchaseOrderDeleteRemovesTheHeaders()
+        public void PurchaseOrderDeleteRemovesHeadersAndLines()
         {
-            SeedOrder(905, 1);
+            SeedOrder(905, 2);
             SeedOrder(906, 1);
             var result = Api.Post("api/PurchaseOrder/Delete", new[] {
                 new { WorkPoint = Catalog, User = "P08", ID = "905", MTime },
                 new { WorkPoint = Catalog, User = "P08", ID = "906", MTime } });
 
             AssertSuccess(result);
-            Assert.Equal(new[] { "0" }, Rows("SELECT COUNT(*) FROM PO_Pomain WHERE POID IN (905, 906)"));
+            Assert.Equal(new[] { "0|0" }, Rows("SELECT (SELECT COUNT(*) FROM PO_Pomain WHERE POID IN (905, 906)), (SELECT COUNT(*) FROM PO_Podetails WHERE POID IN (905, 906))"));
         }
 
         [Fact]
