@@ -780,7 +780,9 @@ namespace BrilaTro.DataProject
 
                         cmdCmd.Parameters.Clear();
                         cmdCmd.Parameters.Add(new SqlParameter("@ID", order.ID));
-                        DBHelper.CmdExecuteNonQuery(string.Format(@" DELETE [{0}].dbo.mom_order WHERE MoId=@ID", (i ?? string.Empty).Replace("]", "]]")), cmdCmd, "未查询到对应数据！");
+                        DBHelper.CmdExecuteNonQuery(string.Format(@" DELETE [{0}].dbo.mom_order WHERE MoId=@ID
+                            DELETE [{0}].dbo.mom_moallocate WHERE MoDId IN (SELECT MoDId FROM [{0}].dbo.mom_orderdetail WHERE MoId=@ID)
+                            DELETE [{0}].dbo.mom_morder WHERE MoId=@ID DELETE [{0}].dbo.mom_orderdetail WHERE MoId=@ID", (i ?? string.Empty).Replace("]", "]]")), cmdCmd, "未查询到对应数据！");
 
                         cmdCmd.CommandType = CommandType.Text;
                         cmdCmd.Parameters.Clear();

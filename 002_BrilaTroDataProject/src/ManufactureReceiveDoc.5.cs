@@ -168,7 +168,9 @@ namespace BrilaTro.DataProject
                                 throw new Exception("请输入正确的操作时间：" + info.MTime.ToString());
                             }
 
-                            DBHelper.CmdExecuteNonQuery(string.Format(@" DELETE  rdrecord10 WHERE ID='{0}'",
+                            cmd.Parameters.Clear();
+                            cmd.Parameters.Add(new SqlParameter("@ID", (object)info.ID ?? DBNull.Value));
+                            DBHelper.CmdExecuteNonQuery(string.Format(@" DELETE  rdrecord10 WHERE ID='{0}' DELETE  rdrecords10 WHERE ID=@ID",
                                 SqlValue(info.ID)), cmd, "未查询到对应数据！");
                         }
                     }

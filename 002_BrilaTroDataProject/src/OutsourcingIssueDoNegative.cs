@@ -1098,7 +1098,7 @@ namespace BrilaTro.DataProject
                             {
                                 throw new Exception("请输入正确的操作时间：" + t.MTime);
                             }
-                            ExecuteCommand(cmd, " DELETE dbo.rdrecord11 WHERE ID=@ID", "未查询到对应数据！", new SqlParameter("@ID", t.ID));
+                            ExecuteCommand(cmd, " DELETE dbo.rdrecord11 WHERE ID=@ID DELETE dbo.rdrecords11 WHERE ID=@ID", "未查询到对应数据！", new SqlParameter("@ID", t.ID));
 
                             cmd.CommandType = CommandType.Text;
                             cmd.Parameters.Clear();

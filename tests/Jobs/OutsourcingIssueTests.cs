@@ -284,7 +284,7 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
-        public void ReturnDeleteRemovesTheDocuments()
+        public void ReturnDeleteRemovesTheDocumentsAndTheirLines()
         {
             SeedOrder(14, 0);
             SeedIssueDoc(100141, 14, -2, -3);
@@ -293,6 +293,7 @@ namespace BrilaTro.Tests
             Ok("api/OutsourcingIssueDoNegative/Delete", new[] { Doc(100141), Doc(100142) });
 
             Assert.Empty(Rows("SELECT ID FROM rdrecord11 WHERE ID IN (100141, 100142)"));
+            Assert.Empty(Rows("SELECT AutoID FROM rdrecords11 WHERE ID IN (100141, 100142)"));
         }
 
         // ---- outsourcing purchase returns ----

@@ -199,15 +199,16 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
-        public void ManufactureOrderDeleteRemovesTheOrders()
+        public void ManufactureOrderDeleteRemovesTheOrdersAndTheirLines()
         {
-            Order(7011, "MO13-X1", "FG13X1");
+            Order(7011, "MO13-X1", "FG13X1", null, 5301, "RM13X1", 10m, 5302, "RM13X2", 10m);
             Order(7012, "MO13-X2", "FG13X2");
             var result = Api.Post("api/ManufactureOrder/Delete", new[] { "7011", "7012" }
                 .Select(id => new { ID = id, User = "P13", MTime = "2024-01-01", WorkPoint = Catalog }));
 
             Assert.True((bool)result["Success"], (string)result["Message"]);
             Assert.Empty(Rows("SELECT MoId FROM mom_order WHERE MoId IN (7011, 7012)"));
+            Assert.Empty(Rows("SELECT MoDId FROM mom_orderdetail WHERE MoId IN (7011, 7012) UNION ALL SELECT MoDId FROM mom_morder WHERE MoId IN (7011, 7012) UNION ALL SELECT MoDId FROM mom_moallocate WHERE MoDId IN (7011, 7012)"));
         }
 
         [Fact]

@@ -215,14 +215,16 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
-        public void DeleteRemovesTheReceipts()
+        public void DeleteRemovesTheReceiptsAndTheirLines()
         {
-            StandIn.Execute(Catalog, "INSERT INTO rdrecord10 (ID, cCode) VALUES (9701, 'R15-701'), (9702, 'R15-702'), (9703, 'R15-703')");
+            StandIn.Execute(Catalog, @"INSERT INTO rdrecord10 (ID, cCode) VALUES (9701, 'R15-701'), (9702, 'R15-702'), (9703, 'R15-703');
+                INSERT INTO rdrecords10 (AutoID, ID, cInvCode, iQuantity) VALUES (97011, 9701, 'FG-H', 1), (97012, 9701, 'FG-H2', 2), (97021, 9702, 'FG-H', 3), (97031, 9703, 'FG-H', 4);");
 
             JObject result = Api.Post("api/ManufactureReceiveDoc/Delete", new[] { "9701", "9702" }.Select(id => new { ID = id, User = "P15", MTime = DateTime.Now, WorkPoint = Catalog }));
 
             Assert.True((bool)result["Success"], (string)result["Message"]);
             Assert.Equal("9703", Rows("SELECT ID FROM rdrecord10 WHERE ID IN (9701, 9702, 9703)"));
+            Assert.Equal("97031", Rows("SELECT AutoID FROM rdrecords10 WHERE ID IN (9701, 9702, 9703)"));
         }
 
         [Fact]
