@@ -768,7 +768,7 @@ left join (select AutoID,iDLsID from rdrecords32) b on a.iDLsID=b.iDLsID
                             }
                             Comm.Parameters.Clear();
                             Comm.Parameters.Add(new SqlParameter("@DLID", (object)info.ID ?? DBNull.Value));
-                            DBHelper.CmdExecuteNonQuery(@" DELETE  DispatchList WHERE DLID=@DLID", Comm, "未查询到对应数据！");
+                            DBHelper.CmdExecuteNonQuery(@" DELETE  DispatchList WHERE DLID=@DLID DELETE  DispatchLists WHERE DLID=@DLID", Comm, "未查询到对应数据！");
                             Comm.CommandType = CommandType.Text;
                             Comm.Parameters.Clear();
                         }

@@ -1006,9 +1006,10 @@ INSERT INTO dbo.SO_SOMain_extradefine
                                 throw new Exception("请输入正确的操作时间：" + item.MTime.ToString());
                             }
 
-                            // Only the header row with this ID is deleted here. Detail rows are
-                            // not touched by this statement.
-                            stmt = @" DELETE  SO_SOMain WHERE ID=@ID";
+                            // The header row with this ID, its lines and the extension rows of
+                            // both are deleted here.
+                            stmt = @" DELETE  SO_SOMain WHERE ID=@ID DELETE  SO_SOMain_extradefine WHERE ID=@ID
+                                DELETE  SO_SODetails_extradefine WHERE iSOsID IN (SELECT iSOsID FROM SO_SODetails WHERE ID=@ID) DELETE  SO_SODetails WHERE ID=@ID";
                             theCommand.Parameters.Add(new SqlParameter("@ID", (object)item.ID ?? DBNull.Value));
                             DBHelper.CmdExecuteNonQuery(stmt, theCommand, "未查询到对应数据！");
 

@@ -165,16 +165,18 @@ INSERT INTO PO_Podetails (ID, POID, cInvCode, iQuantity, iUnitPrice, iTaxPrice, 
         }
 
         [Fact]
-        public void DeleteRemovesOrders()
+        public void DeleteRemovesOrdersWithTheirLinesAndExtensionRows()
         {
             int a = ++next, b = ++next;
             Order(a);
             Order(b);
+            StandIn.Execute(Catalog, string.Format("INSERT INTO SO_SOMain_extradefine (ID) VALUES ({0}); INSERT INTO SO_SODetails_extradefine (iSOsID) VALUES ({0}1), ({0}2)", a));
 
             JObject res = Api.Post("api/SalesOrder/Delete", new[] { Doc("ID", a.ToString()), Doc("ID", b.ToString()) });
 
             Assert.True((bool)res["Success"], (string)res["Message"]);
-            Assert.Equal("0", Rows("SELECT COUNT(*) FROM SO_SOMain WHERE ID IN (" + a + "," + b + ")"));
+            Assert.Equal("0|0|0|0", Rows(string.Format("SELECT (SELECT COUNT(*) FROM SO_SOMain WHERE ID IN ({0},{1})), (SELECT COUNT(*) FROM SO_SODetails WHERE ID IN ({0},{1})),"
+                + " (SELECT COUNT(*) FROM SO_SOMain_extradefine WHERE ID = {0}), (SELECT COUNT(*) FROM SO_SODetails_extradefine WHERE iSOsID IN ({0}1,{0}2))", a, b)));
         }
 
         [Fact]
@@ -264,7 +266,7 @@ INSERT INTO PO_Podetails (ID, POID, cInvCode, iQuantity, iUnitPrice, iTaxPrice, 
         }
 
         [Fact]
-        public void DeleteNoticeRemovesNotices()
+        public void DeleteNoticeRemovesNoticesAndTheirLines()
         {
             int n = ++next;
             Order(n);
@@ -274,7 +276,7 @@ INSERT INTO PO_Podetails (ID, POID, cInvCode, iQuantity, iUnitPrice, iTaxPrice, 
             JObject res = Api.Post("api/SalesDeliveryNotice/Delete", new[] { Doc("ID", n.ToString()), Doc("ID", (n * 100).ToString()) });
 
             Assert.True((bool)res["Success"], (string)res["Message"]);
-            Assert.Equal("0", Rows("SELECT COUNT(*) FROM DispatchList WHERE DLID IN (" + n + "," + n * 100 + ")"));
+            Assert.Equal("0|0", Rows("SELECT (SELECT COUNT(*) FROM DispatchList WHERE DLID IN (" + n + "," + n * 100 + ")), (SELECT COUNT(*) FROM DispatchLists WHERE DLID IN (" + n + "," + n * 100 + "))"));
         }
 
         [Fact]
