@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace BrilaTro.DataProject {
     /// <summary>
-    /// 从U8获取委外发料单信息
+    /// 从ERP获取委外入库单信息
     /// </summary>
     public partial class OutsourcingReceiveDoc {
         /// <summary>
@@ -61,8 +61,8 @@ namespace BrilaTro.DataProject {
                         Sql = @" select a.ID,iMPoIds,iordercode,a.cCode,a.cDepCode,c.cDepName,a.cWhCode,
                             d.cWhName,a.cSource,a.cMaker,dnmaketime,cHandler,dnverifytime,cSourceCodeLs,
                             b.AutoID ,b.irowno,b.cInvCode,b.iQuantity,e.MoDetailsID,b.iNum,e.csocode
-                            from rdrecord11 a
-                            left join rdrecords11 b on a.ID=b.ID
+                            from rdrecord01 a
+                            left join rdrecords01 b on a.ID=b.ID
                             left join Department c on a.cDepCode=c.cDepCode
                             left join Warehouse d on a.cWhCode=d.cWhCode
                             left join OM_MODetails e on b.iOMoDID=e.MoDetailsID
@@ -92,7 +92,7 @@ namespace BrilaTro.DataProject {
                         // gathered from other plants.
                         if (table.Rows.Count <= 0 || table == null)
                         {
-                            throw new Exception("委外发料单：" + item.ORCVTCode + "，无信息！");
+                            throw new Exception("委外入库单：" + item.ORCVTCode + "，无信息！");
                         }
                         if (resultData == null)
                         {

@@ -256,13 +256,14 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
-        public void GetAnswersTheOutsourcingIssuesAsked()
+        public void GetAnswersTheReceiptAsked()
         {
-            Documents(7, "rdrecord11", 1);
+            Order(7, 0);
+            string code = (string)Assert.Single(Data(Api.Post("api/OutsourcingReceiveDoc/Create", new[] { Receipt(7, "", TwoLines(7)) })))["ORCVTCode"];
 
-            JArray rows = Data(Api.Post("api/OutsourcingReceiveDoc/Get", Two(7, id => new { ORCVTCode = "R" + id, User = "P12", MTime = new DateTime(2024, 5, 1), WorkPoint = Catalog })));
+            JArray rows = Data(Api.Post("api/OutsourcingReceiveDoc/Get", new[] { new { ORCVTCode = code, User = "P12", MTime = new DateTime(2024, 5, 1), WorkPoint = Catalog } }));
 
-            Assert.Equal("R71|成品库|P7A|3;R72|成品库|P7B|2", string.Join(";", rows.OrderBy(r => (string)r["cCode"]).Select(r => r["cCode"] + "|" + r["cWhName"] + "|" + r["cInvCode"] + "|" + r["iQuantity"])));
+            Assert.Equal(code + "|成品库|P7A|4|71;" + code + "|成品库|P7B|6|72", string.Join(";", rows.OrderBy(r => (int)r["irowno"]).Select(r => r["cCode"] + "|" + r["cWhName"] + "|" + r["cInvCode"] + "|" + r["iQuantity"] + "|" + r["MoDetailsID"])));
         }
 
         [Fact]
