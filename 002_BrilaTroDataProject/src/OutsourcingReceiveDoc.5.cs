@@ -204,7 +204,7 @@ namespace BrilaTro.DataProject
                           bredvouch  ,bCredit ,iPrintCount,cVenPUOMProtocol,iCreditPeriod,dCreditStart,dGatheringDate)
                 SELECT @ID,1,'01','委外加工','委外订单',@cWhCode,
                 		CONVERT(NVARCHAR(10),@GETDATE,23),@cCode,@RdCode,a.cDepCode,a.cPersonCode,a.cPTCode,
-                		a.cVenCode,'',a.cCode,@cHandler,a.cMemo,
+                		a.cVenCode,a.cCode,null,@cHandler,a.cMemo,
                 		0,@cMaker,a.cDefine1,a.cDefine2,a.cDefine3,
                 		a.cDefine4,a.cDefine5,a.cDefine6,a.cDefine7,a.cDefine8,
                 		a.cDefine9,a.cDefine10,CONVERT(NVARCHAR(10),@GETDATE,23),0,0,

@@ -201,8 +201,8 @@ namespace BrilaTro.Tests
 
             JObject head = (JObject)Assert.Single(Data(Api.Post("api/CreateOutsourcingReceiveDocPOT/Create", new[] { Receipt(3, "", TwoLines(3)) })));
 
-            Assert.Equal(head["ORCVTCode"] + "|委外订单||OO3|1900-01-01",
-                Rows("SELECT cCode, cSource, cOrderCode, cARVCode, CONVERT(nvarchar(10), dCreditStart, 23) FROM RdRecord01 WHERE cARVCode = 'OO3'"));
+            Assert.Equal(head["ORCVTCode"] + "|委外订单|OO3||1900-01-01",
+                Rows("SELECT cCode, cSource, cOrderCode, cARVCode, CONVERT(nvarchar(10), dCreditStart, 23) FROM RdRecord01 WHERE cOrderCode = 'OO3'"));
             Assert.Equal("1|P3A|-4|31;2|P3B|-6|32", Lines(head, "Sequence", "InvCode", "Quantity", "OODetailID"));
             Assert.Equal("1|P3A|-4|31|0;2|P3B|-6|32|0", ReceiptLines(head, (string)head["ORCVTCode"], "b.iOMoDID, b.iUnitCost"));
             Assert.Equal("6;4", Rows("SELECT freceivedqty FROM OM_MODetails WHERE MOID = 3 ORDER BY MODetailsID"));
@@ -233,7 +233,8 @@ namespace BrilaTro.Tests
 
             JObject head = (JObject)Assert.Single(Data(Api.Post("api/OutsourcingReceiveDocam/Create", new[] { Receipt(5, "", TwoLines(5)) })));
 
-            Assert.Equal(head["ORCVTCode"] + "|委外订单|" + head["ORCVTCode"] + "|OO5", Rows("SELECT cCode, cSource, cOrderCode, cARVCode FROM RdRecord01 WHERE cARVCode = 'OO5'"));
+            Assert.Equal(head["ORCVTCode"] + "|委外订单|OO5|", Rows("SELECT cCode, cSource, cOrderCode, cARVCode FROM RdRecord01 WHERE cOrderCode = 'OO5'"));
+            Assert.Equal("OO5", (string)head["OOCode"]);
             Assert.Equal("1|P5A|4|51|8;2|P5B|6|52|12", ReceiptLines(head, (string)head["ORCVTCode"], "b.iOMoDID, b.iProcessFee"));
             Assert.Equal("4;6", Rows("SELECT freceivedqty FROM OM_MODetails WHERE MOID = 5 ORDER BY MODetailsID"));
             Assert.Equal("P5A|W12|4|0;P5B|W12|6|0", Stock(5));
