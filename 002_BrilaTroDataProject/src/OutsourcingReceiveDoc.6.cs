@@ -659,16 +659,16 @@ namespace BrilaTro.DataProject
                                 throw new Exception("委外采购入库单表体失败！SQL：\r\n" + command, ex);
                             }
                             //入库数量强控
-                            command = @"UPDATE a SET freceivedqty=ISNULL(freceivedqty,0)+" + s.Quantity.ToString() + @" 
+                            command = @"UPDATE a SET freceivedqty=ISNULL(freceivedqty,0)-" + s.Quantity.ToString() + @" 
                                 FROM  dbo.OM_MODetails a 
 left join Inventory b on a.cInvCode=b.cInvCode
-                                WHERE a.MODetailsID=@MODetailsID and ISNULL(freceivedqty,0)+" + s.Quantity.ToString() + @"<a.iQuantity  ";
-                            // The quantity is concatenated into the SQL text, and the row only
-                            // updates while the new total stays strictly below the order line
-                            // quantity. If no row is updated, ExecuteChecked throws and the
-                            // transaction rolls back. For example, with iQuantity 100 and
-                            // freceivedqty 60, a receipt of 30 updates the row to 90, while a
-                            // receipt of 40 reaches 100 and throws.
+                                WHERE a.MODetailsID=@MODetailsID and ISNULL(freceivedqty,0)-" + s.Quantity.ToString() + @">0  ";
+                            // The quantity is concatenated into the SQL text, and the return
+                            // is taken off the received quantity only while what stays received
+                            // is above zero. If no row is updated, ExecuteChecked throws and the
+                            // transaction rolls back. For example, with freceivedqty 60, a
+                            // return of 30 updates the row to 30, while a return of 60 reaches 0
+                            // and throws.
                             ExecuteChecked(cmd, command,
                                 "入库数量已超过订单行数量！！", new SqlParameter("@MODetailsID", (object)s.OODetailID ?? ""));
 
@@ -910,9 +910,9 @@ FROM dbo.OM_MOMain a
                                             throw new Exception("生成材料出库单表体失败 " + command, ex);
                                         }
                                         // The backflush quantity is negated back to positive, then
-                                        // concatenated into the SQL to raise the issued quantity.
-                                        // For example, quam -5 adds 5 to iSendQTY.
-                                        command = @"update OM_MOMaterials set iSendQTY=isnull(iSendQTY,0)+" + (-quam).ToString() + " where MOMaterialsID='" + dr["MOMaterialsID"].ToString() + "' ";
+                                        // concatenated into the SQL to lower the issued quantity.
+                                        // For example, quam -5 takes 5 off iSendQTY.
+                                        command = @"update OM_MOMaterials set iSendQTY=isnull(iSendQTY,0)-" + (-quam).ToString() + " where MOMaterialsID='" + dr["MOMaterialsID"].ToString() + "' ";
                                         DBHelper.CmdExecuteNonQuery(command, cmd, "回写委外子件已领数量失败！");
 
 

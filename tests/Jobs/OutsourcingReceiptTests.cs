@@ -212,7 +212,8 @@ namespace BrilaTro.Tests
         [Fact]
         public void CreatePOTnewWritesARedReceiptWithARedIssueOfTheLinesMaterials()
         {
-            Order(4, 0);
+            Order(4, 10);
+            StandIn.Execute(Catalog, "UPDATE OM_MOMaterials SET iSendQTY = 20 WHERE MoId = 4");
 
             JObject head = (JObject)Assert.Single(Data(Api.Post("api/CreateOutsourcingReceiveDocPOTnew/Create", new[] { Receipt(4, "", TwoLines(4)) })));
 
@@ -221,8 +222,8 @@ namespace BrilaTro.Tests
             Assert.Equal("401|-4;402|-6", string.Join(";", head.SelectTokens("details[*].detailss[*]").Select(d => d["PickID"] + "|" + d["Quantity"])));
             Assert.Equal("委外倒冲|1|M12|M4A|-4|401;委外倒冲|1|M12|M4B|-6|402", Rows("SELECT a.cBusType, a.bredvouch, a.cWhCode, b.cInvCode, b.iQuantity, b.iOMoMID "
                 + "FROM rdrecord11 a JOIN rdrecords11 b ON b.ID = a.ID WHERE a.cBusCode = '" + head["ORCVTCode"] + "' ORDER BY b.iOMoMID"));
-            // The order lines and materials take the posted quantities (4 and 6) as written back.
-            Assert.Equal("4|4;6|6", Rows("SELECT a.freceivedqty, b.iSendQTY FROM OM_MODetails a JOIN OM_MOMaterials b ON b.MoDetailsID = a.MODetailsID WHERE a.MOID = 4 ORDER BY a.MODetailsID"));
+            // The return takes the posted quantities (4 and 6) off the order lines and their materials.
+            Assert.Equal("6|16;4|14", Rows("SELECT a.freceivedqty, b.iSendQTY FROM OM_MODetails a JOIN OM_MOMaterials b ON b.MoDetailsID = a.MODetailsID WHERE a.MOID = 4 ORDER BY a.MODetailsID"));
             Assert.Equal("M4A|M12|4|0;M4B|M12|6|0;P4A|W12|-4|0;P4B|W12|-6|0", Stock(4));
         }
 
