@@ -22,7 +22,6 @@ namespace BrilaTro.DataProject
             DataSet dtResult = null;
             string strDetail = "";
             string strIDs = "";
-            int iQty = 0;
             string MOcode = "";
             string sort = "";
             int type = 0;
@@ -138,7 +137,6 @@ namespace BrilaTro.DataProject
 
                     foreach (LANTAVIAManufactureReceiveDoc d in listBills)
                     {
-                        iQty = 0;
                         strIDs = "";
                         strDetail = "";
                         // With isArrange set to "是", a bill is refused while the stock
@@ -515,11 +513,6 @@ namespace BrilaTro.DataProject
                             #endregion
 
                             #region 主表信息
-
-                            // iQty keeps the AutoID of the current receipt line. After the loop,
-                            // it holds the last line's AutoID and fills the IDSS column ({2}) of
-                            // the issue rows in the result.
-                            iQty = AUTOID1;
 
                             // The two inserts differ only in the memo: the reason sent with the
                             // line, or the Remark stored on the order row.
@@ -1347,7 +1340,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                              left join Warehouse d on a.cWhCode=d.cWhCode  WHERE A.cHandler IS NOT NULL AND A.ID in({0})
 
 
-    select DISTINCT a.ID as IDs,b.AutoID as DetailID,CAST('{2}' as char) as IDSS,a.cCode as MRCVCode,irowno as Sequence,b.cInvCode as InvCode 
+    select DISTINCT a.ID as IDs,b.AutoID as DetailID,CAST((select max(h.AutoID) from rdrecords10 h where h.iMPoIds=e.MoDId and h.ID in ({0})) as char) as IDSS,a.cCode as MRCVCode,irowno as Sequence,b.cInvCode as InvCode 
                            ,iQuantity as Quantity,e.AllocateId as SourceDetailID,iNum as Amount,
 isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
 isnull(b.cFree1,'') as cFree1,
@@ -1370,7 +1363,7 @@ isnull(b.cFree10,'') as cFree10
                           INNER JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({1})
 
 ";
-                            strSQL = String.Format(strSQL, strIDs.TrimEnd(','), "''", iQty);
+                            strSQL = String.Format(strSQL, strIDs.TrimEnd(','), "''");
 
                         }
                         else
@@ -1402,7 +1395,7 @@ isnull(b.cFree10,'') as cFree10
 
                              left join Warehouse d on a.cWhCode=d.cWhCode  WHERE A.cHandler IS NOT NULL AND A.ID in({0})
 
-                            select DISTINCT a.ID as IDs,b.AutoID as DetailID,CAST('{2}' as char) as IDSS,a.cCode as MRCVCode,irowno as Sequence,b.cInvCode as InvCode 
+                            select DISTINCT a.ID as IDs,b.AutoID as DetailID,CAST((select max(h.AutoID) from rdrecords10 h where h.iMPoIds=e.MoDId and h.ID in ({0})) as char) as IDSS,a.cCode as MRCVCode,irowno as Sequence,b.cInvCode as InvCode 
                            ,iQuantity as Quantity,e.AllocateId as SourceDetailID,iNum as Amount,a.ID ERPID,b.AutoID as ERPDetailID,
                             isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
                             isnull(b.cFree1,'') as cFree1,
@@ -1426,11 +1419,11 @@ isnull(b.cFree10,'') as cFree10
 ";
                             if (strDetail.TrimEnd(',') == "")
                             {
-                                strSQL = String.Format(strSQL, strIDs.TrimEnd(','), "''", iQty);
+                                strSQL = String.Format(strSQL, strIDs.TrimEnd(','), "''");
                             }
                             else
                             {
-                                strSQL = String.Format(strSQL, strIDs.TrimEnd(','), strDetail.TrimEnd(','), iQty);
+                                strSQL = String.Format(strSQL, strIDs.TrimEnd(','), strDetail.TrimEnd(','));
                             }
 
                         }

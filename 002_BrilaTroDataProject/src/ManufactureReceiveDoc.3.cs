@@ -19,7 +19,6 @@ namespace BrilaTro.DataProject
         /// <returns></returns>
         public string CreateManufactureReceiveDocT(List<LANTAVIAManufactureReceiveDoc> Bills)
         {
-            int cont = 0;
             string returnValue = "";
             DataSet UFDataset = null;
             string details = "";
@@ -66,7 +65,6 @@ namespace BrilaTro.DataProject
                     cmd.Connection = conn;
                     foreach (LANTAVIAManufactureReceiveDoc model in Bills)
                     {
-                        cont = 0;
                         details = "";
                         detailss = "";
                         if (workPoint == model.WorkPoint)
@@ -343,7 +341,6 @@ namespace BrilaTro.DataProject
                                 }
                                 itemcode = "select MoClass from dbo.mom_orderdetail where MoDId=@MODetailID";
                                 data = QueryDetailTable(cmd, itemcode, new SqlParameter("@MODetailID", bodys.MODetailID ?? ""));
-                                cont = iChildIdOther;
                                 itemcode = "INSERT INTO dbo.rdrecords10\r\n                                    ( AutoID ,ID ,cInvCode ,iQuantity ,cBatch ,iFlag ,iNum,cbMemo,\r\n                                      cDefine22 ,cDefine23 ,cDefine24 ,cDefine25 ,cDefine26 ,cDefine27 ,\r\n                                      cItemCode ,cName ,iNQuantity ,cDefine28 ,\r\n                                      cDefine29 ,cDefine30 ,cDefine31 ,cDefine32 ,cDefine33 ,cDefine34 ,\r\n                                      cDefine35 ,cDefine36 ,cDefine37 ,iMPoIds ,bRelated ,bLPUseFree ,\r\n                                      iRSRowNO ,iOriTrackID ,bCosting ,cmocode ,imoseq ,iExpiratDateCalcu ,iinvexchrate,cAssUnit,\r\n                                      iorderdid ,iordertype,iordercode,iorderseq,isodid,isotype,csocode,isoseq,irowno ,iposflag ,cFree1,cFree2,cFree3,cFree4,cFree5,cFree6,cFree7,cFree8,cFree9,cFree10)\r\n                            SELECT @AutoID,@ID,@cInvCode,@iQuantity,@cBatch,0,@iNum,a.Remark,\r\n                            \t\ta.Define22,a.Define23,a.Define24,a.Define25,a.Define26,a.Define27,\r\n                            \t\t@cItemCode,null,a.Qty,a.Define28,\r\n                            \t\ta.Define29,a.Define30,a.Define31,a.Define32,a.Define33,a.Define34,\r\n                            \t\ta.Define35,a.Define36,a.Define37,a.MoDId,0,0,\r\n                            \t\t0,0,1,b.MoCode,a.SortSeq,0,d.iChangRate,c.cCAComUnitCode,\r\n                            \t\ta.OrderDid,a.OrderType,a.OrderCode,a.OrderSeq,a.SoDId,a.SoType,a.SoCode,a.SoSeq,@irowno,0,@cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10\r\n                            FROM dbo.mom_orderdetail a\r\n                            left join dbo.Inventory  c ON c.cInvCode = a.InvCode\r\n                            LEFT JOIN dbo.ComputationUnit d ON c.cCAComUnitCode = d.cComunitCode\r\n                            INNER JOIN dbo.mom_order b ON a.MoId=b.MoId WHERE a.MoDId=@MODetailID";
                                 cmd.Parameters.Clear();
                                 cmd.Parameters.Add(new SqlParameter("@MODetailID", bodys.MODetailID ?? ""));
@@ -765,7 +762,7 @@ isnull(b.cFree10,'') as cFree10
                              left join Warehouse d on a.cWhCode=d.cWhCode  WHERE A.cHandler IS NOT NULL AND A.ID in({0})
 
 
-    select DISTINCT a.ID as IDs,b.AutoID as DetailID,CAST('{2}' as char) as IDSS,a.cCode as MRCVCode,irowno as Sequence,b.cInvCode as InvCode 
+    select DISTINCT a.ID as IDs,b.AutoID as DetailID,CAST((select max(h.AutoID) from rdrecords10 h where h.iMPoIds=e.MoDId and h.ID in ({0})) as char) as IDSS,a.cCode as MRCVCode,irowno as Sequence,b.cInvCode as InvCode 
                            ,iQuantity as Quantity,e.AllocateId as SourceDetailID,iNum as Amount,
 isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
 isnull(b.cFree1,'') as cFree1,
@@ -789,7 +786,7 @@ isnull(b.cFree10,'') as cFree10
 
 ";
 
-                                itemcode = string.Format(itemcode, details.TrimEnd(','), "''", cont);
+                                itemcode = string.Format(itemcode, details.TrimEnd(','), "''");
                             }
                             else
                             {
@@ -820,7 +817,7 @@ isnull(b.cFree10,'') as cFree10
 
                              left join Warehouse d on a.cWhCode=d.cWhCode  WHERE A.cHandler IS NOT NULL AND A.ID in({0})
 
-                            select DISTINCT a.ID as IDs,b.AutoID as DetailID,CAST('{2}' as char) as IDSS,a.cCode as MRCVCode,irowno as Sequence,b.cInvCode as InvCode 
+                            select DISTINCT a.ID as IDs,b.AutoID as DetailID,CAST((select max(h.AutoID) from rdrecords10 h where h.iMPoIds=e.MoDId and h.ID in ({0})) as char) as IDSS,a.cCode as MRCVCode,irowno as Sequence,b.cInvCode as InvCode 
                            ,iQuantity as Quantity,e.AllocateId as SourceDetailID,iNum as Amount,a.ID ERPID,b.AutoID as ERPDetailID,
                             isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
                             isnull(b.cFree1,'') as cFree1,
@@ -846,11 +843,11 @@ isnull(b.cFree10,'') as cFree10
                                 // ('') stays valid SQL and returns nothing.
                                 if (detailss.TrimEnd(',') == "")
                                 {
-                                    itemcode = string.Format(itemcode, details.TrimEnd(','), "''", cont);
+                                    itemcode = string.Format(itemcode, details.TrimEnd(','), "''");
                                 }
                                 else
                                 {
-                                    itemcode = string.Format(itemcode, details.TrimEnd(','), detailss.TrimEnd(','), cont);
+                                    itemcode = string.Format(itemcode, details.TrimEnd(','), detailss.TrimEnd(','));
                                 }
 
                             }
@@ -896,8 +893,8 @@ isnull(b.cFree10,'') as cFree10
             if (countt != 0)
             {
                 // With backflushed lines present, the JSON nests three levels: receipt headers
-                // keyed by IDs, their rows, then the issue rows keyed by IDSS. The third result
-                // set selects the value of cont as IDSS on every row.
+                // keyed by IDs, their rows, then the issue rows keyed by IDSS, the AutoID of the
+                // receipt row of their order line.
                 returnValue = JSON.DataSetToJson(UFDataset, "details", "IDs", "detailss", "IDSS");
             }
             else

@@ -22,7 +22,6 @@ namespace BrilaTro.DataProject
         {
             int iFatherId = 0;
             int iChildId = 0;
-            int count = 0;
             string json = "";
             string strCOMUnitCode = "";
             string strOOInvCode = "";
@@ -79,7 +78,6 @@ namespace BrilaTro.DataProject
                     {
                         // These are reset per bill, so the returned ID lists describe only the
                         // bill being processed.
-                        count = 0;
                         strPCIDs = "";
                         strPCiF = "";
                         if (WorkPoints == one1.WorkPoint)
@@ -489,9 +487,6 @@ namespace BrilaTro.DataProject
                                 {
                                     throw new Exception("该物料：" + oneds.InvCode + "与源头委外订：" + strCOMUnitCode + "行" + strInvCode + "编码不一致！");
                                 }
-                                // count is set to the line's child ID here and later fills the
-                                // IDSS placeholder in the result query.
-                                count = iChildId;
                                 // A non-empty ODNCode means the receipt is based on an arrival
                                 // voucher. Its line is linked through iArrsId, and the price
                                 // fields are left NULL. A null ODNCode also takes this branch,
@@ -1125,7 +1120,7 @@ isnull(b.cFree10,'') as cFree10
                           where  A.ID in ({0}) 
 
  select DISTINCT a.ID as IDs,b.AutoID as DetailID, h.MOMaterialsID  as SourceDetailID,b.irowno as Sequence ,a.cCode as MRCVCode,b.cInvCode as InvCode ,
-CAST('{2}' as char) IDSS,b.iQuantity Quantity,b.iNum Amount,isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
+CAST((select max(e.AutoID) from rdrecords01 e where e.iOMoDID=b.iOMoDID and e.ID in ({0})) as char) IDSS,b.iQuantity Quantity,b.iNum Amount,isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
 isnull(b.cFree1,'') as cFree1,isnull(b.cFree2,'') as cFree2,isnull(b.cFree3,'') as cFree3,isnull(b.cFree4,'') as cFree4,isnull(b.cFree5,'') as cFree5,
 isnull(b.cFree6,'') as cFree6,isnull(b.cFree7,'') as cFree7,isnull(b.cFree8,'') as cFree8,isnull(b.cFree9,'') as cFree9,isnull(b.cFree10,'') as cFree10
                            from rdrecord11 a
@@ -1137,9 +1132,7 @@ isnull(b.cFree6,'') as cFree6,isnull(b.cFree7,'') as cFree7,isnull(b.cFree8,'') 
 
 
 ";
-                                // {2} fills the constant IDSS column of the issue-row table with
-                                // count.
-                                sql = string.Format(sql, strPCIDs.TrimEnd(','), "''", count);
+                                sql = string.Format(sql, strPCIDs.TrimEnd(','), "''");
                                 // Results accumulate across all bills and WorkPoints. Merge
                                 // combines tables that have the same name.
                                 if (ds != null)
@@ -1172,7 +1165,7 @@ isnull(b.cFree10,'') as cFree10
 
 
   select DISTINCT a.ID as IDs,b.AutoID as DetailID, h.MOMaterialsID  as SourceDetailID,b.irowno as Sequence ,a.cCode as MRCVCode,b.cInvCode as InvCode ,--b.iordercode,
-CAST('{2}' as char) IDSS,b.iQuantity Quantity,b.iNum Amount,isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
+CAST((select max(e.AutoID) from rdrecords01 e where e.iOMoDID=b.iOMoDID and e.ID in ({0})) as char) IDSS,b.iQuantity Quantity,b.iNum Amount,isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
 isnull(b.cFree1,'') as cFree1,isnull(b.cFree2,'') as cFree2,isnull(b.cFree3,'') as cFree3,isnull(b.cFree4,'') as cFree4,isnull(b.cFree5,'') as cFree5,
 isnull(b.cFree6,'') as cFree6,isnull(b.cFree7,'') as cFree7,isnull(b.cFree8,'') as cFree8,isnull(b.cFree9,'') as cFree9,isnull(b.cFree10,'') as cFree10
                            from rdrecord11 a
@@ -1186,11 +1179,11 @@ isnull(b.cFree6,'') as cFree6,isnull(b.cFree7,'') as cFree7,isnull(b.cFree8,'') 
                                 // stays valid.
                                 if (strPCiF.TrimEnd(',') == "" )
                                 {
-                                    sql = string.Format(sql, strPCIDs.TrimEnd(','), "''", count);
+                                    sql = string.Format(sql, strPCIDs.TrimEnd(','), "''");
                                 }
                                 else
                                 {
-                                    sql = string.Format(sql, strPCIDs.TrimEnd(','), strPCiF.TrimEnd(','), count);
+                                    sql = string.Format(sql, strPCIDs.TrimEnd(','), strPCiF.TrimEnd(','));
                                 }
                               
                                 if (ds != null)

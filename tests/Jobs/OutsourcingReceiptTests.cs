@@ -169,7 +169,8 @@ namespace BrilaTro.Tests
 
             Assert.Equal("委外倒冲|M12|" + head["ORCVTCode"] + "|M1A|8|101",
                 Rows("SELECT a.cBusType, a.cWhCode, a.cBusCode, b.cInvCode, b.iQuantity, b.iOMoMID FROM rdrecord11 a JOIN rdrecords11 b ON b.ID = a.ID WHERE a.cMPoCode = 'OO1'"));
-            Assert.Equal("101|8", string.Join(";", head.SelectTokens("details[*].detailss[*]").Select(s => s["SourceDetailID"] + "|" + s["Quantity"])));
+            Assert.Equal("1|101|8;2|", string.Join(";", head["details"].OrderBy(d => (int)d["Sequence"])
+                .Select(d => d["Sequence"] + "|" + string.Join(",", d["detailss"].Select(s => s["SourceDetailID"] + "|" + s["Quantity"])))));
             Assert.Equal("8|8;20|", Rows("SELECT iSendQTY, fsendapplyqty FROM OM_MOMaterials WHERE MoId = 1 ORDER BY MOMaterialsID"));
             Assert.Equal("M1A|M12|-8|0;P1A|W12|4|0;P1B|W12|6|0", Stock(1));
         }

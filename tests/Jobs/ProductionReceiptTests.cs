@@ -94,7 +94,7 @@ namespace BrilaTro.Tests
             Assert.Equal(string.Join(";", Lines(head).Select(d => d["DetailID"] + "|" + d["Sequence"] + "|" + d["MODetailID"] + "|" + d["Quantity"] + "|" + d["LogIds"])),
                 Rows("SELECT b.AutoID, b.irowno, b.iMPoIds, b.iQuantity, b.cDefine33 FROM rdrecords10 b JOIN rdrecord10 a ON a.ID = b.ID WHERE a.cMPoCode = 'MO15-101' ORDER BY b.irowno"));
             Assert.Equal("1|1011|4;2|1012|3", string.Join(";", Lines(head).Select(d => d["Sequence"] + "|" + d["MODetailID"] + "|" + d["Quantity"])));
-            Assert.Equal("10111|8", string.Join(";", head.SelectTokens("details[*].detailss[*]").Select(s => s["SourceDetailID"] + "|" + s["Quantity"])));
+            Assert.Equal("1|10111|8;2|", string.Join(";", Lines(head).Select(d => d["Sequence"] + "|" + string.Join(",", d["detailss"].Select(s => s["SourceDetailID"] + "|" + s["Quantity"])))));
 
             Assert.Equal("生产倒冲|W16|" + head["MRCVCode"] + "|RM-C|8|10111",
                 Rows("SELECT a.cBusType, a.cWhCode, a.cBusCode, b.cInvCode, b.iQuantity, b.iMPoIds FROM rdrecord11 a JOIN rdrecords11 b ON b.ID = a.ID WHERE a.cMPoCode = 'MO15-101'"));
@@ -142,7 +142,7 @@ namespace BrilaTro.Tests
             Assert.Equal(head["MRCVCode"] + "|赵六", Rows("SELECT cCode, cHandler FROM rdrecord10 WHERE cMPoCode = 'MO15-301'"));
             Assert.Equal(string.Join(";", Lines(head).Select(d => d["DetailID"] + "|" + d["Sequence"] + "|" + d["Quantity"])),
                 Rows("SELECT b.AutoID, b.irowno, b.iQuantity FROM rdrecords10 b JOIN rdrecord10 a ON a.ID = b.ID WHERE a.cMPoCode = 'MO15-301' ORDER BY b.irowno"));
-            Assert.Equal("1|-3;2|-2", string.Join(";", Lines(head).Select(d => d["Sequence"] + "|" + d["Quantity"])));
+            Assert.Equal("1|-3|30111|-6;2|-2|", string.Join(";", Lines(head).Select(d => d["Sequence"] + "|" + d["Quantity"] + "|" + string.Join(",", d["detailss"].Select(s => s["SourceDetailID"] + "|" + s["Quantity"])))));
             Assert.Equal("W16|D15|" + head["MRCVCode"] + "|-6",
                 Rows("SELECT a.cWhCode, a.cDepCode, a.cBusCode, b.iQuantity FROM rdrecord11 a JOIN rdrecords11 b ON b.ID = a.ID WHERE a.cMPoCode = 'MO15-301'"));
             Assert.Equal("5;4", Rows("SELECT QualifiedInQty FROM mom_orderdetail WHERE MoId = 301 ORDER BY MoDId"));
