@@ -169,7 +169,8 @@ namespace BrilaTro.Tests
 
             Assert.Equal("委外倒冲|M12|" + head["ORCVTCode"] + "|M1A|8|101",
                 Rows("SELECT a.cBusType, a.cWhCode, a.cBusCode, b.cInvCode, b.iQuantity, b.iOMoMID FROM rdrecord11 a JOIN rdrecords11 b ON b.ID = a.ID WHERE a.cMPoCode = 'OO1'"));
-            Assert.Equal("101|8", string.Join(";", head.SelectTokens("details[*].detailss[*]").Select(s => s["SourceDetailID"] + "|" + s["Quantity"])));
+            Assert.Equal("1|101|8;2|", string.Join(";", head["details"].OrderBy(d => (int)d["Sequence"])
+                .Select(d => d["Sequence"] + "|" + string.Join(",", d["detailss"].Select(s => s["SourceDetailID"] + "|" + s["Quantity"])))));
             Assert.Equal("8|8;20|", Rows("SELECT iSendQTY, fsendapplyqty FROM OM_MOMaterials WHERE MoId = 1 ORDER BY MOMaterialsID"));
             Assert.Equal("M1A|M12|-8|0;P1A|W12|4|0;P1B|W12|6|0", Stock(1));
         }
@@ -201,8 +202,8 @@ namespace BrilaTro.Tests
 
             JObject head = (JObject)Assert.Single(Data(Api.Post("api/CreateOutsourcingReceiveDocPOT/Create", new[] { Receipt(3, "", TwoLines(3)) })));
 
-            Assert.Equal(head["ORCVTCode"] + "|委外订单||OO3|1900-01-01",
-                Rows("SELECT cCode, cSource, cOrderCode, cARVCode, CONVERT(nvarchar(10), dCreditStart, 23) FROM RdRecord01 WHERE cARVCode = 'OO3'"));
+            Assert.Equal(head["ORCVTCode"] + "|委外订单|OO3||1900-01-01",
+                Rows("SELECT cCode, cSource, cOrderCode, cARVCode, CONVERT(nvarchar(10), dCreditStart, 23) FROM RdRecord01 WHERE cOrderCode = 'OO3'"));
             Assert.Equal("1|P3A|-4|31;2|P3B|-6|32", Lines(head, "Sequence", "InvCode", "Quantity", "OODetailID"));
             Assert.Equal("1|P3A|-4|31|0;2|P3B|-6|32|0", ReceiptLines(head, (string)head["ORCVTCode"], "b.iOMoDID, b.iUnitCost"));
             Assert.Equal("6;4", Rows("SELECT freceivedqty FROM OM_MODetails WHERE MOID = 3 ORDER BY MODetailsID"));
@@ -212,7 +213,8 @@ namespace BrilaTro.Tests
         [Fact]
         public void CreatePOTnewWritesARedReceiptWithARedIssueOfTheLinesMaterials()
         {
-            Order(4, 0);
+            Order(4, 10);
+            StandIn.Execute(Catalog, "UPDATE OM_MOMaterials SET iSendQTY = 20 WHERE MoId = 4");
 
             JObject head = (JObject)Assert.Single(Data(Api.Post("api/CreateOutsourcingReceiveDocPOTnew/Create", new[] { Receipt(4, "", TwoLines(4)) })));
 
@@ -221,8 +223,8 @@ namespace BrilaTro.Tests
             Assert.Equal("401|-4;402|-6", string.Join(";", head.SelectTokens("details[*].detailss[*]").Select(d => d["PickID"] + "|" + d["Quantity"])));
             Assert.Equal("委外倒冲|1|M12|M4A|-4|401;委外倒冲|1|M12|M4B|-6|402", Rows("SELECT a.cBusType, a.bredvouch, a.cWhCode, b.cInvCode, b.iQuantity, b.iOMoMID "
                 + "FROM rdrecord11 a JOIN rdrecords11 b ON b.ID = a.ID WHERE a.cBusCode = '" + head["ORCVTCode"] + "' ORDER BY b.iOMoMID"));
-            // The order lines and materials take the posted quantities (4 and 6) as written back.
-            Assert.Equal("4|4;6|6", Rows("SELECT a.freceivedqty, b.iSendQTY FROM OM_MODetails a JOIN OM_MOMaterials b ON b.MoDetailsID = a.MODetailsID WHERE a.MOID = 4 ORDER BY a.MODetailsID"));
+            // The return takes the posted quantities (4 and 6) off the order lines and their materials.
+            Assert.Equal("6|16;4|14", Rows("SELECT a.freceivedqty, b.iSendQTY FROM OM_MODetails a JOIN OM_MOMaterials b ON b.MoDetailsID = a.MODetailsID WHERE a.MOID = 4 ORDER BY a.MODetailsID"));
             Assert.Equal("M4A|M12|4|0;M4B|M12|6|0;P4A|W12|-4|0;P4B|W12|-6|0", Stock(4));
         }
 
@@ -233,7 +235,8 @@ namespace BrilaTro.Tests
 
             JObject head = (JObject)Assert.Single(Data(Api.Post("api/OutsourcingReceiveDocam/Create", new[] { Receipt(5, "", TwoLines(5)) })));
 
-            Assert.Equal(head["ORCVTCode"] + "|委外订单|" + head["ORCVTCode"] + "|OO5", Rows("SELECT cCode, cSource, cOrderCode, cARVCode FROM RdRecord01 WHERE cARVCode = 'OO5'"));
+            Assert.Equal(head["ORCVTCode"] + "|委外订单|OO5|", Rows("SELECT cCode, cSource, cOrderCode, cARVCode FROM RdRecord01 WHERE cOrderCode = 'OO5'"));
+            Assert.Equal("OO5", (string)head["OOCode"]);
             Assert.Equal("1|P5A|4|51|8;2|P5B|6|52|12", ReceiptLines(head, (string)head["ORCVTCode"], "b.iOMoDID, b.iProcessFee"));
             Assert.Equal("4;6", Rows("SELECT freceivedqty FROM OM_MODetails WHERE MOID = 5 ORDER BY MODetailsID"));
             Assert.Equal("P5A|W12|4|0;P5B|W12|6|0", Stock(5));
@@ -256,13 +259,14 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
-        public void GetAnswersTheOutsourcingIssuesAsked()
+        public void GetAnswersTheReceiptAsked()
         {
-            Documents(7, "rdrecord11", 1);
+            Order(7, 0);
+            string code = (string)Assert.Single(Data(Api.Post("api/OutsourcingReceiveDoc/Create", new[] { Receipt(7, "", TwoLines(7)) })))["ORCVTCode"];
 
-            JArray rows = Data(Api.Post("api/OutsourcingReceiveDoc/Get", Two(7, id => new { ORCVTCode = "R" + id, User = "P12", MTime = new DateTime(2024, 5, 1), WorkPoint = Catalog })));
+            JArray rows = Data(Api.Post("api/OutsourcingReceiveDoc/Get", new[] { new { ORCVTCode = code, User = "P12", MTime = new DateTime(2024, 5, 1), WorkPoint = Catalog } }));
 
-            Assert.Equal("R71|成品库|P7A|3;R72|成品库|P7B|2", string.Join(";", rows.OrderBy(r => (string)r["cCode"]).Select(r => r["cCode"] + "|" + r["cWhName"] + "|" + r["cInvCode"] + "|" + r["iQuantity"])));
+            Assert.Equal(code + "|成品库|P7A|4|71;" + code + "|成品库|P7B|6|72", string.Join(";", rows.OrderBy(r => (int)r["irowno"]).Select(r => r["cCode"] + "|" + r["cWhName"] + "|" + r["cInvCode"] + "|" + r["iQuantity"] + "|" + r["MoDetailsID"])));
         }
 
         [Fact]
