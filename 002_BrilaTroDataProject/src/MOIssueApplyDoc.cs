@@ -52,19 +52,18 @@ namespace BrilaTro.DataProject
                             {
                                 throw new Exception("请输入正确的操作时间：" + info.MTime.ToString());
                             }
-                            sql = @" 	SELECT iBillType,A.ID,A.cCode,A.cVenCode,D.cVenName,C.CDEPNAME,A.cDepCode,C.cDepName,A.cpocode,A.cMaker,A.cMakeTime,A.cverifier,A.caudittime,
-                             B.Autoid,B.irowno ,B.cInvCode ,B.INUM,B.iQuantity,B.fValidInQuan,B.iPOsID
-                             FROM PU_ArrivalVouch A
-                             INNER JOIN PU_ArrivalVouchs B ON A.ID=B.ID
-                             INNER JOIN DEPARTMENT C ON A.CDEPCODE=C.CDEPCODE
-                             INNER JOIN VENDOR D ON A.CVENCODE=D.CVENCODE WHERE 1=1";
+                            sql = @" 	SELECT A.ID,A.cCode,A.cVenCode,C.CDEPNAME,A.cDepCode,C.cDepName,A.cMaker,
+                             B.Autoid,B.irowno ,B.cInvCode ,B.INUM,B.iQuantity
+                             FROM MaterialAppVouch A
+                             INNER JOIN MaterialAppVouchs B ON A.ID=B.ID
+                             INNER JOIN DEPARTMENT C ON A.CDEPCODE=C.CDEPCODE WHERE 1=1";
                             if (!string.IsNullOrWhiteSpace(info.MOApplyCode))
                             {
                                 sql += " and a.cCode='{0}'";
                             }
                             if (!string.IsNullOrWhiteSpace(info.MTime.ToString()))
                             {
-                                sql += " and ISNULL(a.cModifyTime,ISNULL(a.cAuditTime, ISNULL(a.cModifyTime, a.cmaketime)))>='{1}'";
+                                sql += " and ISNULL(a.dnmodifytime,ISNULL(a.dnverifytime, ISNULL(a.dnmodifytime, a.dnmaketime)))>='{1}'";
                             }
                             if (!string.IsNullOrWhiteSpace(info.User))
                             {
@@ -74,7 +73,7 @@ namespace BrilaTro.DataProject
                             dtbill = DBHelper.SQlReturnData(sql, cmd);
                             if (dtbill.Rows.Count <= 0 || dtbill == null)
                             {
-                                throw new Exception("：" + info.MOApplyCode + "，无信息！");
+                                throw new Exception("领料申请单：" + info.MOApplyCode + "，无信息！");
                             }
                             else
                             {

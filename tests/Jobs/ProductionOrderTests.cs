@@ -245,26 +245,29 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
-        public void MOIssueApplyDocGetReadsTheVouchersAsked()
+        public void MOIssueApplyDocGetReadsTheRequisitionsAsked()
         {
+            // An arrival shares the code of the first requisition: it is not answered.
             StandIn.Execute(Catalog, @"
+                INSERT INTO MaterialAppVouch (ID, cCode, cDepCode, cMaker, dnmaketime) VALUES (9101, 'MA13-G1', 'D13', N'王领料', '2024-05-01'), (9102, 'MA13-G2', 'D13', N'王领料', '2024-05-02');
+                INSERT INTO MaterialAppVouchs (AutoID, ID, irowno, cInvCode, iQuantity) VALUES (9101, 9101, 1, 'RM13V1', 12), (9102, 9102, 1, 'RM13V2', 7);
                 INSERT INTO Vendor (cVenCode, cVenName) VALUES ('V13', N'华东供应');
-                INSERT INTO PU_ArrivalVouch (ID, iBillType, cCode, cVenCode, cDepCode, cMaker, cMakeTime) VALUES (9101, 0, 'AV13-1', 'V13', 'D13', N'王领料', '2024-05-01'), (9102, 0, 'AV13-2', 'V13', 'D13', N'王领料', '2024-05-02');
-                INSERT INTO PU_ArrivalVouchs (Autoid, ID, irowno, cInvCode, iQuantity) VALUES (9101, 9101, 1, 'RM13V1', 12), (9102, 9102, 1, 'RM13V2', 7)");
-            var result = Api.Post("api/MOIssueApplyDoc/Get", new[] { "AV13-1", "AV13-2" }
+                INSERT INTO PU_ArrivalVouch (ID, iBillType, cCode, cVenCode, cDepCode, cMaker, cMakeTime) VALUES (9103, 0, 'MA13-G1', 'V13', 'D13', N'王领料', '2024-05-01');
+                INSERT INTO PU_ArrivalVouchs (Autoid, ID, irowno, cInvCode, iQuantity) VALUES (9103, 9103, 1, 'RM13V3', 5)");
+            var result = Api.Post("api/MOIssueApplyDoc/Get", new[] { "MA13-G1", "MA13-G2" }
                 .Select(code => new { MOApplyCode = code, User = "P13", MTime = "2024-04-01", WorkPoint = Catalog }));
 
-            Assert.Equal(new[] { "AV13-1|华东供应|装配车间|RM13V1|12", "AV13-2|华东供应|装配车间|RM13V2|7" },
-                Data(result).Select(r => string.Join("|", r["cCode"], r["cVenName"], Field(r, "cDepName"), r["cInvCode"], ((decimal)r["iQuantity"]).ToString("0.##"))));
+            Assert.Equal(new[] { "MA13-G1|9101|装配车间|王领料|RM13V1|12", "MA13-G2|9102|装配车间|王领料|RM13V2|7" },
+                Data(result).Select(r => string.Join("|", r["cCode"], Field(r, "AutoID"), Field(r, "cDepName"), r["cMaker"], r["cInvCode"], ((decimal)r["iQuantity"]).ToString("0.##"))));
         }
 
         [Fact]
-        public void MOIssueApplyDocGetOfAnUnknownVoucherAnswersNoInformation()
+        public void MOIssueApplyDocGetOfAnUnknownRequisitionAnswersNoInformation()
         {
-            var result = Api.Post("api/MOIssueApplyDoc/Get", new[] { new { MOApplyCode = "AV13-X", User = "P13", MTime = "2024-04-01", WorkPoint = Catalog } });
+            var result = Api.Post("api/MOIssueApplyDoc/Get", new[] { new { MOApplyCode = "MA13-X", User = "P13", MTime = "2024-04-01", WorkPoint = Catalog } });
 
             Assert.False((bool)result["Success"]);
-            Assert.Equal("：AV13-X，无信息！", (string)result["Message"]);
+            Assert.Equal("领料申请单：MA13-X，无信息！", (string)result["Message"]);
         }
 
         [Fact]

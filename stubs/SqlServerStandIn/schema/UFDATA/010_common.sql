@@ -103,7 +103,11 @@ CREATE TABLE MaterialAppVouch (
     iMQuantity decimal(20, 6) NULL,
     cHandler nvarchar(20) NULL,
     cvencode nvarchar(20) NULL,
-    cSource nvarchar(50) NULL
+    cSource nvarchar(50) NULL,
+    cMaker nvarchar(20) NULL,
+    dnmaketime datetime NULL,
+    dnmodifytime datetime NULL,
+    dnverifytime datetime NULL
 )
 GO
 

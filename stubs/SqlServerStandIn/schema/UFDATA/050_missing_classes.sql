@@ -263,6 +263,7 @@ GO
 CREATE TABLE MaterialAppVouchs (
     AutoID int NOT NULL PRIMARY KEY,
     ID int NOT NULL,
+    irowno int NULL,
     cInvCode nvarchar(60) NULL,
     iQuantity decimal(20, 6) NULL,
     iNum decimal(20, 6) NULL,

@@ -121,5 +121,3 @@ CREATE TABLE mom_replenishapplydtl (
     Define37 datetime NULL
 )
 GO
-
--- Arrival vouchers (到货单), which MOIssueApplyDoc.Get reads, and their vendors
