@@ -75,7 +75,7 @@ namespace BrilaTro.DataProject
                         if (!string.IsNullOrWhiteSpace(order.MTime.ToString()))
                         {
 
-                            SQlstr += @" and ISNULL(b.cbCloseTime,ISNULL(a.cChangAuditTime,ISNULL(a.cAuditTime, ISNULL(a.cModifyTime, a.cmaketime))))>='{1}'";
+                            SQlstr += @" and ISNULL(b.cbCloseTime,ISNULL(a.cChangAuditTime,ISNULL(a.cAuditTime, ISNULL(a.cModifyTime, a.CreateTime))))>='{1}'";
 
 
                         }
@@ -236,7 +236,7 @@ namespace BrilaTro.DataProject
                                      RunCardFlag,RequisitionFlag,AlloVTid,RelsAlloVTid)  
                                     SELECT @MoDId, @MoId, @SortSeq, '1', NULL, 
                                         @Qty, 0, NULL, @AuxQty, NULL,
-                                        NULL, NULL, @MDeptCode, '0', '0', 
+                                        NULL, @WhCode, @MDeptCode, '0', '0', 
                                         NULL, NULL,NULL, '0', '0', 
                                         '3', '2', a.BomId, '0', '0',
                                         '0', NULL, c.PartId, @InvCode,'' , 
@@ -258,6 +258,7 @@ namespace BrilaTro.DataProject
                             cmdCmd.Parameters.Add(new SqlParameter("@MoDId", SinterID));
                             cmdCmd.Parameters.Add(new SqlParameter("@SortSeq", orderdetail.Sequence));
                             cmdCmd.Parameters.Add(new SqlParameter("@MDeptCode", orderdetail.DepCode));
+                            cmdCmd.Parameters.Add(new SqlParameter("@WhCode", orderdetail.WHCode));
                             cmdCmd.Parameters.Add(new SqlParameter("@Qty", orderdetail.Quantity));
                             if (orderdetail.Amount == 0)
                             {

@@ -38,7 +38,7 @@ namespace BrilaTro.Tests
         private static void Order(int moId, string moCode, string invCode, string closeUser = null, params object[] allocations)
         {
             string sql = string.Format(@"
-                INSERT INTO mom_order (MoId, MoCode, CreateUser, cmaketime) VALUES ({0}, '{1}', N'王领料', '2024-05-01');
+                INSERT INTO mom_order (MoId, MoCode, CreateUser, CreateTime) VALUES ({0}, '{1}', N'王领料', '2024-05-01');
                 INSERT INTO mom_orderdetail (MoDId, MoId, SortSeq, InvCode, Qty, MDeptCode, WhCode, CloseUser, Define29) VALUES ({0}, {0}, 1, '{2}', 100, 'D13', 'W13', {3}, 'B7');
                 INSERT INTO mom_morder (MoDId, MoId, StartDate, DueDate) VALUES ({0}, {0}, '2024-06-03', '2024-06-10');",
                 moId, moCode, invCode, closeUser == null ? "NULL" : "'" + closeUser + "'");
@@ -143,23 +143,27 @@ namespace BrilaTro.Tests
             {
                 new { User = "P13", MTime = "2024-01-01", WorkPoint = Catalog, details = new[]
                 {
-                    new { Sequence = "1", InvCode = "FG13A", Quantity = 10m, DepCode = "D13", StartDate = "2024-06-03", DueDate = "2024-06-10" },
-                    new { Sequence = "2", InvCode = "FG13B", Quantity = 5m, DepCode = "D13", StartDate = "2024-06-03", DueDate = "2024-06-10" }
+                    new { Sequence = "1", InvCode = "FG13A", Quantity = 10m, DepCode = "D13", WHCode = "W13", StartDate = "2024-06-03", DueDate = "2024-06-10" },
+                    new { Sequence = "2", InvCode = "FG13B", Quantity = 5m, DepCode = "D13", WHCode = "W13", StartDate = "2024-06-03", DueDate = "2024-06-10" }
                 } },
                 new { User = "P13", MTime = "2024-01-01", WorkPoint = Catalog, details = new[]
                 {
-                    new { Sequence = "1", InvCode = "FG13A", Quantity = 3m, DepCode = "D13", StartDate = "2024-06-04", DueDate = "2024-06-11" }
+                    new { Sequence = "1", InvCode = "FG13A", Quantity = 3m, DepCode = "D13", WHCode = "W13", StartDate = "2024-06-04", DueDate = "2024-06-11" }
                 } }
             });
 
             Assert.True((bool)result["Success"], (string)result["Message"]);
-            var rows = Rows(@"SELECT a.MoCode, b.MoDId, a.CreateUser, b.SortSeq, b.InvCode, b.Qty, b.MDeptCode, b.BomId, b.PartId, c.StartDate, c.DueDate
+            var rows = Rows(@"SELECT a.MoCode, b.MoDId, a.CreateUser, b.SortSeq, b.InvCode, b.Qty, b.MDeptCode, b.WhCode, b.BomId, b.PartId, c.StartDate, c.DueDate
                 FROM mom_order a JOIN mom_orderdetail b ON b.MoId = a.MoId JOIN mom_morder c ON c.MoDId = b.MoDId
                 WHERE b.InvCode IN ('FG13A', 'FG13B') ORDER BY a.MoId, b.SortSeq").Select(r => r.Split('|')).ToList();
-            Assert.Equal(new[] { "王领料|1|FG13A|10|D13|1301|1301|2024-06-03|2024-06-10", "王领料|2|FG13B|5|D13|1302|1302|2024-06-03|2024-06-10", "王领料|1|FG13A|3|D13|1301|1301|2024-06-04|2024-06-11" },
+            Assert.Equal(new[] { "王领料|1|FG13A|10|D13|W13|1301|1301|2024-06-03|2024-06-10", "王领料|2|FG13B|5|D13|W13|1302|1302|2024-06-03|2024-06-10", "王领料|1|FG13A|3|D13|W13|1301|1301|2024-06-04|2024-06-11" },
                 rows.Select(r => string.Join("|", r.Skip(2))));
             Assert.Equal(new[] { rows[0][0], rows[0][0], (long.Parse(rows[0][0]) + 1).ToString() }, rows.Select(r => r[0]));
             Assert.Equal(3, rows.Select(r => r[1]).Distinct().Count());
+
+            // ManufactureOrder/Get finds the orders made, with their warehouse
+            var found = Api.Post("api/ManufactureOrder/Get", new[] { rows[0][0], rows[2][0] }.Select(code => new { MOCode = code, User = "P13", MTime = "2024-01-01", WorkPoint = Catalog }));
+            Assert.Equal(rows.Select(r => r[0] + "|" + r[4] + "|原料库"), Data(found).Select(r => r["MoCode"] + "|" + r["InvCode"] + "|" + r["cWhName"]).OrderBy(r => r));
 
             // FG13A's bill of material (RM13A1 2/1, RM13A2 1/4) gives each of its lines two allocation lines
             var allocations = Rows(@"SELECT a.AllocateId, a.MoDId, a.SortSeq, a.InvCode, a.ComponentId, a.BaseQtyN, a.BaseQtyD, a.Qty, a.WIPType, a.StartDemDate, a.EndDemDate
@@ -196,6 +200,10 @@ namespace BrilaTro.Tests
             Assert.Equal(lines.Select(x => x.Order["MoId"] + "|" + x.Order["MoCode"] + "|" + x.Line["DetailID"] + "|" + ((string)x.Line["InvCode"] == "FG13C" ? "1303" : "1304") + "|D13|王领料"),
                 Rows("SELECT a.MoId, a.MoCode, b.MoDId, b.PartId, b.MDeptCode, a.CreateUser FROM mom_order a JOIN mom_orderdetail b ON b.MoId = a.MoId WHERE b.InvCode IN ('FG13C', 'FG13D') ORDER BY a.MoId, b.SortSeq"));
             Assert.Equal(1, (long)orders[1]["MoCode"] - (long)orders[0]["MoCode"]);
+
+            // ManufactureOrder/Get finds the orders made, with their warehouse
+            var found = Api.Post("api/ManufactureOrder/Get", orders.Select(o => new { MOCode = (string)o["MoCode"], User = "P13", MTime = "2024-01-01", WorkPoint = Catalog }));
+            Assert.Equal(lines.Select(x => x.Order["MoCode"] + "|" + x.Line["InvCode"] + "|原料库").OrderBy(r => r), Data(found).Select(r => r["MoCode"] + "|" + r["InvCode"] + "|" + r["cWhName"]).OrderBy(r => r));
         }
 
         [Fact]

@@ -587,7 +587,6 @@ CREATE TABLE mom_order (
     UpdCount int NULL,
     VTid int NULL,
     RelsVTid int NULL,
-    cmaketime datetime NULL,
     cModifyTime datetime NULL,
     cAuditTime datetime NULL,
     cChangAuditTime datetime NULL
