@@ -424,7 +424,6 @@ namespace BrilaTro.DataProject
                                     left join DBO.Inventory_Sub f on c.InvCode=f.cInvSubCode
                                     where a.MoCode=@MoCode and b.SortSeq=@SortSeq
                                     and c.WIPType<>1 and c.Qty<>0 and c.ByproductFlag<>1
-                                    group by a.MoCode,b.SortSeq,case when aa.AllocateId IS null then c.AllocateId else aa.AllocateId end ,b.Qty 
                                     ) tt
                                     group by MoCode,SortSeq";
                                             cmd.Parameters.Clear();
@@ -463,7 +462,6 @@ namespace BrilaTro.DataProject
                                     left join DBO.Inventory_Sub f on c.InvCode=f.cInvSubCode
                                     where a.MoCode=@MoCode and b.SortSeq=@SortSeq
                                     and c.WIPType<>1 and c.Qty<>0 and c.ByproductFlag<>1 and f.bInvKeyPart=1
-                                    group by a.MoCode,b.SortSeq,case when aa.AllocateId IS null then c.AllocateId else aa.AllocateId end ,b.Qty 
                                     ) tt
                                     group by MoCode,SortSeq";
                                                     cmd.Parameters.Clear();
@@ -500,7 +498,6 @@ namespace BrilaTro.DataProject
                                     left join DBO.Inventory_Sub f on c.InvCode=f.cInvSubCode
                                     where a.MoCode=@MoCode and b.SortSeq=@SortSeq
                                     and c.WIPType<>1 and c.Qty<>0 and c.ByproductFlag<>1
-                                    group by a.MoCode,b.SortSeq,case when aa.AllocateId IS null then c.AllocateId else aa.AllocateId end ,b.Qty 
                                     ) tt
                                     group by MoCode,SortSeq";
                                                     cmd.Parameters.Clear();

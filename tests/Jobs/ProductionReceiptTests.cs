@@ -157,9 +157,10 @@ namespace BrilaTro.Tests
             StandIn.Execute(Catalog, @"
                 INSERT INTO mom_order (MoId, MoCode) VALUES (401, 'MO15-401');
                 INSERT INTO mom_orderdetail (MoDId, MoId, SortSeq, InvCode, Qty, QualifiedInQty) VALUES (4011, 401, 1, 'FG-L', 10, 0);
-                INSERT INTO mom_moallocate (AllocateId, MoDId, SortSeq, InvCode, Qty, IssQty, ProductType, WIPType) VALUES (40111, 4011, 1, 'BP-L', 5, 0, 2, 3), (40112, 4011, 2, 'BP-L2', 3, 1, 3, 3);");
+                INSERT INTO mom_moallocate (AllocateId, MoDId, SortSeq, InvCode, Qty, IssQty, ProductType, WIPType, ByproductFlag) VALUES (40111, 4011, 1, 'BP-L', 5, 0, 2, 3, 1), (40112, 4011, 2, 'BP-L2', 3, 1, 3, 3, 1), (40113, 4011, 3, 'RM-L', 20, 10, 1, 3, 0);");
 
-            JArray heads = Data(Api.Post("api/ManufactureLFReceiveDoc/Create", new[] { Receipt("MO15-401", false,
+            // The set check passes: the material RM-L has issued 5 sets of 10.
+            JArray heads = Data(Api.Post("api/ManufactureLFReceiveDoc/Create", new[] { Receipt("MO15-401", true,
                 Line(new { Sequence = "1", InvCode = "BP-L", Quantity = 2, MODetailID = "40111" }),
                 Line(new { Sequence = "2", InvCode = "BP-L2", Quantity = 1, MODetailID = "40112" })) }));
 
@@ -168,7 +169,7 @@ namespace BrilaTro.Tests
             Assert.Equal("1|40111|BP-L|2;2|40112|BP-L2|1", string.Join(";", Lines(head).Select(d => d["Sequence"] + "|" + d["MODetailID"] + "|" + d["InvCode"] + "|" + d["Quantity"])));
             Assert.Equal("1|40111|4011|2;2|40112|4011|1",
                 Rows("SELECT b.irowno, b.iMPoIds, b.iorderdetailid, b.iQuantity FROM rdrecords10 b JOIN rdrecord10 a ON a.ID = b.ID WHERE a.cMPoCode = 'MO15-401' ORDER BY b.irowno"));
-            Assert.Equal("2;2", Rows("SELECT IssQty FROM mom_moallocate WHERE MoDId = 4011 ORDER BY AllocateId"));
+            Assert.Equal("2;2;10", Rows("SELECT IssQty FROM mom_moallocate WHERE MoDId = 4011 ORDER BY AllocateId"));
             Assert.Equal("BP-L|W15|2;BP-L2|W15|1", Rows("SELECT cInvCode, cWhCode, iQuantity FROM CurrentStock WHERE cInvCode IN ('BP-L', 'BP-L2') ORDER BY cInvCode"));
         }
 
