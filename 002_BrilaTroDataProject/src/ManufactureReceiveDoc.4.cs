@@ -639,7 +639,7 @@ namespace BrilaTro.DataProject
                              LEFT JOIN Department c ON a.cDepCode=c.cDepCode
                              LEFT JOIN Warehouse d ON a.cWhCode=d.cWhCode  WHERE A.cHandler IS NOT NULL AND A.ID in({0})
 
-                          SELECT DISTINCT a.ID AS IDs, b.iorderdid AS DetailID,b.irowno AS Sequence  ,b.cInvCode AS InvCode ,
+                          SELECT DISTINCT a.ID AS IDs, b.AutoID AS DetailID,b.irowno AS Sequence  ,b.cInvCode AS InvCode ,
                             b.iQuantity AS Quantity ,b.iNum AS Amount,b.iMPoIds AS MODetailID ,
 ISNULL(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
 ISNULL(b.cFree1,'') AS cFree1,

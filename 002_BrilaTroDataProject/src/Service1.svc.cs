@@ -555,7 +555,7 @@ OrgClsDate=CONVERT(NVARCHAR(15),GETDATE(),23),OrgClsTime=GETDATE() where MODId=(
                              left join Department c on a.cDepCode=c.cDepCode
                              left join Warehouse d on a.cWhCode=d.cWhCode  WHERE A.cHandler IS NOT NULL AND A.ID in({0})
 
-                          select DISTINCT a.ID as IDs, b.iorderdid as DetailID,b.irowno as Sequence  ,b.cInvCode as InvCode ,
+                          select DISTINCT a.ID as IDs, b.AutoID as DetailID,b.irowno as Sequence  ,b.cInvCode as InvCode ,
                             b.iQuantity as Quantity ,b.iNum as Amount,b.iMPoIds as MODetailID ,
 isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
 isnull(b.cFree1,'') as cFree1,

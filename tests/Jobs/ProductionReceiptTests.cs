@@ -169,6 +169,8 @@ namespace BrilaTro.Tests
             Assert.Equal("1|40111|BP-L|2;2|40112|BP-L2|1", string.Join(";", Lines(head).Select(d => d["Sequence"] + "|" + d["MODetailID"] + "|" + d["InvCode"] + "|" + d["Quantity"])));
             Assert.Equal("1|40111|4011|2;2|40112|4011|1",
                 Rows("SELECT b.irowno, b.iMPoIds, b.iorderdetailid, b.iQuantity FROM rdrecords10 b JOIN rdrecord10 a ON a.ID = b.ID WHERE a.cMPoCode = 'MO15-401' ORDER BY b.irowno"));
+            Assert.Equal(string.Join(";", Lines(head).Select(d => d["DetailID"] + "|" + d["Sequence"])),
+                Rows("SELECT b.AutoID, b.irowno FROM rdrecords10 b JOIN rdrecord10 a ON a.ID = b.ID WHERE a.cMPoCode = 'MO15-401' ORDER BY b.irowno"));
             Assert.Equal("2;2;10", Rows("SELECT IssQty FROM mom_moallocate WHERE MoDId = 4011 ORDER BY AllocateId"));
             Assert.Equal("BP-L|W15|2;BP-L2|W15|1", Rows("SELECT cInvCode, cWhCode, iQuantity FROM CurrentStock WHERE cInvCode IN ('BP-L', 'BP-L2') ORDER BY cInvCode"));
         }
@@ -190,8 +192,8 @@ namespace BrilaTro.Tests
 
             Assert.Equal("MO15-501|05BP-F|6|50111;MO15-502|05BP-F|2|50211", string.Join(";", heads.OrderBy(h => (string)h["MOCode"])
                 .Select(h => h["MOCode"] + "|" + string.Join(",", h["details"].Select(d => d["InvCode"] + "|" + d["Quantity"] + "|" + d["MODetailID"])))));
-            Assert.Equal(string.Join(";", heads.OrderBy(h => (string)h["MOCode"]).Select(h => h["MRCVCode"] + "|" + h["MOCode"] + "|D15|赵六")),
-                Rows("SELECT cCode, cMPoCode, cDepCode, cMaker FROM rdrecord10 WHERE cMemo = N'分摊' ORDER BY cMPoCode"));
+            Assert.Equal(string.Join(";", heads.OrderBy(h => (string)h["MOCode"]).Select(h => h["MRCVCode"] + "|" + h["MOCode"] + "|D15|赵六|" + h["details"].Single()["DetailID"])),
+                Rows("SELECT a.cCode, a.cMPoCode, a.cDepCode, a.cMaker, b.AutoID FROM rdrecord10 a JOIN rdrecords10 b ON b.ID = a.ID WHERE a.cMemo = N'分摊' ORDER BY a.cMPoCode"));
             Assert.Equal("6;2;0", Rows("SELECT IssQty FROM mom_moallocate WHERE AllocateId IN (50111, 50211, 50311) ORDER BY AllocateId"));
             Assert.Equal("05BP-F|W15|8", Rows("SELECT cInvCode, cWhCode, iQuantity FROM CurrentStock WHERE cInvCode = '05BP-F'"));
             Assert.True(Convert.ToDateTime(Query("SELECT DateTime FROM ICSFT WHERE InvCode = '05BP-F'").Rows[0][0]) > DateTime.Now.AddMinutes(-5));
