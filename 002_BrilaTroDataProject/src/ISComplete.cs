@@ -899,11 +899,18 @@ cFree6 自由项6,cFree7 自由项7,cFree8 自由项8,cFree9 自由项9,cFree10 
                         }
                         sqlstr += ") ";
                     }
+                    if (ds != null)
+                    {
+                        ds.Merge(DBHelper.SQlReturnDataSet(sqlstr, objCom));
+                    }
+                    else
+                    {
+                        ds = DBHelper.SQlReturnDataSet(sqlstr, objCom);
+                    }
+                    objCon.Close();//关闭数据库
 
                 }
 
-
-                ds = DBHelper.SQlReturnDataSet(sqlstr, objCom);
 
             }
             catch (Exception ex)
@@ -986,12 +993,19 @@ cFree6 自由项6,cFree7 自由项7,cFree8 自由项8,cFree9 自由项9,cFree10 
                         sqlstr += ") ";
                     }
                     sqlstr += " union all select '' 条码,'' 物料编码,'' 库位,'' 数量,'' 生产日期,'' 供应商,'' 入库日期,\r\n'' 项目号,'' 批次,'' 版本,'' 厂牌,'' 自由项1,'' 自由项2,'' 自由项3,'' 自由项4,'' 自由项5,\r\n'' 自由项6,'' 自由项7,'' 自由项8,'' 自由项9,'' 自由项10,'' 仓库";
+                    if (ds != null)
+                    {
+                        ds.Merge(DBHelper.SQlReturnDataSet(sqlstr, objCom));
+                    }
+                    else
+                    {
+                        ds = DBHelper.SQlReturnDataSet(sqlstr, objCom);
+                    }
+                    objCon.Close();//关闭数据库
 
 
                 }
 
-
-                ds = DBHelper.SQlReturnDataSet(sqlstr, objCom);
 
             }
             catch (Exception ex)
@@ -1113,12 +1127,19 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                         sqlstr += invsqlstr;
                         sqlstr += ") ";
                     }
+                    if (ds != null)
+                    {
+                        ds.Merge(DBHelper.SQlReturnDataSet(sqlstr, objCom));
+                    }
+                    else
+                    {
+                        ds = DBHelper.SQlReturnDataSet(sqlstr, objCom);
+                    }
+                    objCon.Close();//关闭数据库
 
 
                 }
 
-
-                ds = DBHelper.SQlReturnDataSet(sqlstr, objCom);
 
             }
             catch (Exception ex)

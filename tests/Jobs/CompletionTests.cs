@@ -17,6 +17,9 @@ namespace BrilaTro.Tests
     {
         private const string Catalog = "UFDATA_019_2024";
 
+        // A second account, for the stock queries over two WorkPoints.
+        private const string Other = "UFDATA_119_2024";
+
         static CompletionTests()
         {
             // The set check counts by operation (按工序控制).
@@ -144,36 +147,48 @@ namespace BrilaTro.Tests
             AssertCheck(result, "已生成数量:2,剩余可生成数量:-1.0000,总数量:6.0000!请重新确认！", 1, 3);
         }
 
-        // Stock of the items I<wh>A and I<wh>B in each warehouse.
-        private static void SeedStock(params string[] warehouses)
+        // Stock of the items I<wh>A and I<wh>B in each warehouse of a catalog.
+        private static void SeedStock(string catalog, params string[] warehouses)
         {
             foreach (string wh in warehouses)
-                StandIn.Execute(Catalog, string.Format("INSERT INTO CurrentStock (cWhCode, cInvCode, ItemId, cBatch, cFree1, iQuantity, iNum) "
+                StandIn.Execute(catalog, string.Format("INSERT INTO CurrentStock (cWhCode, cInvCode, ItemId, cBatch, cFree1, iQuantity, iNum) "
                     + "VALUES ('{0}', 'I{0}A', 1, 'B1', 'red', 5, 1), ('{0}', 'I{0}B', 2, '', '', 7.5, 0)", wh));
         }
 
-        [Fact]
-        public void CurrentStockAnswersTheStockOfTheWarehousesAskedFor()
+        // A write on each catalog at once: a query that left its transaction open on one (its
+        // connection not closed) would hold it up.
+        private static void AssertNoCatalogHeld()
         {
-            SeedStock("W191", "W192", "W193");
+            StandIn.Execute(Catalog, "UPDATE CurrentStock SET iQuantity = iQuantity WHERE 1 = 0");
+            StandIn.Execute(Other, "UPDATE CurrentStock SET iQuantity = iQuantity WHERE 1 = 0");
+        }
 
-            JObject result = Api.Post("api/CurrentStock/Get", new[] { new { WorkPoint = Catalog, WHCode = "W191" }, new { WorkPoint = Catalog, WHCode = "W192" } });
+        [Fact]
+        public void CurrentStockAnswersTheStockOfTheWarehousesAskedForInEachWorkPoint()
+        {
+            SeedStock(Catalog, "W191", "W193");
+            SeedStock(Other, "W192", "W193");
+
+            JObject result = Api.Post("api/CurrentStock/Get", new[] { new { WorkPoint = Catalog, WHCode = "W191" }, new { WorkPoint = Other, WHCode = "W192" } });
 
             AssertSuccess(result);
+            AssertNoCatalogHeld();
             Assert.Equal(new[] { "W191|IW191A|5|1|B1|red|", "W191|IW191B|7.5|0|||", "W192|IW192A|5|1|B1|red|", "W192|IW192B|7.5|0|||" },
                 JObject.Parse((string)result["Data"])["Table"].Select(r => string.Join("|", r["仓库"], r["物料编码"], (decimal)r["库位数量"], (decimal)r["辅计量数量"], r["批次"], r["自由项1"], r["条码"]))
                     .OrderBy(r => r, StringComparer.Ordinal).ToArray());
         }
 
         [Fact]
-        public void CurrentStockNEWAnswersTheStockLinesOfTheWarehousesAskedForAndAnEmptyLine()
+        public void CurrentStockNEWAnswersTheStockLinesOfTheWarehousesAskedForAndAnEmptyLineInEachWorkPoint()
         {
-            SeedStock("W194", "W195", "W196");
+            SeedStock(Catalog, "W194", "W196");
+            SeedStock(Other, "W195", "W196");
 
-            JObject result = Api.Post("api/CurrentStockNEW/Get", new[] { new { WorkPoint = Catalog, WHCode = "W194" }, new { WorkPoint = Catalog, WHCode = "W195" } });
+            JObject result = Api.Post("api/CurrentStockNEW/Get", new[] { new { WorkPoint = Catalog, WHCode = "W194" }, new { WorkPoint = Other, WHCode = "W195" } });
 
             AssertSuccess(result);
-            Assert.Equal(new[] { "W194|IW194A|B1|red|", "W194|IW194B|||", "W195|IW195A|B1|red|", "W195|IW195B|||", "||||" },
+            AssertNoCatalogHeld();
+            Assert.Equal(new[] { "W194|IW194A|B1|red|", "W194|IW194B|||", "W195|IW195A|B1|red|", "W195|IW195B|||", "||||", "||||" },
                 JObject.Parse((string)result["Data"])["Table"].Select(r => string.Join("|", r["仓库"], r["物料编码"], r["批次"], r["自由项1"], r["数量"]))
                     .OrderBy(r => r, StringComparer.Ordinal).ToArray());
         }
@@ -185,23 +200,29 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
-        public void CurrentStockamAnswersTheStockOfTheItemsNamedWithTheirUnits()
+        public void CurrentStockamAnswersTheStockOfTheItemsNamedWithTheirUnitsInEachWorkPoint()
         {
-            // Asked: names with 螺栓 or 螺母 whose specification or code holds M8 or X19. Not
-            // answered: 垫片 (name), 螺栓 M6 (specification) and stock of nothing.
+            // Asked: in the first account names with 螺栓 whose specification or code holds M8,
+            // in the other names with 螺母 whose specification or code holds X19. Not answered:
+            // 垫片 (name), 螺栓 M6 (specification), stock of nothing and the other account's 螺栓 M8.
             StandIn.Execute(Catalog, @"
                 INSERT INTO ComputationUnit (cComunitCode, iChangRate, cComUnitName) VALUES ('BOX19', 4, N'盒');
                 INSERT INTO Inventory (cInvCode, cInvName, cInvStd, cInvCCode, iGroupType, cCAComUnitCode) VALUES
-                    ('S1901', N'六角螺栓', 'M8x20', '0101', 1, 'BOX19'), ('X1902', N'螺母', 'M10', '0102', 0, NULL),
+                    ('S1901', N'六角螺栓', 'M8x20', '0101', 1, 'BOX19'),
                     ('S1903', N'垫片', 'M8', '0103', 0, NULL), ('S1904', N'螺栓', 'M6', '0101', 0, NULL), ('S1905', N'螺栓', 'M8', '0101', 0, NULL);
                 INSERT INTO CurrentStock (cWhCode, cInvCode, ItemId, cBatch, iQuantity, iNum) VALUES
-                    ('W197', 'S1901', 1, 'B1', 12, 3), ('W197', 'X1902', 2, '', 6, 0), ('W197', 'S1903', 3, '', 9, 0),
+                    ('W197', 'S1901', 1, 'B1', 12, 3), ('W197', 'S1903', 3, '', 9, 0),
                     ('W197', 'S1904', 4, '', 9, 0), ('W197', 'S1905', 5, '', 0, 0);");
+            StandIn.Execute(Other, @"
+                INSERT INTO Inventory (cInvCode, cInvName, cInvStd, cInvCCode, iGroupType, cCAComUnitCode) VALUES
+                    ('X1902', N'螺母', 'M10', '0102', 0, NULL), ('S1906', N'螺栓', 'M8', '0101', 0, NULL);
+                INSERT INTO CurrentStock (cWhCode, cInvCode, ItemId, cBatch, iQuantity, iNum) VALUES ('W197', 'X1902', 2, '', 6, 0), ('W197', 'S1906', 6, '', 4, 0);");
 
             JObject result = Api.Post("api/CurrentStockam/Get", new[] {
-                new { WorkPoint = Catalog, INVNAME = "螺栓", INVSTD = "M8" }, new { WorkPoint = Catalog, INVNAME = "螺母", INVSTD = "X19" } });
+                new { WorkPoint = Catalog, INVNAME = "螺栓", INVSTD = "M8" }, new { WorkPoint = Other, INVNAME = "螺母", INVSTD = "X19" } });
 
             AssertSuccess(result);
+            AssertNoCatalogHeld();
             Assert.Equal(new[] { "S1901|六角螺栓|M8x20|W197|12|3|4|盒|1|0101", "X1902|螺母|M10|W197|6|0|0||0|0102" },
                 JObject.Parse((string)result["Data"])["Table"].Select(r => string.Join("|", r["cInvCode"], r["cInvName"], r["cInvStd"], r["cWhCode"],
                     Number(r["iQuantity"]), Number(r["iNum"]), Number(r["iChangRate"]), r["cComUnitName"], r["AmountEnable"], r["cInvCCode"]))
