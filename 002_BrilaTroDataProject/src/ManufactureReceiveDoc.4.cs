@@ -424,7 +424,6 @@ namespace BrilaTro.DataProject
                                     left join DBO.Inventory_Sub f on c.InvCode=f.cInvSubCode
                                     where a.MoCode=@MoCode and b.SortSeq=@SortSeq
                                     and c.WIPType<>1 and c.Qty<>0 and c.ByproductFlag<>1
-                                    group by a.MoCode,b.SortSeq,case when aa.AllocateId IS null then c.AllocateId else aa.AllocateId end ,b.Qty 
                                     ) tt
                                     group by MoCode,SortSeq";
                                             cmd.Parameters.Clear();
@@ -463,7 +462,6 @@ namespace BrilaTro.DataProject
                                     left join DBO.Inventory_Sub f on c.InvCode=f.cInvSubCode
                                     where a.MoCode=@MoCode and b.SortSeq=@SortSeq
                                     and c.WIPType<>1 and c.Qty<>0 and c.ByproductFlag<>1 and f.bInvKeyPart=1
-                                    group by a.MoCode,b.SortSeq,case when aa.AllocateId IS null then c.AllocateId else aa.AllocateId end ,b.Qty 
                                     ) tt
                                     group by MoCode,SortSeq";
                                                     cmd.Parameters.Clear();
@@ -500,7 +498,6 @@ namespace BrilaTro.DataProject
                                     left join DBO.Inventory_Sub f on c.InvCode=f.cInvSubCode
                                     where a.MoCode=@MoCode and b.SortSeq=@SortSeq
                                     and c.WIPType<>1 and c.Qty<>0 and c.ByproductFlag<>1
-                                    group by a.MoCode,b.SortSeq,case when aa.AllocateId IS null then c.AllocateId else aa.AllocateId end ,b.Qty 
                                     ) tt
                                     group by MoCode,SortSeq";
                                                     cmd.Parameters.Clear();
@@ -642,7 +639,7 @@ namespace BrilaTro.DataProject
                              LEFT JOIN Department c ON a.cDepCode=c.cDepCode
                              LEFT JOIN Warehouse d ON a.cWhCode=d.cWhCode  WHERE A.cHandler IS NOT NULL AND A.ID in({0})
 
-                          SELECT DISTINCT a.ID AS IDs, b.iorderdid AS DetailID,b.irowno AS Sequence  ,b.cInvCode AS InvCode ,
+                          SELECT DISTINCT a.ID AS IDs, b.AutoID AS DetailID,b.irowno AS Sequence  ,b.cInvCode AS InvCode ,
                             b.iQuantity AS Quantity ,b.iNum AS Amount,b.iMPoIds AS MODetailID ,
 ISNULL(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
 ISNULL(b.cFree1,'') AS cFree1,

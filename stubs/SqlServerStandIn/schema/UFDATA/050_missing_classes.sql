@@ -263,6 +263,7 @@ GO
 CREATE TABLE MaterialAppVouchs (
     AutoID int NOT NULL PRIMARY KEY,
     ID int NOT NULL,
+    irowno int NULL,
     cInvCode nvarchar(60) NULL,
     iQuantity decimal(20, 6) NULL,
     iNum decimal(20, 6) NULL,
@@ -586,7 +587,6 @@ CREATE TABLE mom_order (
     UpdCount int NULL,
     VTid int NULL,
     RelsVTid int NULL,
-    cmaketime datetime NULL,
     cModifyTime datetime NULL,
     cAuditTime datetime NULL,
     cChangAuditTime datetime NULL
