@@ -192,7 +192,7 @@ namespace BrilaTro.DataProject
                             // starting detail ID, and the detail loop counts down from it, one ID
                             // per line, e.g. 500, 499, 498 for three lines. The count passed in
                             // must therefore match the number of details inserted.
-                            Dictionary<string, int> codedic = DBHelper.GetAllCode(ERPDB, "SalesOrder", count.ToString(), bill.WorkPoint, theCommand);
+                            Dictionary<string, int> codedic = DBHelper.GetAllCode(ERPDB, "Somain", count.ToString(), bill.WorkPoint, theCommand);
                             int ifatherid = Convert.ToInt32(codedic["iFatherId"].ToString());
                             int iSOsID = Convert.ToInt32(codedic["iChildId"].ToString());
 
@@ -937,10 +937,10 @@ INSERT INTO dbo.SO_SOMain_extradefine
                             {
                                 throw new Exception("请输入正确的操作时间：" + item.MTime.ToString());
                             }
-                            // The approving user is written into cMaker. dverifysystime is set as
+                            // The approving user is written into cVerifier. dverifysystime is set as
                             // a yyyymmdd string, and dverifydate is set to the server's current
                             // time.
-                            stmt = @"UPDATE  SO_SOMain SET cMaker =@cMaker ,
+                            stmt = @"UPDATE  SO_SOMain SET cVerifier =@cMaker ,
                             dverifysystime =CONVERT(VARCHAR(50),GETDATE(),112),dverifydate =GETDATE() WHERE ID=@ID";
                             // A missing user name is stored as an empty string, not NULL.
                             theCommand.Parameters.Add(new SqlParameter("@cMaker", (object)personinfo.UserName ?? ""));
