@@ -229,7 +229,7 @@ namespace BrilaTro.DataProject
                                     SELECT 
                                     @DLID , @cDLCode , @cVouchType  , cSTCode ,CONVERT(NVARCHAR(50),GETDATE(),23) 
                                     , @cDepCode  , 0  , @cSOCode , @cCusCode , cPayCode 
-                                    , cSCCode, cCusOAddress , cexch_name , iExchRate , iTaxRate , 0 , 1 
+                                    , cSCCode, cCusOAddress , cexch_name , iExchRate , iTaxRate , 0 , 0 
                                     , cMemo  , cVerifier , @cMaker  , 0 , (select cCusName from dbo.Customer where cCusCode=@cCusCode) 
                                     , @iVTid , ufts , cBusType , cCloser , NULL , NULL 
                                   , 0 , null , cgatheringplan , CONVERT(NVARCHAR(50),GETDATE(),23) ,NULL , NULL , 0 
@@ -300,9 +300,9 @@ namespace BrilaTro.DataProject
        @AutoID , @DLID  ,null, NULL , @cInvCode , @iQuantity , @iNum 
       , iQuotedPrice , iUnitPrice , iTaxUnitPrice , iMoney , iTax , iSum , iDisCount  , iNatUnitPrice 
       , iNatMoney , iNatTax  , iNatSum , iNatDisCount   , NULL , NULL , NULL , NULL 
-      , 0 , cMemo   , 0 , NULL , 0 , NULL , iSOsID , NULL 
+      , 0 , cMemo   , 0 , NULL , 0 , NULL , iSOsID , @AutoID 
       , KL , KL2 , cInvName , iTaxRate
-      , fOutQuantity , fOutNum , cItemCode , cItem_class , fSaleCost , fSalePrice ,NUll 
+      , 0 , 0 , cItemCode , cItem_class , fSaleCost , fSalePrice ,NUll 
       , cItemName , cItem_CName
       , 0  , iInvExchRate  , cUnitID   , NULL   , 0     , 0    , 0   , 0   , NULL  , 0 
       , NULL , @cSoCode  , NULL , iPPartSeqID , iPPartID  , iPPartQty  , cContractID  , cContractTagCode  , cContractRowGuid 
@@ -354,13 +354,13 @@ namespace BrilaTro.DataProject
                                 }
                                 Comm.Parameters.Clear();
                                 Comm.Parameters.Add(new SqlParameter("@SODetailID", (object)detail.SODetailID ?? DBNull.Value));
-                                sql = @"UPDATE a SET a.foutquantity=ISNULL(a.foutquantity,0)+" + detail.Quantity.ToString() + @"
+                                sql = @"UPDATE a SET a.iFHQuantity=ISNULL(a.iFHQuantity,0)+" + detail.Quantity.ToString() + @"
                                 FROM dbo.SO_SODetails a LEFT JOIN dbo.DispatchLists b ON a.iSOsID=b.iSOsID
                                 WHERE a.AutoID=@SODetailID";
                                 DBHelper.CmdExecuteNonQuery(sql, Comm, "回写销售订单累计发货数量失败！");
 
                                 //辅计量余数处理
-                                sql = @"select isnull(fOutQuantity,0)fOutQuantity,isnull(iQuantity,0)iQuantity,ISNULL(iNum, 0)iNum,ISNULL(NiNum, 0)NiNum,ISNULL(iNum, 0)-ISNULL(NiNum, 0) SiNum from SO_SODetails a
+                                sql = @"select isnull(iFHQuantity,0)fOutQuantity,isnull(iQuantity,0)iQuantity,ISNULL(iNum, 0)iNum,ISNULL(NiNum, 0)NiNum,ISNULL(iNum, 0)-ISNULL(NiNum, 0) SiNum from SO_SODetails a
                         LEFT JOIN (select sum(iNum) NiNum,iSOsID from DispatchLists GROUP BY iSOsID) b on a.iSOsID=b.iSOsID
                         where  a.AutoID=@SODetailID";
                                 DataTable metlQC = DBHelper.SQlReturnData(sql, Comm);
@@ -590,11 +590,6 @@ left join (select AutoID,iDLsID from rdrecords32) b on a.iDLsID=b.iDLsID
                                  FROM DispatchLists a
                                 left join rdrecords32 b on a.iDLsID=b.iDLsID
                                 WHERE b.AutoID=@SDNDetailID";
-                                DBHelper.CmdExecuteNonQuery(sql, Comm, "回写销售出库单退货数量失败！");
-                                sql = @"UPDATE a SET a.iRetQuantity=ISNULL(a.iRetQuantity,0)+" + detail.Quantity.ToString() + @"
-                                 FROM DispatchLists a
-                                left join rdrecords32 b on a.iDLsID=b.iDLsID
-                                WHERE b.AutoID=@SDNDetailID";
                                 DBHelper.CmdExecuteNonQuery(sql, Comm, "回写发货单退货数量失败！");
 
                                 sql = @"UPDATE a SET a.iFHNum=ISNULL(a.iFHNum,0)-" + detail.Amount.ToString() + ",a.iFHQuantity=ISNULL(a.iFHQuantity,0)-"
@@ -700,7 +695,7 @@ left join (select AutoID,iDLsID from rdrecords32) b on a.iDLsID=b.iDLsID
                             Comm.Parameters.Clear();
                             Comm.Parameters.Add(new SqlParameter("@cMaker", (object)userinfo.UserName ?? DBNull.Value));
                             Comm.Parameters.Add(new SqlParameter("@DLID", (object)info.ID ?? DBNull.Value));
-                            DBHelper.CmdExecuteNonQuery(@"UPDATE  DispatchList SET cMaker =@cMaker ,
+                            DBHelper.CmdExecuteNonQuery(@"UPDATE  DispatchList SET cVerifier =@cMaker ,
                             dverifysystime =CONVERT(VARCHAR(50),GETDATE(),112),dverifydate =GETDATE() WHERE DLID=@DLID", Comm, "未查询到对应数据！");
                             Comm.CommandType = CommandType.Text;
                             Comm.Parameters.Clear();
