@@ -23,12 +23,12 @@ INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P16', N'王五'
 INSERT INTO Department (cDepCode, cDepName) VALUES ('D16', N'销售部');
 INSERT INTO Customer (cCusCode, cCusName, cCusOAddress, cCusPerson) VALUES ('C16', N'华东客户', N'上海', N'钱七');
 INSERT INTO Inventory (cInvCode, cInvName, cSAComUnitCode) VALUES ('G1', N'甲', 'U1'), ('G2', N'乙', 'U2');
-INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('17', N'销售订单', 95), ('05', N'发货单', 71);
+INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('17', N'销售订单', 95), ('05', N'发货单', 71), ('0303', N'销售出库单', 39);
 INSERT INTO UserDef (cID, cClass, cItem) VALUES ('H2', N'单据头', N'扩展自定义项2');
 INSERT INTO Userdefine (cID, cValue, cAlias) VALUES ('H2', N'渠道直销', N'ZX');");
             // The account's ID counters, above the IDs of the documents made up below.
             StandIn.Execute("UFSystem", "INSERT INTO UA_Identity (cAcc_Id, cVouchType, iFatherId, iChildId) VALUES "
-                + "('016', 'SalesOrder', 1000, 10000), ('016', 'Somain', 2000, 20000), ('016', 'DelNote', 3000, 30000)");
+                + "('016', 'Somain', 2000, 20000), ('016', 'DelNote', 3000, 30000)");
         }
 
         /// <summary>Order SO{n} (ID n, maker 王五) with lines n*10+1 (G1, 10 at 5) and n*10+2 (G2, 20 at 6); returns the lines' AutoIDs.</summary>
@@ -73,10 +73,9 @@ INSERT INTO DispatchLists (AutoID, DLID, iDLsID, iSOsID, cWhCode, cInvCode, iQua
 
         private static string Today => DateTime.Now.ToString("yyyy-MM-dd");
 
-        [Fact]
-        public void CreateCopiesPurchaseOrderIntoSalesOrder()
+        /// <summary>Purchase order n (lines n*10+1: G1, 10 at 5 and n*10+2: G2, 20 at 6) and the SalesOrder/Create request S{n} copying it.</summary>
+        private static JObject CopyOrder(int n)
         {
-            int n = ++next;
             StandIn.Execute(Catalog, string.Format(@"
 INSERT INTO PO_Pomain (POID, cPOID, cexch_name, nflat, iTaxRate, cMemo) VALUES ({0}, 'PO{0}', N'人民币', 1, 13, N'采购{0}');
 INSERT INTO PO_Podetails (ID, POID, cInvCode, iQuantity, iUnitPrice, iTaxPrice, iMoney, iTax, iSum, iPerTaxRate) VALUES
@@ -85,16 +84,41 @@ INSERT INTO PO_Podetails (ID, POID, cInvCode, iQuantity, iUnitPrice, iTaxPrice, 
             order["CusCode"] = "C16"; order["DepCode"] = "D16"; order["POID"] = n.ToString();
             order["details"] = new JArray(new JObject { ["Sequence"] = "1", ["Quantity"] = 10, ["PODetailID"] = n + "1" },
                 new JObject { ["Sequence"] = "2", ["Quantity"] = 20, ["PODetailID"] = n + "2" });
+            return order;
+        }
 
-            JObject res = Api.Post("api/SalesOrder/Create", new[] { order });
+        /// <summary>A SalesOrderNew/Create request of C16 in 美元 at 7 whose lines each have 3 of inv at the net or the tax-inclusive price.</summary>
+        private static JObject NewOrder(params (int row, string inv, decimal net, decimal gross)[] lines)
+        {
+            JObject order = Doc("SOCode", "");
+            foreach (var f in new[] { "CusCode=C16", "DepCode=D16", "cSTCode=01", "cPersonCode=P16", "cexch_name=美元", "cMemo=新单", "cDefine1=Q16", "cDefine4=", "cDefine10=", "chdefine2=ZX" })
+                order[f.Split('=')[0]] = f.Split('=')[1];
+            order["iExchRate"] = 7; order["iTaxRate"] = 13;
+            order["details"] = new JArray(lines.Select(x =>
+            {
+                var l = new JObject { ["iRowNo"] = x.row, ["cInvCode"] = x.inv, ["Quantity"] = 3, ["Amount"] = 0, ["iUnitPrice"] = x.net, ["iTaxUnitPrice"] = x.gross,
+                    ["iTaxRate"] = 13, ["bgift"] = false, ["dPreDate"] = "2024-06-30", ["dPreMoDate"] = "", ["cDefine25"] = "", ["cDefine36"] = "" };
+                foreach (int k in new[] { 1, 2, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25 }) l["cbdefine" + k] = "";
+                l["cbdefine1"] = "L" + x.inv;
+                return l;
+            }));
+            return order;
+        }
+
+        [Fact]
+        public void CreateCopiesPurchaseOrderIntoSalesOrder()
+        {
+            int n = ++next;
+
+            JObject res = Api.Post("api/SalesOrder/Create", new[] { CopyOrder(n) });
 
             Assert.True((bool)res["Success"], (string)res["Message"]);
             JArray rows = JArray.Parse((string)res["Data"]);
             Assert.Equal(new[] { "PO" + n + "|华东客户|1|G1|10", "PO" + n + "|华东客户|2|G2|20" },
                 rows.Select(r => r["cSOCode"] + "|" + r["cCusName"] + "|" + r["iRowNo"] + "|" + r["cInvCode"] + "|" + (decimal)r["iQuantity"]));
             int id = (int)rows[0]["ID"];
-            int line = int.Parse(Identity("SalesOrder").Split('|')[1]);
-            Assert.Equal(id + "|" + line, Identity("SalesOrder"));
+            int line = int.Parse(Identity("Somain").Split('|')[1]);
+            Assert.Equal(id + "|" + line, Identity("Somain"));
             Assert.Equal("PO" + n + "|C16|华东客户|上海|钱七|C16|王五|95|S" + n + "|人民币|1|13|采购" + n,
                 Rows("SELECT cSOCode, cCusCode, cCusName, cCusOAddress, ccusperson, cinvoicecompany, cMaker, iVTid, cDefine12, cexch_name, iExchRate, iTaxRate, cMemo FROM SO_SOMain WHERE ID = " + id));
             Assert.Equal(line + "|1|G1|甲|10|5|56.5|" + n + "1;" + (line - 1) + "|2|G2|乙|20|6|135.6|" + n + "2",
@@ -104,21 +128,7 @@ INSERT INTO PO_Podetails (ID, POID, cInvCode, iQuantity, iUnitPrice, iTaxPrice, 
         [Fact]
         public void CreateNewPricesNetAndTaxInclusiveLines()
         {
-            JObject Line(int row, string inv, decimal net, decimal gross)
-            {
-                var l = new JObject { ["iRowNo"] = row, ["cInvCode"] = inv, ["Quantity"] = 3, ["Amount"] = 0, ["iUnitPrice"] = net, ["iTaxUnitPrice"] = gross,
-                    ["iTaxRate"] = 13, ["bgift"] = false, ["dPreDate"] = "2024-06-30", ["dPreMoDate"] = "", ["cDefine25"] = "", ["cDefine36"] = "" };
-                foreach (int k in new[] { 1, 2, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25 }) l["cbdefine" + k] = "";
-                l["cbdefine1"] = "L" + inv;
-                return l;
-            }
-            JObject order = Doc("SOCode", "");
-            foreach (var f in new[] { "CusCode=C16", "DepCode=D16", "cSTCode=01", "cPersonCode=P16", "cexch_name=美元", "cMemo=新单", "cDefine1=Q16", "cDefine4=", "cDefine10=", "chdefine2=ZX" })
-                order[f.Split('=')[0]] = f.Split('=')[1];
-            order["iExchRate"] = 7; order["iTaxRate"] = 13;
-            order["details"] = new JArray(Line(1, "G1", 10, 0), Line(0, "G2", 0, 11.3m));
-
-            JObject res = Api.Post("api/SalesOrderNew/Create", new[] { order });
+            JObject res = Api.Post("api/SalesOrderNew/Create", new[] { NewOrder((1, "G1", 10, 0), (0, "G2", 0, 11.3m)) });
 
             Assert.True((bool)res["Success"], (string)res["Message"]);
             JArray rows = JArray.Parse((string)res["Data"]);
@@ -160,8 +170,8 @@ INSERT INTO PO_Podetails (ID, POID, cInvCode, iQuantity, iUnitPrice, iTaxPrice, 
             JObject res = Api.Post("api/SalesOrder/Approve", new[] { Doc("ID", a.ToString(), "Q16"), Doc("ID", b.ToString(), "Q16") });
 
             Assert.True((bool)res["Success"], (string)res["Message"]);
-            Assert.Equal(a + "|赵六|" + Today + "|" + Today + ";" + b + "|赵六|" + Today + "|" + Today,
-                Rows("SELECT ID, cMaker, dverifydate, dverifysystime FROM SO_SOMain WHERE ID IN (" + a + "," + b + ") ORDER BY ID"));
+            Assert.Equal(a + "|王五|赵六|" + Today + "|" + Today + ";" + b + "|王五|赵六|" + Today + "|" + Today,
+                Rows("SELECT ID, cMaker, cVerifier, dverifydate, dverifysystime FROM SO_SOMain WHERE ID IN (" + a + "," + b + ") ORDER BY ID"));
         }
 
         [Fact]
@@ -210,11 +220,11 @@ INSERT INTO PO_Podetails (ID, POID, cInvCode, iQuantity, iUnitPrice, iTaxPrice, 
             int first = (int)rows.OrderBy(r => (int)r["irowno"]).First()["AutoID"];
             Assert.Equal(new[] { first + "|1|G1|4|SO" + n, (first - 1) + "|2|G2|5|SO" + n },
                 rows.OrderBy(r => (int)r["irowno"]).Select(r => r["AutoID"] + "|" + r["irowno"] + "|" + r["cInvCode"] + "|" + (decimal)r["iQuantity"] + "|" + r["cordercode"]));
-            Assert.Equal(code + "|05|SO" + n + "|C16|华东客户|王五|71|01|人民币|13",
-                Rows("SELECT cDLCode, cVouchType, cSOCode, cCusCode, cCusName, cMaker, iVTid, cSTCode, cexch_name, iTaxRate FROM DispatchList WHERE DLID = " + id));
-            Assert.Equal(first + "|G1|4||" + n + "1|甲|5;" + (first - 1) + "|G2|5|2|" + n + "2|乙|6",
-                Rows("SELECT AutoID, cInvCode, iQuantity, iNum, iSOsID, cInvName, iUnitPrice FROM DispatchLists WHERE DLID = " + id + " ORDER BY irowno"));
-            Assert.Equal("4;5", Rows("SELECT foutquantity FROM SO_SODetails WHERE ID = " + n + " ORDER BY iRowNo"));
+            Assert.Equal(code + "|05|0|SO" + n + "|C16|华东客户|王五|71|01|人民币|13",
+                Rows("SELECT cDLCode, cVouchType, bReturnFlag, cSOCode, cCusCode, cCusName, cMaker, iVTid, cSTCode, cexch_name, iTaxRate FROM DispatchList WHERE DLID = " + id));
+            Assert.Equal(first + "|" + first + "|G1|4||0|" + n + "1|甲|5;" + (first - 1) + "|" + (first - 1) + "|G2|5|2|0|" + n + "2|乙|6",
+                Rows("SELECT AutoID, iDLsID, cInvCode, iQuantity, iNum, fOutQuantity, iSOsID, cInvName, iUnitPrice FROM DispatchLists WHERE DLID = " + id + " ORDER BY irowno"));
+            Assert.Equal("4|;5|", Rows("SELECT iFHQuantity, foutquantity FROM SO_SODetails WHERE ID = " + n + " ORDER BY iRowNo"));
         }
 
         [Fact]
@@ -259,8 +269,8 @@ INSERT INTO PO_Podetails (ID, POID, cInvCode, iQuantity, iUnitPrice, iTaxPrice, 
             JObject res = Api.Post("api/SalesDeliveryNotice/Approve", new[] { Doc("ID", n.ToString(), "Q16"), Doc("ID", (n * 100).ToString(), "Q16") });
 
             Assert.True((bool)res["Success"], (string)res["Message"]);
-            Assert.Equal(n + "|赵六|" + Today + "|" + Today + ";" + n * 100 + "|赵六|" + Today + "|" + Today,
-                Rows("SELECT DLID, cMaker, dverifydate, dverifysystime FROM DispatchList WHERE DLID IN (" + n + "," + n * 100 + ") ORDER BY DLID"));
+            Assert.Equal(n + "|王五|赵六|" + Today + "|" + Today + ";" + n * 100 + "|王五|赵六|" + Today + "|" + Today,
+                Rows("SELECT DLID, cMaker, cVerifier, dverifydate, dverifysystime FROM DispatchList WHERE DLID IN (" + n + "," + n * 100 + ") ORDER BY DLID"));
         }
 
         [Fact]
@@ -304,6 +314,57 @@ INSERT INTO rdrecords32 (AutoID, ID, cInvCode, iQuantity, cBatch, iDLsID) VALUES
             Assert.Equal(first + "|" + first + "|" + n + "01|" + n + "01|W16|G1|-2|B1|" + n + "1;" + (first - 1) + "|" + (first - 1) + "|" + n + "02|" + n + "02|W16|G2|-3|B2|" + n + "2",
                 Rows("SELECT AutoID, iDLsID, iCorID, isaleoutid, cWhCode, cInvCode, iQuantity, cBatch, iSOsID FROM DispatchLists WHERE DLID = " + id + " ORDER BY irowno"));
             Assert.Equal("8|8;17|17", Rows("SELECT iFHQuantity, fVeriDispQty FROM SO_SODetails WHERE ID = " + n + " ORDER BY iRowNo"));
+            Assert.Equal("2;3", Rows("SELECT iRetQuantity FROM DispatchLists WHERE DLID = " + n + " ORDER BY irowno"));
+        }
+
+        [Fact]
+        public void OrdersNoticesIssueAndReturnRunAsAChain()
+        {
+            int n = ++next;
+            JObject res = Api.Post("api/SalesOrderNew/Create", new[] { NewOrder((1, "G1", 10, 0)) });
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            int newId = (int)JArray.Parse((string)res["Data"])[0]["ID"];
+
+            res = Api.Post("api/SalesOrder/Create", new[] { CopyOrder(n) });
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            JArray order = JArray.Parse((string)res["Data"]);
+            int id = (int)order[0]["ID"];
+            Assert.Equal(newId + 1, id);
+            res = Api.Post("api/SalesOrder/Approve", new[] { Doc("ID", id.ToString(), "Q16") });
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            Assert.Equal("王五|赵六", Rows("SELECT cMaker, cVerifier FROM SO_SOMain WHERE ID = " + id));
+
+            // Two notices of 6 (3 pieces) and 4 (1 piece) on the order's line of 10 G1 in 5 pieces:
+            // the notice that completes the line takes the piece left over.
+            StandIn.Execute(Catalog, "UPDATE SO_SODetails SET iNum = 5 WHERE ID = " + id + " AND iRowNo = 1");
+            var notices = new[] { (quantity: 6, pieces: 3), (quantity: 4, pieces: 1) }.Select(q =>
+            {
+                JObject notice = Doc("SOCode", "PO" + n);
+                notice["CusCode"] = "C16"; notice["DepCode"] = "D16";
+                notice["details"] = new JArray(new JObject { ["Sequence"] = "1", ["InvCode"] = "G1", ["Quantity"] = q.quantity, ["Amount"] = q.pieces, ["SODetailID"] = order[0]["AutoID"].ToString() });
+                JObject r = Api.Post("api/SalesDeliveryNotice/Create", new[] { notice });
+                Assert.True((bool)r["Success"], (string)r["Message"]);
+                return JArray.Parse((string)r["Data"])[0];
+            }).ToArray();
+            Assert.Equal("10|", Rows("SELECT iFHQuantity, foutquantity FROM SO_SODetails WHERE ID = " + id + " AND iRowNo = 1"));
+
+            // The second notice issued whole, then 1 of it returned.
+            var issue = new JObject { ["SDNCode"] = notices[1]["cDLCode"], ["WHCode"] = "W16", ["User"] = "P16", ["MTime"] = DateTime.Now.AddDays(-1), ["WorkPoint"] = Catalog,
+                ["UpdateStock"] = false, ["UpdateTodoQuantity"] = false, ["details"] = new JArray(new JObject { ["Sequence"] = "1", ["InvCode"] = "G1", ["Quantity"] = 4, ["Amount"] = 0,
+                    ["SDNDetailID"] = notices[1]["AutoID"].ToString(), ["ProjectCode"] = "", ["BatchCode"] = "", ["LogIds"] = "" }) };
+            res = Api.Post("api/SalesShipmentDoc/Create", new[] { issue });
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            JToken doc = JArray.Parse((string)res["Data"])[0];
+            Assert.True((bool)doc["IsSuccess"], (string)doc["Message"]);
+            JObject back = Doc("SDNCode", (string)notices[1]["cDLCode"]);
+            back["SOCode"] = "PO" + n;
+            back["details"] = new JArray(new JObject { ["Sequence"] = "1", ["InvCode"] = "G1", ["Quantity"] = 1, ["Amount"] = 0, ["SDNDetailID"] = doc["details"][0]["DetailID"].ToString() });
+            res = Api.Post("api/CreateSalesDeliveryNoticeout/Create", new[] { back });
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+
+            Assert.Equal(notices[0]["AutoID"] + "|6|3|0|0;" + notices[1]["AutoID"] + "|4|2|4|1",
+                Rows("SELECT iDLsID, iQuantity, iNum, fOutQuantity, iRetQuantity FROM DispatchLists WHERE AutoID IN (" + notices[0]["AutoID"] + "," + notices[1]["AutoID"] + ") ORDER BY iQuantity DESC"));
+            Assert.Equal("9|4", Rows("SELECT iFHQuantity, foutquantity FROM SO_SODetails WHERE ID = " + id + " AND iRowNo = 1"));
         }
 
         [Fact]
