@@ -74,6 +74,18 @@ namespace BrilaTro.Tests
             };
         }
 
+        /// <summary>
+        /// Requisition MAn (ID n*10, handled by 王委外) of order n's materials: lines n*100+1 (An, 10)
+        /// and n*100+2 (Bn, 20), issued so far as given.
+        /// </summary>
+        private static void SeedRequisition(int n, decimal issued)
+        {
+            StandIn.Execute(Cat, string.Format(@"
+                INSERT INTO MaterialAppVouch (ID, cCode, cRdCode, cDepCode, cPersonCode, cHandler, cvencode) VALUES ({0}0, 'MA{0}', '22', 'D11', 'P11', N'王委外', 'V11')
+                INSERT INTO MaterialAppVouchs (AutoID, ID, cInvCode, iQuantity, fOutQuantity, iOMoDID, iOMoMID, comcode)
+                VALUES ({0}01, {0}0, 'A{0}', 10, {1}, {0}1, {0}01, 'OO{0}'), ({0}02, {0}0, 'B{0}', 20, {1}, {0}1, {0}02, 'OO{0}')", n, issued));
+        }
+
         /// <summary>The rows of a query, each as its values joined by |, decimals without trailing zeros.</summary>
         private static string[] Rows(string sql)
         {
@@ -275,10 +287,7 @@ namespace BrilaTro.Tests
         public void ReturnCreateFromARequisitionIsFoundByGet()
         {
             SeedOrder(20, 4);
-            StandIn.Execute(Cat, @"
-                INSERT INTO MaterialAppVouch (ID, cCode, cRdCode, cDepCode, cPersonCode, cHandler, cvencode) VALUES (200, 'MA20', '22', 'D11', 'P11', N'王委外', 'V11')
-                INSERT INTO MaterialAppVouchs (AutoID, ID, cInvCode, iQuantity, fOutQuantity, iOMoDID, iOMoMID, comcode)
-                VALUES (2001, 200, 'A20', 10, 4, 201, 2001, 'OO20'), (2002, 200, 'B20', 20, 4, 201, 2002, 'OO20')");
+            SeedRequisition(20, 4);
 
             JObject result = Ok("api/OutsourcingIssueDoNegative/Create", new[]
             {
@@ -380,10 +389,7 @@ namespace BrilaTro.Tests
         public void OOIssueDocByPUCreateIssuesTheRequisitionAndCountsItOnTheOrder()
         {
             SeedOrder(19, 0);
-            StandIn.Execute(Cat, @"
-                INSERT INTO MaterialAppVouch (ID, cCode, cRdCode, cDepCode, cPersonCode, cHandler, cvencode) VALUES (190, 'MA19', '22', 'D11', 'P11', N'王委外', 'V11')
-                INSERT INTO MaterialAppVouchs (AutoID, ID, cInvCode, iQuantity, fOutQuantity, iOMoDID, iOMoMID, comcode)
-                VALUES (1901, 190, 'A19', 10, 0, 191, 1901, 'OO19'), (1902, 190, 'B19', 20, 0, 191, 1902, 'OO19')");
+            SeedRequisition(19, 0);
 
             JObject result = Ok("api/OOIssueDocByPU/Create", new[]
             {
