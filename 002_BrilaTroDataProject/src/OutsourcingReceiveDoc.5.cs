@@ -18,8 +18,7 @@ namespace BrilaTro.DataProject
         /// </summary>
         public string CreateOutsourcingReceiveDocByPOT(List<LANTAVIAOutsourcingReceiveDoc> Bills)
         {
-            // Reused across items: it holds the AutoID of the receipt row just written, and after
-            // the detail loop it is the last row's AutoID, which the result query receives as {2}.
+            // Reused across items: it holds the AutoID of the receipt row just written.
             int i = 0;
             string strjson = "";
             string ODCode = "", ODSequence = "", invcode = "";
@@ -932,7 +931,7 @@ left join Inventory b on a.cInvCode=b.cInvCode
                                         vouchKey.cVouchTypeUN = "11";
                                         vouchKey.TableName = "IA_ST_UnAccountVouch11";
                                         //总数量
-                                        DBHelper.UpdateCurrentStockCCGC(cmd, s.InvCode, item.WHCode, s.BatchCode, s.Quantity, iscurrinum == "1" ? s.Amount : 0, s.cFree1, s.cFree2, s.cFree3, s.cFree4, s.cFree5, s.cFree6, s.cFree7, s.cFree8, s.cFree9, s.cFree10, "", vouchKey, "", "", "", "", 0, 0, 0, 0, 0, 0, 0, 0, tempOutSsID, tempOutssID);
+                                        DBHelper.UpdateCurrentStockCCGC(cmd, s1.InvCode, s1.WHCode, s1.BatchCode, s1.Quantity, iscurrinum == "1" ? s1.Amount : 0, s1.cFree1, s1.cFree2, s1.cFree3, s1.cFree4, s1.cFree5, s1.cFree6, s1.cFree7, s1.cFree8, s1.cFree9, s1.cFree10, "", vouchKey, "", "", "", "", 0, 0, 0, 0, 0, 0, 0, 0, tempOutSsID, tempOutssID);
                                     }
                                     #endregion 更新现存量
                                     #region 接口返回内容生成
@@ -986,7 +985,7 @@ isnull(b.cFree10,'') as cFree10
                           where  A.ID in ({0}) 
 
  select DISTINCT a.ID as IDs,b.AutoID as DetailID, h.MOMaterialsID  as SourceDetailID,b.irowno as Sequence ,a.cCode as MRCVCode,b.cInvCode as InvCode ,
-CAST('{2}' as char) IDSS,b.iQuantity Quantity,b.iNum Amount,isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
+CAST((select max(e.AutoID) from rdrecords01 e where e.iOMoDID=b.iOMoDID and e.ID in ({0})) as char) IDSS,b.iQuantity Quantity,b.iNum Amount,isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
 isnull(b.cFree1,'') as cFree1,isnull(b.cFree2,'') as cFree2,isnull(b.cFree3,'') as cFree3,isnull(b.cFree4,'') as cFree4,isnull(b.cFree5,'') as cFree5,
 isnull(b.cFree6,'') as cFree6,isnull(b.cFree7,'') as cFree7,isnull(b.cFree8,'') as cFree8,isnull(b.cFree9,'') as cFree9,isnull(b.cFree10,'') as cFree10
                            from rdrecord11 a
@@ -999,9 +998,9 @@ isnull(b.cFree6,'') as cFree6,isnull(b.cFree7,'') as cFree7,isnull(b.cFree8,'') 
 
 ";
                             // {0} is the receipt header ID, {1} the issue header IDs (or '' when
-                            // there are none), and {2} the last receipt row AutoID, which goes
-                            // into every issue row's IDSS.
-                            sqlstr = string.Format(sqlstr, IDss1.TrimEnd(','), "''", i);
+                            // there are none); each issue row's IDSS is the receipt row of its
+                            // order line.
+                            sqlstr = string.Format(sqlstr, IDss1.TrimEnd(','), "''");
                             // Results accumulate across bills and sites through Merge, so the
                             // returned JSON covers every bill posted in this call.
                             if (FinalBills != null)
@@ -1037,7 +1036,7 @@ isnull(b.cFree10,'') as cFree10
 
 
   select DISTINCT a.ID as IDs,b.AutoID as DetailID, h.MOMaterialsID  as SourceDetailID,b.irowno as Sequence ,a.cCode as MRCVCode,b.cInvCode as InvCode ,--b.iordercode,
-CAST('{2}' as char) IDSS,b.iQuantity Quantity,b.iNum Amount,isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
+CAST((select max(e.AutoID) from rdrecords01 e where e.iOMoDID=b.iOMoDID and e.ID in ({0})) as char) IDSS,b.iQuantity Quantity,b.iNum Amount,isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
 isnull(b.cFree1,'') as cFree1,isnull(b.cFree2,'') as cFree2,isnull(b.cFree3,'') as cFree3,isnull(b.cFree4,'') as cFree4,isnull(b.cFree5,'') as cFree5,
 isnull(b.cFree6,'') as cFree6,isnull(b.cFree7,'') as cFree7,isnull(b.cFree8,'') as cFree8,isnull(b.cFree9,'') as cFree9,isnull(b.cFree10,'') as cFree10
                            from rdrecord11 a
@@ -1051,11 +1050,11 @@ isnull(b.cFree6,'') as cFree6,isnull(b.cFree7,'') as cFree7,isnull(b.cFree8,'') 
                             // valid SQL.
                             if (IDs1.TrimEnd(',') == "")
                             {
-                                sqlstr = string.Format(sqlstr, IDss1.TrimEnd(','), "''", i);
+                                sqlstr = string.Format(sqlstr, IDss1.TrimEnd(','), "''");
                             }
                             else
                             {
-                                sqlstr = string.Format(sqlstr, IDss1.TrimEnd(','), IDs1.TrimEnd(','), i);
+                                sqlstr = string.Format(sqlstr, IDss1.TrimEnd(','), IDs1.TrimEnd(','));
                             }
                             if (FinalBills != null)
                             {

@@ -1006,7 +1006,7 @@ isnull(b.cFree10,'') as cFree10
                           where  A.ID in ({0}) 
 
  select DISTINCT a.ID as IDs,b.AutoID as DetailID, h.MOMaterialsID  as SourceDetailID,b.irowno as Sequence ,a.cCode as MRCVCode,b.cInvCode as InvCode ,
-CAST('{2}' as char) IDSS,b.iQuantity Quantity,b.iNum Amount,isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
+CAST((select max(e.AutoID) from rdrecords01 e where e.iOMoDID=b.iOMoDID and e.ID in ({0})) as char) IDSS,b.iQuantity Quantity,b.iNum Amount,isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
 isnull(b.cFree1,'') as cFree1,isnull(b.cFree2,'') as cFree2,isnull(b.cFree3,'') as cFree3,isnull(b.cFree4,'') as cFree4,isnull(b.cFree5,'') as cFree5,
 isnull(b.cFree6,'') as cFree6,isnull(b.cFree7,'') as cFree7,isnull(b.cFree8,'') as cFree8,isnull(b.cFree9,'') as cFree9,isnull(b.cFree10,'') as cFree10
                            from rdrecord11 a
@@ -1018,9 +1018,9 @@ isnull(b.cFree6,'') as cFree6,isnull(b.cFree7,'') as cFree7,isnull(b.cFree8,'') 
 
 
 ";
-                            // Placeholder {2} is the AutoID of the last receipt row. The SQL casts
-                            // it as IDSS, which links the detail sets in the JSON.
-                            command = string.Format(command, caiguiids.TrimEnd(','), "''", j);
+                            // IDSS, the receipt row of the issue row's order line, links the
+                            // detail sets in the JSON.
+                            command = string.Format(command, caiguiids.TrimEnd(','), "''");
                             if (ds != null)
                             {
                                 ds.Merge(DBHelper.SQlReturnDataSet(command, cmd));
@@ -1054,7 +1054,7 @@ isnull(b.cFree10,'') as cFree10
 
 
   select DISTINCT a.ID as IDs,b.AutoID as DetailID, j.MODetailsID as SourceDetailID,b.irowno as Sequence ,a.cCode as MRCVCode,b.cInvCode as InvCode ,--b.iordercode,
-CAST('{2}' as char) IDSS,b.iQuantity Quantity,b.iNum Amount,isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
+CAST((select max(e.AutoID) from rdrecords01 e where e.iOMoDID=b.iOMoDID and e.ID in ({0})) as char) IDSS,b.iQuantity Quantity,b.iNum Amount,isnull(b.cItemCode,'') ProjectCode,isnull(b.cbatch,'') cBatch,'' version ,'' brand,
 isnull(b.cFree1,'') as cFree1,isnull(b.cFree2,'') as cFree2,isnull(b.cFree3,'') as cFree3,isnull(b.cFree4,'') as cFree4,isnull(b.cFree5,'') as cFree5,
 isnull(b.cFree6,'') as cFree6,isnull(b.cFree7,'') as cFree7,isnull(b.cFree8,'') as cFree8,isnull(b.cFree9,'') as cFree9,isnull(b.cFree10,'') as cFree10,
 a.cWhCode WhCode,b.irowno  TransSequence,a.cCode TransCode, a.ID as ID,h.MOMaterialsID PickID,k.cCode SourceCode,j.iVouchRowNo SourceSequence

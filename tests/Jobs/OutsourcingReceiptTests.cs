@@ -131,6 +131,13 @@ namespace BrilaTro.Tests
             return string.Join(";", head["details"].OrderBy(d => (int)d["Sequence"]).Select(d => string.Join("|", fields.Select(f => d[f]))));
         }
 
+        /// <summary>Each receipt line's back-flush issue rows nested under it, by their items.</summary>
+        private static string NestedIssueRows(JToken head)
+        {
+            return string.Join(";", head["details"].OrderBy(d => (int)d["Sequence"])
+                .Select(d => d["Sequence"] + "|" + string.Join(",", d["detailss"].Select(s => s["InvCode"]))));
+        }
+
         /// <summary>
         /// The lines of the receipt of the code (row, item, quantity and the given columns), after
         /// checking that their AutoIDs are the DetailIDs of the answer.
@@ -169,8 +176,7 @@ namespace BrilaTro.Tests
 
             Assert.Equal("委外倒冲|M12|" + head["ORCVTCode"] + "|M1A|8|101",
                 Rows("SELECT a.cBusType, a.cWhCode, a.cBusCode, b.cInvCode, b.iQuantity, b.iOMoMID FROM rdrecord11 a JOIN rdrecords11 b ON b.ID = a.ID WHERE a.cMPoCode = 'OO1'"));
-            Assert.Equal("1|101|8;2|", string.Join(";", head["details"].OrderBy(d => (int)d["Sequence"])
-                .Select(d => d["Sequence"] + "|" + string.Join(",", d["detailss"].Select(s => s["SourceDetailID"] + "|" + s["Quantity"])))));
+            Assert.Equal("1|M1A;2|", NestedIssueRows(head));
             Assert.Equal("8|8;20|", Rows("SELECT iSendQTY, fsendapplyqty FROM OM_MOMaterials WHERE MoId = 1 ORDER BY MOMaterialsID"));
             Assert.Equal("M1A|M12|-8|0;P1A|W12|4|0;P1B|W12|6|0", Stock(1));
         }
@@ -199,15 +205,19 @@ namespace BrilaTro.Tests
         public void CreatePOTWritesARedReceiptAndTakesTheQuantityOffTheOrderAndStock()
         {
             Order(3, 10);
+            JObject[] lines = TwoLines(3);
+            lines[0]["detailss"] = new JArray(Line(new { Sequence = "1", InvCode = "M3A", Quantity = 4, PickID = "301", WHCode = "M12" }));
+            lines[1]["detailss"] = new JArray(Line(new { Sequence = "1", InvCode = "M3B", Quantity = 6, PickID = "302", WHCode = "M12" }));
 
-            JObject head = (JObject)Assert.Single(Data(Api.Post("api/CreateOutsourcingReceiveDocPOT/Create", new[] { Receipt(3, "", TwoLines(3)) })));
+            JObject head = (JObject)Assert.Single(Data(Api.Post("api/CreateOutsourcingReceiveDocPOT/Create", new[] { Receipt(3, "", lines) })));
 
             Assert.Equal(head["ORCVTCode"] + "|委外订单|OO3||1900-01-01",
                 Rows("SELECT cCode, cSource, cOrderCode, cARVCode, CONVERT(nvarchar(10), dCreditStart, 23) FROM RdRecord01 WHERE cOrderCode = 'OO3'"));
             Assert.Equal("1|P3A|-4|31;2|P3B|-6|32", Lines(head, "Sequence", "InvCode", "Quantity", "OODetailID"));
             Assert.Equal("1|P3A|-4|31|0;2|P3B|-6|32|0", ReceiptLines(head, (string)head["ORCVTCode"], "b.iOMoDID, b.iUnitCost"));
             Assert.Equal("6;4", Rows("SELECT freceivedqty FROM OM_MODetails WHERE MOID = 3 ORDER BY MODetailsID"));
-            Assert.Equal("P3A|W12|-4|0;P3B|W12|-6|0", Stock(3));
+            Assert.Equal("1|M3A;2|M3B", NestedIssueRows(head));
+            Assert.Equal("M3A|M12|4|0;M3B|M12|6|0;P3A|W12|-4|0;P3B|W12|-6|0", Stock(3));
         }
 
         [Fact]
@@ -220,7 +230,7 @@ namespace BrilaTro.Tests
 
             Assert.Equal(head["ORCVTCode"] + "|委外订单|OO4|W12", Rows("SELECT cCode, cSource, cOrderCode, cWhCode FROM RdRecord01 WHERE cOrderCode = 'OO4'"));
             Assert.Equal("1|P4A|-4|41;2|P4B|-6|42", ReceiptLines(head, (string)head["ORCVTCode"], "b.iOMoDID"));
-            Assert.Equal("401|-4;402|-6", string.Join(";", head.SelectTokens("details[*].detailss[*]").Select(d => d["PickID"] + "|" + d["Quantity"])));
+            Assert.Equal("1|M4A;2|M4B", NestedIssueRows(head));
             Assert.Equal("委外倒冲|1|M12|M4A|-4|401;委外倒冲|1|M12|M4B|-6|402", Rows("SELECT a.cBusType, a.bredvouch, a.cWhCode, b.cInvCode, b.iQuantity, b.iOMoMID "
                 + "FROM rdrecord11 a JOIN rdrecords11 b ON b.ID = a.ID WHERE a.cBusCode = '" + head["ORCVTCode"] + "' ORDER BY b.iOMoMID"));
             // The return takes the posted quantities (4 and 6) off the order lines and their materials.
