@@ -980,7 +980,6 @@ left join Inventory b on a.cInvCode=b.cInvCode
                                     left join DBO.Inventory_Sub f on c.cInvCode=f.cInvSubCode
                                     where a.cCode=@cCode and b.iVouchRowNo=@iVouchRowNo
                                     and  c.iQuantity<>0  and c.iWIPtype<>1
-                                    group by a.cCode,b.iVouchRowNo,c.MOMaterialsID,b.iQuantity 
                                     ) tt
                                     group by cCode,iVouchRowNo";
                                             // Only the {2} placeholder exists in the query, so the
@@ -1026,7 +1025,6 @@ left join Inventory b on a.cInvCode=b.cInvCode
                                     left join DBO.Inventory_Sub f on c.cInvCode=f.cInvSubCode
                                     where a.cCode=@cCode and b.iVouchRowNo=@iVouchRowNo
                                     and  c.iQuantity<>0 and c.iWIPtype<>1
-                                    group by a.cCode,b.iVouchRowNo,c.MOMaterialsID,b.iQuantity 
                                     ) tt
                                     group by cCode,iVouchRowNo";
                                                     sql = string.Format(sql, strCOMUnitCode, strInvCode, QTNUM);
@@ -1058,7 +1056,6 @@ left join Inventory b on a.cInvCode=b.cInvCode
                                     left join DBO.Inventory_Sub f on c.cInvCode=f.cInvSubCode
                                     where a.cCode=@cCode and b.iVouchRowNo=@iVouchRowNo
                                     and  c.iQuantity<>0 and c.iWIPtype<>1
-                                    group by a.cCode,b.iVouchRowNo,c.MOMaterialsID,b.iQuantity 
                                     ) tt
                                     group by cCode,iVouchRowNo";
                                                     sql = string.Format(sql, strCOMUnitCode, strInvCode, QTNUM);
