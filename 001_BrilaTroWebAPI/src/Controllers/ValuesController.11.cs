@@ -53,6 +53,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         BrrowDoc ba = new BrrowDoc();
                         // The return value is the document number of what was created. A non-blank
@@ -141,6 +142,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         ReturnDoc ba = new ReturnDoc();
                         // A non-blank return is taken as the created document number and placed in
@@ -228,6 +230,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         CreateAssemVouch ba = new CreateAssemVouch();
                         // A non-blank string from Create counts as success and is returned in
@@ -313,6 +316,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         ISComplete ba = new ISComplete();
                         // A non-blank return is treated as success and returned in Data.
@@ -395,6 +399,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         MOIssueDoc ba = new MOIssueDoc();
                         // A non-blank return is the success value and goes to Data.
@@ -477,6 +482,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         ISComplete ba = new ISComplete();
                         // The stock result comes back as a string. Any non-blank text counts as
@@ -560,6 +566,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         ISComplete ba = new ISComplete();
                         // Any non-blank string is treated as success and returned unchanged in
@@ -642,6 +649,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         RD1011 ba = new RD1011();
                         // This backend returns only a bool, so the response never carries Data. On
@@ -723,6 +731,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         ISComplete ba = new ISComplete();
                         // The retez result carries the outcome. On failure, its Mess text is
@@ -803,6 +812,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         ISComplete ba = new ISComplete();
                         // IsSuccess decides the outcome. Mess is returned only on failure.
@@ -881,6 +891,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         ISComplete ba = new ISComplete();
                         // IsSuccess decides Success. On failure, Mess becomes the message, and no
