@@ -58,6 +58,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             re.Success = false;
                             re.Message = "JSON格式不正确！";
+                            throw new Exception(re.Message);
                         }
                         ManufactureReceiveDoc mt = new ManufactureReceiveDoc();
                         // 连副产品 (分摊) receipts go through CreateManufactureReceiveDocFT. The
@@ -146,6 +147,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             re.Success = false;
                             re.Message = "JSON格式不正确！";
+                            throw new Exception(re.Message);
                         }
                         // Opening on-hand stock is queried through ISComplete.CurrentStockam using
                         // Curram rows.
@@ -229,6 +231,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             re.Success = false;
                             re.Message = "JSON格式不正确！";
+                            throw new Exception(re.Message);
                         }
                         ISComplete mt = new ISComplete();
                         string str = mt.mohkw(lams);
@@ -306,6 +309,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             re.Success = false;
                             re.Message = "JSON格式不正确！";
+                            throw new Exception(re.Message);
                         }
                         ISComplete mt = new ISComplete();
                         // The whole retez goes into Data on both branches, so callers get the
@@ -382,6 +386,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             re.Success = false;
                             re.Message = "JSON格式不正确！";
+                            throw new Exception(re.Message);
                         }
                         ISComplete mt = new ISComplete();
                         retez str = mt.Confirmamnew(lams);
@@ -456,6 +461,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             re.Success = false;
                             re.Message = "JSON格式不正确！";
+                            throw new Exception(re.Message);
                         }
                         ISComplete mt = new ISComplete();
                         retez str = mt.Confirmamnew05(lams);
@@ -689,6 +695,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             re.Success = false;
                             re.Message = "JSON格式不正确！";
+                            throw new Exception(re.Message);
                         }
                         ManufactureReceiveDoc mt = new ManufactureReceiveDoc();
                         string str = mt.CreateManufactureReceiveDoc(lams);
@@ -765,6 +772,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             re.Success = false;
                             re.Message = "JSON格式不正确！";
+                            throw new Exception(re.Message);
                         }
                         // Here CreateInventory names a class being instantiated, not this action
                         // method.
