@@ -47,9 +47,6 @@ namespace BrilaTro.WebAPI.Controllers
 
                         try
                         {
-                            // On a parse failure, this endpoint logs and sets the error fields but
-                            // does not rethrow, so the lines below still run with the list it was
-                            // holding.
                             modifyData = JsonConvert.DeserializeObject<List<ICSPOArrive>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -57,6 +54,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
                         BrilaTro.DataProject.CreatePOArrive cso = new BrilaTro.DataProject.CreatePOArrive();
@@ -146,8 +144,6 @@ namespace BrilaTro.WebAPI.Controllers
 
                         try
                         {
-                            // Same swallow-and-continue parse handling as in Approve. Only the
-                            // Create endpoints turn a parse failure into an early exit.
                             modifyData = JsonConvert.DeserializeObject<List<ICSPOArrive>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -155,6 +151,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
                         BrilaTro.DataProject.CreatePOArrive cso = new BrilaTro.DataProject.CreatePOArrive();
@@ -245,6 +242,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
                         BrilaTro.DataProject.CreatePuArrivalVouch create = new BrilaTro.DataProject.CreatePuArrivalVouch();
@@ -539,6 +537,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
                         BrilaTro.DataProject.CreatePuArrivalVouch cso = new BrilaTro.DataProject.CreatePuArrivalVouch();
@@ -628,6 +627,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
                         BrilaTro.DataProject.CreatePuArrivalVouch cso = new BrilaTro.DataProject.CreatePuArrivalVouch();
@@ -716,6 +716,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
 
@@ -805,8 +806,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
-                            // This Create endpoint aborts on bad JSON before touching the backend,
-                            // unlike Get, Approve and Delete.
+                            // This Create endpoint aborts on bad JSON before touching the backend.
                             throw new Exception(result.Message);
                         }
 
@@ -986,6 +986,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
                         BrilaTro.DataProject.PurchaseReceiveDoc create = new BrilaTro.DataProject.PurchaseReceiveDoc();
@@ -1077,6 +1078,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
                         BrilaTro.DataProject.PurchaseReceiveDoc create = new BrilaTro.DataProject.PurchaseReceiveDoc();
