@@ -59,6 +59,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
 
                         var MOIssueApplyDoc_Handler = new MOIssueApplyDoc();
@@ -156,6 +157,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
 
                         var MOIssueApplyDoc_Handler = new MOIssueDoc();
@@ -242,6 +244,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
 
                         var MOIssueApplyDoc_Handler = new MOIssueDoc();
@@ -326,6 +329,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
 
                         var MOIssueApplyDoc_Handler = new MOIssueDoc();
@@ -411,6 +415,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
 
                         var MOIssueApplyDoc_Handler = new MOIssueDoc();
@@ -493,6 +498,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
                         var MOIssueApplyDoc_Handler = new MOIssueDoc();
                         // Approve follows the opposite convention from the Get and Create
@@ -579,6 +585,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
 
                         var MOIssueApplyDoc_Handler = new MOIssueDoc();
@@ -667,6 +674,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
 
                         var MOIssueDocNegative_Handler = new MOIssueDocNegatives();
@@ -749,6 +757,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
 
                         var MOIssueDocNegative_Handler = new MOIssueDocNegatives();
@@ -835,6 +844,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
 
                         var MOIssueDocNegative_Handler = new MOIssueDocNegatives();
@@ -918,6 +928,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
 
                         var MOIssueDocNegative_Handler = new MOIssueDocNegatives();
@@ -1003,6 +1014,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
 
                         var MOIssueDocNegative_Handler = new MOIssueDocNegatives();
