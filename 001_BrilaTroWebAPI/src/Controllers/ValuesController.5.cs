@@ -51,6 +51,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         MOIssueDocNegatives mOIssueDocNegatives = new MOIssueDocNegatives();
                         // For creation, a non-empty return string means success and is sent back
@@ -136,6 +137,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         MOIssueDocNegatives mOIssueDocNegatives = new MOIssueDocNegatives();
                         // For approval the convention is reversed: an empty string means success,
@@ -213,6 +215,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         MOIssueDocNegatives mOIssueDocNegatives = new MOIssueDocNegatives();
                         // Delete follows the approval convention: an empty return means success,
@@ -288,6 +291,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         OutsourcingOrder outsourcingOrder = new OutsourcingOrder();
                         // For queries, a non-empty string is the result sent back as Data. An
@@ -366,6 +370,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         OutsourcingOrderPick outsourcingOrderPick = new OutsourcingOrderPick();
                         string a = outsourcingOrderPick.Get(list);
@@ -442,6 +447,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         OutsourcingIssueDoc outsourcingIssueDoc = new OutsourcingIssueDoc();
                         string a = outsourcingIssueDoc.Get(list);
@@ -516,6 +522,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         OutsourcingIssueDoc outsourcingIssueDoc = new OutsourcingIssueDoc();
                         // A non-empty return from creation is treated as success and returned as
@@ -592,6 +599,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         OutsourcingIssueDoc outsourcingIssueDoc = new OutsourcingIssueDoc();
                         // Approval of an issue slip counts an empty return as success, and any
@@ -667,6 +675,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         OutsourcingIssueDoc outsourcingIssueDoc = new OutsourcingIssueDoc();
                         // Deletion of an issue slip counts an empty return as success, and any
@@ -745,6 +754,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         // OutsourcingIssueDoNegative handles the return side, while
                         // OutsourcingIssueDoc handles the issue side, for the same entity.
@@ -821,6 +831,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         OutsourcingIssueDoNegative outsourcingIssueDoNegative = new OutsourcingIssueDoNegative();
                         // A non-empty return from creating a return slip is treated as success and
@@ -897,6 +908,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         OutsourcingIssueDoNegative outsourcingIssueDoNegative = new OutsourcingIssueDoNegative();
                         // An empty return is success, and any text is the error message; no Data
