@@ -50,11 +50,10 @@ namespace BrilaTro.WebAPI.Controllers
                         }
                         catch (Exception ex)
                         {
-                            // Only a log entry and a message are set here. Execution carries on to
-                            // Delete with the list as it stands after this block.
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
                         OutsourcingIssueDoNegative processInstance = new OutsourcingIssueDoNegative();
                         string process = processInstance.Delete(icsall);
@@ -144,6 +143,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
                         DeliveryNotice processInstance = new DeliveryNotice();
                         string process = processInstance.Get(icsall);
@@ -303,10 +303,10 @@ namespace BrilaTro.WebAPI.Controllers
                         }
                         catch (Exception ex)
                         {
-                            // No rethrow here. Approve is still called after this block.
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
                         DeliveryNotice processInstance = new DeliveryNotice();
                         // The whole list goes to Approve in one call, so its result text covers
@@ -380,10 +380,10 @@ namespace BrilaTro.WebAPI.Controllers
                         }
                         catch (Exception ex)
                         {
-                            // No rethrow here. Delete still runs after this block.
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
                         DeliveryNotice processInstance = new DeliveryNotice();
                         // The whole list goes to Delete in one call.
@@ -457,10 +457,10 @@ namespace BrilaTro.WebAPI.Controllers
                         }
                         catch (Exception ex)
                         {
-                            // No rethrow here. Get still runs with the list as initialised above.
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
                         OutsourcingReceiveDoc processInstance = new OutsourcingReceiveDoc();
                         // Any non-blank text from Get is returned unchanged in Data.
@@ -856,10 +856,10 @@ namespace BrilaTro.WebAPI.Controllers
                         }
                         catch (Exception ex)
                         {
-                            // No rethrow here. Approve still runs after this block.
                             log.Error("转换失败：" + ex.ToString());
                             res.Success = false;
                             res.Message = "JSON格式不正确！";
+                            throw new Exception(res.Message);
                         }
                         OutsourcingReceiveDoc processInstance = new OutsourcingReceiveDoc();
                         string process = processInstance.Approve(icsall);
