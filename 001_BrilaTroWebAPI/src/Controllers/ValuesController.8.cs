@@ -57,6 +57,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex);
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
 
@@ -155,6 +156,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex);
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
 
@@ -249,6 +251,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex);
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
 
@@ -336,6 +339,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex);
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
 
@@ -425,6 +429,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex);
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
 
@@ -512,6 +517,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex);
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
 
@@ -599,6 +605,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex);
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
 
@@ -689,6 +696,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex);
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
 
@@ -776,6 +784,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex);
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
 
@@ -863,6 +872,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex);
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
 
@@ -946,6 +956,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex);
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
 
@@ -1034,6 +1045,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex);
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
 
