@@ -53,6 +53,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
                         // A new business object is built on every call, so nothing is shared
                         // between requests at this level.
@@ -142,6 +143,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
                         SalesOrder API = new SalesOrder();
                         string SalesCode = API.CerateSalesOrdernew(model);
@@ -219,6 +221,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
                         SalesOrder API = new SalesOrder();
                         string SalesCode = API.Approve(model);
@@ -294,6 +297,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
                         SalesOrder API = new SalesOrder();
                         // Delete follows the approve convention: a blank return means success, and
@@ -373,6 +377,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
                         SalesDeliveryNotice API = new SalesDeliveryNotice();
                         // Query results come back from the business layer as one string, which is
@@ -451,6 +456,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
                         SalesDeliveryNotice API = new SalesDeliveryNotice();
                         // Creation of a delivery notice follows the sales order rule: a non-blank
@@ -526,6 +532,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
                         SalesDeliveryNotice API = new SalesDeliveryNotice();
                         // Approving a delivery notice uses the blank-means-success convention, the
@@ -600,6 +607,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
                         SalesDeliveryNotice API = new SalesDeliveryNotice();
                         // Deleting a delivery notice uses the blank-means-success convention. A
@@ -677,6 +685,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
                         SalesReturnBack API = new SalesReturnBack();
                         // A blank result from the business layer is reported with Success false.
@@ -757,6 +766,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
                         SalesDeliveryNotice API = new SalesDeliveryNotice();
                         string SalesCode = API.CerateSalesDeliveryNoticeout(model);
@@ -839,6 +849,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             model.Success = false;
                             model.Message = "JSON格式不正确！";
+                            throw new Exception(model.Message);
                         }
                         TransferDoc API = new TransferDoc();
                         // ConfirmTrans returns the text that is passed back as Data when the call
@@ -927,6 +938,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             model.Success = false;
                             model.Message = "JSON格式不正确！";
+                            throw new Exception(model.Message);
                         }
                         TransferDoc API = new TransferDoc();
                         string strData = API.ConfirmTransIN(lpar);
