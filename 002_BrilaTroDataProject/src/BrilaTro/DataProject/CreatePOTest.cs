@@ -69,7 +69,7 @@ namespace BrilaTro.DataProject
 							)
 							select  newid(),c.cCode,c.irowno,@LotNO,c.cInvCode,b.ITEMCODE,a.VENDORCODE,c.Batch,getdate(),c.iQuantity ,@YLOTQTY,@NLOTQTY,@BadCause,@User,UserName ,@MTime,b.WorkPoint from ICSASN a
 							left join dbo.ICSASNDETAIL b on a.STNO=b.STNO 
-							left join ICSPOArrive c on b.STNO=c.STNO
+							left join ICSPOArrive c on b.STNO=c.STNO and b.ITEMCODE=c.cInvCode
 							left join ICSINVENTORY d on b.itemcode=d.INVCODE 
                             inner join dbo. Sys_User on USERCODE=@User
                             where b.lotno=@LotNO", cmd, "条码：" + item.LotNO + "未查询到对应数据！");
