@@ -229,7 +229,7 @@ namespace BrilaTro.DataProject
                             string AutoID = dtID.Rows[0]["iChildId"].ToString();        //表体ID
 
                             //主表
-                            sql = sql + @"Insert Into PU_AppVouch
+                            sql = @"Insert Into PU_AppVouch
                                     (ivtid,id,ccode,ddate,cdepcode,
                                     cpersoncode,cptcode,cbustype,cmaker,cverifier,
                                     iverifystateex,ireturncount,iswfcontrolled,cAuditDate,iPrintCount,
@@ -261,7 +261,7 @@ namespace BrilaTro.DataProject
                             // Each entry in details becomes one line row under the header.
                             foreach (AppVouch.AppVouchs b in info.details)
                             {
-                                sql = sql + @"Insert Into PU_AppVouchs
+                                sql = @"Insert Into PU_AppVouchs
                                                             (id,autoid,cvencode,cinvcode,fquantity,
                                                             funitprice,ipertaxrate,ftaxprice,fmoney,drequirdate,
                                                             darrivedate,iReceivedQTY,cdefine22,cdefine23,btaxcost,
@@ -269,19 +269,22 @@ namespace BrilaTro.DataProject
                                                             ioricost,ioritaxcost,iorimoney,ioritaxprice,iorisum,
                                                             imoney,itaxprice,ivouchrowno) 
                                                             VALUES 
-                                                            ('@ID', '@DID',NULL,'@cInvCode','@fQuantity',
-                                                            NULL,17,NULL,NULL,'@drequirdate',
-                                                            '@darrivedate','0',NULL,NULL,1,
+                                                            (@ID, @DID,NULL,@cInvCode,@fQuantity,
+                                                            NULL,17,NULL,NULL,@drequirdate,
+                                                            @darrivedate,'0',NULL,NULL,1,
                                                             0,NULL,NULL,N'人民币',1,
                                                             NULL,NULL,NULL,NULL,NULL,
-                                                            NULL,NULL,'@ivouchrowno')" + Environment.NewLine;
+                                                            NULL,NULL,@ivouchrowno)" + Environment.NewLine;
                                 comm.Parameters.Clear();
+                                comm.Parameters.Add("@ID", ID);
+                                comm.Parameters.Add("@DID", AutoID);
                                 comm.Parameters.Add("@cInvCode", b.InvCode);
                                 comm.Parameters.Add("@fQuantity", b.Quantity);
                                 comm.Parameters.Add("@darrivedate", b.ArriveDate);
                                 // The required date of every line is the header's operation time.
                                 comm.Parameters.Add("@drequirdate", info.MTime);
                                 comm.Parameters.Add("@ivouchrowno", b.Sequence);
+                                comm.CommandText = sql;
                                 try
                                 {
                                     comm.ExecuteNonQuery();
