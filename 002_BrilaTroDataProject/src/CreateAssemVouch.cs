@@ -78,9 +78,8 @@ namespace BrilaTro.DataProject
                         if (cEntityKey == Element.WorkPoint)
                         {
                             // The WorkPoint must contain '_', or indexing [1] throws. The part
-                            // after the first '_' is written into the static ERPDB, so the value
-                            // from the last slip handled stays for later calls.
-                            ERPDB = Element.WorkPoint.Split('_')[1];
+                            // after the first '_' is kept in a local ERPDB for this slip only.
+                            string ERPDB = Element.WorkPoint.Split('_')[1];
                             // AssemCRDNAME must hold at least seven '~'-separated parts. Fewer
                             // parts throw IndexOutOfRange before anything is written.
                             string[] cr = CRNALL.Split('~');
@@ -157,9 +156,8 @@ namespace BrilaTro.DataProject
                             // value, including a missing setting, uses the current time.
                             if (IsTimeREP == "1")      //如果启用根据不同前端单据日期来设置期间，则使用入库单单据日期时间，否则使用当前时间
                             {
-                                // Only the month is compared, never the year. A TimeREP from the
-                                // same month of another year takes this branch.
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)     //如果入库单月份等于当前月份，则取小的时间判断就可以了
+                                // Both the year and the month are compared.
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)     //如果入库单月份等于当前月份，则取小的时间判断就可以了
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)   //如果入库单月份时间小于当前月份时间
                                     {
@@ -175,10 +173,9 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    // This also compares months without years. A TimeREP in
-                                    // December, while the current month is January, counts as
-                                    // later and is used as it stands.
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)    //如果入库单月份竟然小于系统当前的月份，则直接取当前时间
+                                    // A TimeREP in an earlier period, including an earlier year,
+                                    // uses the current time. A later one is used as it stands.
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)    //如果入库单月份竟然小于系统当前的月份，则直接取当前时间
                                     {
                                         SqlCom.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -254,7 +251,7 @@ namespace BrilaTro.DataProject
                             SqlCom.Parameters.Add(new SqlParameter("@cRDcode", RDCodeIn));
                             if (IsTimeREP == "1")      //如果启用根据不同前端单据日期来设置期间，则使用入库单单据日期时间，否则使用当前时间
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)     //如果入库单月份等于当前月份，则取小的时间判断就可以了
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)     //如果入库单月份等于当前月份，则取小的时间判断就可以了
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)   //如果入库单月份时间小于当前月份时间
                                     {
@@ -267,7 +264,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)    //如果入库单月份竟然小于系统当前的月份，则直接取当前时间
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)    //如果入库单月份竟然小于系统当前的月份，则直接取当前时间
                                     {
                                         SqlCom.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -329,7 +326,7 @@ namespace BrilaTro.DataProject
                             SqlCom.Parameters.Add(new SqlParameter("@cRDcode", RDCodeOut));
                             if (IsTimeREP == "1")      //如果启用根据不同前端单据日期来设置期间，则使用入库单单据日期时间，否则使用当前时间
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)     //如果入库单月份等于当前月份，则取小的时间判断就可以了
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)     //如果入库单月份等于当前月份，则取小的时间判断就可以了
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)   //如果入库单月份时间小于当前月份时间
                                     {
@@ -342,7 +339,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)    //如果入库单月份竟然小于系统当前的月份，则直接取当前时间
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)    //如果入库单月份竟然小于系统当前的月份，则直接取当前时间
                                     {
                                         SqlCom.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
