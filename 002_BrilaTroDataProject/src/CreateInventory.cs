@@ -50,11 +50,14 @@ namespace BrilaTro.DataProject
 
                     #region 验证数据
                     string ferr = "";
-                    // The existence check runs every bill against every site's database, not only
-                    // the site it belongs to, so an item that exists in one site's ERP makes the
-                    // whole request fail in every site reached after it.
+                    // The existence check runs each bill only against the database of the site it
+                    // belongs to.
                     foreach (LANTAVIAInventory keV in Bills)
                     {
+                        if (keV.WorkPoint != item)
+                        {
+                            continue;
+                        }
                         sql = @" select * from Inventory where cInvCode=@cInvCode";
                         comm.Parameters.Clear();
                         comm.Parameters.Add(new SqlParameter("@cInvCode", (object)keV.cInvCode ?? DBNull.Value));
@@ -112,8 +115,7 @@ namespace BrilaTro.DataProject
                         if (bill.cGroupCode == "001")
                         {
                             // When the main unit is not found, the INSERT ... SELECT produces no
-                            // row and nothing raises an error, so Inventory_Sub and bas_part are
-                            // still written for an item that has no Inventory row.
+                            // row and an error is raised, so nothing is written for the item.
                             sql = @"IF NOT EXISTS(
 	                                        SELECT cInvCode 
 	                                        FROM dbo.Inventory
@@ -138,6 +140,10 @@ namespace BrilaTro.DataProject
 	                                        FROM  dbo.ComputationUnit a
 	                                        INNER JOIN  dbo.ComputationGroup b ON a.cGroupCode=b.cGroupCode
 	                                        WHERE a.cComunitCode=@cComUnitCode and a.bMainUnit=1
+                                        IF(@@ROWCOUNT<=0)
+                                        BEGIN
+	                                        RAISERROR('Inventory写入失败！',16,0)
+                                        END
 
 
                                         END
@@ -237,10 +243,9 @@ namespace BrilaTro.DataProject
                         #region  服通过
                         else
                         {
-                            // DISTINCT is needed because the join with non-main units gives one
-                            // row per auxiliary unit; a group with two auxiliary units would yield
-                            // two rows with the same cInvCode, and a group with no auxiliary unit
-                            // yields no row at all.
+                            // TOP 1 is needed because the join with non-main units gives one
+                            // row per auxiliary unit; the lowest auxiliary unit code is taken, and
+                            // a group with no auxiliary unit yields no row and raises an error.
                             sql = @"IF NOT EXISTS(
 	                                        SELECT cInvCode 
 	                                        FROM dbo.Inventory
@@ -255,7 +260,7 @@ namespace BrilaTro.DataProject
 	                                        bBomSub,bProductBill,iPlanDefault,iAllocatePrintDgt,dSDate,dEDate,
 	                                        iInvAdvance,fGrossW,cInvDefine1,cInvDefine2,cInvDefine3,cInvDefine4,cInvDefine5,cInvDefine6,bFree1,
 	                                        cCreatePerson,dModifyDate,bProxyForeign,bSale,fOrderUpLimit,iImpTaxRate,fInExcess,fOutExcess)
-                                            SELECT DISTINCT @cInvCode,null,@cInvName,@cInvStd,@cInvCCode,@cDefWareHouse,c.cComUnitCode,c.cComUnitCode,c.cComUnitCode,c.cComUnitCode,c.cComUnitCode,
+                                            SELECT top 1 @cInvCode,null,@cInvName,@cInvStd,@cInvCCode,@cDefWareHouse,c.cComUnitCode,c.cComUnitCode,c.cComUnitCode,c.cComUnitCode,c.cComUnitCode,
 	                                        b.iGroupType,a.cGroupCode,a.cComUnitCode,null,@bPurchase,'0',@cInvDepCode,@iSafeNum,@iTopSum,@iLowSum,@bInvBatch,
 	                                        @bSelf,@bComsume,'13',0,'1','全月平均法',@fSupplyMulti,@fMaxSupply,@fMinSupply,
 	                                        'R','PE','1','1','1',0,
@@ -266,6 +271,11 @@ namespace BrilaTro.DataProject
 											INNER JOIN  dbo.ComputationUnit a ON b.cGroupCode=a.cGroupCode and a.bMainUnit=1
 											INNER JOIN  dbo.ComputationUnit c ON b.cGroupCode=c.cGroupCode and c.bMainUnit=0
 											where b.cGroupCode=@cGroupCode
+											order by c.cComUnitCode
+                                        IF(@@ROWCOUNT<=0)
+                                        BEGIN
+	                                        RAISERROR('Inventory写入失败！',16,0)
+                                        END
 
                                    
 
