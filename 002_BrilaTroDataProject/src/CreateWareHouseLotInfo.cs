@@ -56,7 +56,7 @@ namespace BrilaTro.DataProject
                     // nothing is inserted, and the helper is given this message for that case.
                     DBHelper.CmdExecuteNonQuery(
                         @"	insert into LANTAVIAWareHouseLotInfo(ID,LotNO,WHGUID,WHCode,BinGUID,BinCode,INVGUID,INVCode,LotQty,ReceiveDate,MUSER,MTIME,WorkPoint,MUSERName)
-	                            select newid(),@LotNO,d.Serial,d.StorageCode,e.Serial,@BinCode,f.ID,c.ItemCode,@LotQty,getdate(),@User,@MTime,a.WorkPoint,USERName 
+	                            select top 1 newid(),@LotNO,d.Serial,d.StorageCode,e.Serial,@BinCode,f.ID,c.ItemCode,@LotQty,getdate(),@User,@MTime,a.WorkPoint,USERName 
 	                            from ICSPOArrive a --到货单
 	                            left join ICSASNDetail b on a.STNO=b.STNO and a.WorkPoint=b.WorkPoint --送货单
 	                            left join ICSITEMLot c on b.LOTNO=c.LotNO and b.WorkPoint=c.WorkPoint --条码
@@ -67,7 +67,7 @@ namespace BrilaTro.DataProject
                                 where c.LotNO=@LotNO and e.StackCode=@BinCode 
                             --插入出入库记录
 	                            insert into LANTAVIAWareHouseLotInfoLog(ID,TransNO,TransLine,ITEMCODE,LotNO,TOStorageCODE,TOStackCODE,TransQTY,MUSER,MTIME,WorkPoint,MUSERName,TransType,BusinessCode,ReturnDoc,ReturnDocLine)
-	                            select newid(),c.TransNO,c.TransLine,c.ItemCODE,@LotNO,d.StorageCode,@BinCode,@LotQty,@User,@MTime,a.WorkPoint ,USERName,'收','采购入库',@ReturnDoc,@ReturnDocLine
+	                            select top 1 newid(),c.TransNO,c.TransLine,c.ItemCODE,@LotNO,d.StorageCode,@BinCode,@LotQty,@User,@MTime,a.WorkPoint ,USERName,'收','采购入库',@ReturnDoc,@ReturnDocLine
 	                            from ICSPOArrive a --到货单
                                 left join ICSASNDetail b on a.STNO=b.STNO and a.WorkPoint=b.WorkPoint --送货单
 	                            left join ICSITEMLot c on b.LOTNO=c.LotNO and b.WorkPoint=c.WorkPoint --条码
