@@ -177,7 +177,7 @@ namespace BrilaTro.DataProject
                                                     "已关闭，无法退料！");
                             }
                             // The header comes from the production order lines that match
-                            // SourceCode and the department. DISTINCT reduces them to one row, and
+                            // SourceCode and the department. TOP 1 keeps one of them, and
                             // bredvouch = 1 marks the voucher as a red (return) voucher. If no
                             // line matches, nothing is inserted and the check below fails.
                             SQLstr = "INSERT INTO dbo.rdrecord11\r\n                            ( ID ,bRdFlag ,cVouchType ,cBusType ,cSource ,cWhCode ,dDate ,\r\n" +
@@ -189,7 +189,7 @@ namespace BrilaTro.DataProject
                                      "                            iMQuantity)\r\n" +
 
                                      "\r\n" +
-                                     "                            SELECT distinct @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),\r\n" +
+                                     "                            SELECT top 1 @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),\r\n" +
                                      "                            @cCode,@cRdCode,a.MDeptCode,@cHandler,0,@cMaker,\r\n" +
                                      "                            CONVERT(NVARCHAR(10),@GETDATE,23),0,0,@VT_ID,0,\r\n" +
                                      "                            null,b.MoCode,a.MoId,0,\r\n" +
@@ -293,7 +293,7 @@ namespace BrilaTro.DataProject
                                      "                            \t\ta.cDefine12,a.cDefine13,a.cDefine14,a.cDefine15,a.cDefine16,\r\n" +
                                      "                            \t\t0,0,0,0,\r\n" +
                                      "                            \t\t0,0,0,'',\r\n" +
-                                     "                            \t\t@GETDATE,@GETDATE,0,0,0,0\r\n" +
+                                     "                            \t\t@GETDATE,@GETDATE,1,0,0,0\r\n" +
                                      "                            FROM dbo.MaterialAppVouch a WHERE a.cCode=@SourceCode";
                             dbCmd.Parameters.Clear();
                             dbCmd.Parameters.Add(new SqlParameter("@ID", iFatherId));
