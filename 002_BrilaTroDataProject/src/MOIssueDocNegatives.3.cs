@@ -196,11 +196,10 @@ namespace BrilaTro.DataProject
                                 // AddMonths(1) moves forward a month. For example, TimeREP on the
                                 // 10th with today the 20th of the same month gives day 1 of the
                                 // following month. If TimeREP is in the current month but still
-                                // ahead, now is used. Only the month number is compared, not the
-                                // year.
+                                // ahead, now is used. The year and month are compared together.
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
@@ -213,9 +212,9 @@ namespace BrilaTro.DataProject
                                     }
                                     else
                                     {
-                                        // TimeREP in an earlier month number gives now. A later
-                                        // month number uses TimeREP itself.
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        // TimeREP in an earlier month gives now. A later
+                                        // month uses TimeREP itself.
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -266,7 +265,7 @@ namespace BrilaTro.DataProject
                                 // must stay in step so both kinds of header get the same dDate.
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
@@ -279,7 +278,7 @@ namespace BrilaTro.DataProject
                                     }
                                     else
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -688,9 +687,9 @@ isnull(b.cFree10,'') as cFree10
                             left join Department c on a.cDepCode=c.cDepCode
                             left join Warehouse d on a.cWhCode=d.cWhCode
                             left join mom_moallocate e on b.iMPoIds=e.AllocateId
-                            INNER JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId
+                            LEFT JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId
 
-                           INNER JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
+                           LEFT JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
                             // The query returns two tables: the header and its lines. Each bill's
                             // result is merged into dsresult, so the output grows across bills and
                             // WorkPoints.
