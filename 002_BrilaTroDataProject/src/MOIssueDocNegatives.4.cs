@@ -146,7 +146,7 @@ namespace BrilaTro.DataProject
                             iswfcontrolled ,dnmaketime ,dnverifytime ,bredvouch ,iPrintCount,
                             iMQuantity)
 
-                            SELECT distinct @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),b.MoCode+'-'+a.Define29,
+                            SELECT distinct TOP 1 @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),b.MoCode+'-'+a.Define29,
                             @cCode,@cRdCode,a.MDeptCode,@cHandler,0,@cMaker,
                            CONVERT(NVARCHAR(10),@GETDATE,23),0,0,@VT_ID,0,
                             null,b.MoCode,a.MoId,0,
