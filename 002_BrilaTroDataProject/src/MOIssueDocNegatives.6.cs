@@ -98,9 +98,8 @@ namespace BrilaTro.DataProject
                             if (item.SourceType != "领料申请单")
                             {
                                 // Work-order returns take the header from the order lines of that
-                                // department. DISTINCT still yields one header per distinct line
-                                // quantity and memo, so more than one matching row inserts more
-                                // than one header with the same ID.
+                                // department. Only the first matching line is taken, so one
+                                // header is inserted for each document.
                                 sql = @"INSERT INTO dbo.rdrecord11
                             ( ID ,bRdFlag ,cVouchType ,cBusType ,cSource ,cWhCode ,dDate ,cMemo,
                             cCode ,cRdCode ,cDepCode,cHandler ,bTransFlag ,cMaker ,
@@ -110,7 +109,7 @@ namespace BrilaTro.DataProject
                             iswfcontrolled ,dnmaketime ,dnverifytime ,bredvouch ,iPrintCount,
                             iMQuantity)
 
-                            SELECT distinct @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),b.MoCode+'-'+a.Define29,
+                            SELECT TOP 1 @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),b.MoCode+'-'+a.Define29,
                             @cCode,@cRdCode,a.MDeptCode,@cHandler,0,@cMaker,
                             CONVERT(NVARCHAR(10),@GETDATE,23),0,0,@VT_ID,0,
                             null,b.MoCode,a.MoId,0,
