@@ -66,6 +66,7 @@ namespace BrilaTro.DataProject
             foreach (var WorkPoint in listWorkPoint)
             {
                 List<LANTAVIAManufactureReceiveDoc> listBills = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
+                DataSet dtPending = new DataSet();
                 try
                 {
                     conn = new SqlConnection(string.Format(connString, WorkPoint));
@@ -235,14 +236,14 @@ namespace BrilaTro.DataProject
                         cmd.Parameters.Add(new SqlParameter("@DepCode", d.DepCode));
                         cmd.Parameters.Add(new SqlParameter("@RdCode", rd2));
 
-                        // @GETDATE is the document date, and TimeREP can override it. Only the
-                        // month is compared, never the year. Example: if TimeREP is the 10th of
+                        // @GETDATE is the document date, and TimeREP can override it. The year
+                        // and month are compared together. Example: if TimeREP is the 10th of
                         // the current month and already past, the date becomes the 1st of next
                         // month at TimeREP's time of day. If TimeREP falls in an earlier month,
                         // the current time is used. Otherwise TimeREP is used as given.
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
@@ -258,7 +259,7 @@ namespace BrilaTro.DataProject
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 }
@@ -374,7 +375,7 @@ namespace BrilaTro.DataProject
 
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
@@ -388,7 +389,7 @@ namespace BrilaTro.DataProject
                                     }
                                     else
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -1212,7 +1213,7 @@ namespace BrilaTro.DataProject
                                         // document date above.
                                         if (IsTimeREP == "1")
                                         {
-                                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                             {
                                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                                 {
@@ -1228,7 +1229,7 @@ namespace BrilaTro.DataProject
                                             }
                                             else
                                             {
-                                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                                 {
                                                     strSQL = @" update mom_orderdetail set CloseTime = GETDATE(),CloseDate= CONVERT(NVARCHAR(15),GETDATE(),23), CloseUser =@CloseUser,Status=4,OrgClsDate=CONVERT(NVARCHAR(15),GETDATE(),23),OrgClsTime=GETDATE() where MODId=@MoDId";
                                                     ExecuteWithParameters(strSQL, cmd, "生产订单行关闭失败！", new SqlParameter("@CloseUser", d.User ?? ""), new SqlParameter("@MoDId", dd.MODetailID ?? ""));
@@ -1259,7 +1260,7 @@ namespace BrilaTro.DataProject
 
                                         if (IsTimeREP == "1")
                                         {
-                                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                             {
                                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                                 {
@@ -1274,7 +1275,7 @@ namespace BrilaTro.DataProject
                                             }
                                             else
                                             {
-                                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                                 {
                                                     strSQL = @" update mom_orderdetail set CloseTime = GETDATE(),CloseDate= CONVERT(NVARCHAR(15),GETDATE(),23), CloseUser =@CloseUser,Status=4,OrgClsDate=CONVERT(NVARCHAR(15),GETDATE(),23),OrgClsTime=GETDATE() where MODId=@MoDId";
                                                     ExecuteWithParameters(strSQL, cmd, "生产订单行关闭失败！", new SqlParameter("@CloseUser", d.User ?? ""), new SqlParameter("@MoDId", dd.MODetailID ?? ""));
@@ -1428,11 +1429,12 @@ isnull(b.cFree10,'') as cFree10
 
                         }
 
-                        // Results from each bill and each work point are merged into one DataSet.
+                        // Results from each bill are held until the work point commits, then
+                        // merged into one DataSet.
                         // The cHandler filter keeps only headers that were really written.
                         if (dtResult != null)
                         {
-                            dtResult.Merge(DBHelper.SQlReturnDataSet(strSQL, cmd));
+                            dtPending.Merge(DBHelper.SQlReturnDataSet(strSQL, cmd));
                         }
                         else
                         {
@@ -1445,6 +1447,7 @@ isnull(b.cFree10,'') as cFree10
                     // Committed only after every bill of this work point succeeds. One failure
                     // undoes all of them.
                     cmd.Transaction.Commit();
+                    dtResult.Merge(dtPending);
 
 
                 }
