@@ -152,6 +152,8 @@ namespace BrilaTro.DataProject
             foreach (string WorkPoint in vv)
             {
                 List<LANTAVIARdrecord11> Bill = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
+                int headCount = ds == null ? 0 : ds.Tables[0].Rows.Count;
+                int detailCount = ds == null ? 0 : ds.Tables[1].Rows.Count;
                 try
                 {
                     conn = new SqlConnection(string.Format(connString, WorkPoint));
@@ -310,7 +312,7 @@ namespace BrilaTro.DataProject
                         cmd.Parameters.Add(new SqlParameter("@cRDcode", cRDCode));
                         if (IsTimeREP == "1")
                         {
-                            if (System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
+                            if (System.Convert.ToDateTime(TimeREP).Year == System.DateTime.Now.Year && System.Convert.ToDateTime(TimeREP).Year == System.DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
                             {
                                 if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                 {
@@ -323,7 +325,7 @@ namespace BrilaTro.DataProject
                             }
                             else
                             {
-                                if (System.Convert.ToDateTime(TimeREP).Month < System.DateTime.Now.Month)
+                                if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                 {
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 }
@@ -607,6 +609,8 @@ namespace BrilaTro.DataProject
                     {
                         throw new Exception(ex.Message);
                     }
+                    while (ds.Tables[0].Rows.Count > headCount) ds.Tables[0].Rows.RemoveAt(headCount);
+                    while (ds.Tables[1].Rows.Count > detailCount) ds.Tables[1].Rows.RemoveAt(detailCount);
                     Bill.ForEach(a =>
                     {
                         var r = ds.Tables[0].NewRow();
@@ -800,7 +804,7 @@ namespace BrilaTro.DataProject
                             cmd.Parameters.Add(new SqlParameter("@cRDcode", cRDCode));
                             if (IsTimeREP == "1")
                             {
-                                if (System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
+                                if (System.Convert.ToDateTime(TimeREP).Year == System.DateTime.Now.Year && System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
                                 {
                                     if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                     {
@@ -813,7 +817,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (System.Convert.ToDateTime(TimeREP).Month < System.DateTime.Now.Month)
+                                    if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -1253,7 +1257,7 @@ namespace BrilaTro.DataProject
                                 cmd.Parameters.Add(new SqlParameter("@cRdCode", cRdCode));
                                 if (IsTimeREP == "1")
                                 {
-                                    if (System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
+                                    if (System.Convert.ToDateTime(TimeREP).Year == System.DateTime.Now.Year && System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
                                     {
                                         if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                         {
@@ -1266,7 +1270,7 @@ namespace BrilaTro.DataProject
                                     }
                                     else
                                     {
-                                        if (System.Convert.ToDateTime(TimeREP).Month < System.DateTime.Now.Month)
+                                        if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -1333,7 +1337,7 @@ namespace BrilaTro.DataProject
                                 cmd.Parameters.Add(new SqlParameter("@VT_ID", VT_ID));
                                 if (IsTimeREP == "1")
                                 {
-                                    if (System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
+                                    if (System.Convert.ToDateTime(TimeREP).Year == System.DateTime.Now.Year && System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
                                     {
                                         if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                         {
@@ -1346,7 +1350,7 @@ namespace BrilaTro.DataProject
                                     }
                                     else
                                     {
-                                        if (System.Convert.ToDateTime(TimeREP).Month < System.DateTime.Now.Month)
+                                        if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -1772,7 +1776,7 @@ update mom_moallocate set IssQty=isnull(IssQty,0)+(" + rds.Quantity.ToString() +
                             cmd.Parameters.Add(new SqlParameter("@cRdCode", cRdCode));
                             if (IsTimeREP == "1")
                             {
-                                if (System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
+                                if (System.Convert.ToDateTime(TimeREP).Year == System.DateTime.Now.Year && System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
                                 {
                                     if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                     {
@@ -1785,7 +1789,7 @@ update mom_moallocate set IssQty=isnull(IssQty,0)+(" + rds.Quantity.ToString() +
                                 }
                                 else
                                 {
-                                    if (System.Convert.ToDateTime(TimeREP).Month < System.DateTime.Now.Month)
+                                    if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }

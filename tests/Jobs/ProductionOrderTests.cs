@@ -317,14 +317,21 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
-        public void MOIssueDocCreateOnAClosedOrderLineAnswersTheDocumentAsFailed()
+        public void MOIssueDocCreateOnAClosedOrderLineAnswersEveryDocumentOfTheSiteAsFailed()
         {
+            Order(7043, "MO13-C3", "FG13C3", null, 5404, "RM13C4", 10m);
+            Stock("RM13C4", 50);
             Order(7042, "MO13-C2", "FG13C2", "X", 5403, "RM13C3", 10m);
-            var result = Api.Post("api/MOIssueDoc/Create", new[] { IssueDoc(null, "MO13-C2", null, Line("1", "RM13C3", 1, "5403")) });
+            var result = Api.Post("api/MOIssueDoc/Create", new[]
+            {
+                IssueDoc(null, "MO13-C3", null, Line("1", "RM13C4", 1, "5404")),
+                IssueDoc(null, "MO13-C2", null, Line("1", "RM13C3", 1, "5403"))
+            });
 
-            var issue = Assert.Single(Data(result));
-            Assert.Equal(new object[] { false, "该工单行已关闭，无法领料！" }, new object[] { (bool)issue["IsSuccess"], (string)issue["Message"] });
-            Assert.Empty(Rows("SELECT ID FROM rdrecord11 WHERE cMPoCode = 'MO13-C2'"));
+            // The site rolls back, so the document issued before the closed line is answered as failed too.
+            Assert.Equal(new[] { "False|该工单行已关闭，无法领料！", "False|该工单行已关闭，无法领料！" },
+                Data(result).Select(r => string.Join("|", r["IsSuccess"], r["Message"])));
+            Assert.Empty(Rows("SELECT ID FROM rdrecord11 WHERE cMPoCode IN ('MO13-C2', 'MO13-C3')"));
         }
 
         [Fact]
