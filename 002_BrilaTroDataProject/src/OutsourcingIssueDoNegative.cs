@@ -221,7 +221,7 @@ namespace BrilaTro.DataProject
                         string IDs = "";
                         if (wpt == t.WorkPoint)
                         {
-                            ERPDB = t.WorkPoint.Split('_')[1];
+                            string erpDb = t.WorkPoint.Split('_')[1];
                             if (isArrange == "是")
                             {
                                 if (!DBHelper.IsInventoryConsolidation(cmd, t.WorkPoint))
@@ -315,7 +315,7 @@ namespace BrilaTro.DataProject
                             string BusKey = CRNALLS[1];
                             string RDCode = CRNALLS[2];
                             string Bustype = DBHelper.GetCardNumber(BusKey, cmd);
-                            Dictionary<string, int> dicauto = DBHelper.GetAllCode(ERPDB, RDCode, n.ToString(), t.WorkPoint, cmd);
+                            Dictionary<string, int> dicauto = DBHelper.GetAllCode(erpDb, RDCode, n.ToString(), t.WorkPoint, cmd);
                             //获取 ID,AutoID
                             int ID = Convert.ToInt32(dicauto["iFatherId"].ToString());
                             int AutoID = Convert.ToInt32(dicauto["iChildId"].ToString());
@@ -660,7 +660,7 @@ namespace BrilaTro.DataProject
                                     }
                                     else
                                     {
-                                        cmd.Parameters.Add(new SqlParameter("@iNum", d.Amount.ToString("0.00")));
+                                        cmd.Parameters.Add(new SqlParameter("@iNum", (-d.Amount).ToString("0.00")));
                                     }
                                     cmd.Parameters.Add(new SqlParameter("@irowno", iro));
                                     cmd.Parameters.Add(new SqlParameter("@cBatch", d.BatchCode));
@@ -969,21 +969,26 @@ namespace BrilaTro.DataProject
                             {
                                 for (int i = 0; i < dt1.Rows.Count; i++)
                                 {
-                                    sqlStr = "SELECT cBatch,iQuantity from CurrentStock WHERE cInvCode='" +
-                                                            dt1.Rows[i]["cInvCode"].ToString()
-                                                            + "'AND cBatch='" + dt1.Rows[i]["cBatch"].ToString() +
-                                                            "'AND cFree1='" + dt1.Rows[i]["cFree1"].ToString() +
-                                                            "' AND cFree2='" + dt1.Rows[i]["cFree2"].ToString() +
-                                                            "' AND cFree3='" + dt1.Rows[i]["cFree3"].ToString() +
-                                                            "' AND cFree4='" + dt1.Rows[i]["cFree4"].ToString() +
-                                                            "' AND cFree5='" + dt1.Rows[i]["cFree5"].ToString() +
-                                                            "' AND cFree6='" + dt1.Rows[i]["cFree6"].ToString() +
-                                                            "' AND cFree7='" + dt1.Rows[i]["cFree7"].ToString() +
-                                                            "' AND cFree8='" + dt1.Rows[i]["cFree8"].ToString() +
-                                                            "' AND cFree9='" + dt1.Rows[i]["cFree9"].ToString() +
-                                                            "' AND cFree10='" + dt1.Rows[i]["cFree10"].ToString()
-                                                            + "' and cWhCode='" + dt1.Rows[i]["cWhCode"].ToString() + "'";
-                                    DataTable dt0 = DBHelper.SQlReturnData(sqlStr, cmd);
+                                    sqlStr = "SELECT cBatch,iQuantity from CurrentStock WHERE cInvCode=@cInvCode" +
+                                                            " AND cBatch=@cBatch AND cFree1=@cFree1 AND cFree2=@cFree2" +
+                                                            " AND cFree3=@cFree3 AND cFree4=@cFree4 AND cFree5=@cFree5" +
+                                                            " AND cFree6=@cFree6 AND cFree7=@cFree7 AND cFree8=@cFree8" +
+                                                            " AND cFree9=@cFree9 AND cFree10=@cFree10 and cWhCode=@cWhCode";
+                                    SqlParameter[] stockParams = new SqlParameter[] {
+                                        new SqlParameter("@cInvCode", dt1.Rows[i]["cInvCode"].ToString()),
+                                        new SqlParameter("@cBatch", dt1.Rows[i]["cBatch"].ToString()),
+                                        new SqlParameter("@cFree1", dt1.Rows[i]["cFree1"].ToString()),
+                                        new SqlParameter("@cFree2", dt1.Rows[i]["cFree2"].ToString()),
+                                        new SqlParameter("@cFree3", dt1.Rows[i]["cFree3"].ToString()),
+                                        new SqlParameter("@cFree4", dt1.Rows[i]["cFree4"].ToString()),
+                                        new SqlParameter("@cFree5", dt1.Rows[i]["cFree5"].ToString()),
+                                        new SqlParameter("@cFree6", dt1.Rows[i]["cFree6"].ToString()),
+                                        new SqlParameter("@cFree7", dt1.Rows[i]["cFree7"].ToString()),
+                                        new SqlParameter("@cFree8", dt1.Rows[i]["cFree8"].ToString()),
+                                        new SqlParameter("@cFree9", dt1.Rows[i]["cFree9"].ToString()),
+                                        new SqlParameter("@cFree10", dt1.Rows[i]["cFree10"].ToString()),
+                                        new SqlParameter("@cWhCode", dt1.Rows[i]["cWhCode"].ToString()) };
+                                    DataTable dt0 = QueryTable(cmd, sqlStr, stockParams);
 
                                     if (dt0 != null && dt0.Rows.Count > 0)
                                     {
@@ -1026,6 +1031,8 @@ namespace BrilaTro.DataProject
                                     Convert.ToInt32(dt1.Rows[i]["ID"].ToString()),
                                     Convert.ToInt32(dt1.Rows[i]["AutoID"].ToString()));
                                     cmd.CommandText = sqlStr;
+                                    cmd.Parameters.Clear();
+                                    cmd.Parameters.AddRange(stockParams);
                                     cmd.ExecuteNonQuery();
                                 }
                             }
