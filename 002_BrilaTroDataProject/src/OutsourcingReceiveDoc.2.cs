@@ -93,6 +93,7 @@ namespace BrilaTro.DataProject
                         // Reset for each bill, so the result query below reads only the header
                         // written for this bill.
                         strFatherId = "";
+                        StroageCode2 = "";
                         // The detail count is passed to GetAllCode so that one father ID and
                         // enough child IDs are reserved for every line of this bill.
                         iDDCount = LANTAVIAData.details.Count();
@@ -145,8 +146,7 @@ namespace BrilaTro.DataProject
                                 {
                                     // The vendor code of the proxy purchase order is later passed
                                     // to the stock update. It is assigned only when such an order
-                                    // is found, so for other bills it keeps any value set by an
-                                    // earlier bill in the same call.
+                                    // is found, so for other bills it stays empty.
                                     StroageCode2 = dt.Rows[0][1].ToString();
                                     //判断入库仓库是不是代管仓
                                     int pp = 0;
@@ -290,7 +290,7 @@ namespace BrilaTro.DataProject
                                 if (IsTimeREP == "1")
                                 {
                                     //获取审核时间
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         // A TimeREP earlier in the current month moves posting to
                                         // the first day of the next month, keeping TimeREP's time
@@ -306,7 +306,7 @@ namespace BrilaTro.DataProject
                                             command.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
                                     }
-                                    else if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    else if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         command.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
