@@ -44,6 +44,7 @@ namespace BrilaTro.DataProject
                     foreach (LANTAVIAOutsourcingReceiveDoc Bill in Bills)
                     {
                         IDS = "";
+                        vencode = "";
                         // rows is the detail count passed to GetAllCode when reserving the header
                         // and line IDs.
                         rows = Bill.details.Count();
@@ -224,7 +225,7 @@ namespace BrilaTro.DataProject
                             //业务日期
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     // If TimeREP falls in the current month and is already past,
                                     // the date moves to the first of the next month and keeps
@@ -243,7 +244,7 @@ namespace BrilaTro.DataProject
                                 {
                                     // If TimeREP is in an earlier month, the current time is used;
                                     // otherwise TimeREP itself is used.
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
