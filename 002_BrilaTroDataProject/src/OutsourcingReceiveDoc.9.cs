@@ -330,7 +330,7 @@ WHERE c.MOMaterialsID = @MOMaterialsID";
   		@VenCode,'',0,0,0,0,
   		0,d.nflat,0,0,1,d.ccode,0,
   		0,0,0,1,'',1,
-  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice *convert(decimal, @iQuantity),a.iNatUnitPrice ,
+  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice * @iQuantity,a.iNatUnitPrice ,
         @cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
   FROM dbo.OM_MODetails a
   INNER JOIN dbo.OM_MOMain d ON a.MOID=d.MOID
@@ -482,7 +482,7 @@ INNER JOIN dbo.OM_MOMaterials c ON c.MODetailsID = a.MODetailsID
                                 // exactly to the ordered quantity. A partial receipt or an
                                 // over-receipt leaves it open.
                                 sql = @"update OM_MODetails set cbCloser=@cbCloser,dbCloseTime =GETDATE(),dbCloseDate=CONVERT(NVARCHAR(15),GETDATE(),23) where   
-                                MODetailsID =@MODetailsID and isnull(iReceivedQTY,0)+isnull(freceivedqty,0)=iQuantity
+                                MODetailsID =(SELECT m.MODetailsID FROM dbo.OM_MOMaterials m WHERE m.MOMaterialsID=@MODetailsID) and isnull(iReceivedQTY,0)+isnull(freceivedqty,0)=iQuantity
 ";
                                  // Parameters are not cleared before this statement, so the ones
                                  // from the previous statement stay in the collection together
