@@ -93,7 +93,7 @@ namespace BrilaTro.DataProject
                             #region 生成“RdRecord08”表头数据
                             // Header fields come from the parameters. The SELECT over
                             // HY_DZ_BorrowOut only gates the insert on the source loan existing:
-                            // an unknown SourceCode inserts no header and raises no error. dDate
+                            // an unknown SourceCode inserts no header and the bill is refused. dDate
                             // and dVeriDate keep only the date part (style 23) of @GETDATE, while
                             // the make and verify times keep the full value.
                             Sql = @"INSERT INTO dbo.RdRecord08
@@ -122,11 +122,11 @@ namespace BrilaTro.DataProject
                             // TimeREP already passed: the first day of the next month. For a
                             // TimeREP on the 20th, AddDays(1 - 20) gives the 1st and AddMonths(1)
                             // moves it one month on, keeping TimeREP's time of day. Same month and
-                            // TimeREP still ahead: now. Earlier month number: now. Later month
-                            // number: TimeREP itself. Only month numbers are compared, not years.
+                            // TimeREP still ahead: now. Earlier month: now. Later month:
+                            // TimeREP itself. Year and month are compared together.
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -139,7 +139,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -154,15 +154,21 @@ namespace BrilaTro.DataProject
                                 cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                             }
                             cmd.CommandText = Sql;
+                            int headerRows = 0;
                             try
                             {
-                                cmd.ExecuteNonQuery();
+                                headerRows = cmd.ExecuteNonQuery();
 
                             }
                             catch (Exception)
                             {
                                 log.Error("生成其他出库单失败！SQL：\r\n" + Sql);
                                 throw new Exception("程序异常，请联系开发人员！");
+                            }
+                            if (headerRows == 0)
+                            {
+                                log.Error("借出借用单不存在：" + t.SourceCode);
+                                throw new Exception("借出借用单不存在：" + t.SourceCode);
                             }
                             #endregion
 
@@ -494,7 +500,7 @@ isnull(b.cFree10,'') as cFree10
                             cmd.Parameters.Add(new SqlParameter("@VT_ID", VT_ID));
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -507,7 +513,7 @@ isnull(b.cFree10,'') as cFree10
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }

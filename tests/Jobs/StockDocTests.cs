@@ -181,6 +181,17 @@ INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 
         }
 
         [Fact]
+        public void ReturnCreateForAnUnknownLoanWritesNothing()
+        {
+            Loan(1805, (18051, "T5", 10));
+            var result = Api.Post("api/ReturnDoc/Create", new[] { Bill("BO1899", Line(1, "T5", 4, 18051)) });
+
+            Assert.False((bool)result["Success"]);
+            Assert.Equal("借出借用单不存在：BO1899", (string)result["Message"]);
+            Assert.Empty(Column("SELECT iQuantity FROM CurrentStock WHERE cInvCode = 'T5' UNION ALL SELECT AutoID FROM rdrecords08 WHERE cInvCode = 'T5'"));
+        }
+
+        [Fact]
         public void ReturnCreateWithABatchForAnItemWithoutBatchesAnswersItsMessage()
         {
             Loan(1803, (18031, "T3", 10));
