@@ -168,6 +168,8 @@ namespace BrilaTro.DataProject
             foreach (var WorkPoint in Bill_WP_List)
             {
                 List<LANTAVIASalesShipmentDocNegative> billList = Bills.Where(a => a.WorkPoint == WorkPoint).ToList<LANTAVIASalesShipmentDocNegative>();
+                int headCount = dts == null ? 0 : dts.Tables[0].Rows.Count;
+                int detailCount = dts == null ? 0 : dts.Tables[1].Rows.Count;
                 try
                 {
                     sqlConnection = new SqlConnection(ConnectionStringFor(WorkPoint));
@@ -225,7 +227,7 @@ namespace BrilaTro.DataProject
 
                         LANTAVIAUserInfo User_Model = new LANTAVIAUserInfo();
                         User_Model = DBHelper.GetPersonInfo(Bill.User, sqlCommand);
-                        ERPDB = Bill.WorkPoint.Split('_')[1];
+                        string billErpDb = Bill.WorkPoint.Split('_')[1];
                         //修改发货单状态
                         sql = @"SELECT a.DLID,a.cBusType,c.cRdCode,a.cSTCode,b.AutoID,b.irowno,a.cPersonCode,a.cCusCode,b.iDLsID,
                 a.cMemo,a.cShipAddress,a.cDepCode,cCusInvName,b.cBatch,a.caddcode,a.cCloser,a.cVerifier FROM dbo.DispatchList a INNER JOIN 
@@ -301,7 +303,7 @@ namespace BrilaTro.DataProject
                         string vtId = DBHelper.GetCardNumber(defSYSName, sqlCommand);
 
 
-                        Dictionary<string, int> pkid = DBHelper.GetAllCode(ERPDB ?? "", defb, iQuantity2 + "", Bill.WorkPoint, sqlCommand);
+                        Dictionary<string, int> pkid = DBHelper.GetAllCode(billErpDb ?? "", defb, iQuantity2 + "", Bill.WorkPoint, sqlCommand);
                         int idi = pkid["iFatherId"];
                         int sAutoID = Convert.ToInt32(idi.ToString());
                         idi = pkid["iChildId"];
@@ -380,7 +382,7 @@ namespace BrilaTro.DataProject
                         sqlCommand.Parameters.Add(new SqlParameter("@cRdCode", rdCode));//出库类别， a.cRdCode
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     sqlCommand.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1)));//单据日期 a.dDate 
@@ -389,7 +391,7 @@ namespace BrilaTro.DataProject
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
                                     sqlCommand.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));//单据日期 a.dDate 
                                 }
@@ -721,6 +723,8 @@ isnull(b.cFree10,'') as cFree10,b.cDefine33 as LogIds
                     }
                     else
                     {
+                        while (dts.Tables[0].Rows.Count > headCount) dts.Tables[0].Rows.RemoveAt(headCount);
+                        while (dts.Tables[1].Rows.Count > detailCount) dts.Tables[1].Rows.RemoveAt(detailCount);
                         billList.ForEach(a =>
                         {
                             int id = idMax--;
