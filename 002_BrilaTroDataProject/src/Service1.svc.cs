@@ -63,7 +63,7 @@ namespace BrilaTro.DataProject
                         }
                         else
                         {
-                            LANTAVIAManufactureReceiveDocams.Add(item1);
+                            LANTAVIAManufactureReceiveDocams.Add(JsonConvert.DeserializeObject<LANTAVIAManufactureReceiveDocam>(JsonConvert.SerializeObject(item1)));
                         }
                     }
                     foreach (var head in LANTAVIAManufactureReceiveDocams)
@@ -88,6 +88,7 @@ namespace BrilaTro.DataProject
                             sql = "select * from ICSFT  where InvCode='" + head.InvCode.Replace("'", "''") + "' and MDeptCode='" + LANTAVIAUserInfo.DepCode + "'";
 
                             DataTable dt = DBHelper.SQlReturnData(sql, cmd);
+                            MDeptCode = "";
                             if (dt != null && dt.Rows.Count > 0)
                             {
                                 MDeptCode = dt.Rows[0]["DateTime"].ToString();
