@@ -28,8 +28,8 @@ namespace BrilaTro.DataProject
         /// </summary>
         static string connString = System.Configuration.ConfigurationManager.AppSettings["ERPConnStr"];
         /// <summary>
-        /// This static value is reassigned per document from the WorkPoint, so the configured value
-        /// is only a starting value and is shared by all callers of the class.
+        /// Each document takes its database name from the WorkPoint into a local value, so this
+        /// configured value is not used for posting.
         /// </summary>
         static string ERPDB = System.Configuration.ConfigurationManager.AppSettings["ERPDB"];
         static string iscurrinum = System.Configuration.ConfigurationManager.AppSettings["iscurrinum"];
@@ -87,7 +87,7 @@ namespace BrilaTro.DataProject
 
                         // The WorkPoint must contain '_'. The part after the first '_' names the
                         // ERP database passed to key allocation; without it, indexing [1] throws.
-                        ERPDB = transDoc.WorkPoint.Split('_')[1];
+                        string ERPDB = transDoc.WorkPoint.Split('_')[1];
                         string mysql = "";
                         LANTAVIAUserInfo cUserInfo = new LANTAVIAUserInfo();
                         cUserInfo = DBHelper.GetPersonInfo(transDoc.User, cmd);
@@ -543,7 +543,7 @@ namespace BrilaTro.DataProject
                                 throw new Exception("U8正在整理现存量，请稍后再试");
                             }
                         }
-                        ERPDB = transDoc.WorkPoint.Split('_')[1];
+                        string ERPDB = transDoc.WorkPoint.Split('_')[1];
                         string[] CRNs = CRNALL.Split('~');
                         string BusType = CRNs[2];
                         string InType = CRNs[3];
@@ -1049,7 +1049,7 @@ isnull(b.cFree10,'') as cFree10
                             {
                                 throw new Exception("U8正在整理现存量，请稍后再试");
                             }
-                            ERPDB = transDoc.WorkPoint.Split('_')[1];
+                            string ERPDB = transDoc.WorkPoint.Split('_')[1];
                             string[] CRNs = CRNALL.Split('~');
                             string BusType = CRNs[2];
                             string InType = CRNs[3];
@@ -1370,7 +1370,7 @@ LEFT JOIN dbo.ComputationUnit d ON c.cCAComUnitCode = d.cComunitCode
                                 cmd.CommandText = mysql;
                                 cmd.ExecuteNonQuery();
                                 // The stock-out is applied only when UpdateStock is set. The
-                                // stock-in below is applied in every case.
+                                // stock-in below follows the same rule.
                                 if (transDoc.UpdateStock)
                                 {
                                     vk.cBustypeUN = "调拨出库";
@@ -1478,19 +1478,22 @@ LEFT JOIN dbo.ComputationUnit d ON c.cCAComUnitCode = d.cComunitCode
                                     throw new Exception("程序异常，请联系开发人员！");
                                 }
 
-                                // This stock-in runs for every line, whatever UpdateStock says.
-                                vk1.cBustypeUN = "调拨入库";
-                                vk1.cVouchTypeUN = "08";
-                                vk1.TableName = "IA_ST_UnAccountVouch08";
-                                vk1.UpdateTodoQuantity = transDoc.UpdateTodoQuantity;
-                                string sTVNumiTVNum = ttable.Rows[i]["iTVNum"].ToString();
-                                if (sTVNumiTVNum == "")
-                                    sTVNumiTVNum = "0";
-                                DBHelper.UpdateCurrentStockCCGC(cmd, ttable.Rows[i]["cInvCode"].ToString(), InWHCode, ttable.Rows[i]["cTVBatch"].ToString(), Convert.ToDecimal(ttable.Rows[i]["iTVQuantity"].ToString()),
-                                    iscurrinum == "1" ? Convert.ToDecimal(sTVNumiTVNum) : 0,
-                                    ttable.Rows[i]["cFree1"].ToString(), ttable.Rows[i]["cFree2"].ToString(), ttable.Rows[i]["cFree3"].ToString(), ttable.Rows[i]["cFree4"].ToString(), ttable.Rows[i]["cFree5"].ToString(), ttable.Rows[i]["cFree6"].ToString(), ttable.Rows[i]["cFree7"].ToString(), ttable.Rows[i]["cFree8"].ToString(), ttable.Rows[i]["cFree9"].ToString(), ttable.Rows[i]["cFree10"].ToString(),
-                                    "", vk1, "", "", "", "", 0, 0, 0, 0, 0, 0, 0, 0,
-                                    FatherID2, ChildID2);
+                                // This stock-in runs only when UpdateStock is set.
+                                if (transDoc.UpdateStock)
+                                {
+                                    vk1.cBustypeUN = "调拨入库";
+                                    vk1.cVouchTypeUN = "08";
+                                    vk1.TableName = "IA_ST_UnAccountVouch08";
+                                    vk1.UpdateTodoQuantity = transDoc.UpdateTodoQuantity;
+                                    string sTVNumiTVNum = ttable.Rows[i]["iTVNum"].ToString();
+                                    if (sTVNumiTVNum == "")
+                                        sTVNumiTVNum = "0";
+                                    DBHelper.UpdateCurrentStockCCGC(cmd, ttable.Rows[i]["cInvCode"].ToString(), InWHCode, ttable.Rows[i]["cTVBatch"].ToString(), Convert.ToDecimal(ttable.Rows[i]["iTVQuantity"].ToString()),
+                                        iscurrinum == "1" ? Convert.ToDecimal(sTVNumiTVNum) : 0,
+                                        ttable.Rows[i]["cFree1"].ToString(), ttable.Rows[i]["cFree2"].ToString(), ttable.Rows[i]["cFree3"].ToString(), ttable.Rows[i]["cFree4"].ToString(), ttable.Rows[i]["cFree5"].ToString(), ttable.Rows[i]["cFree6"].ToString(), ttable.Rows[i]["cFree7"].ToString(), ttable.Rows[i]["cFree8"].ToString(), ttable.Rows[i]["cFree9"].ToString(), ttable.Rows[i]["cFree10"].ToString(),
+                                        "", vk1, "", "", "", "", 0, 0, 0, 0, 0, 0, 0, 0,
+                                        FatherID2, ChildID2);
+                                }
 
                                 ChildID2 -= 1;
                             }
@@ -1499,10 +1502,9 @@ LEFT JOIN dbo.ComputationUnit d ON c.cCAComUnitCode = d.cComunitCode
 
 
 
-                            // id keeps growing across documents and is never reset. Each result
-                            // query therefore returns every order created so far, and OutDs is
-                            // replaced rather than merged.
-                            id = id + "'" + FatherID.ToString() + "',";
+                            // id holds only the current document, and each result is merged
+                            // into OutDs.
+                            id = "'" + FatherID.ToString() + "',";
                             mysql = @" select a.ID as ID,a.ID as IDs,a.cTVCode as TransCode,a.cODepCode FromDepCode,c.cDepName FromDepName,a.cOWhCode FromWHCode,e.cWhName FromWHName
 ,a.cIDepCode ToDepCode,d.cDepName ToDepName,a.cIWhCode ToWHCode,f.cWhName ToWHName
                             ,a.cTranRequestCode as TACode ,a.cMaker as CreateUser ,a.dnmaketime as CreateDateTime
@@ -1531,7 +1533,10 @@ isnull(b.cFree10,'') as cFree10
                             left join TransVouchs b on a.ID=b.ID
                             WHERE A.cVerifyPerson IS NOT NULL AND A.ID in({0})";
                             mysql = string.Format(mysql, id.TrimEnd(','));
-                            OutDs = DBHelper.SQlReturnDataSet(mysql, cmd);
+                            if (OutDs != null)
+                                OutDs.Merge(DBHelper.SQlReturnDataSet(mysql, cmd));
+                            else
+                                OutDs = DBHelper.SQlReturnDataSet(mysql, cmd);
                             cmd.CommandType = CommandType.Text;
                             cmd.Parameters.Clear();
                         }
@@ -1599,7 +1604,7 @@ isnull(b.cFree10,'') as cFree10
                             }
 
                         }
-                        ERPDB = transDoc.WorkPoint.Split('_')[1];
+                        string ERPDB = transDoc.WorkPoint.Split('_')[1];
                         string[] CRNs = CRNALL.Split('~');
                         string BusType = CRNs[2];
                         string InType = CRNs[3];
@@ -1748,7 +1753,7 @@ FROM ST_AppTransVouchs WHERE autoID='" + SqlText(a.TADetailID) + @"'
 
 update A set A.iTvSumQuantity=isnull(A.iTvSumQuantity,0)+B.iTVQuantity,A.iTVSumNum=isnull(A.iTVSumNum,0)+B.iTVNum
 FROM ST_AppTransVouchs A
-LEFT JOIN  TransVouchs B ON A.autoID=B.iTRIds
+LEFT JOIN  TransVouchs B ON A.autoID=B.iTRIds AND B.autoID=@autoID
 where A.autoID='" + SqlText(a.TADetailID) + @"'
 ";
                             cmd.Parameters.Clear();

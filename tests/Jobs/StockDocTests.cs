@@ -390,6 +390,17 @@ INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 
         }
 
         [Fact]
+        public void OneStepNoTransferInCreateWithoutUpdateStockLeavesBothWarehousesAlone()
+        {
+            Stock("W18", "H3", 10);
+            var bill = TransferBill(null, null, Line(1, "H3", 2));
+            bill["UpdateStock"] = false;
+            AssertTransfer(Assert.Single(Data(Api.Post("api/OneStepNoTransferDocIn/Create", new[] { bill }))), "1|H3|2|");
+
+            Assert.Equal(new[] { "W18|10" }, Column("SELECT cWhCode, iQuantity FROM CurrentStock WHERE cInvCode = 'H3'"));
+        }
+
+        [Fact]
         public void OneStepTransferCreateFromARequestWritesTheTransferAndTheTransferredQuantities()
         {
             StandIn.Execute(Catalog, @"INSERT INTO ST_AppTransVouch (ID, cTVCode, cODepCode, cIDepCode, cORdCode, cIRdCode) VALUES (18701, 'TA18701', 'D18', 'D18', '43', '44');
