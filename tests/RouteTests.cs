@@ -30,9 +30,9 @@ namespace BrilaTro.Tests
             }
         }
 
-        // Each route reaches exactly one action, whose own check of an empty body answers a Result.
+        // Each route reaches exactly one action, whose own checks of an empty or non-list body answer a Result.
         [Fact]
-        public void EveryRouteAnswersAnEmptyBodyWithItsOwnResult()
+        public void EveryRouteAnswersAnEmptyOrNonListBodyWithItsOwnResult()
         {
             var routes = typeof(ValuesController).GetMethods()
                 .SelectMany(m => m.GetCustomAttributes<RouteAttribute>()).Select(r => r.Template).ToList();
@@ -46,6 +46,9 @@ namespace BrilaTro.Tests
                     var body = response.Content.ReadAsStringAsync().Result;
                     Assert.True(response.StatusCode == HttpStatusCode.OK, route + ": " + body);
                     Assert.False((bool)JObject.Parse(body)["Success"], route + ": " + body);
+                    // A body that is not a list stops at the JSON check, before the data layer.
+                    body = client.PostAsync("http://localhost/" + route, new StringContent("{\"WorkPoint\":\"001_2024\"}", System.Text.Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+                    Assert.Equal("JSON格式不正确！", (string)JObject.Parse(body)["Message"]);
                 }
             }
         }

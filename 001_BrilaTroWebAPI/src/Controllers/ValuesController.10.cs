@@ -40,19 +40,17 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIATransfer> Json = new List<LANTAVIATransfer>();
                         try
                         {
-                            // If this throws, Json stays the empty list created above and
-                            // execution continues to the backend call. The Success and Message set
-                            // in the catch below are then overwritten by the branch that checks
-                            // DocCode.
+                            // If this throws, the catch below rethrows, and the backend is not called.
                             Json = JsonConvert.DeserializeObject<List<LANTAVIATransfer>>(JsonData.ToString());
                         }
                         catch (Exception ex)
                         {
                             // The full exception goes to the log, while the caller only gets the
-                            // fixed message, and only if nothing later replaces it.
+                            // fixed message.
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         TransferDoc TransferDoc = new TransferDoc();
                         // The backend signals success by returning a non-blank document code.
@@ -140,8 +138,6 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIATransfer> Json = new List<LANTAVIATransfer>();
                         try
                         {
-                            // A parse failure leaves Json as the empty list, and the backend is
-                            // still called with it.
                             Json = JsonConvert.DeserializeObject<List<LANTAVIATransfer>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -149,6 +145,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         TransferDoc TransferDoc = new TransferDoc();
                         // A non-blank return value is the created transfer document code.
@@ -221,8 +218,6 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIAOtherInDoc> Json = new List<LANTAVIAOtherInDoc>();
                         try
                         {
-                            // On a parse failure the empty list is still passed to ConfirmRd08
-                            // below.
                             Json = JsonConvert.DeserializeObject<List<LANTAVIAOtherInDoc>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -230,6 +225,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         OtherInDoc OtherInDoc = new OtherInDoc();
                         String docCode = OtherInDoc.ConfirmRd08(Json);
@@ -305,7 +301,6 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIABrrowDoc> Json = new List<LANTAVIABrrowDoc>();
                         try
                         {
-                            // On a parse failure ConfirmRd09W still receives the empty list.
                             Json = JsonConvert.DeserializeObject<List<LANTAVIABrrowDoc>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -313,6 +308,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
 
                         BrrowDoc OtherOutDoc = new BrrowDoc();
@@ -397,6 +393,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         OtherOutDoc OtherOutDoc = new OtherOutDoc();
                         // A null return fails on Length below and is reported through the inner
@@ -467,7 +464,6 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIADisassemblyDoc> Json = new List<LANTAVIADisassemblyDoc>();
                         try
                         {
-                            // A parse failure still reaches Dismrecord01 with the empty list.
                             Json = JsonConvert.DeserializeObject<List<LANTAVIADisassemblyDoc>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -475,6 +471,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         DisassemblyDoc disassembly = new DisassemblyDoc();
                         // false means the backend did not approve. Any detail beyond that is only
@@ -554,6 +551,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         OtherInDoc OtherInDoc = new OtherInDoc();
                         // A non-empty code means approved. A null return goes to the inner catch
@@ -631,6 +629,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         OtherOutDoc OtherOutDoc = new OtherOutDoc();
                         // Same success rule as the miscellaneous issue approval: a non-empty code
@@ -705,8 +704,6 @@ namespace BrilaTro.WebAPI.Controllers
                         var erJson = new List<LANTAVIARdrecord11>();
                         try
                         {
-                            // A parse failure leaves erJson as the empty list, which is still
-                            // passed to MaterialAppVouchs.
                             erJson = JsonConvert.DeserializeObject<List<LANTAVIARdrecord11>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -714,6 +711,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         MOIssueDoc OtherOutDoc = new MOIssueDoc();
                         // The same string serves as the document code on success and as the
@@ -790,7 +788,6 @@ namespace BrilaTro.WebAPI.Controllers
                         List<ICSMOIssueDocApprove> hJson = new List<ICSMOIssueDocApprove>();
                         try
                         {
-                            // On a parse failure ConfirmRd11 receives the empty list.
                             hJson = JsonConvert.DeserializeObject<List<ICSMOIssueDocApprove>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -798,6 +795,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         MOIssueDocApprove OtherOutDoc = new MOIssueDocApprove();
                         // Despite its name, docCode is a bool here, and true means approved.
@@ -872,7 +870,6 @@ namespace BrilaTro.WebAPI.Controllers
                         List<ICSMOIssueDocApprove> hJson = new List<ICSMOIssueDocApprove>();
                         try
                         {
-                            // A parse failure still reaches ConfirmRd11new with the empty list.
                             hJson = JsonConvert.DeserializeObject<List<ICSMOIssueDocApprove>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -880,6 +877,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             r.Success = false;
                             r.Message = "JSON格式不正确！";
+                            throw new Exception(r.Message);
                         }
                         MOIssueDocApprove OtherOutDoc = new MOIssueDocApprove();
                         // true means approved. No document code comes back, so Data stays unset.

@@ -46,8 +46,7 @@ namespace BrilaTro.WebAPI.Controllers
                     try
                     {
                         List<LANTAVIAPurchaseReturnBack> LIST = new List<LANTAVIAPurchaseReturnBack>();
-                        // If this parse throws, LIST keeps the empty list created above, and
-                        // execution continues to the data-layer call.
+                        // If this parse throws, the catch below rethrows before the data-layer call.
                         try
                         {
                             LIST = JsonConvert.DeserializeObject<List<LANTAVIAPurchaseReturnBack>>(JsonData.ToString());
@@ -57,6 +56,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + a.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
                         PurchaseReturnBack PurchaseReturnBack = new PurchaseReturnBack();
                         string error = PurchaseReturnBack.Get(LIST);
@@ -141,6 +141,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + a.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
                         PurchaseReceiveDoctNegative PurchaseReceiveDoctNegative = new PurchaseReceiveDoctNegative();
                         string error = PurchaseReceiveDoctNegative.Get(LIST);
@@ -216,8 +217,7 @@ namespace BrilaTro.WebAPI.Controllers
                     try
                     {
                         List<LANTAVIAPurchaseReceiveDoc> LIST = new List<LANTAVIAPurchaseReceiveDoc>();
-                        // Unlike the Get and Approve actions, a parse failure here rethrows. The
-                        // backend is then never called with an empty list.
+                        // A parse failure rethrows. The backend is then never called with an empty list.
                         try
                         {
                             LIST = JsonConvert.DeserializeObject<List<LANTAVIAPurchaseReceiveDoc>>(JsonData.ToString());
@@ -392,8 +392,6 @@ namespace BrilaTro.WebAPI.Controllers
                     try
                     {
                         List<LANTAVIAPurchaseReceiveDoc> LIST = new List<LANTAVIAPurchaseReceiveDoc>();
-                        // A parse failure does not rethrow here. Approve still runs with the empty
-                        // list, and its bool overwrites the parse error in Result.
                         try
                         {
                             LIST = JsonConvert.DeserializeObject<List<LANTAVIAPurchaseReceiveDoc>>(JsonData.ToString());
@@ -403,6 +401,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + a.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
                         PurchaseReceiveDoctNegative PurchaseReceiveDoctNegative = new PurchaseReceiveDoctNegative();
                         bool error = PurchaseReceiveDoctNegative.Approve(LIST);
@@ -487,6 +486,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + a.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
                         PurchaseReceiveDoctNegative PurchaseReceiveDoctNegative = new PurchaseReceiveDoctNegative();
                         string error = PurchaseReceiveDoctNegative.Delete(LIST);
@@ -567,6 +567,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + a.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
                         ManufactureOrder ManufactureOrder = new ManufactureOrder();
                         string error = ManufactureOrder.GET(LIST);
@@ -802,6 +803,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + a.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
                         ManufactureOrder ManufactureOrder = new ManufactureOrder();
                         string error = ManufactureOrder.Delete(LIST);

@@ -40,9 +40,7 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIAPurchaseReceiveDoc> model = new List<LANTAVIAPurchaseReceiveDoc>();
                         try
                         {
-                            // If the text does not parse, the message is set and model stays the
-                            // empty list created above. The data layer is still called below, and
-                            // its result overwrites Success and Message.
+                            // If the text does not parse, the message is set and the catch rethrows it.
                             model = JsonConvert.DeserializeObject<List<LANTAVIAPurchaseReceiveDoc>>(JsonData.ToString());
                         }
                         catch (Exception e)
@@ -50,10 +48,9 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             resultmodel.Success = false;
                             resultmodel.Message = "JSON格式不正确！";
+                            throw new Exception(resultmodel.Message);
                         }
                         BrilaTro.DataProject.PurchaseReceiveDoc dal = new BrilaTro.DataProject.PurchaseReceiveDoc();
-                        // The data layer receives whatever the conversion left in model, which is
-                        // either the parsed list or the empty list.
                         string B = dal.Delete(model);
 
                         // Any non-empty string from the data layer counts as success and is
@@ -139,8 +136,6 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIAOutsourcingReturnBack> model = new List<LANTAVIAOutsourcingReturnBack>();
                         try
                         {
-                            // On a parse failure the data layer is still called below with the
-                            // empty list.
                             model = JsonConvert.DeserializeObject<List<LANTAVIAOutsourcingReturnBack>>(JsonData.ToString());
                         }
                         catch (Exception e)
@@ -148,6 +143,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             resultmodel.Success = false;
                             resultmodel.Message = "JSON格式不正确！";
+                            throw new Exception(resultmodel.Message);
                         }
                         BrilaTro.DataProject.OutsourcingReturnBack dal = new BrilaTro.DataProject.OutsourcingReturnBack();
                         string B = dal.Get(model);
@@ -232,6 +228,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             resultmodel.Success = false;
                             resultmodel.Message = "JSON格式不正确！";
+                            throw new Exception(resultmodel.Message);
                         }
                         BrilaTro.DataProject.OutsourcingReceiveDocNegative dal = new BrilaTro.DataProject.OutsourcingReceiveDocNegative();
                         string B = dal.Get(model);
@@ -405,6 +402,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             resultmodel.Success = false;
                             resultmodel.Message = "JSON格式不正确！";
+                            throw new Exception(resultmodel.Message);
                         }
                         BrilaTro.DataProject.PurchaseReceiveDoctNegative dal = new BrilaTro.DataProject.PurchaseReceiveDoctNegative();
                         // The approve call returns a boolean, so no data is returned to the
@@ -475,8 +473,6 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIAOutsourcingReceiveDocNegative> model = new List<LANTAVIAOutsourcingReceiveDocNegative>();
                         try
                         {
-                            // On a parse failure the data layer is still called below with the
-                            // empty list.
                             model = JsonConvert.DeserializeObject<List<LANTAVIAOutsourcingReceiveDocNegative>>(JsonData.ToString());
                         }
                         catch (Exception e)
@@ -484,6 +480,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             resultmodel.Success = false;
                             resultmodel.Message = "JSON格式不正确！";
+                            throw new Exception(resultmodel.Message);
                         }
                         BrilaTro.DataProject.OutsourcingReceiveDocNegative dal = new BrilaTro.DataProject.OutsourcingReceiveDocNegative();
                         string B = dal.Delete(model);
@@ -568,6 +565,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             resultmodel.Success = false;
                             resultmodel.Message = "JSON格式不正确！";
+                            throw new Exception(resultmodel.Message);
                         }
                         BrilaTro.DataProject.ManufactureReceiveDoc dal = new BrilaTro.DataProject.ManufactureReceiveDoc();
                         string B = dal.Get(model);
@@ -652,6 +650,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             resultmodel.Success = false;
                             resultmodel.Message = "JSON格式不正确！";
+                            throw new Exception(resultmodel.Message);
                         }
                         BrilaTro.DataProject.ManufactureReceiveDoc dal = new BrilaTro.DataProject.ManufactureReceiveDoc();
                         // A non-blank string from the data layer is taken as success and returned
@@ -735,6 +734,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             resultmodel.Success = false;
                             resultmodel.Message = "JSON格式不正确！";
+                            throw new Exception(resultmodel.Message);
                         }
                         BrilaTro.DataProject.ManufactureReceiveDoc dal = new BrilaTro.DataProject.ManufactureReceiveDoc();
                         // This entry shares the parsing and result rules of the plain create above
@@ -818,6 +818,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             resultmodel.Success = false;
                             resultmodel.Message = "JSON格式不正确！";
+                            throw new Exception(resultmodel.Message);
                         }
                         BrilaTro.DataProject.ManufactureReceiveDoc dal = new BrilaTro.DataProject.ManufactureReceiveDoc();
                         // The by-product receipt reuses the finished-goods entity type and calls
@@ -900,6 +901,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + e.ToString());
                             resultmodel.Success = false;
                             resultmodel.Message = "JSON格式不正确！";
+                            throw new Exception(resultmodel.Message);
                         }
                         BrilaTro.DataProject.ManufactureReceiveDoc dal = new BrilaTro.DataProject.ManufactureReceiveDoc();
                         // A false return gives a generic failure message and no detail from the

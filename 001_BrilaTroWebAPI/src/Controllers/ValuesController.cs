@@ -44,19 +44,14 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIABrrowDoc> jsonData = new List<LANTAVIABrrowDoc>();
                         try
                         {
-                            // If conversion fails, the exception is only logged and jsonData stays
-                            // the empty list created above. That empty list is still passed on to
-                            // ConfirmRd09W below.
                             jsonData = JsonConvert.DeserializeObject<List<LANTAVIABrrowDoc>>(JsonData.ToString());
                         }
                         catch (Exception ex)
                         {
-                            // Success and Message set here are not final. The branch below
-                            // overwrites Success, and overwrites Message when the call returns
-                            // codes.
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
                         BrrowDoc brrowDoc = new BrrowDoc();
@@ -71,9 +66,7 @@ namespace BrilaTro.WebAPI.Controllers
                         }
                         else
                         {
-                            // Message is left as it was. It is null if nothing set it, or
-                            // "JSON格式不正确！" if conversion failed above, while Data echoes the blank
-                            // return.
+                            // Message is left as it was (null), while Data echoes the blank return.
                             result.Success = false;
                             result.Data = brrowDocCodes;
                         }
@@ -146,8 +139,6 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIAReturnDoc> jsonData = new List<LANTAVIAReturnDoc>();
                         try
                         {
-                            // A conversion failure is logged and swallowed, and the empty list
-                            // from above is what ConfirmRd08W receives.
                             jsonData = JsonConvert.DeserializeObject<List<LANTAVIAReturnDoc>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -155,6 +146,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
                         ReturnDoc returnDoc = new ReturnDoc();
@@ -233,9 +225,6 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIAPurchaseRequisition> jsonData = new List<LANTAVIAPurchaseRequisition>();
                         try
                         {
-                            // On conversion failure, execution continues with an empty list, and
-                            // the "JSON格式不正确！" message survives only if Get returns an empty
-                            // string.
                             jsonData = JsonConvert.DeserializeObject<List<LANTAVIAPurchaseRequisition>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -243,6 +232,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
                         PurchaseRequisition mat = new PurchaseRequisition();
@@ -319,8 +309,7 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIAPurchaseRequisition> jsonData = new List<LANTAVIAPurchaseRequisition>();
                         try
                         {
-                            // Unlike the Get, Approve and Delete endpoints, conversion failure
-                            // here is rethrown. So CreatePurchaseRequisition never runs on bad
+                            // Conversion failure is rethrown, so CreatePurchaseRequisition never runs on bad
                             // JSON.
                             jsonData = JsonConvert.DeserializeObject<List<LANTAVIAPurchaseRequisition>>(JsonData.ToString());
                         }
@@ -407,8 +396,6 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIAPurchaseRequisition> jsonData = new List<LANTAVIAPurchaseRequisition>();
                         try
                         {
-                            // A conversion failure is swallowed, so Approve runs on an empty list.
-                            // If it then returns blank, the call reports success.
                             jsonData = JsonConvert.DeserializeObject<List<LANTAVIAPurchaseRequisition>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -416,6 +403,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
                         PurchaseRequisition mat = new PurchaseRequisition();
@@ -492,8 +480,6 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIAPurchaseRequisition> jsonData = new List<LANTAVIAPurchaseRequisition>();
                         try
                         {
-                            // A conversion failure is swallowed, and Delete receives the empty
-                            // list created above.
                             jsonData = JsonConvert.DeserializeObject<List<LANTAVIAPurchaseRequisition>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -501,6 +487,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
                         PurchaseRequisition mat = new PurchaseRequisition();
@@ -573,8 +560,6 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIAPurchaseOrder> jsonData = new List<LANTAVIAPurchaseOrder>();
                         try
                         {
-                            // A conversion failure is swallowed. GET is then called with an empty
-                            // list, and success depends only on the length of its return.
                             jsonData = JsonConvert.DeserializeObject<List<LANTAVIAPurchaseOrder>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -582,6 +567,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
                         PurchaseOrder purchaseOrder = new PurchaseOrder();
@@ -741,8 +727,6 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIAPurchaseOrder> jsonData = new List<LANTAVIAPurchaseOrder>();
                         try
                         {
-                            // A conversion failure leaves jsonData as the empty list created
-                            // above, and Approve is still called with it.
                             jsonData = JsonConvert.DeserializeObject<List<LANTAVIAPurchaseOrder>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -750,6 +734,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
                         PurchaseOrder purchaseOrder = new PurchaseOrder();
@@ -822,8 +807,6 @@ namespace BrilaTro.WebAPI.Controllers
                         List<LANTAVIAPurchaseOrder> jsonData = new List<LANTAVIAPurchaseOrder>();
                         try
                         {
-                            // A conversion failure leaves an empty list, which Delete still
-                            // receives.
                             jsonData = JsonConvert.DeserializeObject<List<LANTAVIAPurchaseOrder>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -831,6 +814,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
                         PurchaseOrder purchaseOrder = new PurchaseOrder();
@@ -904,7 +888,6 @@ namespace BrilaTro.WebAPI.Controllers
                         List<ICSPOArrive> jsonData = new List<ICSPOArrive>();
                         try
                         {
-                            // A conversion failure is swallowed, and Get runs with the empty list.
                             jsonData = JsonConvert.DeserializeObject<List<ICSPOArrive>>(JsonData.ToString());
                         }
                         catch (Exception ex)
@@ -912,6 +895,7 @@ namespace BrilaTro.WebAPI.Controllers
                             log.Error("转换失败：" + ex.ToString());
                             result.Success = false;
                             result.Message = "JSON格式不正确！";
+                            throw new Exception(result.Message);
                         }
 
                         CreatePOArrive poArrive = new CreatePOArrive();
