@@ -212,12 +212,12 @@ namespace BrilaTro.DataProject
                             dbCmd.Parameters.Add(new SqlParameter("@DepCode", (object)ICSMOIssueDocNegative.DepCode ?? DBNull.Value));
                             if (IsTimeREP == "1")
                             {
-                                // Only the month is compared, not the year. If TimeREP falls in
+                                // The year and month are compared. If TimeREP falls in
                                 // the current month and is already past, the voucher date moves to
                                 // the first day of the next month. For example, a TimeREP on day
                                 // 20 becomes day 20 + (1 - 20) = day 1, and then one month is
                                 // added.
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -236,7 +236,7 @@ namespace BrilaTro.DataProject
                                     // If the TimeREP month is earlier than the current month, the
                                     // current time is used. Otherwise TimeREP is used as it
                                     // stands.
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         dbCmd.Parameters.Add(new SqlParameter("@GETDATE",
                                             DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
@@ -309,7 +309,7 @@ namespace BrilaTro.DataProject
                                 // the current month becomes the first day of the next month. dDate
                                 // and dVeriDate keep only the yyyy-MM-dd part through CONVERT
                                 // style 23.
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -325,7 +325,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         dbCmd.Parameters.Add(new SqlParameter("@GETDATE",
                                             DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));

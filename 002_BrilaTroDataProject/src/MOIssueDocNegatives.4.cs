@@ -172,11 +172,11 @@ namespace BrilaTro.DataProject
                                 // TimeREP in the current month that is already past moves the date
                                 // to the first day of the next month, for example the 10th becomes
                                 // the 1st of the following month. A TimeREP in an earlier month
-                                // uses now. A TimeREP in a later month is used as given. Only the
-                                // month numbers are compared, not the years.
+                                // uses now. A TimeREP in a later month is used as given. The year
+                                // and month are compared together.
                                 if (IsTimeREP == "1")//制单日期与审核日期同月
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)//用户传的时间月份等于当前月份
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)//用户传的时间月份等于当前月份
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)//判断传入时间如果小于当前时间,取下月第一天
                                         { cmd_ERP.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1))); }
@@ -184,7 +184,7 @@ namespace BrilaTro.DataProject
                                     }
                                     else//用户传的时间月份不等于当前月份
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)//传入的月份小于当前月份
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)//传入的月份小于当前月份
                                         { cmd_ERP.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"))); }
                                         else { cmd_ERP.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss"))); }
                                     }
@@ -233,7 +233,7 @@ ELSE A.CRDCODE END),a.cDepCode,a.cPersonCode,@cHandler,a.cMemo,
                                 // sources stamp their headers the same way.
                                 if (IsTimeREP == "1")//制单日期与审核日期同月
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)//用户传的时间月份等于当前月份
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)//用户传的时间月份等于当前月份
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)//判断传入时间如果小于当前时间,取下月第一天
                                         { cmd_ERP.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1))); }
@@ -241,7 +241,7 @@ ELSE A.CRDCODE END),a.cDepCode,a.cPersonCode,@cHandler,a.cMemo,
                                     }
                                     else//用户传的时间月份不等于当前月份
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)//传入的月份小于当前月份
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)//传入的月份小于当前月份
                                         { cmd_ERP.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"))); }
                                         else { cmd_ERP.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss"))); }
                                     }

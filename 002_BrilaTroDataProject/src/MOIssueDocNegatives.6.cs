@@ -133,7 +133,7 @@ namespace BrilaTro.DataProject
                                 myCmd.Parameters.Add(new SqlParameter("@DepCode", item.DepCode ?? ""));
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
@@ -152,11 +152,7 @@ namespace BrilaTro.DataProject
 
                                     else
                                     {
-                                        // Only the month numbers are compared and the year is
-                                        // ignored, so a TimeREP in December compared with a
-                                        // January run takes this branch as a later month and its
-                                        // own date is used.
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             myCmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -210,7 +206,7 @@ namespace BrilaTro.DataProject
                                 myCmd.Parameters.Add(new SqlParameter("@SourceCode", item.SourceCode ?? ""));
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
@@ -224,7 +220,7 @@ namespace BrilaTro.DataProject
 
                                     else
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             myCmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }

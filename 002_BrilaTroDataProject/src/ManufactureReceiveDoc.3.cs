@@ -126,12 +126,12 @@ namespace BrilaTro.DataProject
                             // The business date either follows TimeREP or uses the current time. A
                             // TimeREP earlier in the current month moves the date to the 1st of
                             // the next month, for example 2024-03-10 becomes 2024-04-01. A later
-                            // or future date is used as is. An earlier month number falls back to
+                            // or future date is used as is. An earlier month falls back to
                             // now.
                             if (IsTimeREP == "1")
                             {
                                 //当月不填即为当月，否则为所选年月的下月1号
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -144,9 +144,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    // Only the month numbers are compared, not the years. For
-                                    // example, December against January counts as a later month.
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -238,7 +236,7 @@ namespace BrilaTro.DataProject
                                     if (IsTimeREP == "1")
                                     {
                                         //当月不填即为当月，否则为所选年月的下月1号
-                                        if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                         {
                                             if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                             {
@@ -251,7 +249,7 @@ namespace BrilaTro.DataProject
                                         }
                                         else
                                         {
-                                            if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                            if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                             {
                                                 cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                             }

@@ -113,10 +113,10 @@ namespace BrilaTro.DataProject
                             // the 1st of the next month. For example, TimeREP on the 17th gives
                             // the 1st of the following month. If TimeREP is in an earlier month,
                             // the current time is used. Otherwise TimeREP itself is used. The
-                            // comparison uses only Month, so the year is not considered.
+                            // comparison takes the year and month together.
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -129,7 +129,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -591,7 +591,7 @@ namespace BrilaTro.DataProject
                                         // document date above.
                                         if (IsTimeREP == "1")
                                         {
-                                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                             {
                                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                                 {
@@ -606,7 +606,7 @@ namespace BrilaTro.DataProject
                                             }
                                             else
                                             {
-                                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                                 {
                                                     sql = " update mom_orderdetail set CloseTime = GETDATE(),CloseDate= CONVERT(NVARCHAR(15),GETDATE(),23), CloseUser =@CloseUser,Status=4,OrgClsDate=CONVERT(NVARCHAR(15),GETDATE(),23),OrgClsTime=GETDATE() where MODId=@MODId";
                                                     DBHelper.CmdExecuteNonQuery(sql, cmd, "生产订单行关闭失败！");

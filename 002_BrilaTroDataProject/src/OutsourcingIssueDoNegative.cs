@@ -368,7 +368,7 @@ namespace BrilaTro.DataProject
                                 cmd.Parameters.Add(new SqlParameter("@cRdCode", ccode));
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                         {
@@ -381,7 +381,7 @@ namespace BrilaTro.DataProject
                                     }
                                     else
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -428,7 +428,7 @@ namespace BrilaTro.DataProject
                                 cmd.Parameters.Add(new SqlParameter("@VT_ID", VT_ID));
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                         {
@@ -441,7 +441,7 @@ namespace BrilaTro.DataProject
                                     }
                                     else
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }

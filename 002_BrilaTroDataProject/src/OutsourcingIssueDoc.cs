@@ -297,7 +297,7 @@ namespace BrilaTro.DataProject
                         object GETDATE;
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                 {
@@ -310,7 +310,7 @@ namespace BrilaTro.DataProject
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
                                     GETDATE = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                                 }

@@ -265,9 +265,7 @@ namespace BrilaTro.DataProject
 							//2023-06-05判断
 							if (IsTimeREP == "1")
 							{
-								// Only the month number of TimeREP is compared with the current
-								// month; the year does not take part in this choice.
-								if (Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
+								if (Convert.ToDateTime(TimeREP).Year == System.DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
 								{
 									//判断日期是否早于当前时间
 									if(Convert.ToDateTime(TimeREP) < System.DateTime.Now)
@@ -284,7 +282,7 @@ namespace BrilaTro.DataProject
 										cmd.Parameters.Add(new SqlParameter("@GETDATE", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
 									}
 								}
-								else if (Convert.ToDateTime(TimeREP).Month < System.DateTime.Now.Month)
+								else if (Convert.ToDateTime(TimeREP) < System.DateTime.Now)
 								{
 									cmd.Parameters.Add(new SqlParameter("@GETDATE", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
 								}

@@ -232,15 +232,15 @@ namespace BrilaTro.DataProject
                             {
                                 cmd.Parameters.Add(new SqlParameter("@dGatheringDate", dGatheringDate));
                             }
-                            // With IsTimeREP "1", the voucher date comes from TimeREP. Only months
-                            // are compared, not years. If TimeREP is in the current month and
+                            // With IsTimeREP "1", the voucher date comes from TimeREP. Year and
+                            // month are compared together. If TimeREP is in the current month and
                             // already passed, the date moves to day 1 of the next month: AddDays(1
                             // - Day) goes back to day 1, then AddMonths(1). So day 20 becomes day
                             // 1 of the following month. If TimeREP is in an earlier month, the
                             // current time is used. Otherwise TimeREP itself is used.
                             if (IsTimeREP=="1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -253,7 +253,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -371,7 +371,7 @@ namespace BrilaTro.DataProject
                                     cmd.Parameters.Add(new SqlParameter("@OOCode", (object)one1.OOCode ?? DBNull.Value));
                                     if (IsTimeREP == "1")
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                         {
                                             if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                             {
@@ -384,7 +384,7 @@ namespace BrilaTro.DataProject
                                         }
                                         else
                                         {
-                                            if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                            if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                             {
                                                 cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                             }

@@ -232,12 +232,11 @@ namespace BrilaTro.DataProject
                         // Voucher date rule when IsTimeREP is "1". If TimeREP falls in the current
                         // month and has already passed, the date becomes the first day of the next
                         // month: TimeREP 15 March 10:00 gives 1 April 10:00 (time of day kept). A
-                        // TimeREP later this month uses now. A TimeREP in an earlier month number
-                        // uses now. A TimeREP in a later month number is used as given. Only the
-                        // month number is compared, never the year.
+                        // TimeREP later this month uses now. A TimeREP in an earlier month
+                        // uses now. A TimeREP in a later month is used as given.
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
@@ -250,7 +249,7 @@ namespace BrilaTro.DataProject
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 }
@@ -372,7 +371,7 @@ namespace BrilaTro.DataProject
                                 cmd.Parameters.Add(new SqlParameter("@OOCode", item.OOCode ?? ""));
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
@@ -385,7 +384,7 @@ namespace BrilaTro.DataProject
                                     }
                                     else
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }

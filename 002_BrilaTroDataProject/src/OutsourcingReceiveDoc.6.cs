@@ -219,7 +219,7 @@ namespace BrilaTro.DataProject
                         // dnverifytime of the header. The rdrecord11 header repeats the same rule.
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
@@ -238,9 +238,9 @@ namespace BrilaTro.DataProject
                             }
                             else
                             {
-                                // Only the month numbers are compared here. An earlier month uses
+                                // An earlier month uses
                                 // the current time; otherwise the replacement date itself is used.
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 }
@@ -376,7 +376,7 @@ namespace BrilaTro.DataProject
 
                                     if (IsTimeREP == "1")
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                         {
                                             if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                             {
@@ -390,7 +390,7 @@ namespace BrilaTro.DataProject
                                         }
                                         else
                                         {
-                                            if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                            if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                             {
                                                 cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                             }

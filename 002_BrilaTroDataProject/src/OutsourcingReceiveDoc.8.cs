@@ -149,7 +149,7 @@ namespace BrilaTro.DataProject
                         cmd.Parameters.Add(new SqlParameter("@OOCode", Bill.OOCode ?? ""));
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
@@ -168,9 +168,7 @@ namespace BrilaTro.DataProject
                             else
                             {
 
-                                // Only the month numbers are compared here; the year is not
-                                // considered.
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 }

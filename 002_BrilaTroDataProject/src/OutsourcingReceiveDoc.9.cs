@@ -204,12 +204,11 @@ namespace BrilaTro.DataProject
                          // voucher date. Suppose TimeREP falls in the current month and has
                          // already passed, for example the 15th: the voucher is dated the 1st of
                          // next month. If it is later today, the current time is used. If
-                         // TimeREP's month number is lower than the current month's, the current
-                         // time is used; otherwise TimeREP itself is used. Only month numbers are
-                         // compared, so the year is ignored.
+                         // TimeREP's month is earlier than the current month, the current
+                         // time is used; otherwise TimeREP itself is used.
                          if (IsTimeREP == "1")
                          {
-                             if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                             if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                              {
                                  if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                  {
@@ -226,7 +225,7 @@ namespace BrilaTro.DataProject
                             }
                              else
                              {
-                                 if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                  {
                                      cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 }

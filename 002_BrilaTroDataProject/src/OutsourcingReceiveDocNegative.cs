@@ -341,7 +341,7 @@ namespace BrilaTro.DataProject
                             if (IsTimeREP == "1")
                             {
 
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (System.Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -354,7 +354,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));//单据日期
                                     }

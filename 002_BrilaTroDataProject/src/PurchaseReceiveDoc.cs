@@ -648,12 +648,11 @@ namespace BrilaTro.DataProject
                             oCmd.Parameters.Add(new SqlParameter("@iCreditPeriod", iCreditPeriod));
                             oCmd.Parameters.Add(new SqlParameter("@dCreditStart", dCreditStart));
                             oCmd.Parameters.Add(new SqlParameter("@dGatheringDate", dGatheringDate));
-                            // With IsTimeREP = "1", TimeREP controls the document date. Months are
-                            // compared without the year, so a TimeREP in the same month of another
-                            // year counts as "this month".
+                            // With IsTimeREP = "1", TimeREP controls the document date. Year and
+                            // month are compared together.
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -671,7 +670,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         oCmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -1742,7 +1741,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                             #endregion
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -1755,7 +1754,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         oCmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }

@@ -410,7 +410,7 @@ namespace BrilaTro.DataProject
 
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -423,7 +423,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -1166,7 +1166,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
 
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
@@ -1179,7 +1179,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                                     }
                                     else
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }

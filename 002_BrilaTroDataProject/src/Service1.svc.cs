@@ -273,7 +273,7 @@ where AllocateId in (" + allid.TrimEnd(',') + @"))a on a.sumqty>0";
                                         cmd.Parameters.Add(new SqlParameter("@RdCode", RdCode));
                                         if (IsTimeREP == "1")
                                         {
-                                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                             {
                                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                                 {
@@ -286,7 +286,7 @@ where AllocateId in (" + allid.TrimEnd(',') + @"))a on a.sumqty>0";
                                             }
                                             else
                                             {
-                                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                                 {
                                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                                 }
