@@ -810,7 +810,7 @@ namespace BrilaTro.DataProject
             {
                 throw new Exception("站点编号无效：" + value);
             }
-            return string.Format(connString, value);
+            return DBHelper.ConnectionStringFor(connString, value);
         }
 
         /// <summary>

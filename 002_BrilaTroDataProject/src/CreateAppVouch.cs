@@ -46,11 +46,11 @@ namespace BrilaTro.DataProject
         private static string WorkPointConnString(string workPoint)
         {
             // The work site is put into the template's placeholder.
-            string connStr = string.Format(connString, workPoint);
+            string connStr = DBHelper.ConnectionStringFor(connString, workPoint);
             SqlConnectionStringBuilder actual = new SqlConnectionStringBuilder(connStr);
             // A control character marks where the placeholder ends up after parsing, so each
             // expected value can be rebuilt from it.
-            SqlConnectionStringBuilder template = new SqlConnectionStringBuilder(string.Format(connString, "\u0001"));
+            SqlConnectionStringBuilder template = new SqlConnectionStringBuilder(DBHelper.ConnectionStringFor(connString, "\u0001"));
             // Every key in the template must hold exactly the template value with the work site
             // put in. A work site holding ';' or '=' cuts or changes the value it sits in, so the
             // check fails.

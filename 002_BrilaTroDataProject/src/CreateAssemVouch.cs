@@ -61,7 +61,7 @@ namespace BrilaTro.DataProject
                 {
                     // ERPConnStr is a format string. The WorkPoint is put in at {0}, so each site
                     // opens its own database.
-                    SqlCon = new SqlConnection(string.Format(connString, cEntityKey));
+                    SqlCon = new SqlConnection(DBHelper.ConnectionStringFor(connString, cEntityKey));
                     SqlCon.Open();
                     // The transaction is reached later through SqlCom.Transaction. The commit and
                     // the rollback in the catch both depend on it being set on this command.

@@ -41,7 +41,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    sqlConn = new SqlConnection(string.Format(connString, item));
+                    sqlConn = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     sqlConn.Open();
                     SqlTransaction tran = sqlConn.BeginTransaction();
                     comm = new SqlCommand();

@@ -42,8 +42,8 @@ namespace BrilaTro.DataProject
             // A fresh GUID cannot already occur in the configured string, so replacing it later
             // touches only the substituted spots.
             string marker = Guid.NewGuid().ToString("N");
-            SqlConnectionStringBuilder template = new SqlConnectionStringBuilder(string.Format(connString, marker));
-            string formatted = string.Format(connString, workPoint);
+            SqlConnectionStringBuilder template = new SqlConnectionStringBuilder(DBHelper.ConnectionStringFor(connString, marker));
+            string formatted = DBHelper.ConnectionStringFor(connString, workPoint);
             SqlConnectionStringBuilder actual = new SqlConnectionStringBuilder(formatted);
             // Only keys in the template are checked. Extra keys that appear only in the real
             // string are caught because they change the value of the key they were appended to.

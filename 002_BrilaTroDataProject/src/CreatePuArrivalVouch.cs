@@ -71,7 +71,7 @@ namespace BrilaTro.DataProject
                 {
                     // Each request opens its own connection, even when several requests share a
                     // site.
-                    conn = new SqlConnection(string.Format(connString, bill.WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, bill.WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     sqlcmd = new SqlCommand();
@@ -200,7 +200,7 @@ namespace BrilaTro.DataProject
                 var bb = Bills.Where(a => a.WorkPoint == WorkPoint).ToList(); // 拆分站点的单据集合
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     sqlcmd = new SqlCommand();
@@ -676,7 +676,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     sqlcmd = new SqlCommand();
@@ -994,7 +994,7 @@ isnull(b.cFree10,'') as cFree10
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     sqlcmd = new SqlCommand();
@@ -1065,7 +1065,7 @@ isnull(b.cFree10,'') as cFree10
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     sqlcmd = new SqlCommand();

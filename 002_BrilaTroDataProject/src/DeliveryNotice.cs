@@ -40,7 +40,7 @@ namespace BrilaTro.DataProject {
         private static string SiteConnString(string workPoint)
         {
             string marker = Guid.NewGuid().ToString("N");
-            SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(string.Format(connString, marker));
+            SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(DBHelper.ConnectionStringFor(connString, marker));
             // The keys are copied into a list first, because the loop writes back into the builder
             // while walking it.
             foreach (string key in builder.Keys.Cast<string>().ToList())

@@ -44,7 +44,7 @@ namespace BrilaTro.DataProject
                 SqlCommand objCom = new SqlCommand();
                 try
                 {
-                    objCon = new SqlConnection(string.Format(connString, comScope));//登录账套
+                    objCon = new SqlConnection(DBHelper.ConnectionStringFor(connString, comScope));//登录账套
                     objCon.Open();//打开链接
                     SqlTransaction lc = objCon.BeginTransaction();//开启事务
                     objCom = new SqlCommand();//共享事务
@@ -278,7 +278,7 @@ namespace BrilaTro.DataProject
                 SqlCommand objCom = new SqlCommand();
                 try
                 {
-                    objCon = new SqlConnection(string.Format(connString, comScope));//登录账套
+                    objCon = new SqlConnection(DBHelper.ConnectionStringFor(connString, comScope));//登录账套
                     objCon.Open();//打开链接
                     SqlTransaction lc = objCon.BeginTransaction();//开启事务
                     objCom = new SqlCommand();//共享事务
@@ -423,7 +423,7 @@ namespace BrilaTro.DataProject
                 SqlCommand objCom = new SqlCommand();
                 try
                 {
-                    objCon = new SqlConnection(string.Format(connString, comScope));//登录账套
+                    objCon = new SqlConnection(DBHelper.ConnectionStringFor(connString, comScope));//登录账套
                     objCon.Open();//打开链接
                     SqlTransaction lc = objCon.BeginTransaction();//开启事务
                     objCom = new SqlCommand();//共享事务
@@ -609,7 +609,7 @@ namespace BrilaTro.DataProject
                 SqlCommand objCom = new SqlCommand();
                 try
                 {
-                    objCon = new SqlConnection(string.Format(connString, comScope));//登录账套
+                    objCon = new SqlConnection(DBHelper.ConnectionStringFor(connString, comScope));//登录账套
                     objCon.Open();//打开链接
                     SqlTransaction lc = objCon.BeginTransaction();//开启事务
                     objCom = new SqlCommand();//共享事务
@@ -794,7 +794,7 @@ namespace BrilaTro.DataProject
                 List<string> listwo = Bills.Select(t => t.WorkPoint).Distinct().ToList();
                 foreach (string comScope in listwo)
                 {
-                    objCon = new SqlConnection(string.Format(connString, comScope));//登录账套
+                    objCon = new SqlConnection(DBHelper.ConnectionStringFor(connString, comScope));//登录账套
                     objCon.Open();//打开链接
                     SqlTransaction lc = objCon.BeginTransaction();//开启事务
                     objCom = new SqlCommand();//共享事务
@@ -863,7 +863,7 @@ namespace BrilaTro.DataProject
             {
                 foreach (string comScope in Bills.Select(t => t.WorkPoint).Distinct().ToList())
                 {
-                    objCon = new SqlConnection(string.Format(connString, comScope));//登录账套
+                    objCon = new SqlConnection(DBHelper.ConnectionStringFor(connString, comScope));//登录账套
                     objCon.Open();//打开链接
                     SqlTransaction lc = objCon.BeginTransaction();//开启事务
                     objCom = new SqlCommand();//共享事务
@@ -956,7 +956,7 @@ cFree6 自由项6,cFree7 自由项7,cFree8 自由项8,cFree9 自由项9,cFree10 
             {
                 foreach (string comScope in Bills.Select(t => t.WorkPoint).Distinct().ToList())
                 {
-                    objCon = new SqlConnection(string.Format(connString, comScope));//登录账套
+                    objCon = new SqlConnection(DBHelper.ConnectionStringFor(connString, comScope));//登录账套
                     objCon.Open();//打开链接
                     SqlTransaction lc = objCon.BeginTransaction();//开启事务
                     objCom = new SqlCommand();//共享事务
@@ -1052,7 +1052,7 @@ cFree6 自由项6,cFree7 自由项7,cFree8 自由项8,cFree9 自由项9,cFree10 
             {
                 foreach (string comScope in Bills.Select(t => t.WorkPoint).Distinct().ToList())
                 {
-                    objCon = new SqlConnection(string.Format(connString, comScope));//登录账套
+                    objCon = new SqlConnection(DBHelper.ConnectionStringFor(connString, comScope));//登录账套
                     objCon.Open();//打开链接
                     SqlTransaction lc = objCon.BeginTransaction();//开启事务
                     objCom = new SqlCommand();//共享事务
@@ -1183,7 +1183,7 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
 
             try
             {
-                objCon = new SqlConnection(string.Format(connString, Bills.WorkPoint));//登录账套
+                objCon = new SqlConnection(DBHelper.ConnectionStringFor(connString, Bills.WorkPoint));//登录账套
                 objCon.Open();//打开链接
                 SqlTransaction lc = objCon.BeginTransaction();//开启事务
                 objCom = new SqlCommand();//共享事务
@@ -1241,7 +1241,7 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                 List<string> listwo = Bills.Select(t => t.WorkPoint).Distinct().ToList();
                 foreach (string comScope in listwo)
                 {
-                    objCon = new SqlConnection(string.Format(connString, comScope));//登录账套
+                    objCon = new SqlConnection(DBHelper.ConnectionStringFor(connString, comScope));//登录账套
                     objCon.Open();//打开链接
                     SqlTransaction lc = objCon.BeginTransaction();//开启事务
                     objCom = new SqlCommand();//共享事务
@@ -1350,7 +1350,7 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                 List<string> listwo = Bills.Select(t => t.WorkPoint).Distinct().ToList();
                 foreach (string comScope in listwo)
                 {
-                    objCon = new SqlConnection(string.Format(connString, comScope));//登录账套
+                    objCon = new SqlConnection(DBHelper.ConnectionStringFor(connString, comScope));//登录账套
                     objCon.Open();//打开链接
                     SqlTransaction lc = objCon.BeginTransaction();//开启事务
                     objCom = new SqlCommand();//共享事务
@@ -1462,7 +1462,7 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                 List<string> listwo = Bills.Select(t => t.WorkPoint).Distinct().ToList();
                 foreach (string comScope in listwo)
                 {
-                    objCon = new SqlConnection(string.Format(connString, comScope));//登录账套
+                    objCon = new SqlConnection(DBHelper.ConnectionStringFor(connString, comScope));//登录账套
                     objCon.Open();//打开链接
                     SqlTransaction lc = objCon.BeginTransaction();//开启事务
                     objCom = new SqlCommand();//共享事务

@@ -33,7 +33,7 @@ namespace BrilaTro.DataProject
                 {
                     try
                     {
-                        conn = new SqlConnection(string.Format(connString, WorkPoint));
+                        conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
 
                     conn.Open();
                     SqlTransaction tx = conn.BeginTransaction();
@@ -142,7 +142,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
 
                     conn.Open();
                     SqlTransaction tx = conn.BeginTransaction();

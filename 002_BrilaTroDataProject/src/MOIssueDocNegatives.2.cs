@@ -43,7 +43,7 @@ namespace BrilaTro.DataProject
                 {
                     // connString is formatted with the WorkPoint, so each site uses its own
                     // database.
-                    db = new SqlConnection(string.Format(connString, WorkPoint));
+                    db = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     db.Open();
                     SqlTransaction mytran = db.BeginTransaction();
                     dbCmd = new SqlCommand();

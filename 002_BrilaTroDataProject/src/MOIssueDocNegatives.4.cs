@@ -40,7 +40,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn_ERP = new SqlConnection(string.Format(connString, wp));
+                    conn_ERP = new SqlConnection(DBHelper.ConnectionStringFor(connString, wp));
                     conn_ERP.Open();
                     SqlTransaction tran = conn_ERP.BeginTransaction();
                     cmd_ERP = new SqlCommand();

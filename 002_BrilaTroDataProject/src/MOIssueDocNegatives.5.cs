@@ -41,7 +41,7 @@ namespace BrilaTro.DataProject
                 {
                     // connString holds a format placeholder that the WorkPoint fills, so each
                     // plant reaches its own database.
-                    myconn = new SqlConnection(string.Format(connString, workpoint));
+                    myconn = new SqlConnection(DBHelper.ConnectionStringFor(connString, workpoint));
                     myconn.Open();
                     // Every command below, including the DBHelper calls that receive cmd, must run
                     // on this transaction. A failure anywhere then undoes the header, rows,

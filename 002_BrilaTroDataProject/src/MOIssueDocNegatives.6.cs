@@ -41,7 +41,7 @@ namespace BrilaTro.DataProject
                     #region 初始化变量
                     // connString is a format string that takes the site code, so each site is
                     // posted on its own connection and database.
-                    myCon = new SqlConnection(string.Format(connString, CRWorkpoint));
+                    myCon = new SqlConnection(DBHelper.ConnectionStringFor(connString, CRWorkpoint));
                     myCon.Open();
                     SqlTransaction myTrans = myCon.BeginTransaction();
                     myCmd = new SqlCommand();

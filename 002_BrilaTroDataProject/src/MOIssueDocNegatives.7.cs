@@ -55,7 +55,7 @@ namespace BrilaTro.DataProject
                 {
                     // connString is a format string; the site code fills its placeholder, so each
                     // site uses its own database.
-                    _Conn = new System.Data.SqlClient.SqlConnection(string.Format(connString, t));
+                    _Conn = new System.Data.SqlClient.SqlConnection(DBHelper.ConnectionStringFor(connString, t));
                     _Conn.Open();
                     System.Data.SqlClient.SqlTransaction myTrans = _Conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -226,7 +226,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    _Conn = new System.Data.SqlClient.SqlConnection(string.Format(connString, t));
+                    _Conn = new System.Data.SqlClient.SqlConnection(DBHelper.ConnectionStringFor(connString, t));
                     _Conn.Open();
                     System.Data.SqlClient.SqlTransaction myTrans = _Conn.BeginTransaction();
                     cmd = new SqlCommand();

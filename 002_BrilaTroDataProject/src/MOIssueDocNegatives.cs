@@ -41,7 +41,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, connw));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, connw));
                     conn.Open();
                     SqlTransaction tr = conn.BeginTransaction();
                     comm = new SqlCommand();

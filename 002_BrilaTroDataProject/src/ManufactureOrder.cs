@@ -40,7 +40,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    erpSqlConnection = new SqlConnection(string.Format(connString, i));
+                    erpSqlConnection = new SqlConnection(DBHelper.ConnectionStringFor(connString, i));
                     erpSqlConnection.Open();
                     SqlTransaction myTrans = erpSqlConnection.BeginTransaction();
                     cmdCmd = new SqlCommand();
@@ -158,7 +158,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    erpSqlConnection = new SqlConnection(string.Format(connString, i));
+                    erpSqlConnection = new SqlConnection(DBHelper.ConnectionStringFor(connString, i));
                     erpSqlConnection.Open();
                     SqlTransaction myTrans = erpSqlConnection.BeginTransaction();
                     cmdCmd = new SqlCommand();
@@ -539,7 +539,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    erpSqlConnection = new SqlConnection(string.Format(connString, i));
+                    erpSqlConnection = new SqlConnection(DBHelper.ConnectionStringFor(connString, i));
                     erpSqlConnection.Open();
                     SqlTransaction myTrans = erpSqlConnection.BeginTransaction();
                     cmdCmd = new SqlCommand();
@@ -761,7 +761,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    erpSqlConnection = new SqlConnection(string.Format(connString, i));
+                    erpSqlConnection = new SqlConnection(DBHelper.ConnectionStringFor(connString, i));
                     erpSqlConnection.Open();
                     SqlTransaction myTrans = erpSqlConnection.BeginTransaction();
                     cmdCmd = new SqlCommand();

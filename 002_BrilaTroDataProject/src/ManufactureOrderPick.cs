@@ -37,7 +37,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    erpSqlConnection = new SqlConnection(string.Format(connString, i));
+                    erpSqlConnection = new SqlConnection(DBHelper.ConnectionStringFor(connString, i));
                     erpSqlConnection.Open();
                     SqlTransaction myTrans = erpSqlConnection.BeginTransaction();
                     cmdCmd = new SqlCommand();

@@ -69,7 +69,7 @@ namespace BrilaTro.DataProject
                 DataSet dtPending = new DataSet();
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand();

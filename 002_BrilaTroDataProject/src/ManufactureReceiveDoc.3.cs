@@ -57,7 +57,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, workPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, workPoint));
                     conn.Open();
                     Transactioin = conn.BeginTransaction();
                     cmd = new SqlCommand();

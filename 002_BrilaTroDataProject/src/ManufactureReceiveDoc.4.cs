@@ -33,7 +33,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, wp));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, wp));
                     conn.Open();
                     SqlTransaction sqlTransaction = conn.BeginTransaction();
                     cmd = new SqlCommand();

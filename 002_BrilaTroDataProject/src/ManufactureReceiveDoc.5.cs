@@ -55,7 +55,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, item));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -153,7 +153,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, item));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();

@@ -37,7 +37,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    sqlConn = new SqlConnection(string.Format(connString, cnItem));
+                    sqlConn = new SqlConnection(DBHelper.ConnectionStringFor(connString, cnItem));
                     sqlConn.Open();
                     SqlTransaction sqlTran = sqlConn.BeginTransaction();
                     sqlCmd = new SqlCommand();

@@ -51,7 +51,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -156,7 +156,7 @@ namespace BrilaTro.DataProject
                 int detailCount = ds == null ? 0 : ds.Tables[1].Rows.Count;
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -667,7 +667,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -1130,7 +1130,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -1676,7 +1676,7 @@ update mom_moallocate set IssQty=isnull(IssQty,0)+(" + rds.Quantity.ToString() +
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -2106,7 +2106,7 @@ ReplenishQty=isnull(ReplenishQty,0)+(" + rds.Quantity.ToString() + @") where All
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -2200,7 +2200,7 @@ ReplenishQty=isnull(ReplenishQty,0)+(" + rds.Quantity.ToString() + @") where All
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();

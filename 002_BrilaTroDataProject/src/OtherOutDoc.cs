@@ -36,7 +36,7 @@ namespace BrilaTro.DataProject
                 var values = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();// 站点下单据集合
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
 
                     conn.Open();
                     SqlTransaction tx = conn.BeginTransaction();

@@ -88,7 +88,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, wpt));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, wpt));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
 
@@ -206,7 +206,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, wpt));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, wpt));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
 
@@ -936,7 +936,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, wpt));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, wpt));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
 
@@ -1088,7 +1088,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, wpt));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, wpt));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
 

@@ -76,7 +76,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, wpt));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, wpt));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
 
@@ -183,7 +183,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, wpt));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, wpt));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
 
@@ -647,7 +647,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, wpt));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, wpt));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
 
@@ -777,7 +777,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, wpt));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, wpt));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
 

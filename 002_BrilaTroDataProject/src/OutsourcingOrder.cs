@@ -46,7 +46,7 @@ namespace BrilaTro.DataProject
                 {
                     // The ConnStr setting is a format string; the WorkPoint value fills its
                     // placeholder, so each plant gets its own connection and transaction.
-                    conn = new SqlConnection(string.Format(connString, item));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     conn.Open();
                     // The transaction only wraps reads here; it is committed once all of this
                     // plant's requests succeed, or rolled back on the first failure.

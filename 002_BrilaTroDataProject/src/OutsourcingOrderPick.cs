@@ -47,7 +47,7 @@ namespace BrilaTro.DataProject
                 {
                     // ConnStr holds a placeholder that the WorkPoint fills in, so each plant is
                     // queried on its own connection and transaction.
-                    conn = new SqlConnection(string.Format(connString, item));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     conn.Open();
                     // All reads for this plant run in one transaction: committed after the last
                     // request, rolled back if any request throws.

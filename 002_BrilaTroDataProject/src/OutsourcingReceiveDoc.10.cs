@@ -52,7 +52,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, org));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, org));
                     conn.Open();
                     SqlTransaction sqlTransaction = conn.BeginTransaction();
                     cmd = new SqlCommand();

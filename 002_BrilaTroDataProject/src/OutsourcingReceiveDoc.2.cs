@@ -51,7 +51,7 @@ namespace BrilaTro.DataProject
                 try
                 {
                     // 打开账套
-                    connction = new SqlConnection(string.Format(connString, WorkPoint));
+                    connction = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     connction.Open();
                     SqlTransaction transaction = connction.BeginTransaction();
                     command = new SqlCommand();

@@ -40,7 +40,7 @@ namespace BrilaTro.DataProject
 				SqlCommand cmd = new SqlCommand();
 				try
 				{
-					conn = new SqlConnection(string.Format(connString, WorkPoint));
+					conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
 					conn.Open();
 					SqlTransaction tx = conn.BeginTransaction();
 					cmd = new SqlCommand();

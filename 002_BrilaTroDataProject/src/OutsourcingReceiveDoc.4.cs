@@ -68,7 +68,7 @@ namespace BrilaTro.DataProject
                 {
                     // connString is a format string that takes the WorkPoint, so each WorkPoint
                     // selects its own database.
-                    conn = new SqlConnection(string.Format(connString, WorkPoints));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoints));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();

@@ -69,7 +69,7 @@ namespace BrilaTro.DataProject
             // committed stay committed.
             foreach (string itemWorkPoint in Bills.Select(t => t.WorkPoint).Distinct().ToList())
             {
-                connectionString = string.Format(connString, itemWorkPoint);
+                connectionString = DBHelper.ConnectionStringFor(connString, itemWorkPoint);
                 try
                 {
                     conn = new SqlConnection(connectionString);

@@ -44,7 +44,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, Worlplindex));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, Worlplindex));
                     conn.Open(); //连接数据库 添加事务 打开事务                 
                     SqlTransaction transaction = conn.BeginTransaction();
                     cmd = new SqlCommand();

@@ -35,7 +35,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, entry));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, entry));
                     conn.Open();
                     SqlTransaction sqltrans = conn.BeginTransaction();
                     cmd = new SqlCommand();

@@ -53,7 +53,7 @@ namespace BrilaTro.DataProject
                 {
                     // Each distinct WorkPoint gets its own connection and transaction, so all
                     // bills of one plant commit or roll back together.
-                    con = new SqlConnection(string.Format(connString, workpoint));
+                    con = new SqlConnection(DBHelper.ConnectionStringFor(connString, workpoint));
                     con.Open();
                     SqlTransaction trans = con.BeginTransaction();
                     cmd = new SqlCommand();

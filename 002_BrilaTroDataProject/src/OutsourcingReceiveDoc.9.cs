@@ -43,7 +43,7 @@ namespace BrilaTro.DataProject
             foreach (var WorkPoints in Bills.Select(t=>t.WorkPoint).Distinct().ToList()) { 
             try
             {
-                conn = new SqlConnection(string.Format(connString, WorkPoints));
+                conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoints));
                 conn.Open();
                 SqlTransaction tran = conn.BeginTransaction();
                
@@ -601,7 +601,7 @@ isnull(b.cFree10,'') as cFree10
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoints));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoints));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
 

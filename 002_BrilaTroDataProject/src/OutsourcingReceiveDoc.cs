@@ -36,7 +36,7 @@ namespace BrilaTro.DataProject {
                 {
                     // The connection string is a format template; the WorkPoint fills its
                     // placeholder, so each plant is read from its own database.
-                    Conn = new SqlConnection(string.Format(connString, workpoint));
+                    Conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, workpoint));
                     Conn.Open();
                     SqlTransaction trans = Conn.BeginTransaction();
                     Cmd = new SqlCommand();

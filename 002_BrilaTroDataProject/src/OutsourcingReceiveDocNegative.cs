@@ -44,7 +44,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -168,7 +168,7 @@ namespace BrilaTro.DataProject
                 var Bill = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -717,7 +717,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -784,7 +784,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand();

@@ -65,7 +65,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, t));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, t));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand(); //启动SQL语句集合事务
@@ -174,7 +174,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, t));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, t));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand(); //启动SQL语句集合事务
@@ -412,7 +412,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, t));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, t));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand(); //启动SQL语句集合事务
@@ -486,7 +486,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, t));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, t));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand(); //启动SQL语句集合事务

@@ -2545,7 +2545,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
             }
             // connString comes from the ERPConnStr setting and is used as a format template; {0}
             // receives the work point.
-            return String.Format(connString, workPoint);
+            return DBHelper.ConnectionStringFor(connString, workPoint);
         }
 
     }

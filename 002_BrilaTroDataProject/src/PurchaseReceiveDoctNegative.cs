@@ -51,7 +51,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    con = new SqlConnection(string.Format(connString, WorkPoint));
+                    con = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     con.Open();
                     SqlTransaction tran = con.BeginTransaction();
                     cmd = new SqlCommand();
@@ -158,7 +158,7 @@ namespace BrilaTro.DataProject
                 List<LANTAVIAPurchaseReceiveDoc> Bills2 = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
                 try
                 {
-                    con = new SqlConnection(string.Format(connString, WorkPoint));
+                    con = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     con.Open();
                     SqlTransaction tran = con.BeginTransaction();
                     cmd = new SqlCommand();
@@ -976,7 +976,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
             {
                 try
                 {
-                    con = new SqlConnection(string.Format(connString, WorkPoint));
+                    con = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     con.Open();
                     SqlTransaction tran = con.BeginTransaction();
                     cmd = new SqlCommand();
@@ -1629,7 +1629,7 @@ isnull(b.cFree10,'') as cFree10
             {
                 try
                 {
-                    con = new SqlConnection(string.Format(connString, WorkPoint));
+                    con = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     con.Open();
                     SqlTransaction tran = con.BeginTransaction();
                     cmd = new SqlCommand();
@@ -1769,7 +1769,7 @@ isnull(b.cFree10,'') as cFree10
             {
                 try
                 {
-                    con = new SqlConnection(string.Format(connString, WorkPoint));
+                    con = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     con.Open();
                     SqlTransaction tran = con.BeginTransaction();
                     cmd = new SqlCommand();

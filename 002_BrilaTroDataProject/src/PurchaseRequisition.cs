@@ -41,7 +41,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, org));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, org));
                     conn.Open();
                     SqlTransaction sqlTransaction = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -139,7 +139,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, org));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, org));
                     conn.Open();
                     SqlTransaction sqlTransaction = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -322,7 +322,7 @@ select a.ID,a.cCode,a.cDepCode ,c.cDepName,a.cMaker ,a.cMakeTime ,a.cVerifier ,a
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, org));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, org));
                     conn.Open();
                     SqlTransaction sqlTransaction = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -388,7 +388,7 @@ select a.ID,a.cCode,a.cDepCode ,c.cDepName,a.cMaker ,a.cMakeTime ,a.cVerifier ,a
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, org));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, org));
                     conn.Open();
                     SqlTransaction sqlTransaction = conn.BeginTransaction();
                     cmd = new SqlCommand();

@@ -59,7 +59,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(String.Format(connString, model));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, model));
                     conn.Open();
                     SqlTransaction myTrans = conn.BeginTransaction();
                     cmd = new SqlCommand();

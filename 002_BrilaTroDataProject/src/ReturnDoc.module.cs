@@ -43,7 +43,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, item));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -441,7 +441,7 @@ isnull(b.cFree10,'') as cFree10
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, item));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand();

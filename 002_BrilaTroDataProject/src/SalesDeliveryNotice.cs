@@ -70,7 +70,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    sqlcon = new SqlConnection(string.Format(connString, item));
+                    sqlcon = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     sqlcon.Open();
                     SqlTransaction trans = sqlcon.BeginTransaction();
                     Comm = new SqlCommand();
@@ -181,7 +181,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    sqlcon = new SqlConnection(string.Format(connString, item));
+                    sqlcon = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     sqlcon.Open();
                     SqlTransaction trans = sqlcon.BeginTransaction();
                     Comm = new SqlCommand();
@@ -451,7 +451,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    sqlcon = new SqlConnection(string.Format(connString, item));
+                    sqlcon = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     sqlcon.Open();
                     SqlTransaction trans = sqlcon.BeginTransaction();
                     Comm = new SqlCommand();
@@ -675,7 +675,7 @@ left join (select AutoID,iDLsID from rdrecords32) b on a.iDLsID=b.iDLsID
             {
                 try
                 {
-                    sqlcon = new SqlConnection(string.Format(connString, item));
+                    sqlcon = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     sqlcon.Open();
                     SqlTransaction trans = sqlcon.BeginTransaction();
                     Comm = new SqlCommand();
@@ -747,7 +747,7 @@ left join (select AutoID,iDLsID from rdrecords32) b on a.iDLsID=b.iDLsID
             {
                 try
                 {
-                    sqlcon = new SqlConnection(string.Format(connString, item));
+                    sqlcon = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     sqlcon.Open();
                     SqlTransaction trans = sqlcon.BeginTransaction();
                     Comm = new SqlCommand();

@@ -1087,8 +1087,8 @@ INSERT INTO dbo.SO_SOMain_extradefine
             // template with it shows which parts of each connection-string key come from the
             // placeholder.
             string marker = Guid.NewGuid().ToString("N");
-            SqlConnectionStringBuilder template = new SqlConnectionStringBuilder(string.Format(connString, marker));
-            string result = string.Format(connString, workPoint);
+            SqlConnectionStringBuilder template = new SqlConnectionStringBuilder(DBHelper.ConnectionStringFor(connString, marker));
+            string result = DBHelper.ConnectionStringFor(connString, workPoint);
             SqlConnectionStringBuilder actual = new SqlConnectionStringBuilder(result);
             // Every key must equal the template value with only the marker replaced by the site.
             // If the site text changes any other key or value (for example by adding its own

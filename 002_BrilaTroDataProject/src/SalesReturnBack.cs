@@ -50,7 +50,7 @@ namespace BrilaTro.DataProject
                 {
                     // connString is a format template, and the site code is substituted into it to
                     // reach that site's database.
-                    conn = new SqlConnection(string.Format(connString, sWorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, sWorkPoint));
                     conn.Open();
                     SqlTransaction transaction = conn.BeginTransaction();
                     cmd = new SqlCommand();

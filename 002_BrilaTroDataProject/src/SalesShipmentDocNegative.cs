@@ -923,13 +923,7 @@ isnull(b.cFree10,'') as cFree10,b.cDefine33 as LogIds
 
         private static string ConnectionStringFor(string workPoint)
         {
-            DbConnectionStringBuilder template = new DbConnectionStringBuilder { ConnectionString = connString };
-            DbConnectionStringBuilder builder = new DbConnectionStringBuilder();
-            foreach (string key in template.Keys)
-            {
-                builder[key] = string.Format(Convert.ToString(template[key]), workPoint);
-            }
-            return builder.ConnectionString;
+            return DBHelper.ConnectionStringFor(connString, workPoint);
         }
     }
 }

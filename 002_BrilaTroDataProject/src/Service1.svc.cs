@@ -40,7 +40,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, item));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     conn.Open();
                     SqlTransaction transaction = conn.BeginTransaction();
                     cmd = new SqlCommand();

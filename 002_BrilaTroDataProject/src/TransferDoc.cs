@@ -66,7 +66,7 @@ namespace BrilaTro.DataProject
                 try
                 {
                     List<LANTAVIATransferDoc> bills = Bills.Where(a => a.WorkPoint == workpoint).ToList();
-                    conn = new SqlConnection(string.Format(connString, workpoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, workpoint));
                     conn.Open();
                     SqlTransaction st = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -518,7 +518,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, workpoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, workpoint));
                     conn.Open();
                     SqlTransaction st = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -1034,7 +1034,7 @@ isnull(b.cFree10,'') as cFree10
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, workpoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, workpoint));
                     conn.Open();
                     SqlTransaction st = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -1582,7 +1582,7 @@ isnull(b.cFree10,'') as cFree10
                 try
                 {
 
-                    conn = new SqlConnection(string.Format(connString, workpoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, workpoint));
                     conn.Open();
                     SqlTransaction st = conn.BeginTransaction();
                     cmd = new SqlCommand();

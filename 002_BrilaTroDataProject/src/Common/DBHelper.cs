@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
+using System.Data.Common;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
@@ -18,6 +19,22 @@ namespace BrilaTro.Common
     public static class DBHelper
     {
         #region The caller's SQL
+
+        /// <summary>
+        /// The connection string of a WorkPoint's database, as SalesShipmentDocNegative builds it:
+        /// the WorkPoint fills {0} in each value of the template, so it stays one value and sets
+        /// no other key.
+        /// </summary>
+        public static string ConnectionStringFor(string connString, string workPoint)
+        {
+            DbConnectionStringBuilder template = new DbConnectionStringBuilder { ConnectionString = connString };
+            DbConnectionStringBuilder builder = new DbConnectionStringBuilder();
+            foreach (string key in template.Keys)
+            {
+                builder[key] = string.Format(Convert.ToString(template[key]), workPoint);
+            }
+            return builder.ConnectionString;
+        }
 
         /// <summary>
         /// Runs the caller's query and returns its first result set.
