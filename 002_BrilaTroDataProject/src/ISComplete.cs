@@ -1469,7 +1469,7 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                     objCom.Transaction = lc;
                     objCom.Connection = objCon;
                     //循环发送表体
-                    foreach (var item in Bills)
+                    foreach (var item in Bills.Where(t => t.WorkPoint == comScope))
                     {
                         string strcPTCode = string.Empty;
 
