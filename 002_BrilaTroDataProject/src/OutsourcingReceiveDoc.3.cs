@@ -49,6 +49,7 @@ namespace BrilaTro.DataProject
 
 					foreach (LANTAVIAOutsourcingReceiveDoc receiptCommon in Bills)
 					{
+						SvenCode = "";
 						// The line count is taken from every bill, including bills of other
 						// accounts, but it is only used for the bill being processed.
 						amout = receiptCommon.details.Count();
@@ -161,9 +162,8 @@ namespace BrilaTro.DataProject
 								DataTable dte = DBHelper.SQlReturnData(st, cmd);
 								if (dte != null && dte.Rows.Count > 0)
 								{
-									// SvenCode is declared outside the loops, so a value set here
-									// is kept for later bills that are not proxy purchases. It is
-									// passed to the stock update.
+									// SvenCode is reset for each bill and passed to the stock
+									// update.
 									SvenCode = dte.Rows[0][1].ToString();
 									Scount = 0;
 									st = @"SELECT cWhCode  FROM Warehouse WHERE bProxyWh ='1'   ";
@@ -355,7 +355,7 @@ namespace BrilaTro.DataProject
   		c.cVenCode,a.Autoid,0,0,0,0,
   		0,a.iTaxRate,0,0,1,d.cCode,0,
   		0,0,0,1,c.cCode,
-  		c.dDate,0,0,0,@irowno,0,@cBatch,a.iCost*convert(decimal, @iQuantity),a.iCost,@cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
+  		c.dDate,0,0,0,@irowno,0,@cBatch,a.iCost*@iQuantity,a.iCost,@cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
   FROM dbo.PU_ArrivalVouchs a LEFT JOIN dbo.OM_MODetails b ON a.iPOsID=b.MODetailsID
   INNER JOIN dbo.OM_MOMain d ON b.MOID=d.MOID
   INNER JOIN dbo.PU_ArrivalVouch c ON a.ID=c.ID where a.Autoid=@ODNDetailID

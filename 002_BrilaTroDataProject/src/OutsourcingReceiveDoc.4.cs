@@ -510,7 +510,7 @@ namespace BrilaTro.DataProject
   		@VenCode,(select autoid from PU_ArrivalVouchs a left join PU_ArrivalVouch b on a.ID=b.ID where b.cCode=@ODNCode and a.ivouchrowno=@ODNSequence),null,null,null,null,
   		null,a.iPerTaxRate,null,null,1,d.ccode,0,
   		0,0,0,1,'',
-  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice *convert(decimal, @iQuantity),a.iNatUnitPrice ,
+  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice * @iQuantity,a.iNatUnitPrice ,
         @cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
   FROM dbo.OM_MODetails a
   INNER JOIN dbo.OM_MOMain d ON a.MOID=d.MOID
@@ -538,7 +538,7 @@ namespace BrilaTro.DataProject
   		@VenCode,'',0,0,0,0,
   		0,a.iPerTaxRate,0,0,1,d.ccode,0,
   		0,0,0,1,'',
-  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice *convert(decimal, @iQuantity),a.iNatUnitPrice ,
+  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice * @iQuantity,a.iNatUnitPrice ,
         @cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
   FROM dbo.OM_MODetails a
   INNER JOIN dbo.OM_MOMain d ON a.MOID=d.MOID

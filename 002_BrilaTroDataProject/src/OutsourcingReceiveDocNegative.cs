@@ -421,7 +421,7 @@ namespace BrilaTro.DataProject
   		c.cVenCode,a.Autoid,0,0,0,0,
   		0,a.iTaxRate,0,0,1,d.cCode,0,
   		0,0,0,1,c.cCode,
-  		c.dDate,0,0,0,@irowno,0,@cBatch,a.iCost*convert(decimal, @iQuantity),a.iCost,@cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
+  		c.dDate,0,0,0,@irowno,0,@cBatch,a.iCost*@iQuantity,a.iCost,@cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
   FROM dbo.PU_ArrivalVouchs a LEFT JOIN dbo.OM_MODetails b ON a.iPOsID=b.MODetailsID
   INNER JOIN dbo.OM_MOMain d ON b.MOID=d.MOID
   INNER JOIN dbo.PU_ArrivalVouch c ON a.ID=c.ID where a.Autoid=@ODNRTDetailID

@@ -318,6 +318,7 @@ namespace BrilaTro.DataProject
                     }
                     foreach (LANTAVIAPurchaseReceiveDoc _POArriveMainInfo in bills)
                     {
+                        venCode = "";
                         string sql;
                         LstId = "";
                         if (isArrange == "是")
@@ -419,8 +420,7 @@ namespace BrilaTro.DataProject
                             {
                                 // For proxy purchases the vendor code is remembered and later
                                 // passed to the stock update as the VMI vendor. venCode is
-                                // declared outside the bill loop, so a later bill without a proxy
-                                // order keeps the previous bill's vendor.
+                                // reset for each bill.
                                 venCode = result.Rows[0][1].ToString();
                                 CShoNum = 0;
                                 sql = "SELECT cWhCode  FROM Warehouse WHERE bProxyWh ='1'   ";
@@ -1511,6 +1511,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                     }
                     foreach (LANTAVIAPurchaseReceiveDoc _POArriveMainInfo in bills)
                     {
+                        venCode = "";
                         if (isArrange == "是")
                         {
                             if (!DBHelper.IsInventoryConsolidation(oCmd, _POArriveMainInfo.WorkPoint))

@@ -196,6 +196,7 @@ namespace BrilaTro.DataProject
                     }
                     foreach (var Bill in Bills2)
                     {
+                        by = "";
                         string ids = "";
                         if (isArrange == "是")
                         {
@@ -984,6 +985,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                     cmd.Connection = con;
                     foreach (var Bill in Bills)
                     {
+                        by = "";
                         string ids = "";
                         if (WorkPoint == Bill.WorkPoint)
                         {
