@@ -114,7 +114,7 @@ namespace BrilaTro.DataProject
                         }
                         // Takes the part after the first underscore of the WorkPoint. A WorkPoint
                         // without '_' throws here and rolls back the site.
-                        ERPDB = Bill.WorkPoint.Split('_')[1];
+                        string ERPDB = Bill.WorkPoint.Split('_')[1];
                         var RDNAME=CRNALL.Split('~');
                         string cRdCode = RDNAME[0];
                         string HMCode = RDNAME[1];
@@ -513,7 +513,7 @@ namespace BrilaTro.DataProject
                             if (DBHelper.IsInventoryConsolidation(cmd, Bill.WorkPoint) == false)
                                 throw new Exception("U8正在整理现存量，请稍后再试");
                         }
-                        ERPDB = Bill.WorkPoint.Split('_')[1];
+                        string ERPDB = Bill.WorkPoint.Split('_')[1];
                         var RDNAME = CRNALL.Split('~');
                         string cRdCode = RDNAME[0];
                         string HMCode = RDNAME[1];

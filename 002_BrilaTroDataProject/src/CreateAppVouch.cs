@@ -219,7 +219,7 @@ namespace BrilaTro.DataProject
                             LANTAVIAUserInfo userinfo = new LANTAVIAUserInfo();
                             userinfo = DBHelper.GetPersonInfo(info.User, comm);
                             //得到主表ID
-                            ERPDB = info.WorkPoint.Split('_')[1];//账套
+                            string ERPDB = info.WorkPoint.Split('_')[1];//账套
                             // The header and line ID counters for this voucher type are read for
                             // the account.
                             DataTable dtID = DBHelper.SQlReturnData("SELECT * FROM UFSystem..UA_Identity where cVouchType='PU_AppVouch' and cacc_id='" + SqlText(ERPDB) + "'", null);

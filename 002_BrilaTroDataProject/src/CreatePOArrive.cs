@@ -355,7 +355,7 @@ namespace BrilaTro.DataProject
                         // WorkPoint must contain an underscore. The part after the first '_' is
                         // used as the database name, and a value without '_' throws
                         // IndexOutOfRangeException.
-                        ERPDB = item.WorkPoint.Split('_')[1];
+                        string ERPDB = item.WorkPoint.Split('_')[1];
                         DateTime time = DateTime.Now;
                         // Asks for one header ID and Dlen line IDs. Lines take iChildId,
                         // iChildId-1, and so on, one per detail, because IDs is decremented after

@@ -255,7 +255,7 @@ namespace BrilaTro.DataProject
                             // WorkPoint must contain '_'. The database name is the text after the
                             // first underscore; for example, "A_DB01" gives "DB01". A WorkPoint
                             // without '_' throws IndexOutOfRange.
-                            ERPDB = imp.WorkPoint.Split('_')[1];
+                            string ERPDB = imp.WorkPoint.Split('_')[1];
                             VouchKey key = new VouchKey();
                             // CRNALL must have at least three '~' parts, or the index access
                             // throws.
@@ -707,7 +707,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
 
                                 // The same '_' rule applies: the database name is the text after
                                 // the first underscore of WorkPoint.
-                                ERPDB = imp.WorkPoint.Split('_')[1];
+                                string ERPDB = imp.WorkPoint.Split('_')[1];
                                 string str = "";
                                 VouchKey key = new VouchKey();
                                 string[] arrstr = CRNALL.Split('~');

@@ -218,7 +218,7 @@ namespace BrilaTro.DataProject {
                         cardNumber = bill.details.Count();
                         // The static ERPDB is overwritten with the second '_' segment of
                         // WorkPoint. A WorkPoint without '_' throws IndexOutOfRangeException here.
-                        ERPDB = bill.WorkPoint.Split('_')[1];
+                        string ERPDB = bill.WorkPoint.Split('_')[1];
                         #region 取值
                         // When the "isArrange" setting is "是", creation is refused while the
                         // inventory consolidation check reports false.

@@ -107,7 +107,7 @@ namespace BrilaTro.DataProject
                         }
                         // WorkPoint must contain '_'. The part after the first '_' is the ERP
                         // database name, and a WorkPoint without '_' throws here.
-                        ERPDB = ICSMOIssueDocNegative.WorkPoint.Split('_')[1];
+                        string ERPDB = ICSMOIssueDocNegative.WorkPoint.Split('_')[1];
                         // CRNALL must hold at least three '~'-separated parts, in this order: the
                         // receive/dispatch code name, the card number name and the ID name for
                         // GetAllCode.

@@ -65,7 +65,7 @@ namespace BrilaTro.DataProject
                             // The ERP database name is the part of WorkPoint after the first
                             // underscore. A WorkPoint with no underscore throws here, inside the
                             // transaction.
-                            ERPDB = item.WorkPoint.Split('_')[1];
+                            string ERPDB = item.WorkPoint.Split('_')[1];
                             // CRNALL must have at least three '~'-separated parts: the department
                             // code, the number code and the source type.
                             string[] CRNs = CRNALL.Split('~');

@@ -76,7 +76,7 @@ namespace BrilaTro.DataProject
                             // WorkPoint must contain an underscore. The part after the first one
                             // is taken as the database name, and a value with no underscore throws
                             // IndexOutOfRangeException.
-                            ERPDB = Bill.WorkPoint.Split('_')[1];
+                            string ERPDB = Bill.WorkPoint.Split('_')[1];
                             // CRNALL must hold at least three parts separated by '~'. In order
                             // they are the voucher setting, the card number and the VT_ID used to
                             // reserve ids.

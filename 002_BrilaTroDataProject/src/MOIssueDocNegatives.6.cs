@@ -72,7 +72,7 @@ namespace BrilaTro.DataProject
                             // WorkPoint must contain an underscore; the part after the first one
                             // is taken as the ERP database name. A value without an underscore
                             // throws and rolls back the site.
-                            ERPDB = item.WorkPoint.Split('_')[1];
+                            string ERPDB = item.WorkPoint.Split('_')[1];
                             #region 获取单号和单据种类
                             // CRNALL must hold at least three '~'-separated parts: the card
                             // number, the permission table and the voucher template ID, in that

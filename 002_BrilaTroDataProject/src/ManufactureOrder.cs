@@ -175,7 +175,7 @@ namespace BrilaTro.DataProject
                         personinfo = DBHelper.GetPersonInfo(order.User, cmdCmd);
                         
                         count = order.details.Count();
-                        ERPDB = order.WorkPoint.Split('_')[1];
+                        string ERPDB = order.WorkPoint.Split('_')[1];
                         Dictionary<string, int> FvInterIDs = new Dictionary<string, int>();
                         FvInterIDs = DBHelper.GetAllCode(ERPDB ?? string.Empty, "mom_order", count.ToString() ?? string.Empty, order.WorkPoint, cmdCmd);
                         var FinterID = Convert.ToInt32(FvInterIDs["iFatherId"].ToString());
@@ -558,7 +558,7 @@ namespace BrilaTro.DataProject
                         personinfo = DBHelper.GetPersonInfo(order.User, cmdCmd);
 
                         count = order.details.Count();
-                        ERPDB = order.WorkPoint.Split('_')[1];
+                        string ERPDB = order.WorkPoint.Split('_')[1];
                         Dictionary<string, int> FvInterIDs = new Dictionary<string, int>();
                         FvInterIDs = DBHelper.GetAllCode(ERPDB ?? string.Empty, "mom_order", count.ToString() ?? string.Empty, order.WorkPoint, cmdCmd);
                         var FinterID1 = Convert.ToInt32(FvInterIDs["iFatherId"].ToString());

@@ -77,7 +77,7 @@ namespace BrilaTro.DataProject
                         int MoDId = Convert.ToInt32(orderdetail.Rows[0]["MoDId"]);
                         int SortSeq = Convert.ToInt32(orderdetail.Rows[0]["MaxSortSeq"]);
 
-                        ERPDB = order.WorkPoint.Split('_')[1];
+                        string ERPDB = order.WorkPoint.Split('_')[1];
                         Dictionary<string, int> AllocateIDs = DBHelper.GetAllCode(ERPDB ?? string.Empty, "mom_moallocate", order.details.Count.ToString(), order.WorkPoint, cmdCmd);
                         int AllocateId = Convert.ToInt32(AllocateIDs["iChildId"].ToString());
 

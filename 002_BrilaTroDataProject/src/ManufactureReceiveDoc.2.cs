@@ -167,7 +167,7 @@ namespace BrilaTro.DataProject
                         // WorkPoint must hold an underscore, and the part after the first one is
                         // used as the ERP database name. Without an underscore, the [1] index
                         // throws.
-                        ERPDB = d.WorkPoint.Split('_')[1];
+                        string ERPDB = d.WorkPoint.Split('_')[1];
                         // CRNALL and CRNA each need at least three '~'-separated parts: the rd
                         // code, the main key and the detail key. Fewer parts throw here.
                         var CRN = CRNALL.Split('~');

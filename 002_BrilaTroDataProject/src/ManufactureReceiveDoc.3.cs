@@ -80,7 +80,7 @@ namespace BrilaTro.DataProject
                             // WorkPoint must contain an underscore. The part after the first
                             // underscore names the ERP account database, and a value without one
                             // throws IndexOutOfRange.
-                            ERPDB = model.WorkPoint.Split('_')[1];
+                            string ERPDB = model.WorkPoint.Split('_')[1];
                             //生产入库单
 
                             //单据代码

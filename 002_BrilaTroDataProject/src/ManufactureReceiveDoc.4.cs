@@ -53,7 +53,7 @@ namespace BrilaTro.DataProject
                             }
                             // WorkPoint must hold an '_' with the ERP database name after it.
                             // Without one, indexing [1] throws IndexOutOfRangeException.
-                            ERPDB = MManufacturing.WorkPoint.Split('_')[1];
+                            string ERPDB = MManufacturing.WorkPoint.Split('_')[1];
                             // CRNALL must hold at least three '~'-separated parts: type code,
                             // receipt voucher code and the code passed on to GetAllCode.
                             string[] vouchconstr = CRNALL.Split('~'); ;

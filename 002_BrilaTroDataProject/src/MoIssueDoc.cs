@@ -203,7 +203,7 @@ namespace BrilaTro.DataProject
                         LANTAVIAUserInfo UserInfo = new LANTAVIAUserInfo();
                         UserInfo = DBHelper.GetPersonInfo(info.User, cmd);
                         iDetailsCount = info.details.Count();
-                        ERPDB = info.WorkPoint.Split('_')[1];
+                        string ERPDB = info.WorkPoint.Split('_')[1];
                         if (isArrange == "是")
                         {
                             if (!DBHelper.IsInventoryConsolidation(cmd, info.WorkPoint))
@@ -681,7 +681,7 @@ namespace BrilaTro.DataProject
                             LANTAVIAUserInfo UserInfo = new LANTAVIAUserInfo();
                             UserInfo = DBHelper.GetPersonInfo(info.User, cmd);
                             iDetailsCount = info.details.Count();
-                            ERPDB = info.WorkPoint.Split('_')[1];
+                            string ERPDB = info.WorkPoint.Split('_')[1];
                             if (isArrange == "是")
                             {
                                 if (!DBHelper.IsInventoryConsolidation(cmd, info.WorkPoint))
@@ -1143,7 +1143,7 @@ namespace BrilaTro.DataProject
                         iDetailsCount = info.details.Count();
                         if (WorkPoint == info.WorkPoint)
                         {
-                            ERPDB = info.WorkPoint.Split('_')[1];
+                            string ERPDB = info.WorkPoint.Split('_')[1];
                             if (isArrange == "是")
                             {
                                 if (!DBHelper.IsInventoryConsolidation(cmd, info.WorkPoint))
@@ -1689,7 +1689,7 @@ update mom_moallocate set IssQty=isnull(IssQty,0)+(" + rds.Quantity.ToString() +
                         iDetailsCount = info.details.Count();
                         if (WorkPoint == info.WorkPoint)
                         {
-                            ERPDB = info.WorkPoint.Split('_')[1];
+                            string ERPDB = info.WorkPoint.Split('_')[1];
                             if (isArrange == "是")
                             {
                                 if (!DBHelper.IsInventoryConsolidation(cmd, info.WorkPoint))

@@ -198,7 +198,7 @@ namespace BrilaTro.DataProject
                         {
                             continue;
                         }
-                        ERPDB = t.WorkPoint.Split('_')[1];
+                        string ERPDB = t.WorkPoint.Split('_')[1];
                         if (isArrange == "是")
                         {
                             if (!DBHelper.IsInventoryConsolidation(cmd, t.WorkPoint))

@@ -109,7 +109,7 @@ namespace BrilaTro.DataProject
                             // WorkPoint must contain an underscore. The part after the first
                             // underscore is used as the database name, so a value without one
                             // throws and fails the group.
-                            ERPDB = LANTAVIAData.WorkPoint.Split('_')[1];
+                            string ERPDB = LANTAVIAData.WorkPoint.Split('_')[1];
                             //获取当前登录人的在U8的cUserID
                             LANTAVIAUserInfo cUserID = new LANTAVIAUserInfo();
                             cUserID = DBHelper.GetPersonInfo(LANTAVIAData.User, command);

@@ -56,7 +56,7 @@ namespace BrilaTro.DataProject
 						if (WorkPoint == receiptCommon.WorkPoint)
 						{
 							//公司账套确定
-							ERPDB = receiptCommon.WorkPoint.Split('_')[1];//账套信息
+							string ERPDB = receiptCommon.WorkPoint.Split('_')[1];//账套信息
 							#region 获取本次生成需要的流水号CRNALL
 							// CRNALL must hold three parts separated by '~': the RD id key, the
 							// number rule and the procedure name.

@@ -90,7 +90,7 @@ namespace BrilaTro.DataProject
                             // The WorkPoint must contain an underscore; ERPDB is the part after
                             // the first one. A WorkPoint without an underscore throws
                             // IndexOutOfRangeException, which rolls back the group.
-                            ERPDB = one1.WorkPoint.Split('_')[1];
+                            string ERPDB = one1.WorkPoint.Split('_')[1];
                             LANTAVIAUserInfo userInfo = new LANTAVIAUserInfo();
                             //根据单子上的制单人代码查找人员
                             userInfo = DBHelper.GetPersonInfo(one1.User, cmd);

@@ -103,7 +103,7 @@ namespace BrilaTro.DataProject
                         // The database name is the part of WorkPoint after the first underscore. A
                         // WorkPoint without an underscore throws IndexOutOfRangeException here,
                         // and the site transaction is rolled back.
-                        ERPDB = item.WorkPoint.Split('_')[1];
+                        string ERPDB = item.WorkPoint.Split('_')[1];
 
                         //出库人员信息
                         LANTAVIAUserInfo user = new LANTAVIAUserInfo();

@@ -68,7 +68,7 @@ namespace BrilaTro.DataProject
                         // WorkPoint must contain '_'. The second segment is used as the ERP
                         // database name, and a value without '_' throws IndexOutOfRangeException.
                         string[] str = r.WorkPoint.Split(new char[] { '_' });
-                        ERPDB = str[1];
+                        string ERPDB = str[1];
                         LANTAVIAUserInfo UserInfo = new LANTAVIAUserInfo();
                         UserInfo = DBHelper.GetPersonInfo(r.User, cmd);
                         // TCRNALL and TCRNA must each hold three '~'-separated parts: the

@@ -60,7 +60,7 @@ namespace BrilaTro.DataProject
                                 }
                             }
                             //****1 根据传入工厂名 判断是连哪个帐套
-                            ERPDB = Bill.WorkPoint.Split(Convert.ToChar("_"))[1];
+                            string ERPDB = Bill.WorkPoint.Split(Convert.ToChar("_"))[1];
                             //****2 获取是哪个人传入的
                             LANTAVIAUserInfo info = new LANTAVIAUserInfo();
                             info = DBHelper.GetPersonInfo(Bill.User, cmd);

@@ -74,7 +74,7 @@ namespace BrilaTro.DataProject
                             }
                         }
                         //这样做的目的是防止调用方错误上传不同工厂的数据导致编号重复
-                        ERPDB = Bill.WorkPoint.Split('_')[1];
+                        string ERPDB = Bill.WorkPoint.Split('_')[1];
 
                         LANTAVIAUserInfo currentUser = new LANTAVIAUserInfo();
                         currentUser = DBHelper.GetPersonInfo(Bill.User, cmd);

@@ -71,7 +71,7 @@ namespace BrilaTro.DataProject
                     }
                 // The ERP database name is the part of WorkPoint after the first underscore. A
                 // WorkPoint with no underscore throws IndexOutOfRangeException here.
-                ERPDB = ReceiveDoc.WorkPoint.Split('_')[1];
+                string ERPDB = ReceiveDoc.WorkPoint.Split('_')[1];
               
                 LANTAVIAUserInfo HandlerUser = new LANTAVIAUserInfo();
                 HandlerUser = DBHelper.GetPersonInfo(ReceiveDoc.User, cmd);

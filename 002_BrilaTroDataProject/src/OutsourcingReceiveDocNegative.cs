@@ -209,7 +209,7 @@ namespace BrilaTro.DataProject
                         n = Single.details.Count();
                         if (WorkPoint == Single.WorkPoint)
                         {
-                            ERPDB = Single.WorkPoint.Split('_')[1];
+                            string ERPDB = Single.WorkPoint.Split('_')[1];
                             if (isArrange == "是" && !DBHelper.IsInventoryConsolidation(cmd, Single.WorkPoint))
                             {
 

@@ -187,7 +187,7 @@ namespace BrilaTro.DataProject
                         if (t != info.WorkPoint) continue;
                         var user = new LANTAVIAUserInfo();
                         user = DBHelper.GetPersonInfo(info.User, cmd);
-                        ERPDB = info.WorkPoint.Split('_')[1];
+                        string ERPDB = info.WorkPoint.Split('_')[1];
                         #region SQL语句拼接
                         //获取第表体编码
 

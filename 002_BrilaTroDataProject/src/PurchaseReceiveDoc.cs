@@ -332,7 +332,7 @@ namespace BrilaTro.DataProject
                         // ERPDB is a static field and is overwritten here with the second
                         // '_'-separated part of the work point. For example, "001_ABC_2020" gives
                         // "ABC". A work point without '_' throws IndexOutOfRangeException.
-                        ERPDB = _POArriveMainInfo.WorkPoint.Split(new char[] { '_' })[1];
+                        string ERPDB = _POArriveMainInfo.WorkPoint.Split(new char[] { '_' })[1];
 
                         int Amount = (int)_POArriveMainInfo.details.Count();
                         LANTAVIAUserInfo personInfo = new LANTAVIAUserInfo();
@@ -1520,7 +1520,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                             }
                         }
 
-                        ERPDB = _POArriveMainInfo.WorkPoint.Split(new char[] { '_' })[1];
+                        string ERPDB = _POArriveMainInfo.WorkPoint.Split(new char[] { '_' })[1];
 
                         int Amount = (int)_POArriveMainInfo.details.Count();
                         String sql;

@@ -205,7 +205,7 @@ namespace BrilaTro.DataProject
                                 throw new Exception("U8正在整理现存量，请稍后再试");
                             }
                         }
-                        ERPDB = Bill.WorkPoint.Split('_')[1];
+                        string ERPDB = Bill.WorkPoint.Split('_')[1];
 
                         rowcount = (Bill.details).Count();
                         LANTAVIAUserInfo userinfo = new LANTAVIAUserInfo();
@@ -996,7 +996,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                                     throw new Exception("U8正在整理现存量，请稍后再试");
                                 }
                             }
-                            ERPDB = Bill.WorkPoint.Split('_')[1];
+                            string ERPDB = Bill.WorkPoint.Split('_')[1];
 
                             rowcount = (Bill.details).Count();
                             LANTAVIAUserInfo userinfo = new LANTAVIAUserInfo();
@@ -1648,7 +1648,6 @@ isnull(b.cFree10,'') as cFree10
                                 throw new Exception("U8正在整理现存量，请稍后再试");
                             }
                         }
-                        ERPDB = info.WorkPoint.Split('_')[1];
 
                         LANTAVIAUserInfo userinfo = new LANTAVIAUserInfo();
                         userinfo = DBHelper.GetPersonInfo(info.User, cmd);

@@ -152,7 +152,7 @@ namespace BrilaTro.DataProject
                             continue;
                         }
                         cmd.CommandTimeout = 300;
-                        ERPDB = item.WorkPoint.Split('_')[1];
+                        string ERPDB = item.WorkPoint.Split('_')[1];
                         var keyvaue = DBHelper.GetAllCode(ERPDB == null ? "" : ERPDB, "PuApp", rowsnum.ToString() == null ? "" : rowsnum.ToString(), item.WorkPoint, cmd);
                         int ID = Convert.ToInt32(keyvaue["iFatherId"].ToString());
                         int AutoID = Convert.ToInt32(keyvaue["iChildId"].ToString());

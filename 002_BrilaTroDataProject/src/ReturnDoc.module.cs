@@ -67,7 +67,7 @@ namespace BrilaTro.DataProject
                             // The part after the first underscore of WorkPoint names the ERP
                             // database used for code allocation. A WorkPoint with no underscore
                             // throws here and rolls back the site.
-                            ERPDB = t.WorkPoint.Split('_')[1];
+                            string ERPDB = t.WorkPoint.Split('_')[1];
                             detailCount = t.details.Count();
                             // ReturnCRDNAME must hold at least three '~'-separated parts:
                             // receive/dispatch type, card name, and the code key for ID
@@ -459,7 +459,7 @@ isnull(b.cFree10,'') as cFree10
                                     throw new Exception("U8正在整理现存量，请稍后再试");
                                 }
                             }
-                            ERPDB = t.WorkPoint.Split('_')[1];
+                            string ERPDB = t.WorkPoint.Split('_')[1];
                             detailCount = t.details.Count();
                             var dsr = CRNALL.Split('~');
                             var RdsType = dsr[0];

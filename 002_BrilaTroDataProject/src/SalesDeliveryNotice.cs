@@ -194,7 +194,7 @@ namespace BrilaTro.DataProject
                         {
                             LANTAVIAUserInfo userinfo = new LANTAVIAUserInfo();
                             userinfo = DBHelper.GetPersonInfo(info.User, Comm);
-                            ERPDB = info.WorkPoint.Split('_')[1];
+                            string ERPDB = info.WorkPoint.Split('_')[1];
                             int ODetailsnum = 0;
                             ODetailsnum = info.details.Count();
                             var CRN = CRNALL.Split('~');
@@ -464,7 +464,7 @@ namespace BrilaTro.DataProject
                         {
                             LANTAVIAUserInfo userinfo = new LANTAVIAUserInfo();
                             userinfo = DBHelper.GetPersonInfo(info.User, Comm);
-                            ERPDB = info.WorkPoint.Split('_')[1];
+                            string ERPDB = info.WorkPoint.Split('_')[1];
 
                             int ODetailsnum = 0;
                             ODetailsnum = info.details.Count();

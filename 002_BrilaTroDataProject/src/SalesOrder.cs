@@ -181,7 +181,7 @@ namespace BrilaTro.DataProject
                             // first one, e.g. "001_UFDATA" gives "UFDATA". Without an underscore
                             // this throws, and the site's transaction rolls back. This assignment
                             // changes the static ERPDB that every instance shares.
-                            ERPDB = bill.WorkPoint.Split('_')[1];
+                            string ERPDB = bill.WorkPoint.Split('_')[1];
                             int count = 0;
                             count = bill.details.Count();
                             // The template and code lookups both use type "17". They run on the
@@ -413,7 +413,7 @@ namespace BrilaTro.DataProject
                             LANTAVIAUserInfo personinfo = new LANTAVIAUserInfo();
                             personinfo = DBHelper.GetPersonInfo(bill.User, theCommand);
 
-                            ERPDB = bill.WorkPoint.Split('_')[1];
+                            string ERPDB = bill.WorkPoint.Split('_')[1];
                             int count = 0;
                             count = bill.details.Count();
                             string cardnumber = DBHelper.GetCardNumber("销售订单", theCommand);

@@ -202,7 +202,7 @@ where AllocateId in (" + allid.TrimEnd(',') + @"))a on a.sumqty>0";
                             }
                             
 
-                            ERPDB = head.WorkPoint.Split('_')[1];
+                            string ERPDB = head.WorkPoint.Split('_')[1];
                             var crnall = CRNALL.Split('~');
                             var rvcode = crnall[0];
                             var rvtspromCode = crnall[1];
