@@ -762,9 +762,9 @@ namespace BrilaTro.DataProject
                                  "                            left join Department c on a.cDepCode=c.cDepCode\r\n" +
                                  "                            left join Warehouse d on a.cWhCode=d.cWhCode\r\n" +
                                  "                            left join mom_moallocate e on b.iMPoIds=e.AllocateId\r\n" +
-                                 "                            INNER JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId\r\n" +
+                                 "                            LEFT JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId\r\n" +
                                  "\r\n" +
-                                 "                           INNER JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
+                                 "                           LEFT JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
                         // Fills the IN list in both queries, with the trailing comma trimmed.
                         SQLstr = string.Format(SQLstr, IDs.TrimEnd(','));
                         // Merges the saved rows into the shared dataset, so results from every

@@ -217,7 +217,7 @@ ELSE A.CRDCODE END),a.cDepCode,a.cPersonCode,@cHandler,a.cMemo,
                             		a.cDefine12,a.cDefine13,a.cDefine14,a.cDefine15,a.cDefine16,
                             		0,0,0,0,
                             		0,0,0,'',
-                            		@GETDATE,@GETDATE,0,0,0,0
+                            		@GETDATE,@GETDATE,1,0,0,0
                             FROM dbo.MaterialAppVouch a WHERE a.cCode=@SourceCode";
                                 cmd_ERP.Parameters.Clear();
                                 cmd_ERP.Parameters.Add(new SqlParameter("@ID", iFatherID));
@@ -531,9 +531,9 @@ isnull(b.cFree10,'') as cFree10
                             left join Department c on a.cDepCode=c.cDepCode
                             left join Warehouse d on a.cWhCode=d.cWhCode
                             left join mom_moallocate e on b.iMPoIds=e.AllocateId
-                            INNER JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId
+                            LEFT JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId
 
-                           INNER JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
+                           LEFT JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
                             // Fills the IN list with the quoted header ID collected above.
                             sql = string.Format(sql, str.TrimEnd(','));
                             // Results accumulate across all bills and work points into one

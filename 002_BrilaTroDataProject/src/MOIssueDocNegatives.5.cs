@@ -117,7 +117,7 @@ namespace BrilaTro.DataProject
                             iswfcontrolled ,dnmaketime ,dnverifytime ,bredvouch ,iPrintCount,
                             iMQuantity)
 
-                            SELECT distinct @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),b.MoCode+'-'+a.Define29,
+                            SELECT TOP 1 @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),b.MoCode+'-'+a.Define29,
                             @cCode,@cRdCode,a.MDeptCode,@cHandler,0,@cMaker,
                             CONVERT(NVARCHAR(10),@GETDATE,23),0,0,@VT_ID,0,
                             null,b.MoCode,a.MoId,0,
@@ -211,7 +211,7 @@ namespace BrilaTro.DataProject
                             		a.cDefine12,a.cDefine13,a.cDefine14,a.cDefine15,a.cDefine16,
                             		0,0,0,0,
                             		0,0,0,'',
-                            		@GETDATE,@GETDATE,0,0,0,0,a.iMQuantity
+                            		@GETDATE,@GETDATE,1,0,0,0,a.iMQuantity
                             FROM dbo.MaterialAppVouch a WHERE a.cCode=@SourceCode";
 
                                 cmd.Parameters.Clear();
@@ -671,9 +671,9 @@ isnull(b.cFree10,'') as cFree10
                             left join Department c on a.cDepCode=c.cDepCode
                             left join Warehouse d on a.cWhCode=d.cWhCode
                             left join mom_moallocate e on b.iMPoIds=e.AllocateId
-                            INNER JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId
+                            LEFT JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId
 
-                           INNER JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
+                           LEFT JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
                             // The header id is placed into the text rather than passed as a
                             // parameter. It comes from an int, so it holds digits only.
                             strSQL = string.Format(strSQL, strID.TrimEnd(','));

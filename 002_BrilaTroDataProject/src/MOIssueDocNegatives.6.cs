@@ -193,7 +193,7 @@ namespace BrilaTro.DataProject
                             		a.cDefine12,a.cDefine13,a.cDefine14,a.cDefine15,a.cDefine16,
                             		0,0,0,0,
                             		0,0,0,'',
-                            		@GETDATE,@GETDATE,0,0,0,0,a.iMQuantity
+                            		@GETDATE,@GETDATE,1,0,0,0,a.iMQuantity
                             FROM dbo.MaterialAppVouch a WHERE a.cCode=@SourceCode";
 
                                 myCmd.Parameters.Clear();
@@ -619,9 +619,9 @@ isnull(b.cFree10,'') as cFree10
                             left join Department c on a.cDepCode=c.cDepCode
                             left join Warehouse d on a.cWhCode=d.cWhCode
                             left join mom_moallocate e on b.iMPoIds=e.AllocateId
-                            INNER JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId
+                            LEFT JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId
 
-                           INNER JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
+                           LEFT JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
                             // The IN list is built from strIDs, which holds quoted header IDs
                             // followed by a comma; the trailing comma is trimmed so the SQL
                             // parses.
