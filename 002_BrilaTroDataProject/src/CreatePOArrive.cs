@@ -298,6 +298,8 @@ namespace BrilaTro.DataProject
             int idMax = int.MaxValue;
             foreach (var WorkPoint in WorkPointList)
             {
+                int headCount = ds == null ? 0 : ds.Tables[0].Rows.Count;
+                int detailCount = ds == null ? 0 : ds.Tables[1].Rows.Count;
                 var infos1 = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
                 try
                 {
@@ -744,6 +746,8 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                         // whose inserts ran before the error, because the rollback undid them.
                         // Line rows carry LogIds, PODetailID and Sequence so the caller can match
                         // them.
+                        while (ds.Tables[0].Rows.Count > headCount) ds.Tables[0].Rows.RemoveAt(headCount);
+                        while (ds.Tables[1].Rows.Count > detailCount) ds.Tables[1].Rows.RemoveAt(detailCount);
                         infos1.ForEach(a =>
                         {
                             int id = idMax--;

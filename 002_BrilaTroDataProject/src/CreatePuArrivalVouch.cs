@@ -197,6 +197,8 @@ namespace BrilaTro.DataProject
 
             foreach (string WorkPoint in workspace)
             {
+                int headCount = ds == null ? 0 : ds.Tables[0].Rows.Count;
+                int detailCount = ds == null ? 0 : ds.Tables[1].Rows.Count;
                 var bb = Bills.Where(a => a.WorkPoint == WorkPoint).ToList(); // 拆分站点的单据集合
                 try
                 {
@@ -631,6 +633,8 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                     if (ds == null)
                         throw new Exception(ex.Message);
                     // 批量失败信息
+                    while (ds.Tables[0].Rows.Count > headCount) ds.Tables[0].Rows.RemoveAt(headCount);
+                    while (ds.Tables[1].Rows.Count > detailCount) ds.Tables[1].Rows.RemoveAt(detailCount);
                     bb.ForEach(a =>
                     {
                         int id = idMax--;

@@ -38,6 +38,8 @@ namespace BrilaTro.DataProject
             var idMax = int.MaxValue;
             foreach (string WorkPoint in str)
             {
+                int headCount = dataset == null ? 0 : dataset.Tables[0].Rows.Count;
+                int detailCount = dataset == null ? 0 : dataset.Tables[1].Rows.Count;
                 var iCSMOIssueDocNegatives = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
                 try
                 {
@@ -804,6 +806,8 @@ namespace BrilaTro.DataProject
                     {
                         throw new Exception(ex.Message);
                     }
+                    while (dataset.Tables[0].Rows.Count > headCount) dataset.Tables[0].Rows.RemoveAt(headCount);
+                    while (dataset.Tables[1].Rows.Count > detailCount) dataset.Tables[1].Rows.RemoveAt(detailCount);
                     iCSMOIssueDocNegatives.ForEach(a =>
                     {
                         // Failed bills get synthetic IDs counting down from int.MaxValue, for

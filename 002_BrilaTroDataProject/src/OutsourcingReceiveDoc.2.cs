@@ -45,6 +45,8 @@ namespace BrilaTro.DataProject
             int idMax = int.MaxValue;
             foreach (string WorkPoint in lstworkpoint)
             {
+                int headCount = ds == null ? 0 : ds.Tables[0].Rows.Count;
+                int detailCount = ds == null ? 0 : ds.Tables[1].Rows.Count;
                 // A failure on any bill in the group rolls back every bill in the group and marks
                 // all of them failed.
                 List<LANTAVIAOutsourcingReceiveDoc> billgrp = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
@@ -665,6 +667,8 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                     // Every bill in the failed group gets a master row with IsSuccess false and
                     // the error message. Its details carry LogIds, ODNDetailID and Sequence so the
                     // caller can map the error back to the submitted lines.
+                    while (ds.Tables[0].Rows.Count > headCount) ds.Tables[0].Rows.RemoveAt(headCount);
+                    while (ds.Tables[1].Rows.Count > detailCount) ds.Tables[1].Rows.RemoveAt(detailCount);
                     billgrp.ForEach(a =>
                     {
                         int id = idMax--;

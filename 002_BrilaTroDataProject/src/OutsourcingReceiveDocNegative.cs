@@ -165,6 +165,8 @@ namespace BrilaTro.DataProject
             int idMax = int.MaxValue;
             foreach (var WorkPoint in Man)
             {
+                int headCount = tbObj == null ? 0 : tbObj.Tables[0].Rows.Count;
+                int detailCount = tbObj == null ? 0 : tbObj.Tables[1].Rows.Count;
                 var Bill = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
                 try
                 {
@@ -667,6 +669,8 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                     {
                         throw new Exception(ex.Message);
                     }
+                    while (tbObj.Tables[0].Rows.Count > headCount) tbObj.Tables[0].Rows.RemoveAt(headCount);
+                    while (tbObj.Tables[1].Rows.Count > detailCount) tbObj.Tables[1].Rows.RemoveAt(detailCount);
                     Bill.ForEach(a =>
                    {
                        DataRow dr;

@@ -161,6 +161,8 @@ namespace BrilaTro.DataProject
             int idMax = int.MaxValue;
             foreach (var WorkPoint in worklsit)
             {
+                int headCount = dsH == null ? 0 : dsH.Tables[0].Rows.Count;
+                int detailCount = dsH == null ? 0 : dsH.Tables[1].Rows.Count;
                 List<LANTAVIAPurchaseReceiveDoc> bills = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
                 try
                 {
@@ -1286,6 +1288,8 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                     // Every bill of the failed work point is reported as failed with the same
                     // message, because the rollback undid all of them. Other work points continue
                     // in the loop.
+                    while (dsH.Tables[0].Rows.Count > headCount) dsH.Tables[0].Rows.RemoveAt(headCount);
+                    while (dsH.Tables[1].Rows.Count > detailCount) dsH.Tables[1].Rows.RemoveAt(detailCount);
                     bills.ForEach(a => {
                         var row = dsH.Tables[0].NewRow();
                         // Failure rows take IDs counting down from int.MaxValue, so they cannot
@@ -1358,6 +1362,8 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
              int idMax = int.MaxValue;
             foreach (var WorkPoint in worklsit)
             {
+                int headCount = dsH == null ? 0 : dsH.Tables[0].Rows.Count;
+                int detailCount = dsH == null ? 0 : dsH.Tables[1].Rows.Count;
                 // Reset per work point; it holds only the current bill's header ID.
                 lstId = "";
                 List<LANTAVIAPurchaseReceiveDoc> bills = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
@@ -2319,6 +2325,8 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                         throw new System.Exception(ex.Message);
                     }
 
+                    while (dsH.Tables[0].Rows.Count > headCount) dsH.Tables[0].Rows.RemoveAt(headCount);
+                    while (dsH.Tables[1].Rows.Count > detailCount) dsH.Tables[1].Rows.RemoveAt(detailCount);
                     bills.ForEach(a =>
                     {
                         var row = dsH.Tables[0].NewRow();

@@ -155,6 +155,8 @@ namespace BrilaTro.DataProject
 
             foreach (var WorkPoint in strWp)
             {
+                int headCount = ds == null ? 0 : ds.Tables[0].Rows.Count;
+                int detailCount = ds == null ? 0 : ds.Tables[1].Rows.Count;
                 List<LANTAVIAPurchaseReceiveDoc> Bills2 = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
                 try
                 {
@@ -918,6 +920,8 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                     }
                     else
                     {
+                        while (ds.Tables[0].Rows.Count > headCount) ds.Tables[0].Rows.RemoveAt(headCount);
+                        while (ds.Tables[1].Rows.Count > detailCount) ds.Tables[1].Rows.RemoveAt(detailCount);
                         Bills2.ForEach(a =>
                         {
                             int id = icount--;

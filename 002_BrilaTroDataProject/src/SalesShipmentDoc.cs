@@ -176,6 +176,8 @@ namespace BrilaTro.DataProject
             idMax = int.MaxValue;
             foreach (var WorkPoint in Bill_WP_List)
             {
+                int headCount = dts == null ? 0 : dts.Tables[0].Rows.Count;
+                int detailCount = dts == null ? 0 : dts.Tables[1].Rows.Count;
                 List<LANTAVIASalesShipmentDoc> billList = Bills.Where(a => a.WorkPoint == WorkPoint).ToList<LANTAVIASalesShipmentDoc>();
                 try
                 {
@@ -670,6 +672,8 @@ isnull(b.cFree10,'') as cFree10,b.cDefine33 as LogIds
                     }
                     else
                     {
+                        while (dts.Tables[0].Rows.Count > headCount) dts.Tables[0].Rows.RemoveAt(headCount);
+                        while (dts.Tables[1].Rows.Count > detailCount) dts.Tables[1].Rows.RemoveAt(detailCount);
                         billList.ForEach(a =>
                         {
                             int id = idMax--;
