@@ -42,8 +42,8 @@ namespace BrilaTro.DataProject
             // A fresh GUID cannot already occur in the configured string, so replacing it later
             // touches only the substituted spots.
             string marker = Guid.NewGuid().ToString("N");
-            SqlConnectionStringBuilder template = new SqlConnectionStringBuilder(string.Format(connString, marker));
-            string formatted = string.Format(connString, workPoint);
+            SqlConnectionStringBuilder template = new SqlConnectionStringBuilder(DBHelper.ConnectionStringFor(connString, marker));
+            string formatted = DBHelper.ConnectionStringFor(connString, workPoint);
             SqlConnectionStringBuilder actual = new SqlConnectionStringBuilder(formatted);
             // Only keys in the template are checked. Extra keys that appear only in the real
             // string are caught because they change the value of the key they were appended to.
@@ -298,6 +298,8 @@ namespace BrilaTro.DataProject
             int idMax = int.MaxValue;
             foreach (var WorkPoint in WorkPointList)
             {
+                int headCount = ds == null ? 0 : ds.Tables[0].Rows.Count;
+                int detailCount = ds == null ? 0 : ds.Tables[1].Rows.Count;
                 var infos1 = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
                 try
                 {
@@ -355,7 +357,7 @@ namespace BrilaTro.DataProject
                         // WorkPoint must contain an underscore. The part after the first '_' is
                         // used as the database name, and a value without '_' throws
                         // IndexOutOfRangeException.
-                        ERPDB = item.WorkPoint.Split('_')[1];
+                        string ERPDB = item.WorkPoint.Split('_')[1];
                         DateTime time = DateTime.Now;
                         // Asks for one header ID and Dlen line IDs. Lines take iChildId,
                         // iChildId-1, and so on, one per detail, because IDs is decremented after
@@ -744,6 +746,8 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                         // whose inserts ran before the error, because the rollback undid them.
                         // Line rows carry LogIds, PODetailID and Sequence so the caller can match
                         // them.
+                        while (ds.Tables[0].Rows.Count > headCount) ds.Tables[0].Rows.RemoveAt(headCount);
+                        while (ds.Tables[1].Rows.Count > detailCount) ds.Tables[1].Rows.RemoveAt(detailCount);
                         infos1.ForEach(a =>
                         {
                             int id = idMax--;

@@ -71,7 +71,7 @@ namespace BrilaTro.DataProject
                 {
                     // Each request opens its own connection, even when several requests share a
                     // site.
-                    conn = new SqlConnection(string.Format(connString, bill.WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, bill.WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     sqlcmd = new SqlCommand();
@@ -197,10 +197,12 @@ namespace BrilaTro.DataProject
 
             foreach (string WorkPoint in workspace)
             {
+                int headCount = ds == null ? 0 : ds.Tables[0].Rows.Count;
+                int detailCount = ds == null ? 0 : ds.Tables[1].Rows.Count;
                 var bb = Bills.Where(a => a.WorkPoint == WorkPoint).ToList(); // 拆分站点的单据集合
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     sqlcmd = new SqlCommand();
@@ -255,7 +257,7 @@ namespace BrilaTro.DataProject
                             // WorkPoint must contain '_'. The database name is the text after the
                             // first underscore; for example, "A_DB01" gives "DB01". A WorkPoint
                             // without '_' throws IndexOutOfRange.
-                            ERPDB = imp.WorkPoint.Split('_')[1];
+                            string ERPDB = imp.WorkPoint.Split('_')[1];
                             VouchKey key = new VouchKey();
                             // CRNALL must have at least three '~' parts, or the index access
                             // throws.
@@ -631,6 +633,8 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                     if (ds == null)
                         throw new Exception(ex.Message);
                     // 批量失败信息
+                    while (ds.Tables[0].Rows.Count > headCount) ds.Tables[0].Rows.RemoveAt(headCount);
+                    while (ds.Tables[1].Rows.Count > detailCount) ds.Tables[1].Rows.RemoveAt(detailCount);
                     bb.ForEach(a =>
                     {
                         int id = idMax--;
@@ -676,7 +680,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     sqlcmd = new SqlCommand();
@@ -707,7 +711,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
 
                                 // The same '_' rule applies: the database name is the text after
                                 // the first underscore of WorkPoint.
-                                ERPDB = imp.WorkPoint.Split('_')[1];
+                                string ERPDB = imp.WorkPoint.Split('_')[1];
                                 string str = "";
                                 VouchKey key = new VouchKey();
                                 string[] arrstr = CRNALL.Split('~');
@@ -994,7 +998,7 @@ isnull(b.cFree10,'') as cFree10
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     sqlcmd = new SqlCommand();
@@ -1065,7 +1069,7 @@ isnull(b.cFree10,'') as cFree10
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     sqlcmd = new SqlCommand();

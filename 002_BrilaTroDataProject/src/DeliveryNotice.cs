@@ -40,7 +40,7 @@ namespace BrilaTro.DataProject {
         private static string SiteConnString(string workPoint)
         {
             string marker = Guid.NewGuid().ToString("N");
-            SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(string.Format(connString, marker));
+            SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(DBHelper.ConnectionStringFor(connString, marker));
             // The keys are copied into a list first, because the loop writes back into the builder
             // while walking it.
             foreach (string key in builder.Keys.Cast<string>().ToList())
@@ -218,7 +218,7 @@ namespace BrilaTro.DataProject {
                         cardNumber = bill.details.Count();
                         // The static ERPDB is overwritten with the second '_' segment of
                         // WorkPoint. A WorkPoint without '_' throws IndexOutOfRangeException here.
-                        ERPDB = bill.WorkPoint.Split('_')[1];
+                        string ERPDB = bill.WorkPoint.Split('_')[1];
                         #region 取值
                         // When the "isArrange" setting is "是", creation is refused while the
                         // inventory consolidation check reports false.

@@ -38,12 +38,14 @@ namespace BrilaTro.DataProject
             var idMax = int.MaxValue;
             foreach (string WorkPoint in str)
             {
+                int headCount = dataset == null ? 0 : dataset.Tables[0].Rows.Count;
+                int detailCount = dataset == null ? 0 : dataset.Tables[1].Rows.Count;
                 var iCSMOIssueDocNegatives = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
                 try
                 {
                     // connString is formatted with the WorkPoint, so each site uses its own
                     // database.
-                    db = new SqlConnection(string.Format(connString, WorkPoint));
+                    db = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     db.Open();
                     SqlTransaction mytran = db.BeginTransaction();
                     dbCmd = new SqlCommand();
@@ -107,7 +109,7 @@ namespace BrilaTro.DataProject
                         }
                         // WorkPoint must contain '_'. The part after the first '_' is the ERP
                         // database name, and a WorkPoint without '_' throws here.
-                        ERPDB = ICSMOIssueDocNegative.WorkPoint.Split('_')[1];
+                        string ERPDB = ICSMOIssueDocNegative.WorkPoint.Split('_')[1];
                         // CRNALL must hold at least three '~'-separated parts, in this order: the
                         // receive/dispatch code name, the card number name and the ID name for
                         // GetAllCode.
@@ -177,7 +179,7 @@ namespace BrilaTro.DataProject
                                                     "已关闭，无法退料！");
                             }
                             // The header comes from the production order lines that match
-                            // SourceCode and the department. DISTINCT reduces them to one row, and
+                            // SourceCode and the department. TOP 1 keeps one of them, and
                             // bredvouch = 1 marks the voucher as a red (return) voucher. If no
                             // line matches, nothing is inserted and the check below fails.
                             SQLstr = "INSERT INTO dbo.rdrecord11\r\n                            ( ID ,bRdFlag ,cVouchType ,cBusType ,cSource ,cWhCode ,dDate ,\r\n" +
@@ -189,7 +191,7 @@ namespace BrilaTro.DataProject
                                      "                            iMQuantity)\r\n" +
 
                                      "\r\n" +
-                                     "                            SELECT distinct @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),\r\n" +
+                                     "                            SELECT top 1 @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),\r\n" +
                                      "                            @cCode,@cRdCode,a.MDeptCode,@cHandler,0,@cMaker,\r\n" +
                                      "                            CONVERT(NVARCHAR(10),@GETDATE,23),0,0,@VT_ID,0,\r\n" +
                                      "                            null,b.MoCode,a.MoId,0,\r\n" +
@@ -212,12 +214,12 @@ namespace BrilaTro.DataProject
                             dbCmd.Parameters.Add(new SqlParameter("@DepCode", (object)ICSMOIssueDocNegative.DepCode ?? DBNull.Value));
                             if (IsTimeREP == "1")
                             {
-                                // Only the month is compared, not the year. If TimeREP falls in
+                                // The year and month are compared. If TimeREP falls in
                                 // the current month and is already past, the voucher date moves to
                                 // the first day of the next month. For example, a TimeREP on day
                                 // 20 becomes day 20 + (1 - 20) = day 1, and then one month is
                                 // added.
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -236,7 +238,7 @@ namespace BrilaTro.DataProject
                                     // If the TimeREP month is earlier than the current month, the
                                     // current time is used. Otherwise TimeREP is used as it
                                     // stands.
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         dbCmd.Parameters.Add(new SqlParameter("@GETDATE",
                                             DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
@@ -293,7 +295,7 @@ namespace BrilaTro.DataProject
                                      "                            \t\ta.cDefine12,a.cDefine13,a.cDefine14,a.cDefine15,a.cDefine16,\r\n" +
                                      "                            \t\t0,0,0,0,\r\n" +
                                      "                            \t\t0,0,0,'',\r\n" +
-                                     "                            \t\t@GETDATE,@GETDATE,0,0,0,0\r\n" +
+                                     "                            \t\t@GETDATE,@GETDATE,1,0,0,0\r\n" +
                                      "                            FROM dbo.MaterialAppVouch a WHERE a.cCode=@SourceCode";
                             dbCmd.Parameters.Clear();
                             dbCmd.Parameters.Add(new SqlParameter("@ID", iFatherId));
@@ -309,7 +311,7 @@ namespace BrilaTro.DataProject
                                 // the current month becomes the first day of the next month. dDate
                                 // and dVeriDate keep only the yyyy-MM-dd part through CONVERT
                                 // style 23.
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -325,7 +327,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         dbCmd.Parameters.Add(new SqlParameter("@GETDATE",
                                             DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
@@ -762,9 +764,9 @@ namespace BrilaTro.DataProject
                                  "                            left join Department c on a.cDepCode=c.cDepCode\r\n" +
                                  "                            left join Warehouse d on a.cWhCode=d.cWhCode\r\n" +
                                  "                            left join mom_moallocate e on b.iMPoIds=e.AllocateId\r\n" +
-                                 "                            INNER JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId\r\n" +
+                                 "                            LEFT JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId\r\n" +
                                  "\r\n" +
-                                 "                           INNER JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
+                                 "                           LEFT JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
                         // Fills the IN list in both queries, with the trailing comma trimmed.
                         SQLstr = string.Format(SQLstr, IDs.TrimEnd(','));
                         // Merges the saved rows into the shared dataset, so results from every
@@ -804,6 +806,8 @@ namespace BrilaTro.DataProject
                     {
                         throw new Exception(ex.Message);
                     }
+                    while (dataset.Tables[0].Rows.Count > headCount) dataset.Tables[0].Rows.RemoveAt(headCount);
+                    while (dataset.Tables[1].Rows.Count > detailCount) dataset.Tables[1].Rows.RemoveAt(detailCount);
                     iCSMOIssueDocNegatives.ForEach(a =>
                     {
                         // Failed bills get synthetic IDs counting down from int.MaxValue, for

@@ -36,7 +36,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     var Tran = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -65,7 +65,7 @@ namespace BrilaTro.DataProject
                             // The ERP database name is the part of WorkPoint after the first
                             // underscore. A WorkPoint with no underscore throws here, inside the
                             // transaction.
-                            ERPDB = item.WorkPoint.Split('_')[1];
+                            string ERPDB = item.WorkPoint.Split('_')[1];
                             // CRNALL must have at least three '~'-separated parts: the department
                             // code, the number code and the source type.
                             string[] CRNs = CRNALL.Split('~');
@@ -163,7 +163,7 @@ namespace BrilaTro.DataProject
                             iswfcontrolled ,dnmaketime ,dnverifytime ,bredvouch ,iPrintCount,
                             iMQuantity)
 
-                            SELECT distinct @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),b.MoCode+'-'+a.Define29,
+                            SELECT TOP 1 @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),b.MoCode+'-'+a.Define29,
                             @cCode,@cRdCode,a.MDeptCode,@cHandler,0,@cMaker,
                            CONVERT(NVARCHAR(10),@GETDATE,23),0,0,@VT_ID,0,
                             null,b.MoCode,a.MoId,0,
@@ -196,11 +196,10 @@ namespace BrilaTro.DataProject
                                 // AddMonths(1) moves forward a month. For example, TimeREP on the
                                 // 10th with today the 20th of the same month gives day 1 of the
                                 // following month. If TimeREP is in the current month but still
-                                // ahead, now is used. Only the month number is compared, not the
-                                // year.
+                                // ahead, now is used. The year and month are compared together.
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
@@ -213,9 +212,9 @@ namespace BrilaTro.DataProject
                                     }
                                     else
                                     {
-                                        // TimeREP in an earlier month number gives now. A later
-                                        // month number uses TimeREP itself.
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        // TimeREP in an earlier month gives now. A later
+                                        // month uses TimeREP itself.
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -252,7 +251,7 @@ namespace BrilaTro.DataProject
                             		a.cDefine12,a.cDefine13,a.cDefine14,a.cDefine15,a.cDefine16,
                             		0,0,0,0,
                             		0,0,0,'',
-                            		@GETDATE,@GETDATE,0,0,0,0
+                            		@GETDATE,@GETDATE,1,0,0,0
                             FROM dbo.MaterialAppVouch a WHERE a.cCode=@SourceCode";
                                 cmd.Parameters.Clear();
                                 cmd.Parameters.Add(new SqlParameter("@ID", iFatherId));
@@ -266,7 +265,7 @@ namespace BrilaTro.DataProject
                                 // must stay in step so both kinds of header get the same dDate.
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
@@ -279,7 +278,7 @@ namespace BrilaTro.DataProject
                                     }
                                     else
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -688,9 +687,9 @@ isnull(b.cFree10,'') as cFree10
                             left join Department c on a.cDepCode=c.cDepCode
                             left join Warehouse d on a.cWhCode=d.cWhCode
                             left join mom_moallocate e on b.iMPoIds=e.AllocateId
-                            INNER JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId
+                            LEFT JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId
 
-                           INNER JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
+                           LEFT JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
                             // The query returns two tables: the header and its lines. Each bill's
                             // result is merged into dsresult, so the output grows across bills and
                             // WorkPoints.

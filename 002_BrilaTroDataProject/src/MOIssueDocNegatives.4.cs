@@ -40,7 +40,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn_ERP = new SqlConnection(string.Format(connString, wp));
+                    conn_ERP = new SqlConnection(DBHelper.ConnectionStringFor(connString, wp));
                     conn_ERP.Open();
                     SqlTransaction tran = conn_ERP.BeginTransaction();
                     cmd_ERP = new SqlCommand();
@@ -146,7 +146,7 @@ namespace BrilaTro.DataProject
                             iswfcontrolled ,dnmaketime ,dnverifytime ,bredvouch ,iPrintCount,
                             iMQuantity)
 
-                            SELECT distinct @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),b.MoCode+'-'+a.Define29,
+                            SELECT distinct TOP 1 @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),b.MoCode+'-'+a.Define29,
                             @cCode,@cRdCode,a.MDeptCode,@cHandler,0,@cMaker,
                            CONVERT(NVARCHAR(10),@GETDATE,23),0,0,@VT_ID,0,
                             null,b.MoCode,a.MoId,0,
@@ -172,11 +172,11 @@ namespace BrilaTro.DataProject
                                 // TimeREP in the current month that is already past moves the date
                                 // to the first day of the next month, for example the 10th becomes
                                 // the 1st of the following month. A TimeREP in an earlier month
-                                // uses now. A TimeREP in a later month is used as given. Only the
-                                // month numbers are compared, not the years.
+                                // uses now. A TimeREP in a later month is used as given. The year
+                                // and month are compared together.
                                 if (IsTimeREP == "1")//制单日期与审核日期同月
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)//用户传的时间月份等于当前月份
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)//用户传的时间月份等于当前月份
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)//判断传入时间如果小于当前时间,取下月第一天
                                         { cmd_ERP.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1))); }
@@ -184,7 +184,7 @@ namespace BrilaTro.DataProject
                                     }
                                     else//用户传的时间月份不等于当前月份
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)//传入的月份小于当前月份
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)//传入的月份小于当前月份
                                         { cmd_ERP.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"))); }
                                         else { cmd_ERP.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss"))); }
                                     }
@@ -217,7 +217,7 @@ ELSE A.CRDCODE END),a.cDepCode,a.cPersonCode,@cHandler,a.cMemo,
                             		a.cDefine12,a.cDefine13,a.cDefine14,a.cDefine15,a.cDefine16,
                             		0,0,0,0,
                             		0,0,0,'',
-                            		@GETDATE,@GETDATE,0,0,0,0
+                            		@GETDATE,@GETDATE,1,0,0,0
                             FROM dbo.MaterialAppVouch a WHERE a.cCode=@SourceCode";
                                 cmd_ERP.Parameters.Clear();
                                 cmd_ERP.Parameters.Add(new SqlParameter("@ID", iFatherID));
@@ -233,7 +233,7 @@ ELSE A.CRDCODE END),a.cDepCode,a.cPersonCode,@cHandler,a.cMemo,
                                 // sources stamp their headers the same way.
                                 if (IsTimeREP == "1")//制单日期与审核日期同月
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)//用户传的时间月份等于当前月份
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)//用户传的时间月份等于当前月份
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)//判断传入时间如果小于当前时间,取下月第一天
                                         { cmd_ERP.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1))); }
@@ -241,7 +241,7 @@ ELSE A.CRDCODE END),a.cDepCode,a.cPersonCode,@cHandler,a.cMemo,
                                     }
                                     else//用户传的时间月份不等于当前月份
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)//传入的月份小于当前月份
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)//传入的月份小于当前月份
                                         { cmd_ERP.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"))); }
                                         else { cmd_ERP.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss"))); }
                                     }
@@ -531,9 +531,9 @@ isnull(b.cFree10,'') as cFree10
                             left join Department c on a.cDepCode=c.cDepCode
                             left join Warehouse d on a.cWhCode=d.cWhCode
                             left join mom_moallocate e on b.iMPoIds=e.AllocateId
-                            INNER JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId
+                            LEFT JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId
 
-                           INNER JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
+                           LEFT JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
                             // Fills the IN list with the quoted header ID collected above.
                             sql = string.Format(sql, str.TrimEnd(','));
                             // Results accumulate across all bills and work points into one

@@ -41,7 +41,7 @@ namespace BrilaTro.DataProject
                 {
                     // connString holds a format placeholder that the WorkPoint fills, so each
                     // plant reaches its own database.
-                    myconn = new SqlConnection(string.Format(connString, workpoint));
+                    myconn = new SqlConnection(DBHelper.ConnectionStringFor(connString, workpoint));
                     myconn.Open();
                     // Every command below, including the DBHelper calls that receive cmd, must run
                     // on this transaction. A failure anywhere then undoes the header, rows,
@@ -76,7 +76,7 @@ namespace BrilaTro.DataProject
                             // WorkPoint must contain an underscore. The part after the first one
                             // is taken as the database name, and a value with no underscore throws
                             // IndexOutOfRangeException.
-                            ERPDB = Bill.WorkPoint.Split('_')[1];
+                            string ERPDB = Bill.WorkPoint.Split('_')[1];
                             // CRNALL must hold at least three parts separated by '~'. In order
                             // they are the voucher setting, the card number and the VT_ID used to
                             // reserve ids.
@@ -117,7 +117,7 @@ namespace BrilaTro.DataProject
                             iswfcontrolled ,dnmaketime ,dnverifytime ,bredvouch ,iPrintCount,
                             iMQuantity)
 
-                            SELECT distinct @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),b.MoCode+'-'+a.Define29,
+                            SELECT TOP 1 @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),b.MoCode+'-'+a.Define29,
                             @cCode,@cRdCode,a.MDeptCode,@cHandler,0,@cMaker,
                             CONVERT(NVARCHAR(10),@GETDATE,23),0,0,@VT_ID,0,
                             null,b.MoCode,a.MoId,0,
@@ -145,11 +145,11 @@ namespace BrilaTro.DataProject
                                 // TimeREP falls in the current month and is already past, the date
                                 // moves to the first day of the next month. If TimeREP is still
                                 // ahead, the current time is used. In another month, the current
-                                // time is used when TimeREP's month number is lower, and TimeREP
+                                // time is used when TimeREP's month is earlier, and TimeREP
                                 // itself otherwise.
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
@@ -167,7 +167,7 @@ namespace BrilaTro.DataProject
                                     }
                                     else
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -211,7 +211,7 @@ namespace BrilaTro.DataProject
                             		a.cDefine12,a.cDefine13,a.cDefine14,a.cDefine15,a.cDefine16,
                             		0,0,0,0,
                             		0,0,0,'',
-                            		@GETDATE,@GETDATE,0,0,0,0,a.iMQuantity
+                            		@GETDATE,@GETDATE,1,0,0,0,a.iMQuantity
                             FROM dbo.MaterialAppVouch a WHERE a.cCode=@SourceCode";
 
                                 cmd.Parameters.Clear();
@@ -227,7 +227,7 @@ namespace BrilaTro.DataProject
                                 // vouchers differently.
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
@@ -240,7 +240,7 @@ namespace BrilaTro.DataProject
                                     }
                                     else
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -671,9 +671,9 @@ isnull(b.cFree10,'') as cFree10
                             left join Department c on a.cDepCode=c.cDepCode
                             left join Warehouse d on a.cWhCode=d.cWhCode
                             left join mom_moallocate e on b.iMPoIds=e.AllocateId
-                            INNER JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId
+                            LEFT JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId
 
-                           INNER JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
+                           LEFT JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
                             // The header id is placed into the text rather than passed as a
                             // parameter. It comes from an int, so it holds digits only.
                             strSQL = string.Format(strSQL, strID.TrimEnd(','));

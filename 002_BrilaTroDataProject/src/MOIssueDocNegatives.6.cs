@@ -41,7 +41,7 @@ namespace BrilaTro.DataProject
                     #region 初始化变量
                     // connString is a format string that takes the site code, so each site is
                     // posted on its own connection and database.
-                    myCon = new SqlConnection(string.Format(connString, CRWorkpoint));
+                    myCon = new SqlConnection(DBHelper.ConnectionStringFor(connString, CRWorkpoint));
                     myCon.Open();
                     SqlTransaction myTrans = myCon.BeginTransaction();
                     myCmd = new SqlCommand();
@@ -72,7 +72,7 @@ namespace BrilaTro.DataProject
                             // WorkPoint must contain an underscore; the part after the first one
                             // is taken as the ERP database name. A value without an underscore
                             // throws and rolls back the site.
-                            ERPDB = item.WorkPoint.Split('_')[1];
+                            string ERPDB = item.WorkPoint.Split('_')[1];
                             #region 获取单号和单据种类
                             // CRNALL must hold at least three '~'-separated parts: the card
                             // number, the permission table and the voucher template ID, in that
@@ -98,9 +98,8 @@ namespace BrilaTro.DataProject
                             if (item.SourceType != "领料申请单")
                             {
                                 // Work-order returns take the header from the order lines of that
-                                // department. DISTINCT still yields one header per distinct line
-                                // quantity and memo, so more than one matching row inserts more
-                                // than one header with the same ID.
+                                // department. Only the first matching line is taken, so one
+                                // header is inserted for each document.
                                 sql = @"INSERT INTO dbo.rdrecord11
                             ( ID ,bRdFlag ,cVouchType ,cBusType ,cSource ,cWhCode ,dDate ,cMemo,
                             cCode ,cRdCode ,cDepCode,cHandler ,bTransFlag ,cMaker ,
@@ -110,7 +109,7 @@ namespace BrilaTro.DataProject
                             iswfcontrolled ,dnmaketime ,dnverifytime ,bredvouch ,iPrintCount,
                             iMQuantity)
 
-                            SELECT distinct @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),b.MoCode+'-'+a.Define29,
+                            SELECT TOP 1 @ID,0,'11','领料','生产订单',@cWhCode,CONVERT(NVARCHAR(10),@GETDATE,23),b.MoCode+'-'+a.Define29,
                             @cCode,@cRdCode,a.MDeptCode,@cHandler,0,@cMaker,
                             CONVERT(NVARCHAR(10),@GETDATE,23),0,0,@VT_ID,0,
                             null,b.MoCode,a.MoId,0,
@@ -134,7 +133,7 @@ namespace BrilaTro.DataProject
                                 myCmd.Parameters.Add(new SqlParameter("@DepCode", item.DepCode ?? ""));
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
@@ -153,11 +152,7 @@ namespace BrilaTro.DataProject
 
                                     else
                                     {
-                                        // Only the month numbers are compared and the year is
-                                        // ignored, so a TimeREP in December compared with a
-                                        // January run takes this branch as a later month and its
-                                        // own date is used.
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             myCmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -198,7 +193,7 @@ namespace BrilaTro.DataProject
                             		a.cDefine12,a.cDefine13,a.cDefine14,a.cDefine15,a.cDefine16,
                             		0,0,0,0,
                             		0,0,0,'',
-                            		@GETDATE,@GETDATE,0,0,0,0,a.iMQuantity
+                            		@GETDATE,@GETDATE,1,0,0,0,a.iMQuantity
                             FROM dbo.MaterialAppVouch a WHERE a.cCode=@SourceCode";
 
                                 myCmd.Parameters.Clear();
@@ -211,7 +206,7 @@ namespace BrilaTro.DataProject
                                 myCmd.Parameters.Add(new SqlParameter("@SourceCode", item.SourceCode ?? ""));
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
@@ -225,7 +220,7 @@ namespace BrilaTro.DataProject
 
                                     else
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             myCmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -624,9 +619,9 @@ isnull(b.cFree10,'') as cFree10
                             left join Department c on a.cDepCode=c.cDepCode
                             left join Warehouse d on a.cWhCode=d.cWhCode
                             left join mom_moallocate e on b.iMPoIds=e.AllocateId
-                            INNER JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId
+                            LEFT JOIN dbo.mom_orderdetail f ON e.MoDId=f.MoDId
 
-                           INNER JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
+                           LEFT JOIN dbo.mom_order g ON f.MoId=g.MoId WHERE a.ID in ({0})";
                             // The IN list is built from strIDs, which holds quoted header IDs
                             // followed by a comma; the trailing comma is trimmed so the SQL
                             // parses.

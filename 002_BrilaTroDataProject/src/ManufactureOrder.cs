@@ -40,7 +40,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    erpSqlConnection = new SqlConnection(string.Format(connString, i));
+                    erpSqlConnection = new SqlConnection(DBHelper.ConnectionStringFor(connString, i));
                     erpSqlConnection.Open();
                     SqlTransaction myTrans = erpSqlConnection.BeginTransaction();
                     cmdCmd = new SqlCommand();
@@ -158,7 +158,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    erpSqlConnection = new SqlConnection(string.Format(connString, i));
+                    erpSqlConnection = new SqlConnection(DBHelper.ConnectionStringFor(connString, i));
                     erpSqlConnection.Open();
                     SqlTransaction myTrans = erpSqlConnection.BeginTransaction();
                     cmdCmd = new SqlCommand();
@@ -175,7 +175,7 @@ namespace BrilaTro.DataProject
                         personinfo = DBHelper.GetPersonInfo(order.User, cmdCmd);
                         
                         count = order.details.Count();
-                        ERPDB = order.WorkPoint.Split('_')[1];
+                        string ERPDB = order.WorkPoint.Split('_')[1];
                         Dictionary<string, int> FvInterIDs = new Dictionary<string, int>();
                         FvInterIDs = DBHelper.GetAllCode(ERPDB ?? string.Empty, "mom_order", count.ToString() ?? string.Empty, order.WorkPoint, cmdCmd);
                         var FinterID = Convert.ToInt32(FvInterIDs["iFatherId"].ToString());
@@ -539,7 +539,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    erpSqlConnection = new SqlConnection(string.Format(connString, i));
+                    erpSqlConnection = new SqlConnection(DBHelper.ConnectionStringFor(connString, i));
                     erpSqlConnection.Open();
                     SqlTransaction myTrans = erpSqlConnection.BeginTransaction();
                     cmdCmd = new SqlCommand();
@@ -558,7 +558,7 @@ namespace BrilaTro.DataProject
                         personinfo = DBHelper.GetPersonInfo(order.User, cmdCmd);
 
                         count = order.details.Count();
-                        ERPDB = order.WorkPoint.Split('_')[1];
+                        string ERPDB = order.WorkPoint.Split('_')[1];
                         Dictionary<string, int> FvInterIDs = new Dictionary<string, int>();
                         FvInterIDs = DBHelper.GetAllCode(ERPDB ?? string.Empty, "mom_order", count.ToString() ?? string.Empty, order.WorkPoint, cmdCmd);
                         var FinterID1 = Convert.ToInt32(FvInterIDs["iFatherId"].ToString());
@@ -761,7 +761,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    erpSqlConnection = new SqlConnection(string.Format(connString, i));
+                    erpSqlConnection = new SqlConnection(DBHelper.ConnectionStringFor(connString, i));
                     erpSqlConnection.Open();
                     SqlTransaction myTrans = erpSqlConnection.BeginTransaction();
                     cmdCmd = new SqlCommand();

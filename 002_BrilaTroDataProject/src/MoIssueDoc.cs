@@ -51,7 +51,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -152,9 +152,11 @@ namespace BrilaTro.DataProject
             foreach (string WorkPoint in vv)
             {
                 List<LANTAVIARdrecord11> Bill = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
+                int headCount = ds == null ? 0 : ds.Tables[0].Rows.Count;
+                int detailCount = ds == null ? 0 : ds.Tables[1].Rows.Count;
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -201,7 +203,7 @@ namespace BrilaTro.DataProject
                         LANTAVIAUserInfo UserInfo = new LANTAVIAUserInfo();
                         UserInfo = DBHelper.GetPersonInfo(info.User, cmd);
                         iDetailsCount = info.details.Count();
-                        ERPDB = info.WorkPoint.Split('_')[1];
+                        string ERPDB = info.WorkPoint.Split('_')[1];
                         if (isArrange == "是")
                         {
                             if (!DBHelper.IsInventoryConsolidation(cmd, info.WorkPoint))
@@ -310,7 +312,7 @@ namespace BrilaTro.DataProject
                         cmd.Parameters.Add(new SqlParameter("@cRDcode", cRDCode));
                         if (IsTimeREP == "1")
                         {
-                            if (System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
+                            if (System.Convert.ToDateTime(TimeREP).Year == System.DateTime.Now.Year && System.Convert.ToDateTime(TimeREP).Year == System.DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
                             {
                                 if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                 {
@@ -323,7 +325,7 @@ namespace BrilaTro.DataProject
                             }
                             else
                             {
-                                if (System.Convert.ToDateTime(TimeREP).Month < System.DateTime.Now.Month)
+                                if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                 {
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 }
@@ -607,6 +609,8 @@ namespace BrilaTro.DataProject
                     {
                         throw new Exception(ex.Message);
                     }
+                    while (ds.Tables[0].Rows.Count > headCount) ds.Tables[0].Rows.RemoveAt(headCount);
+                    while (ds.Tables[1].Rows.Count > detailCount) ds.Tables[1].Rows.RemoveAt(detailCount);
                     Bill.ForEach(a =>
                     {
                         var r = ds.Tables[0].NewRow();
@@ -663,7 +667,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -677,7 +681,7 @@ namespace BrilaTro.DataProject
                             LANTAVIAUserInfo UserInfo = new LANTAVIAUserInfo();
                             UserInfo = DBHelper.GetPersonInfo(info.User, cmd);
                             iDetailsCount = info.details.Count();
-                            ERPDB = info.WorkPoint.Split('_')[1];
+                            string ERPDB = info.WorkPoint.Split('_')[1];
                             if (isArrange == "是")
                             {
                                 if (!DBHelper.IsInventoryConsolidation(cmd, info.WorkPoint))
@@ -800,7 +804,7 @@ namespace BrilaTro.DataProject
                             cmd.Parameters.Add(new SqlParameter("@cRDcode", cRDCode));
                             if (IsTimeREP == "1")
                             {
-                                if (System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
+                                if (System.Convert.ToDateTime(TimeREP).Year == System.DateTime.Now.Year && System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
                                 {
                                     if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                     {
@@ -813,7 +817,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (System.Convert.ToDateTime(TimeREP).Month < System.DateTime.Now.Month)
+                                    if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -1126,7 +1130,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -1139,7 +1143,7 @@ namespace BrilaTro.DataProject
                         iDetailsCount = info.details.Count();
                         if (WorkPoint == info.WorkPoint)
                         {
-                            ERPDB = info.WorkPoint.Split('_')[1];
+                            string ERPDB = info.WorkPoint.Split('_')[1];
                             if (isArrange == "是")
                             {
                                 if (!DBHelper.IsInventoryConsolidation(cmd, info.WorkPoint))
@@ -1253,7 +1257,7 @@ namespace BrilaTro.DataProject
                                 cmd.Parameters.Add(new SqlParameter("@cRdCode", cRdCode));
                                 if (IsTimeREP == "1")
                                 {
-                                    if (System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
+                                    if (System.Convert.ToDateTime(TimeREP).Year == System.DateTime.Now.Year && System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
                                     {
                                         if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                         {
@@ -1266,7 +1270,7 @@ namespace BrilaTro.DataProject
                                     }
                                     else
                                     {
-                                        if (System.Convert.ToDateTime(TimeREP).Month < System.DateTime.Now.Month)
+                                        if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -1333,7 +1337,7 @@ namespace BrilaTro.DataProject
                                 cmd.Parameters.Add(new SqlParameter("@VT_ID", VT_ID));
                                 if (IsTimeREP == "1")
                                 {
-                                    if (System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
+                                    if (System.Convert.ToDateTime(TimeREP).Year == System.DateTime.Now.Year && System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
                                     {
                                         if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                         {
@@ -1346,7 +1350,7 @@ namespace BrilaTro.DataProject
                                     }
                                     else
                                     {
-                                        if (System.Convert.ToDateTime(TimeREP).Month < System.DateTime.Now.Month)
+                                        if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -1672,7 +1676,7 @@ update mom_moallocate set IssQty=isnull(IssQty,0)+(" + rds.Quantity.ToString() +
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -1685,7 +1689,7 @@ update mom_moallocate set IssQty=isnull(IssQty,0)+(" + rds.Quantity.ToString() +
                         iDetailsCount = info.details.Count();
                         if (WorkPoint == info.WorkPoint)
                         {
-                            ERPDB = info.WorkPoint.Split('_')[1];
+                            string ERPDB = info.WorkPoint.Split('_')[1];
                             if (isArrange == "是")
                             {
                                 if (!DBHelper.IsInventoryConsolidation(cmd, info.WorkPoint))
@@ -1772,7 +1776,7 @@ update mom_moallocate set IssQty=isnull(IssQty,0)+(" + rds.Quantity.ToString() +
                             cmd.Parameters.Add(new SqlParameter("@cRdCode", cRdCode));
                             if (IsTimeREP == "1")
                             {
-                                if (System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
+                                if (System.Convert.ToDateTime(TimeREP).Year == System.DateTime.Now.Year && System.Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
                                 {
                                     if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                     {
@@ -1785,7 +1789,7 @@ update mom_moallocate set IssQty=isnull(IssQty,0)+(" + rds.Quantity.ToString() +
                                 }
                                 else
                                 {
-                                    if (System.Convert.ToDateTime(TimeREP).Month < System.DateTime.Now.Month)
+                                    if (System.Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -2102,7 +2106,7 @@ ReplenishQty=isnull(ReplenishQty,0)+(" + rds.Quantity.ToString() + @") where All
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -2196,7 +2200,7 @@ ReplenishQty=isnull(ReplenishQty,0)+(" + rds.Quantity.ToString() + @") where All
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();

@@ -76,7 +76,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, wpt));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, wpt));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
 
@@ -183,7 +183,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, wpt));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, wpt));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
 
@@ -198,7 +198,7 @@ namespace BrilaTro.DataProject
                         {
                             continue;
                         }
-                        ERPDB = t.WorkPoint.Split('_')[1];
+                        string ERPDB = t.WorkPoint.Split('_')[1];
                         if (isArrange == "是")
                         {
                             if (!DBHelper.IsInventoryConsolidation(cmd, t.WorkPoint))
@@ -297,7 +297,7 @@ namespace BrilaTro.DataProject
                         object GETDATE;
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < System.DateTime.Now)
                                 {
@@ -310,7 +310,7 @@ namespace BrilaTro.DataProject
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
                                     GETDATE = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                                 }
@@ -647,7 +647,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, wpt));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, wpt));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
 
@@ -777,7 +777,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, wpt));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, wpt));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
 

@@ -45,13 +45,15 @@ namespace BrilaTro.DataProject
             int idMax = int.MaxValue;
             foreach (string WorkPoint in lstworkpoint)
             {
+                int headCount = ds == null ? 0 : ds.Tables[0].Rows.Count;
+                int detailCount = ds == null ? 0 : ds.Tables[1].Rows.Count;
                 // A failure on any bill in the group rolls back every bill in the group and marks
                 // all of them failed.
                 List<LANTAVIAOutsourcingReceiveDoc> billgrp = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
                 try
                 {
                     // 打开账套
-                    connction = new SqlConnection(string.Format(connString, WorkPoint));
+                    connction = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     connction.Open();
                     SqlTransaction transaction = connction.BeginTransaction();
                     command = new SqlCommand();
@@ -93,6 +95,7 @@ namespace BrilaTro.DataProject
                         // Reset for each bill, so the result query below reads only the header
                         // written for this bill.
                         strFatherId = "";
+                        StroageCode2 = "";
                         // The detail count is passed to GetAllCode so that one father ID and
                         // enough child IDs are reserved for every line of this bill.
                         iDDCount = LANTAVIAData.details.Count();
@@ -108,7 +111,7 @@ namespace BrilaTro.DataProject
                             // WorkPoint must contain an underscore. The part after the first
                             // underscore is used as the database name, so a value without one
                             // throws and fails the group.
-                            ERPDB = LANTAVIAData.WorkPoint.Split('_')[1];
+                            string ERPDB = LANTAVIAData.WorkPoint.Split('_')[1];
                             //获取当前登录人的在U8的cUserID
                             LANTAVIAUserInfo cUserID = new LANTAVIAUserInfo();
                             cUserID = DBHelper.GetPersonInfo(LANTAVIAData.User, command);
@@ -145,8 +148,7 @@ namespace BrilaTro.DataProject
                                 {
                                     // The vendor code of the proxy purchase order is later passed
                                     // to the stock update. It is assigned only when such an order
-                                    // is found, so for other bills it keeps any value set by an
-                                    // earlier bill in the same call.
+                                    // is found, so for other bills it stays empty.
                                     StroageCode2 = dt.Rows[0][1].ToString();
                                     //判断入库仓库是不是代管仓
                                     int pp = 0;
@@ -290,7 +292,7 @@ namespace BrilaTro.DataProject
                                 if (IsTimeREP == "1")
                                 {
                                     //获取审核时间
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         // A TimeREP earlier in the current month moves posting to
                                         // the first day of the next month, keeping TimeREP's time
@@ -306,7 +308,7 @@ namespace BrilaTro.DataProject
                                             command.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
                                     }
-                                    else if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    else if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         command.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -384,7 +386,7 @@ namespace BrilaTro.DataProject
   		c.cVenCode,a.Autoid,0,0,0,0,
   		0,a.iTaxRate,0,0,1,d.cCode,0,
   		0,0,0,1,c.cCode,
-  		c.dDate,0,0,0,@irowno,0,@cBatch,a.iCost*convert(decimal, @iQuantity),a.iCost,@cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
+  		c.dDate,0,0,0,@irowno,0,@cBatch,a.iCost*@iQuantity,a.iCost,@cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
   FROM dbo.PU_ArrivalVouchs a LEFT JOIN dbo.OM_MODetails b ON a.iPOsID=b.MODetailsID
   INNER JOIN dbo.OM_MOMain d ON b.MOID=d.MOID
   INNER JOIN dbo.PU_ArrivalVouch c ON a.ID=c.ID where a.Autoid=@ODNDetailID
@@ -665,6 +667,8 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                     // Every bill in the failed group gets a master row with IsSuccess false and
                     // the error message. Its details carry LogIds, ODNDetailID and Sequence so the
                     // caller can map the error back to the submitted lines.
+                    while (ds.Tables[0].Rows.Count > headCount) ds.Tables[0].Rows.RemoveAt(headCount);
+                    while (ds.Tables[1].Rows.Count > detailCount) ds.Tables[1].Rows.RemoveAt(detailCount);
                     billgrp.ForEach(a =>
                     {
                         int id = idMax--;

@@ -40,7 +40,7 @@ namespace BrilaTro.DataProject
 				SqlCommand cmd = new SqlCommand();
 				try
 				{
-					conn = new SqlConnection(string.Format(connString, WorkPoint));
+					conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
 					conn.Open();
 					SqlTransaction tx = conn.BeginTransaction();
 					cmd = new SqlCommand();
@@ -49,13 +49,14 @@ namespace BrilaTro.DataProject
 
 					foreach (LANTAVIAOutsourcingReceiveDoc receiptCommon in Bills)
 					{
+						SvenCode = "";
 						// The line count is taken from every bill, including bills of other
 						// accounts, but it is only used for the bill being processed.
 						amout = receiptCommon.details.Count();
 						if (WorkPoint == receiptCommon.WorkPoint)
 						{
 							//公司账套确定
-							ERPDB = receiptCommon.WorkPoint.Split('_')[1];//账套信息
+							string ERPDB = receiptCommon.WorkPoint.Split('_')[1];//账套信息
 							#region 获取本次生成需要的流水号CRNALL
 							// CRNALL must hold three parts separated by '~': the RD id key, the
 							// number rule and the procedure name.
@@ -161,9 +162,8 @@ namespace BrilaTro.DataProject
 								DataTable dte = DBHelper.SQlReturnData(st, cmd);
 								if (dte != null && dte.Rows.Count > 0)
 								{
-									// SvenCode is declared outside the loops, so a value set here
-									// is kept for later bills that are not proxy purchases. It is
-									// passed to the stock update.
+									// SvenCode is reset for each bill and passed to the stock
+									// update.
 									SvenCode = dte.Rows[0][1].ToString();
 									Scount = 0;
 									st = @"SELECT cWhCode  FROM Warehouse WHERE bProxyWh ='1'   ";
@@ -265,9 +265,7 @@ namespace BrilaTro.DataProject
 							//2023-06-05判断
 							if (IsTimeREP == "1")
 							{
-								// Only the month number of TimeREP is compared with the current
-								// month; the year does not take part in this choice.
-								if (Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
+								if (Convert.ToDateTime(TimeREP).Year == System.DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == System.DateTime.Now.Month)
 								{
 									//判断日期是否早于当前时间
 									if(Convert.ToDateTime(TimeREP) < System.DateTime.Now)
@@ -284,7 +282,7 @@ namespace BrilaTro.DataProject
 										cmd.Parameters.Add(new SqlParameter("@GETDATE", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
 									}
 								}
-								else if (Convert.ToDateTime(TimeREP).Month < System.DateTime.Now.Month)
+								else if (Convert.ToDateTime(TimeREP) < System.DateTime.Now)
 								{
 									cmd.Parameters.Add(new SqlParameter("@GETDATE", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
 								}
@@ -357,7 +355,7 @@ namespace BrilaTro.DataProject
   		c.cVenCode,a.Autoid,0,0,0,0,
   		0,a.iTaxRate,0,0,1,d.cCode,0,
   		0,0,0,1,c.cCode,
-  		c.dDate,0,0,0,@irowno,0,@cBatch,a.iCost*convert(decimal, @iQuantity),a.iCost,@cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
+  		c.dDate,0,0,0,@irowno,0,@cBatch,a.iCost*@iQuantity,a.iCost,@cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
   FROM dbo.PU_ArrivalVouchs a LEFT JOIN dbo.OM_MODetails b ON a.iPOsID=b.MODetailsID
   INNER JOIN dbo.OM_MOMain d ON b.MOID=d.MOID
   INNER JOIN dbo.PU_ArrivalVouch c ON a.ID=c.ID where a.Autoid=@ODNDetailID

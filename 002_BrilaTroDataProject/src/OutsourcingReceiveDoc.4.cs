@@ -68,7 +68,7 @@ namespace BrilaTro.DataProject
                 {
                     // connString is a format string that takes the WorkPoint, so each WorkPoint
                     // selects its own database.
-                    conn = new SqlConnection(string.Format(connString, WorkPoints));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoints));
                     conn.Open();
                     SqlTransaction trans = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -90,7 +90,7 @@ namespace BrilaTro.DataProject
                             // The WorkPoint must contain an underscore; ERPDB is the part after
                             // the first one. A WorkPoint without an underscore throws
                             // IndexOutOfRangeException, which rolls back the group.
-                            ERPDB = one1.WorkPoint.Split('_')[1];
+                            string ERPDB = one1.WorkPoint.Split('_')[1];
                             LANTAVIAUserInfo userInfo = new LANTAVIAUserInfo();
                             //根据单子上的制单人代码查找人员
                             userInfo = DBHelper.GetPersonInfo(one1.User, cmd);
@@ -232,15 +232,15 @@ namespace BrilaTro.DataProject
                             {
                                 cmd.Parameters.Add(new SqlParameter("@dGatheringDate", dGatheringDate));
                             }
-                            // With IsTimeREP "1", the voucher date comes from TimeREP. Only months
-                            // are compared, not years. If TimeREP is in the current month and
+                            // With IsTimeREP "1", the voucher date comes from TimeREP. Year and
+                            // month are compared together. If TimeREP is in the current month and
                             // already passed, the date moves to day 1 of the next month: AddDays(1
                             // - Day) goes back to day 1, then AddMonths(1). So day 20 becomes day
                             // 1 of the following month. If TimeREP is in an earlier month, the
                             // current time is used. Otherwise TimeREP itself is used.
                             if (IsTimeREP=="1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -253,7 +253,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -371,7 +371,7 @@ namespace BrilaTro.DataProject
                                     cmd.Parameters.Add(new SqlParameter("@OOCode", (object)one1.OOCode ?? DBNull.Value));
                                     if (IsTimeREP == "1")
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                         {
                                             if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                             {
@@ -384,7 +384,7 @@ namespace BrilaTro.DataProject
                                         }
                                         else
                                         {
-                                            if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                            if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                             {
                                                 cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                             }
@@ -510,7 +510,7 @@ namespace BrilaTro.DataProject
   		@VenCode,(select autoid from PU_ArrivalVouchs a left join PU_ArrivalVouch b on a.ID=b.ID where b.cCode=@ODNCode and a.ivouchrowno=@ODNSequence),null,null,null,null,
   		null,a.iPerTaxRate,null,null,1,d.ccode,0,
   		0,0,0,1,'',
-  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice *convert(decimal, @iQuantity),a.iNatUnitPrice ,
+  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice * @iQuantity,a.iNatUnitPrice ,
         @cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
   FROM dbo.OM_MODetails a
   INNER JOIN dbo.OM_MOMain d ON a.MOID=d.MOID
@@ -538,7 +538,7 @@ namespace BrilaTro.DataProject
   		@VenCode,'',0,0,0,0,
   		0,a.iPerTaxRate,0,0,1,d.ccode,0,
   		0,0,0,1,'',
-  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice *convert(decimal, @iQuantity),a.iNatUnitPrice ,
+  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice * @iQuantity,a.iNatUnitPrice ,
         @cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
   FROM dbo.OM_MODetails a
   INNER JOIN dbo.OM_MOMain d ON a.MOID=d.MOID

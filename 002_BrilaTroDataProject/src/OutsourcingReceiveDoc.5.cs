@@ -69,7 +69,7 @@ namespace BrilaTro.DataProject
             // committed stay committed.
             foreach (string itemWorkPoint in Bills.Select(t => t.WorkPoint).Distinct().ToList())
             {
-                connectionString = string.Format(connString, itemWorkPoint);
+                connectionString = DBHelper.ConnectionStringFor(connString, itemWorkPoint);
                 try
                 {
                     conn = new SqlConnection(connectionString);
@@ -103,7 +103,7 @@ namespace BrilaTro.DataProject
                         // The database name is the part of WorkPoint after the first underscore. A
                         // WorkPoint without an underscore throws IndexOutOfRangeException here,
                         // and the site transaction is rolled back.
-                        ERPDB = item.WorkPoint.Split('_')[1];
+                        string ERPDB = item.WorkPoint.Split('_')[1];
 
                         //出库人员信息
                         LANTAVIAUserInfo user = new LANTAVIAUserInfo();
@@ -232,12 +232,11 @@ namespace BrilaTro.DataProject
                         // Voucher date rule when IsTimeREP is "1". If TimeREP falls in the current
                         // month and has already passed, the date becomes the first day of the next
                         // month: TimeREP 15 March 10:00 gives 1 April 10:00 (time of day kept). A
-                        // TimeREP later this month uses now. A TimeREP in an earlier month number
-                        // uses now. A TimeREP in a later month number is used as given. Only the
-                        // month number is compared, never the year.
+                        // TimeREP later this month uses now. A TimeREP in an earlier month
+                        // uses now. A TimeREP in a later month is used as given.
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
@@ -250,7 +249,7 @@ namespace BrilaTro.DataProject
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 }
@@ -372,7 +371,7 @@ namespace BrilaTro.DataProject
                                 cmd.Parameters.Add(new SqlParameter("@OOCode", item.OOCode ?? ""));
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
@@ -385,7 +384,7 @@ namespace BrilaTro.DataProject
                                     }
                                     else
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -504,7 +503,7 @@ namespace BrilaTro.DataProject
   		@VenCode,(select autoid from PU_ArrivalVouchs a left join PU_ArrivalVouch b on a.ID=b.ID where b.cCode=@ODNCode and a.ivouchrowno=@ODNSequence),0,0,0,0,
   		0,d.nflat,0,0,1,d.ccode,0,
   		0,0,0,1,'',
-  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice *convert(decimal, @iQuantity),a.iNatUnitPrice ,
+  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice * @iQuantity,a.iNatUnitPrice ,
         @cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
   FROM dbo.OM_MODetails a
   INNER JOIN dbo.OM_MOMain d ON a.MOID=d.MOID
@@ -530,7 +529,7 @@ namespace BrilaTro.DataProject
   		@VenCode,'',0,0,0,0,
   		0,d.nflat,0,0,1,d.ccode,0,
   		0,0,0,1,'',
-  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice *convert(decimal, @iQuantity),a.iNatUnitPrice ,
+  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice * @iQuantity,a.iNatUnitPrice ,
         @cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
   FROM dbo.OM_MODetails a
   INNER JOIN dbo.OM_MOMain d ON a.MOID=d.MOID

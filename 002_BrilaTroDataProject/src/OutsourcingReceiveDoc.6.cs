@@ -44,7 +44,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, Worlplindex));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, Worlplindex));
                     conn.Open(); //连接数据库 添加事务 打开事务                 
                     SqlTransaction transaction = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -68,7 +68,7 @@ namespace BrilaTro.DataProject
                         // WorkPoint must contain '_'. The second segment is used as the ERP
                         // database name, and a value without '_' throws IndexOutOfRangeException.
                         string[] str = r.WorkPoint.Split(new char[] { '_' });
-                        ERPDB = str[1];
+                        string ERPDB = str[1];
                         LANTAVIAUserInfo UserInfo = new LANTAVIAUserInfo();
                         UserInfo = DBHelper.GetPersonInfo(r.User, cmd);
                         // TCRNALL and TCRNA must each hold three '~'-separated parts: the
@@ -219,7 +219,7 @@ namespace BrilaTro.DataProject
                         // dnverifytime of the header. The rdrecord11 header repeats the same rule.
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
@@ -238,9 +238,9 @@ namespace BrilaTro.DataProject
                             }
                             else
                             {
-                                // Only the month numbers are compared here. An earlier month uses
+                                // An earlier month uses
                                 // the current time; otherwise the replacement date itself is used.
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 }
@@ -376,7 +376,7 @@ namespace BrilaTro.DataProject
 
                                     if (IsTimeREP == "1")
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                         {
                                             if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                             {
@@ -390,7 +390,7 @@ namespace BrilaTro.DataProject
                                         }
                                         else
                                         {
-                                            if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                            if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                             {
                                                 cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                             }
@@ -501,7 +501,7 @@ namespace BrilaTro.DataProject
         @VenCode,(select autoid from PU_ArrivalVouchs a left join PU_ArrivalVouch b on a.ID=b.ID where b.cCode=@ODNCode and a.ivouchrowno=@ODNSequence),null,null,null,null,
         null,a.iPerTaxRate,null,null,1,d.ccode,0,
         0,0,0,1,'',
-        0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice *convert(decimal, @iQuantity),a.iNatUnitPrice ,
+        0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice * @iQuantity,a.iNatUnitPrice ,
         @cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
   FROM dbo.OM_MODetails a
   INNER JOIN dbo.OM_MOMain d ON a.MOID=d.MOID
@@ -527,7 +527,7 @@ namespace BrilaTro.DataProject
         @VenCode,'',null,null,null,null,
         null,a.iPerTaxRate,null,null,1,d.ccode,0,
         0,0,0,1,'',
-        0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice *convert(decimal, @iQuantity),a.iNatUnitPrice ,
+        0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice * @iQuantity,a.iNatUnitPrice ,
         @cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
   FROM dbo.OM_MODetails a
   INNER JOIN dbo.OM_MOMain d ON a.MOID=d.MOID

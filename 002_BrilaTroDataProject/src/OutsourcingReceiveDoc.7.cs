@@ -35,7 +35,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, entry));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, entry));
                     conn.Open();
                     SqlTransaction sqltrans = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -44,6 +44,7 @@ namespace BrilaTro.DataProject
                     foreach (LANTAVIAOutsourcingReceiveDoc Bill in Bills)
                     {
                         IDS = "";
+                        vencode = "";
                         // rows is the detail count passed to GetAllCode when reserving the header
                         // and line IDs.
                         rows = Bill.details.Count();
@@ -59,7 +60,7 @@ namespace BrilaTro.DataProject
                                 }
                             }
                             //****1 根据传入工厂名 判断是连哪个帐套
-                            ERPDB = Bill.WorkPoint.Split(Convert.ToChar("_"))[1];
+                            string ERPDB = Bill.WorkPoint.Split(Convert.ToChar("_"))[1];
                             //****2 获取是哪个人传入的
                             LANTAVIAUserInfo info = new LANTAVIAUserInfo();
                             info = DBHelper.GetPersonInfo(Bill.User, cmd);
@@ -224,7 +225,7 @@ namespace BrilaTro.DataProject
                             //业务日期
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     // If TimeREP falls in the current month and is already past,
                                     // the date moves to the first of the next month and keeps
@@ -243,7 +244,7 @@ namespace BrilaTro.DataProject
                                 {
                                     // If TimeREP is in an earlier month, the current time is used;
                                     // otherwise TimeREP itself is used.
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }

@@ -53,7 +53,7 @@ namespace BrilaTro.DataProject
                 {
                     // Each distinct WorkPoint gets its own connection and transaction, so all
                     // bills of one plant commit or roll back together.
-                    con = new SqlConnection(string.Format(connString, workpoint));
+                    con = new SqlConnection(DBHelper.ConnectionStringFor(connString, workpoint));
                     con.Open();
                     SqlTransaction trans = con.BeginTransaction();
                     cmd = new SqlCommand();
@@ -74,7 +74,7 @@ namespace BrilaTro.DataProject
                             }
                         }
                         //这样做的目的是防止调用方错误上传不同工厂的数据导致编号重复
-                        ERPDB = Bill.WorkPoint.Split('_')[1];
+                        string ERPDB = Bill.WorkPoint.Split('_')[1];
 
                         LANTAVIAUserInfo currentUser = new LANTAVIAUserInfo();
                         currentUser = DBHelper.GetPersonInfo(Bill.User, cmd);
@@ -149,7 +149,7 @@ namespace BrilaTro.DataProject
                         cmd.Parameters.Add(new SqlParameter("@OOCode", Bill.OOCode ?? ""));
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
@@ -168,9 +168,7 @@ namespace BrilaTro.DataProject
                             else
                             {
 
-                                // Only the month numbers are compared here; the year is not
-                                // considered.
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 }
@@ -258,7 +256,7 @@ namespace BrilaTro.DataProject
   		@VenCode,'',0,0,0,0,
   		0,d.nflat,0,0,1,d.ccode,0,
   		0,0,0,1,'',
-  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice *convert(decimal, @iQuantity),a.iNatUnitPrice ,
+  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice * @iQuantity,a.iNatUnitPrice ,
         @cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
   FROM dbo.OM_MODetails a
   INNER JOIN dbo.OM_MOMain d ON a.MOID=d.MOID

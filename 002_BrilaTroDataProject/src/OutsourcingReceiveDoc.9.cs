@@ -43,7 +43,7 @@ namespace BrilaTro.DataProject
             foreach (var WorkPoints in Bills.Select(t=>t.WorkPoint).Distinct().ToList()) { 
             try
             {
-                conn = new SqlConnection(string.Format(connString, WorkPoints));
+                conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoints));
                 conn.Open();
                 SqlTransaction tran = conn.BeginTransaction();
                
@@ -71,7 +71,7 @@ namespace BrilaTro.DataProject
                     }
                 // The ERP database name is the part of WorkPoint after the first underscore. A
                 // WorkPoint with no underscore throws IndexOutOfRangeException here.
-                ERPDB = ReceiveDoc.WorkPoint.Split('_')[1];
+                string ERPDB = ReceiveDoc.WorkPoint.Split('_')[1];
               
                 LANTAVIAUserInfo HandlerUser = new LANTAVIAUserInfo();
                 HandlerUser = DBHelper.GetPersonInfo(ReceiveDoc.User, cmd);
@@ -204,12 +204,11 @@ namespace BrilaTro.DataProject
                          // voucher date. Suppose TimeREP falls in the current month and has
                          // already passed, for example the 15th: the voucher is dated the 1st of
                          // next month. If it is later today, the current time is used. If
-                         // TimeREP's month number is lower than the current month's, the current
-                         // time is used; otherwise TimeREP itself is used. Only month numbers are
-                         // compared, so the year is ignored.
+                         // TimeREP's month is earlier than the current month, the current
+                         // time is used; otherwise TimeREP itself is used.
                          if (IsTimeREP == "1")
                          {
-                             if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                             if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                              {
                                  if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                  {
@@ -226,7 +225,7 @@ namespace BrilaTro.DataProject
                             }
                              else
                              {
-                                 if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                  {
                                      cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 }
@@ -330,7 +329,7 @@ WHERE c.MOMaterialsID = @MOMaterialsID";
   		@VenCode,'',0,0,0,0,
   		0,d.nflat,0,0,1,d.ccode,0,
   		0,0,0,1,'',1,
-  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice *convert(decimal, @iQuantity),a.iNatUnitPrice ,
+  		0,0,0,@irowno,0,@cBatch,a.iNatUnitPrice * @iQuantity,a.iNatUnitPrice ,
         @cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
   FROM dbo.OM_MODetails a
   INNER JOIN dbo.OM_MOMain d ON a.MOID=d.MOID
@@ -482,7 +481,7 @@ INNER JOIN dbo.OM_MOMaterials c ON c.MODetailsID = a.MODetailsID
                                 // exactly to the ordered quantity. A partial receipt or an
                                 // over-receipt leaves it open.
                                 sql = @"update OM_MODetails set cbCloser=@cbCloser,dbCloseTime =GETDATE(),dbCloseDate=CONVERT(NVARCHAR(15),GETDATE(),23) where   
-                                MODetailsID =@MODetailsID and isnull(iReceivedQTY,0)+isnull(freceivedqty,0)=iQuantity
+                                MODetailsID =(SELECT m.MODetailsID FROM dbo.OM_MOMaterials m WHERE m.MOMaterialsID=@MODetailsID) and isnull(iReceivedQTY,0)+isnull(freceivedqty,0)=iQuantity
 ";
                                  // Parameters are not cleared before this statement, so the ones
                                  // from the previous statement stay in the collection together
@@ -602,7 +601,7 @@ isnull(b.cFree10,'') as cFree10
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoints));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoints));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
 

@@ -44,7 +44,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -165,10 +165,12 @@ namespace BrilaTro.DataProject
             int idMax = int.MaxValue;
             foreach (var WorkPoint in Man)
             {
+                int headCount = tbObj == null ? 0 : tbObj.Tables[0].Rows.Count;
+                int detailCount = tbObj == null ? 0 : tbObj.Tables[1].Rows.Count;
                 var Bill = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -209,7 +211,7 @@ namespace BrilaTro.DataProject
                         n = Single.details.Count();
                         if (WorkPoint == Single.WorkPoint)
                         {
-                            ERPDB = Single.WorkPoint.Split('_')[1];
+                            string ERPDB = Single.WorkPoint.Split('_')[1];
                             if (isArrange == "是" && !DBHelper.IsInventoryConsolidation(cmd, Single.WorkPoint))
                             {
 
@@ -341,7 +343,7 @@ namespace BrilaTro.DataProject
                             if (IsTimeREP == "1")
                             {
 
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (System.Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -354,7 +356,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));//单据日期
                                     }
@@ -421,7 +423,7 @@ namespace BrilaTro.DataProject
   		c.cVenCode,a.Autoid,0,0,0,0,
   		0,a.iTaxRate,0,0,1,d.cCode,0,
   		0,0,0,1,c.cCode,
-  		c.dDate,0,0,0,@irowno,0,@cBatch,a.iCost*convert(decimal, @iQuantity),a.iCost,@cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
+  		c.dDate,0,0,0,@irowno,0,@cBatch,a.iCost*@iQuantity,a.iCost,@cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10
   FROM dbo.PU_ArrivalVouchs a LEFT JOIN dbo.OM_MODetails b ON a.iPOsID=b.MODetailsID
   INNER JOIN dbo.OM_MOMain d ON b.MOID=d.MOID
   INNER JOIN dbo.PU_ArrivalVouch c ON a.ID=c.ID where a.Autoid=@ODNRTDetailID
@@ -667,6 +669,8 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                     {
                         throw new Exception(ex.Message);
                     }
+                    while (tbObj.Tables[0].Rows.Count > headCount) tbObj.Tables[0].Rows.RemoveAt(headCount);
+                    while (tbObj.Tables[1].Rows.Count > detailCount) tbObj.Tables[1].Rows.RemoveAt(detailCount);
                     Bill.ForEach(a =>
                    {
                        DataRow dr;
@@ -717,7 +721,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -784,7 +788,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, WorkPoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand();

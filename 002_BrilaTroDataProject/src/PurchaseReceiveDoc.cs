@@ -161,6 +161,8 @@ namespace BrilaTro.DataProject
             int idMax = int.MaxValue;
             foreach (var WorkPoint in worklsit)
             {
+                int headCount = dsH == null ? 0 : dsH.Tables[0].Rows.Count;
+                int detailCount = dsH == null ? 0 : dsH.Tables[1].Rows.Count;
                 List<LANTAVIAPurchaseReceiveDoc> bills = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
                 try
                 {
@@ -318,6 +320,7 @@ namespace BrilaTro.DataProject
                     }
                     foreach (LANTAVIAPurchaseReceiveDoc _POArriveMainInfo in bills)
                     {
+                        venCode = "";
                         string sql;
                         LstId = "";
                         if (isArrange == "是")
@@ -331,7 +334,7 @@ namespace BrilaTro.DataProject
                         // ERPDB is a static field and is overwritten here with the second
                         // '_'-separated part of the work point. For example, "001_ABC_2020" gives
                         // "ABC". A work point without '_' throws IndexOutOfRangeException.
-                        ERPDB = _POArriveMainInfo.WorkPoint.Split(new char[] { '_' })[1];
+                        string ERPDB = _POArriveMainInfo.WorkPoint.Split(new char[] { '_' })[1];
 
                         int Amount = (int)_POArriveMainInfo.details.Count();
                         LANTAVIAUserInfo personInfo = new LANTAVIAUserInfo();
@@ -419,8 +422,7 @@ namespace BrilaTro.DataProject
                             {
                                 // For proxy purchases the vendor code is remembered and later
                                 // passed to the stock update as the VMI vendor. venCode is
-                                // declared outside the bill loop, so a later bill without a proxy
-                                // order keeps the previous bill's vendor.
+                                // reset for each bill.
                                 venCode = result.Rows[0][1].ToString();
                                 CShoNum = 0;
                                 sql = "SELECT cWhCode  FROM Warehouse WHERE bProxyWh ='1'   ";
@@ -648,12 +650,11 @@ namespace BrilaTro.DataProject
                             oCmd.Parameters.Add(new SqlParameter("@iCreditPeriod", iCreditPeriod));
                             oCmd.Parameters.Add(new SqlParameter("@dCreditStart", dCreditStart));
                             oCmd.Parameters.Add(new SqlParameter("@dGatheringDate", dGatheringDate));
-                            // With IsTimeREP = "1", TimeREP controls the document date. Months are
-                            // compared without the year, so a TimeREP in the same month of another
-                            // year counts as "this month".
+                            // With IsTimeREP = "1", TimeREP controls the document date. Year and
+                            // month are compared together.
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -671,7 +672,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         oCmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -1287,6 +1288,8 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                     // Every bill of the failed work point is reported as failed with the same
                     // message, because the rollback undid all of them. Other work points continue
                     // in the loop.
+                    while (dsH.Tables[0].Rows.Count > headCount) dsH.Tables[0].Rows.RemoveAt(headCount);
+                    while (dsH.Tables[1].Rows.Count > detailCount) dsH.Tables[1].Rows.RemoveAt(detailCount);
                     bills.ForEach(a => {
                         var row = dsH.Tables[0].NewRow();
                         // Failure rows take IDs counting down from int.MaxValue, so they cannot
@@ -1359,6 +1362,8 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
              int idMax = int.MaxValue;
             foreach (var WorkPoint in worklsit)
             {
+                int headCount = dsH == null ? 0 : dsH.Tables[0].Rows.Count;
+                int detailCount = dsH == null ? 0 : dsH.Tables[1].Rows.Count;
                 // Reset per work point; it holds only the current bill's header ID.
                 lstId = "";
                 List<LANTAVIAPurchaseReceiveDoc> bills = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
@@ -1512,6 +1517,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                     }
                     foreach (LANTAVIAPurchaseReceiveDoc _POArriveMainInfo in bills)
                     {
+                        venCode = "";
                         if (isArrange == "是")
                         {
                             if (!DBHelper.IsInventoryConsolidation(oCmd, _POArriveMainInfo.WorkPoint))
@@ -1520,7 +1526,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                             }
                         }
 
-                        ERPDB = _POArriveMainInfo.WorkPoint.Split(new char[] { '_' })[1];
+                        string ERPDB = _POArriveMainInfo.WorkPoint.Split(new char[] { '_' })[1];
 
                         int Amount = (int)_POArriveMainInfo.details.Count();
                         String sql;
@@ -1742,7 +1748,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                             #endregion
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -1755,7 +1761,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         oCmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -2319,6 +2325,8 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                         throw new System.Exception(ex.Message);
                     }
 
+                    while (dsH.Tables[0].Rows.Count > headCount) dsH.Tables[0].Rows.RemoveAt(headCount);
+                    while (dsH.Tables[1].Rows.Count > detailCount) dsH.Tables[1].Rows.RemoveAt(detailCount);
                     bills.ForEach(a =>
                     {
                         var row = dsH.Tables[0].NewRow();
@@ -2546,7 +2554,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
             }
             // connString comes from the ERPConnStr setting and is used as a format template; {0}
             // receives the work point.
-            return String.Format(connString, workPoint);
+            return DBHelper.ConnectionStringFor(connString, workPoint);
         }
 
     }

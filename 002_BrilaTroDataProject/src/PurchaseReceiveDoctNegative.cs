@@ -51,7 +51,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    con = new SqlConnection(string.Format(connString, WorkPoint));
+                    con = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     con.Open();
                     SqlTransaction tran = con.BeginTransaction();
                     cmd = new SqlCommand();
@@ -155,10 +155,12 @@ namespace BrilaTro.DataProject
 
             foreach (var WorkPoint in strWp)
             {
+                int headCount = ds == null ? 0 : ds.Tables[0].Rows.Count;
+                int detailCount = ds == null ? 0 : ds.Tables[1].Rows.Count;
                 List<LANTAVIAPurchaseReceiveDoc> Bills2 = Bills.Where(a => a.WorkPoint == WorkPoint).ToList();
                 try
                 {
-                    con = new SqlConnection(string.Format(connString, WorkPoint));
+                    con = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     con.Open();
                     SqlTransaction tran = con.BeginTransaction();
                     cmd = new SqlCommand();
@@ -196,6 +198,7 @@ namespace BrilaTro.DataProject
                     }
                     foreach (var Bill in Bills2)
                     {
+                        by = "";
                         string ids = "";
                         if (isArrange == "是")
                         {
@@ -204,7 +207,7 @@ namespace BrilaTro.DataProject
                                 throw new Exception("U8正在整理现存量，请稍后再试");
                             }
                         }
-                        ERPDB = Bill.WorkPoint.Split('_')[1];
+                        string ERPDB = Bill.WorkPoint.Split('_')[1];
 
                         rowcount = (Bill.details).Count();
                         LANTAVIAUserInfo userinfo = new LANTAVIAUserInfo();
@@ -410,7 +413,7 @@ namespace BrilaTro.DataProject
 
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -423,7 +426,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -917,6 +920,8 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                     }
                     else
                     {
+                        while (ds.Tables[0].Rows.Count > headCount) ds.Tables[0].Rows.RemoveAt(headCount);
+                        while (ds.Tables[1].Rows.Count > detailCount) ds.Tables[1].Rows.RemoveAt(detailCount);
                         Bills2.ForEach(a =>
                         {
                             int id = icount--;
@@ -976,7 +981,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
             {
                 try
                 {
-                    con = new SqlConnection(string.Format(connString, WorkPoint));
+                    con = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     con.Open();
                     SqlTransaction tran = con.BeginTransaction();
                     cmd = new SqlCommand();
@@ -984,6 +989,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                     cmd.Connection = con;
                     foreach (var Bill in Bills)
                     {
+                        by = "";
                         string ids = "";
                         if (WorkPoint == Bill.WorkPoint)
                         {
@@ -994,7 +1000,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                                     throw new Exception("U8正在整理现存量，请稍后再试");
                                 }
                             }
-                            ERPDB = Bill.WorkPoint.Split('_')[1];
+                            string ERPDB = Bill.WorkPoint.Split('_')[1];
 
                             rowcount = (Bill.details).Count();
                             LANTAVIAUserInfo userinfo = new LANTAVIAUserInfo();
@@ -1166,7 +1172,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
 
                                 if (IsTimeREP == "1")
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                     {
                                         if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
@@ -1179,7 +1185,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                                     }
                                     else
                                     {
-                                        if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                        if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         {
                                             cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                         }
@@ -1629,7 +1635,7 @@ isnull(b.cFree10,'') as cFree10
             {
                 try
                 {
-                    con = new SqlConnection(string.Format(connString, WorkPoint));
+                    con = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     con.Open();
                     SqlTransaction tran = con.BeginTransaction();
                     cmd = new SqlCommand();
@@ -1646,7 +1652,6 @@ isnull(b.cFree10,'') as cFree10
                                 throw new Exception("U8正在整理现存量，请稍后再试");
                             }
                         }
-                        ERPDB = info.WorkPoint.Split('_')[1];
 
                         LANTAVIAUserInfo userinfo = new LANTAVIAUserInfo();
                         userinfo = DBHelper.GetPersonInfo(info.User, cmd);
@@ -1769,7 +1774,7 @@ isnull(b.cFree10,'') as cFree10
             {
                 try
                 {
-                    con = new SqlConnection(string.Format(connString, WorkPoint));
+                    con = new SqlConnection(DBHelper.ConnectionStringFor(connString, WorkPoint));
                     con.Open();
                     SqlTransaction tran = con.BeginTransaction();
                     cmd = new SqlCommand();

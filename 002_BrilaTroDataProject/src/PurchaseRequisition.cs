@@ -41,7 +41,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, org));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, org));
                     conn.Open();
                     SqlTransaction sqlTransaction = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -139,7 +139,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, org));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, org));
                     conn.Open();
                     SqlTransaction sqlTransaction = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -152,7 +152,7 @@ namespace BrilaTro.DataProject
                             continue;
                         }
                         cmd.CommandTimeout = 300;
-                        ERPDB = item.WorkPoint.Split('_')[1];
+                        string ERPDB = item.WorkPoint.Split('_')[1];
                         var keyvaue = DBHelper.GetAllCode(ERPDB == null ? "" : ERPDB, "PuApp", rowsnum.ToString() == null ? "" : rowsnum.ToString(), item.WorkPoint, cmd);
                         int ID = Convert.ToInt32(keyvaue["iFatherId"].ToString());
                         int AutoID = Convert.ToInt32(keyvaue["iChildId"].ToString());
@@ -322,7 +322,7 @@ select a.ID,a.cCode,a.cDepCode ,c.cDepName,a.cMaker ,a.cMakeTime ,a.cVerifier ,a
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, org));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, org));
                     conn.Open();
                     SqlTransaction sqlTransaction = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -388,7 +388,7 @@ select a.ID,a.cCode,a.cDepCode ,c.cDepName,a.cMaker ,a.cMakeTime ,a.cVerifier ,a
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, org));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, org));
                     conn.Open();
                     SqlTransaction sqlTransaction = conn.BeginTransaction();
                     cmd = new SqlCommand();

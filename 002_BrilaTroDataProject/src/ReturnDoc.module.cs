@@ -43,7 +43,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, item));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -67,7 +67,7 @@ namespace BrilaTro.DataProject
                             // The part after the first underscore of WorkPoint names the ERP
                             // database used for code allocation. A WorkPoint with no underscore
                             // throws here and rolls back the site.
-                            ERPDB = t.WorkPoint.Split('_')[1];
+                            string ERPDB = t.WorkPoint.Split('_')[1];
                             detailCount = t.details.Count();
                             // ReturnCRDNAME must hold at least three '~'-separated parts:
                             // receive/dispatch type, card name, and the code key for ID
@@ -93,7 +93,7 @@ namespace BrilaTro.DataProject
                             #region 生成“RdRecord08”表头数据
                             // Header fields come from the parameters. The SELECT over
                             // HY_DZ_BorrowOut only gates the insert on the source loan existing:
-                            // an unknown SourceCode inserts no header and raises no error. dDate
+                            // an unknown SourceCode inserts no header and the bill is refused. dDate
                             // and dVeriDate keep only the date part (style 23) of @GETDATE, while
                             // the make and verify times keep the full value.
                             Sql = @"INSERT INTO dbo.RdRecord08
@@ -122,11 +122,11 @@ namespace BrilaTro.DataProject
                             // TimeREP already passed: the first day of the next month. For a
                             // TimeREP on the 20th, AddDays(1 - 20) gives the 1st and AddMonths(1)
                             // moves it one month on, keeping TimeREP's time of day. Same month and
-                            // TimeREP still ahead: now. Earlier month number: now. Later month
-                            // number: TimeREP itself. Only month numbers are compared, not years.
+                            // TimeREP still ahead: now. Earlier month: now. Later month:
+                            // TimeREP itself. Year and month are compared together.
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -139,7 +139,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }
@@ -154,15 +154,21 @@ namespace BrilaTro.DataProject
                                 cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                             }
                             cmd.CommandText = Sql;
+                            int headerRows = 0;
                             try
                             {
-                                cmd.ExecuteNonQuery();
+                                headerRows = cmd.ExecuteNonQuery();
 
                             }
                             catch (Exception)
                             {
                                 log.Error("生成其他出库单失败！SQL：\r\n" + Sql);
                                 throw new Exception("程序异常，请联系开发人员！");
+                            }
+                            if (headerRows == 0)
+                            {
+                                log.Error("借出借用单不存在：" + t.SourceCode);
+                                throw new Exception("借出借用单不存在：" + t.SourceCode);
                             }
                             #endregion
 
@@ -435,7 +441,7 @@ isnull(b.cFree10,'') as cFree10
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, item));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     conn.Open();
                     SqlTransaction tran = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -453,7 +459,7 @@ isnull(b.cFree10,'') as cFree10
                                     throw new Exception("U8正在整理现存量，请稍后再试");
                                 }
                             }
-                            ERPDB = t.WorkPoint.Split('_')[1];
+                            string ERPDB = t.WorkPoint.Split('_')[1];
                             detailCount = t.details.Count();
                             var dsr = CRNALL.Split('~');
                             var RdsType = dsr[0];
@@ -494,7 +500,7 @@ isnull(b.cFree10,'') as cFree10
                             cmd.Parameters.Add(new SqlParameter("@VT_ID", VT_ID));
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
@@ -507,7 +513,7 @@ isnull(b.cFree10,'') as cFree10
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     {
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     }

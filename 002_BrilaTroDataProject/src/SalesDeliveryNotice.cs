@@ -70,7 +70,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    sqlcon = new SqlConnection(string.Format(connString, item));
+                    sqlcon = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     sqlcon.Open();
                     SqlTransaction trans = sqlcon.BeginTransaction();
                     Comm = new SqlCommand();
@@ -181,7 +181,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    sqlcon = new SqlConnection(string.Format(connString, item));
+                    sqlcon = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     sqlcon.Open();
                     SqlTransaction trans = sqlcon.BeginTransaction();
                     Comm = new SqlCommand();
@@ -194,7 +194,7 @@ namespace BrilaTro.DataProject
                         {
                             LANTAVIAUserInfo userinfo = new LANTAVIAUserInfo();
                             userinfo = DBHelper.GetPersonInfo(info.User, Comm);
-                            ERPDB = info.WorkPoint.Split('_')[1];
+                            string ERPDB = info.WorkPoint.Split('_')[1];
                             int ODetailsnum = 0;
                             ODetailsnum = info.details.Count();
                             var CRN = CRNALL.Split('~');
@@ -451,7 +451,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    sqlcon = new SqlConnection(string.Format(connString, item));
+                    sqlcon = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     sqlcon.Open();
                     SqlTransaction trans = sqlcon.BeginTransaction();
                     Comm = new SqlCommand();
@@ -464,7 +464,7 @@ namespace BrilaTro.DataProject
                         {
                             LANTAVIAUserInfo userinfo = new LANTAVIAUserInfo();
                             userinfo = DBHelper.GetPersonInfo(info.User, Comm);
-                            ERPDB = info.WorkPoint.Split('_')[1];
+                            string ERPDB = info.WorkPoint.Split('_')[1];
 
                             int ODetailsnum = 0;
                             ODetailsnum = info.details.Count();
@@ -675,7 +675,7 @@ left join (select AutoID,iDLsID from rdrecords32) b on a.iDLsID=b.iDLsID
             {
                 try
                 {
-                    sqlcon = new SqlConnection(string.Format(connString, item));
+                    sqlcon = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     sqlcon.Open();
                     SqlTransaction trans = sqlcon.BeginTransaction();
                     Comm = new SqlCommand();
@@ -747,7 +747,7 @@ left join (select AutoID,iDLsID from rdrecords32) b on a.iDLsID=b.iDLsID
             {
                 try
                 {
-                    sqlcon = new SqlConnection(string.Format(connString, item));
+                    sqlcon = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     sqlcon.Open();
                     SqlTransaction trans = sqlcon.BeginTransaction();
                     Comm = new SqlCommand();

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
-using System.Data.Common;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
@@ -177,6 +176,8 @@ namespace BrilaTro.DataProject
             idMax = int.MaxValue;
             foreach (var WorkPoint in Bill_WP_List)
             {
+                int headCount = dts == null ? 0 : dts.Tables[0].Rows.Count;
+                int detailCount = dts == null ? 0 : dts.Tables[1].Rows.Count;
                 List<LANTAVIASalesShipmentDoc> billList = Bills.Where(a => a.WorkPoint == WorkPoint).ToList<LANTAVIASalesShipmentDoc>();
                 try
                 {
@@ -391,7 +392,7 @@ namespace BrilaTro.DataProject
                         sqlCommand.Parameters.Add(new SqlParameter("@cDLCode", Bill.SDNCode ?? ""));//发货单号
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     sqlCommand.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1)));//单据日期 a.dDate 
@@ -400,7 +401,7 @@ namespace BrilaTro.DataProject
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                 {
                                     sqlCommand.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));//单据日期 a.dDate 
                                 }
@@ -671,6 +672,8 @@ isnull(b.cFree10,'') as cFree10,b.cDefine33 as LogIds
                     }
                     else
                     {
+                        while (dts.Tables[0].Rows.Count > headCount) dts.Tables[0].Rows.RemoveAt(headCount);
+                        while (dts.Tables[1].Rows.Count > detailCount) dts.Tables[1].Rows.RemoveAt(detailCount);
                         billList.ForEach(a =>
                         {
                             int id = idMax--;
@@ -873,13 +876,7 @@ isnull(b.cFree10,'') as cFree10,b.cDefine33 as LogIds
 
         private static string ConnectionStringFor(string workPoint)
         {
-            DbConnectionStringBuilder template = new DbConnectionStringBuilder { ConnectionString = connString };
-            DbConnectionStringBuilder builder = new DbConnectionStringBuilder();
-            foreach (string key in template.Keys)
-            {
-                builder[key] = string.Format(Convert.ToString(template[key]), workPoint);
-            }
-            return builder.ConnectionString;
+            return DBHelper.ConnectionStringFor(connString, workPoint);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, item));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, item));
                     conn.Open();
                     SqlTransaction transaction = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -63,7 +63,7 @@ namespace BrilaTro.DataProject
                         }
                         else
                         {
-                            LANTAVIAManufactureReceiveDocams.Add(item1);
+                            LANTAVIAManufactureReceiveDocams.Add(JsonConvert.DeserializeObject<LANTAVIAManufactureReceiveDocam>(JsonConvert.SerializeObject(item1)));
                         }
                     }
                     foreach (var head in LANTAVIAManufactureReceiveDocams)
@@ -88,6 +88,7 @@ namespace BrilaTro.DataProject
                             sql = "select * from ICSFT  where InvCode='" + head.InvCode.Replace("'", "''") + "' and MDeptCode='" + LANTAVIAUserInfo.DepCode + "'";
 
                             DataTable dt = DBHelper.SQlReturnData(sql, cmd);
+                            MDeptCode = "";
                             if (dt != null && dt.Rows.Count > 0)
                             {
                                 MDeptCode = dt.Rows[0]["DateTime"].ToString();
@@ -201,7 +202,7 @@ where AllocateId in (" + allid.TrimEnd(',') + @"))a on a.sumqty>0";
                             }
                             
 
-                            ERPDB = head.WorkPoint.Split('_')[1];
+                            string ERPDB = head.WorkPoint.Split('_')[1];
                             var crnall = CRNALL.Split('~');
                             var rvcode = crnall[0];
                             var rvtspromCode = crnall[1];
@@ -272,7 +273,7 @@ where AllocateId in (" + allid.TrimEnd(',') + @"))a on a.sumqty>0";
                                         cmd.Parameters.Add(new SqlParameter("@RdCode", RdCode));
                                         if (IsTimeREP == "1")
                                         {
-                                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                             {
                                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                                 {
@@ -285,7 +286,7 @@ where AllocateId in (" + allid.TrimEnd(',') + @"))a on a.sumqty>0";
                                             }
                                             else
                                             {
-                                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                                 {
                                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                                 }

@@ -28,8 +28,8 @@ namespace BrilaTro.DataProject
         /// </summary>
         static string connString = System.Configuration.ConfigurationManager.AppSettings["ERPConnStr"];
         /// <summary>
-        /// This static value is reassigned per document from the WorkPoint, so the configured value
-        /// is only a starting value and is shared by all callers of the class.
+        /// Each document takes its database name from the WorkPoint into a local value, so this
+        /// configured value is not used for posting.
         /// </summary>
         static string ERPDB = System.Configuration.ConfigurationManager.AppSettings["ERPDB"];
         static string iscurrinum = System.Configuration.ConfigurationManager.AppSettings["iscurrinum"];
@@ -66,7 +66,7 @@ namespace BrilaTro.DataProject
                 try
                 {
                     List<LANTAVIATransferDoc> bills = Bills.Where(a => a.WorkPoint == workpoint).ToList();
-                    conn = new SqlConnection(string.Format(connString, workpoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, workpoint));
                     conn.Open();
                     SqlTransaction st = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -87,7 +87,7 @@ namespace BrilaTro.DataProject
 
                         // The WorkPoint must contain '_'. The part after the first '_' names the
                         // ERP database passed to key allocation; without it, indexing [1] throws.
-                        ERPDB = transDoc.WorkPoint.Split('_')[1];
+                        string ERPDB = transDoc.WorkPoint.Split('_')[1];
                         string mysql = "";
                         LANTAVIAUserInfo cUserInfo = new LANTAVIAUserInfo();
                         cUserInfo = DBHelper.GetPersonInfo(transDoc.User, cmd);
@@ -128,12 +128,11 @@ namespace BrilaTro.DataProject
                         // current month moves the posting date to day 1 of the next month, keeping
                         // TimeREP's time of day. For example, a TimeREP on day 25 at 18:00, seen
                         // after that moment, gives day 1 of the following month at 18:00. A
-                        // TimeREP still ahead in this month uses now. A TimeREP month below the
-                        // current month uses now, and otherwise TimeREP itself is used. Only the
-                        // month numbers are compared, not the years.
+                        // TimeREP still ahead in this month uses now. A TimeREP month before the
+                        // current month uses now, and otherwise TimeREP itself is used.
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1)));
@@ -142,7 +141,7 @@ namespace BrilaTro.DataProject
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 else
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss")));
@@ -235,7 +234,7 @@ namespace BrilaTro.DataProject
                         cmd.Parameters.Add(new SqlParameter("@cRdCode", RdCode));
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1)));
@@ -244,7 +243,7 @@ namespace BrilaTro.DataProject
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 else
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss")));
@@ -377,7 +376,7 @@ namespace BrilaTro.DataProject
                         cmd.Parameters.Add(new SqlParameter("@cRdCode", code1RdCode));
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1)));
@@ -386,7 +385,7 @@ namespace BrilaTro.DataProject
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 else
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss")));
@@ -519,7 +518,7 @@ namespace BrilaTro.DataProject
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, workpoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, workpoint));
                     conn.Open();
                     SqlTransaction st = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -543,7 +542,7 @@ namespace BrilaTro.DataProject
                                 throw new Exception("U8正在整理现存量，请稍后再试");
                             }
                         }
-                        ERPDB = transDoc.WorkPoint.Split('_')[1];
+                        string ERPDB = transDoc.WorkPoint.Split('_')[1];
                         string[] CRNs = CRNALL.Split('~');
                         string BusType = CRNs[2];
                         string InType = CRNs[3];
@@ -606,7 +605,7 @@ namespace BrilaTro.DataProject
                         cmd.Parameters.Add(new SqlParameter("@cIDepCode", transDoc.ToDepCode));
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1)));
@@ -615,7 +614,7 @@ namespace BrilaTro.DataProject
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 else
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss")));
@@ -795,7 +794,7 @@ where c.cinvcode='" + SqlText(a.InvCode) + "'";
                         mysql = "UPDATE dbo.TransVouch SET cVerifyPerson='" + SqlText(cUserInfo.UserName) + "' ,dVerifyDate=CONVERT(NVARCHAR(10),@GETDATE,23),dnverifytime=@GETDATE WHERE cTVCode='" + code + "'";
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1)));
@@ -804,7 +803,7 @@ where c.cinvcode='" + SqlText(a.InvCode) + "'";
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 else
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss")));
@@ -863,7 +862,7 @@ where c.cinvcode='" + SqlText(a.InvCode) + "'";
 
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1)));
@@ -872,7 +871,7 @@ where c.cinvcode='" + SqlText(a.InvCode) + "'";
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 else
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss")));
@@ -1035,7 +1034,7 @@ isnull(b.cFree10,'') as cFree10
             {
                 try
                 {
-                    conn = new SqlConnection(string.Format(connString, workpoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, workpoint));
                     conn.Open();
                     SqlTransaction st = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -1049,7 +1048,7 @@ isnull(b.cFree10,'') as cFree10
                             {
                                 throw new Exception("U8正在整理现存量，请稍后再试");
                             }
-                            ERPDB = transDoc.WorkPoint.Split('_')[1];
+                            string ERPDB = transDoc.WorkPoint.Split('_')[1];
                             string[] CRNs = CRNALL.Split('~');
                             string BusType = CRNs[2];
                             string InType = CRNs[3];
@@ -1100,7 +1099,7 @@ isnull(b.cFree10,'') as cFree10
                             cmd.Parameters.Add(new SqlParameter("@cIWhCode", transDoc.ToWHCode));
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1)));
@@ -1109,7 +1108,7 @@ isnull(b.cFree10,'') as cFree10
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     else
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss")));
@@ -1242,7 +1241,7 @@ where c.cinvcode='" + SqlText(a.InvCode) + "'";
                             mysql = "UPDATE dbo.TransVouch SET cVerifyPerson='" + SqlText(cUserInfo.UserName) + "' ,dVerifyDate=CONVERT(NVARCHAR(10),@GETDATE,23),dnverifytime=@GETDATE WHERE cTVCode='" + code + "'";
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1)));
@@ -1251,7 +1250,7 @@ where c.cinvcode='" + SqlText(a.InvCode) + "'";
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     else
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss")));
@@ -1308,7 +1307,7 @@ where c.cinvcode='" + SqlText(a.InvCode) + "'";
                             cmd.Parameters.Add(new SqlParameter("@cRdCode", RdCode));
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1)));
@@ -1317,7 +1316,7 @@ where c.cinvcode='" + SqlText(a.InvCode) + "'";
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     else
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss")));
@@ -1370,7 +1369,7 @@ LEFT JOIN dbo.ComputationUnit d ON c.cCAComUnitCode = d.cComunitCode
                                 cmd.CommandText = mysql;
                                 cmd.ExecuteNonQuery();
                                 // The stock-out is applied only when UpdateStock is set. The
-                                // stock-in below is applied in every case.
+                                // stock-in below follows the same rule.
                                 if (transDoc.UpdateStock)
                                 {
                                     vk.cBustypeUN = "调拨出库";
@@ -1421,7 +1420,7 @@ LEFT JOIN dbo.ComputationUnit d ON c.cCAComUnitCode = d.cComunitCode
                             cmd.Parameters.Add(new SqlParameter("@cRdCode", code2RdCode));
                             if (IsTimeREP == "1")
                             {
-                                if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                                 {
                                     if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1)));
@@ -1430,7 +1429,7 @@ LEFT JOIN dbo.ComputationUnit d ON c.cCAComUnitCode = d.cComunitCode
                                 }
                                 else
                                 {
-                                    if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                    if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                     else
                                         cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss")));
@@ -1478,19 +1477,22 @@ LEFT JOIN dbo.ComputationUnit d ON c.cCAComUnitCode = d.cComunitCode
                                     throw new Exception("程序异常，请联系开发人员！");
                                 }
 
-                                // This stock-in runs for every line, whatever UpdateStock says.
-                                vk1.cBustypeUN = "调拨入库";
-                                vk1.cVouchTypeUN = "08";
-                                vk1.TableName = "IA_ST_UnAccountVouch08";
-                                vk1.UpdateTodoQuantity = transDoc.UpdateTodoQuantity;
-                                string sTVNumiTVNum = ttable.Rows[i]["iTVNum"].ToString();
-                                if (sTVNumiTVNum == "")
-                                    sTVNumiTVNum = "0";
-                                DBHelper.UpdateCurrentStockCCGC(cmd, ttable.Rows[i]["cInvCode"].ToString(), InWHCode, ttable.Rows[i]["cTVBatch"].ToString(), Convert.ToDecimal(ttable.Rows[i]["iTVQuantity"].ToString()),
-                                    iscurrinum == "1" ? Convert.ToDecimal(sTVNumiTVNum) : 0,
-                                    ttable.Rows[i]["cFree1"].ToString(), ttable.Rows[i]["cFree2"].ToString(), ttable.Rows[i]["cFree3"].ToString(), ttable.Rows[i]["cFree4"].ToString(), ttable.Rows[i]["cFree5"].ToString(), ttable.Rows[i]["cFree6"].ToString(), ttable.Rows[i]["cFree7"].ToString(), ttable.Rows[i]["cFree8"].ToString(), ttable.Rows[i]["cFree9"].ToString(), ttable.Rows[i]["cFree10"].ToString(),
-                                    "", vk1, "", "", "", "", 0, 0, 0, 0, 0, 0, 0, 0,
-                                    FatherID2, ChildID2);
+                                // This stock-in runs only when UpdateStock is set.
+                                if (transDoc.UpdateStock)
+                                {
+                                    vk1.cBustypeUN = "调拨入库";
+                                    vk1.cVouchTypeUN = "08";
+                                    vk1.TableName = "IA_ST_UnAccountVouch08";
+                                    vk1.UpdateTodoQuantity = transDoc.UpdateTodoQuantity;
+                                    string sTVNumiTVNum = ttable.Rows[i]["iTVNum"].ToString();
+                                    if (sTVNumiTVNum == "")
+                                        sTVNumiTVNum = "0";
+                                    DBHelper.UpdateCurrentStockCCGC(cmd, ttable.Rows[i]["cInvCode"].ToString(), InWHCode, ttable.Rows[i]["cTVBatch"].ToString(), Convert.ToDecimal(ttable.Rows[i]["iTVQuantity"].ToString()),
+                                        iscurrinum == "1" ? Convert.ToDecimal(sTVNumiTVNum) : 0,
+                                        ttable.Rows[i]["cFree1"].ToString(), ttable.Rows[i]["cFree2"].ToString(), ttable.Rows[i]["cFree3"].ToString(), ttable.Rows[i]["cFree4"].ToString(), ttable.Rows[i]["cFree5"].ToString(), ttable.Rows[i]["cFree6"].ToString(), ttable.Rows[i]["cFree7"].ToString(), ttable.Rows[i]["cFree8"].ToString(), ttable.Rows[i]["cFree9"].ToString(), ttable.Rows[i]["cFree10"].ToString(),
+                                        "", vk1, "", "", "", "", 0, 0, 0, 0, 0, 0, 0, 0,
+                                        FatherID2, ChildID2);
+                                }
 
                                 ChildID2 -= 1;
                             }
@@ -1499,10 +1501,9 @@ LEFT JOIN dbo.ComputationUnit d ON c.cCAComUnitCode = d.cComunitCode
 
 
 
-                            // id keeps growing across documents and is never reset. Each result
-                            // query therefore returns every order created so far, and OutDs is
-                            // replaced rather than merged.
-                            id = id + "'" + FatherID.ToString() + "',";
+                            // id holds only the current document, and each result is merged
+                            // into OutDs.
+                            id = "'" + FatherID.ToString() + "',";
                             mysql = @" select a.ID as ID,a.ID as IDs,a.cTVCode as TransCode,a.cODepCode FromDepCode,c.cDepName FromDepName,a.cOWhCode FromWHCode,e.cWhName FromWHName
 ,a.cIDepCode ToDepCode,d.cDepName ToDepName,a.cIWhCode ToWHCode,f.cWhName ToWHName
                             ,a.cTranRequestCode as TACode ,a.cMaker as CreateUser ,a.dnmaketime as CreateDateTime
@@ -1531,7 +1532,10 @@ isnull(b.cFree10,'') as cFree10
                             left join TransVouchs b on a.ID=b.ID
                             WHERE A.cVerifyPerson IS NOT NULL AND A.ID in({0})";
                             mysql = string.Format(mysql, id.TrimEnd(','));
-                            OutDs = DBHelper.SQlReturnDataSet(mysql, cmd);
+                            if (OutDs != null)
+                                OutDs.Merge(DBHelper.SQlReturnDataSet(mysql, cmd));
+                            else
+                                OutDs = DBHelper.SQlReturnDataSet(mysql, cmd);
                             cmd.CommandType = CommandType.Text;
                             cmd.Parameters.Clear();
                         }
@@ -1578,7 +1582,7 @@ isnull(b.cFree10,'') as cFree10
                 try
                 {
 
-                    conn = new SqlConnection(string.Format(connString, workpoint));
+                    conn = new SqlConnection(DBHelper.ConnectionStringFor(connString, workpoint));
                     conn.Open();
                     SqlTransaction st = conn.BeginTransaction();
                     cmd = new SqlCommand();
@@ -1599,7 +1603,7 @@ isnull(b.cFree10,'') as cFree10
                             }
 
                         }
-                        ERPDB = transDoc.WorkPoint.Split('_')[1];
+                        string ERPDB = transDoc.WorkPoint.Split('_')[1];
                         string[] CRNs = CRNALL.Split('~');
                         string BusType = CRNs[2];
                         string InType = CRNs[3];
@@ -1668,7 +1672,7 @@ WHERE cTVCode='" + SqlText(transDoc.TACode) + @"'
                         cmd.Parameters.Add(new SqlParameter("@cIWhCode", transDoc.ToWHCode));
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1)));
@@ -1677,7 +1681,7 @@ WHERE cTVCode='" + SqlText(transDoc.TACode) + @"'
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 else
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss")));
@@ -1748,7 +1752,7 @@ FROM ST_AppTransVouchs WHERE autoID='" + SqlText(a.TADetailID) + @"'
 
 update A set A.iTvSumQuantity=isnull(A.iTvSumQuantity,0)+B.iTVQuantity,A.iTVSumNum=isnull(A.iTVSumNum,0)+B.iTVNum
 FROM ST_AppTransVouchs A
-LEFT JOIN  TransVouchs B ON A.autoID=B.iTRIds
+LEFT JOIN  TransVouchs B ON A.autoID=B.iTRIds AND B.autoID=@autoID
 where A.autoID='" + SqlText(a.TADetailID) + @"'
 ";
                             cmd.Parameters.Clear();
@@ -1849,7 +1853,7 @@ where A.autoID='" + SqlText(a.TADetailID) + @"'
                         mysql = "UPDATE dbo.TransVouch SET cVerifyPerson='" + SqlText(cUserInfo.UserName) + "' ,dVerifyDate=CONVERT(NVARCHAR(10),@GETDATE,23),dnverifytime=@GETDATE WHERE cTVCode='" + code + "'";
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1)));
@@ -1858,7 +1862,7 @@ where A.autoID='" + SqlText(a.TADetailID) + @"'
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 else
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss")));
@@ -1916,7 +1920,7 @@ where A.autoID='" + SqlText(a.TADetailID) + @"'
 
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1)));
@@ -1925,7 +1929,7 @@ where A.autoID='" + SqlText(a.TADetailID) + @"'
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 else
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss")));
@@ -2032,7 +2036,7 @@ LEFT JOIN dbo.ComputationUnit d ON c.cCAComUnitCode = d.cComunitCode
                         cmd.Parameters.Add(new SqlParameter("@VT_ID", InTempCode));
                         if (IsTimeREP == "1")
                         {
-                            if (Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
+                            if (Convert.ToDateTime(TimeREP).Year == DateTime.Now.Year && Convert.ToDateTime(TimeREP).Month == DateTime.Now.Month)
                             {
                                 if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).AddDays(1 - Convert.ToDateTime(TimeREP).Day).AddMonths(1)));
@@ -2041,7 +2045,7 @@ LEFT JOIN dbo.ComputationUnit d ON c.cCAComUnitCode = d.cComunitCode
                             }
                             else
                             {
-                                if (Convert.ToDateTime(TimeREP).Month < DateTime.Now.Month)
+                                if (Convert.ToDateTime(TimeREP) < DateTime.Now)
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
                                 else
                                     cmd.Parameters.Add(new SqlParameter("@GETDATE", Convert.ToDateTime(TimeREP).ToString("yyyy-MM-dd HH:mm:ss")));

@@ -181,6 +181,17 @@ INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 
         }
 
         [Fact]
+        public void ReturnCreateForAnUnknownLoanWritesNothing()
+        {
+            Loan(1805, (18051, "T5", 10));
+            var result = Api.Post("api/ReturnDoc/Create", new[] { Bill("BO1899", Line(1, "T5", 4, 18051)) });
+
+            Assert.False((bool)result["Success"]);
+            Assert.Equal("借出借用单不存在：BO1899", (string)result["Message"]);
+            Assert.Empty(Column("SELECT iQuantity FROM CurrentStock WHERE cInvCode = 'T5' UNION ALL SELECT AutoID FROM rdrecords08 WHERE cInvCode = 'T5'"));
+        }
+
+        [Fact]
         public void ReturnCreateWithABatchForAnItemWithoutBatchesAnswersItsMessage()
         {
             Loan(1803, (18031, "T3", 10));
@@ -376,6 +387,17 @@ INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 
             Assert.Equal(2, Posted("09", code).Length);
             Assert.Equal(2, Posted("08", code).Length);
             Assert.Equal(new[] { 8m, 7m, 2m, 3m }, new[] { OnHand("W18", "H1"), OnHand("W18", "H2"), OnHand("W18B", "H1"), OnHand("W18B", "H2") });
+        }
+
+        [Fact]
+        public void OneStepNoTransferInCreateWithoutUpdateStockLeavesBothWarehousesAlone()
+        {
+            Stock("W18", "H3", 10);
+            var bill = TransferBill(null, null, Line(1, "H3", 2));
+            bill["UpdateStock"] = false;
+            AssertTransfer(Assert.Single(Data(Api.Post("api/OneStepNoTransferDocIn/Create", new[] { bill }))), "1|H3|2|");
+
+            Assert.Equal(new[] { "W18|10" }, Column("SELECT cWhCode, iQuantity FROM CurrentStock WHERE cInvCode = 'H3'"));
         }
 
         [Fact]
