@@ -33,7 +33,7 @@ namespace BrilaTro.Tests
             data = Path.Combine(Path.GetTempPath(), "standin-" + Guid.NewGuid().ToString("N"));
             var start = new ProcessStartInfo("dotnet", string.Format("\"{0}\" --port {1} --data \"{2}\" --schema \"{3}\" --schema \"{4}\"",
                 Path.Combine(root, "stubs", "SqlServerStandIn", "bin", "SqlServerStandIn.dll"), Port, data,
-                Path.Combine(root, "stubs", "SqlServerStandIn", "schema"), Path.Combine(root, "002_BrilaTroDataProject", "sql")))
+                Path.Combine(root, "stubs", "SqlServerStandIn", "schema"), Path.Combine(root, "BrilaTro.DataProject", "sql")))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
