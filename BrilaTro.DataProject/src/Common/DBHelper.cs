@@ -342,7 +342,7 @@ namespace BrilaTro.Common
         }
 
         /// <summary>
-        /// The call form of OutsourcingReceiveDoc.3, with the batch cost before the to-do
+        /// The call form of CreateOutsourcingReceiveDocByPU, with the batch cost before the to-do
         /// amounts. CurrentStock holds no cost, and the caller passes 0.
         /// </summary>
         public static void UpdateCurrentStockCCGC(SqlCommand cmd, string cInvCode, string cWhCode, string cBatch,
