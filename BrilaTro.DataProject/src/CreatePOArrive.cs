@@ -821,7 +821,7 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                         else
                         {
                             sql = @"UPDATE  dbo.PU_ArrivalVouch SET cVerifier =@User ,
-                            cAuditTime=CONVERT(VARCHAR(50),GETDATE(),112),cAuditDate=GETDATE() WHERE ID=@ID";
+                            cAuditTime=GETDATE(),cAuditDate=CONVERT(NVARCHAR(10), GETDATE(), 23) WHERE ID=@ID";
                             com.Parameters.Clear();
                             com.Parameters.Add(new SqlParameter("@User", userInfo.UserName ?? ""));
                             com.Parameters.Add(new SqlParameter("@ID", item.ID));

@@ -722,11 +722,10 @@ isnull(b.cFree10,'') as cFree10
                             }
 
                             // The user name is concatenated into the format string itself, so its
-                            // braces are doubled to survive string.Format. Style 112 writes
-                            // cAuditTime as yyyymmdd text, while cAuditDate gets the full current
-                            // time.
+                            // braces are doubled to survive string.Format. As at creation,
+                            // cAuditTime gets the full current time and cAuditDate the date only.
                             DBHelper.CmdExecuteNonQuery(string.Format(@"UPDATE  dbo.PU_ArrivalVouch SET cVerifier ='"+ SqlQuote(uinfo.UserName).Replace("{", "{{").Replace("}", "}}") + @"' ,
-                            cAuditTime=CONVERT(VARCHAR(50),GETDATE(),112),cAuditDate=GETDATE() WHERE ID='{0}'", SqlQuote(info.ID)), currentComm, "未查询到对应数据！");
+                            cAuditTime=GETDATE(),cAuditDate=CONVERT(NVARCHAR(10), GETDATE(), 23) WHERE ID='{0}'", SqlQuote(info.ID)), currentComm, "未查询到对应数据！");
 
                             currentComm.CommandType = CommandType.Text;
                             currentComm.Parameters.Clear();

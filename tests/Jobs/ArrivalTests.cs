@@ -143,9 +143,11 @@ namespace BrilaTro.Tests
             var result = Api.Post("api/CreatePOArrive/Approve", new[] { Doc(9131), Doc(9132) });
 
             Assert.True((bool)result["Success"], (string)result["Message"]);
-            var heads = Rows("SELECT cverifier, caudittime FROM PU_ArrivalVouch WHERE ID IN (9131, 9132)");
+            var heads = Rows("SELECT cverifier, caudittime, cAuditDate FROM PU_ArrivalVouch WHERE ID IN (9131, 9132)");
             Assert.Equal("张三|张三", Col(heads, "cverifier"));
-            Assert.All(heads.Rows.Cast<DataRow>(), r => Assert.Equal(DateTime.Today, r["caudittime"]));
+            // As at creation: the audit time with the time of day, the audit date without it.
+            Assert.All(heads.Rows.Cast<DataRow>(), r => Assert.InRange((DateTime)r["caudittime"], DateTime.Now.AddMinutes(-1), DateTime.Now));
+            Assert.All(heads.Rows.Cast<DataRow>(), r => Assert.Equal(DateTime.Today, r["cAuditDate"]));
         }
 
         [Fact]
@@ -317,7 +319,10 @@ namespace BrilaTro.Tests
             var result = Api.Post("api/DeliveryNotice/Approve", new[] { Doc(9331), Doc(9332) });
 
             Assert.True((bool)result["Success"], (string)result["Message"]);
-            Assert.Equal("张三|张三", Col(Rows("SELECT cverifier FROM PU_ArrivalVouch WHERE ID IN (9331, 9332)"), "cverifier"));
+            var heads = Rows("SELECT cverifier, caudittime, cAuditDate FROM PU_ArrivalVouch WHERE ID IN (9331, 9332)");
+            Assert.Equal("张三|张三", Col(heads, "cverifier"));
+            Assert.All(heads.Rows.Cast<DataRow>(), r => Assert.InRange((DateTime)r["caudittime"], DateTime.Now.AddMinutes(-1), DateTime.Now));
+            Assert.All(heads.Rows.Cast<DataRow>(), r => Assert.Equal(DateTime.Today, r["cAuditDate"]));
         }
 
         [Fact]
