@@ -247,8 +247,10 @@ namespace BrilaTro.DataProject
 
                             // CreatePUArrive opens its own connection and transaction. Its receipt
                             // inserts commit on their own and do not wait for the barcode updates
-                            // in this transaction.
-                            CreatePUArrive(new List<ICSPOArrive> { item });
+                            // in this transaction. It answers a failed receipt as a row with
+                            // IsSuccess false, which fails the plant here so the barcodes roll back.
+                            var failed = Newtonsoft.Json.Linq.JArray.Parse(CreatePUArrive(new List<ICSPOArrive> { item })).FirstOrDefault(r => !(bool)r["IsSuccess"]);
+                            if (failed != null) throw new Exception((string)failed["Message"]);
                         }
                     }
                     com.Transaction.Commit();
