@@ -579,7 +579,7 @@ EXEC LANTAVIAProcedureUpdatePriceOMToRdRecord01 @ID= @ID1
                                             )
                                         {
                                             s = @"Update rdrecords01 set iNum=isnull(iNum,0)+(" + dr["SiNum"].ToString() + @") where autoid='" + IDs.ToString() + @"' ";
-                                            ODetail.Amount = Convert.ToDecimal(ODetail.Amount.ToString("0.00")) + Convert.ToDecimal(dr["SiNum"].ToString());
+                                            ODetail.Amount = Convert.ToDecimal(ODetail.Amount.ToString("0.00")) - Convert.ToDecimal(dr["SiNum"].ToString());
                                             DBHelper.CmdExecuteNonQuery(s, cmd, "辅计量余数处理失败！");
                                         }
                                     }

@@ -325,6 +325,8 @@ namespace BrilaTro.Tests
                 ReceiptLines(head, (string)head["ORCVNEGCode"], "b.iNum, b.iArrsId, b.iOMoDID, b.iOriMoney, b.ioriSum, b.cDefine33"));
             Assert.Equal("6|-4;4|-6", Rows("SELECT a.freceivedqty, b.fValidInQuan FROM OM_MODetails a JOIN PU_ArrivalVouchs b ON b.iPOsID = a.MODetailsID WHERE a.MOID = 10 ORDER BY a.MODetailsID"));
             Assert.Equal("P10A|W12|-4|4;P10B|W12|-6|6", Stock(10));
+            // The to-do pieces move with the line's 8 pieces, the way the to-do quantity moves.
+            Assert.Equal("P10A|8;P10B|0", Rows("SELECT cInvCode, fInNum FROM CurrentStock WHERE cInvCode IN ('P10A', 'P10B') ORDER BY cInvCode"));
         }
 
         [Fact]
