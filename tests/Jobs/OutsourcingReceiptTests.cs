@@ -385,5 +385,22 @@ namespace BrilaTro.Tests
             Assert.Equal("False|U8不存在该到货单行！|L1|149", head["IsSuccess"] + "|" + head["Message"] + "|" + head["details"][0]["LogIds"] + "|" + head["details"][0]["ODNRTDetailID"]);
             Assert.Equal("0", Rows("SELECT COUNT(*) FROM RdRecord01 WHERE cARVCode = 'ODN14'"));
         }
+
+        [Fact]
+        public void NegativeCreateAnswersEveryBillOfARolledBackSiteAsFailed()
+        {
+            Order(47, 10);
+            Arrival(47, -1);
+            Func<string, object> bill = detailId => new
+            {
+                User = "P12", MTime = DateTime.Now, WorkPoint = Catalog, WHCode = "W12", UpdateStock = true, ODNRTCode = "ODN47",
+                details = new[] { Line(new { Sequence = "1", InvCode = "P47A", Quantity = 1, ODNRTDetailID = detailId, LogIds = "L" + detailId }) }
+            };
+
+            JArray heads = Data(Api.Post("api/OutsourcingReceiveDocNegative/Create", new[] { bill("471"), bill("479") }));
+
+            Assert.Equal("False|L471;False|L479", string.Join(";", heads.OrderBy(h => (string)h["details"][0]["LogIds"]).Select(h => h["IsSuccess"] + "|" + h["details"][0]["LogIds"])));
+            Assert.Equal("0", Rows("SELECT COUNT(*) FROM RdRecord01 WHERE cARVCode = 'ODN47'"));
+        }
     }
 }
