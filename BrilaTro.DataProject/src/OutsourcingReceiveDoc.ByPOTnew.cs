@@ -737,12 +737,12 @@ left join Inventory b on a.cInvCode=b.cInvCode
                                 n = 0;
                                 //倒冲领料单
                                 command = @" 
-                                 SELECT top 1 c.MOMaterialsID,c.cInvCode,e.dnmaketime, d.iQuantity Quantity, d.iNum
+                                 SELECT c.MOMaterialsID,c.cInvCode,e.dnmaketime, d.iQuantity Quantity, d.iNum
 Amount, d.cBatch BatchCode, c.cFree1,c.cFree2,c.cFree3,c.cFree4,c.cFree5,c.cFree6,c.cFree7,c.cFree8,c.cFree9,c.cFree10,c.cWhCode
 FROM dbo.OM_MOMain a
  left join OM_MODetails b on a.MOID = b.moid
  left join OM_MOMaterials c on b.MODetailsID = c.MoDetailsID
- left join rdrecords11 d on c.MODetailsID = d.iOMoDID
+ left join rdrecords11 d on d.AutoID = (select top 1 d1.AutoID from rdrecords11 d1 left join rdrecord11 e1 on d1.id = e1.id where d1.iOMoMID = c.MOMaterialsID order by e1.dnmaketime desc)
  left join rdrecord11 e on d.id = e.id
  WHERE b.MODetailsID = @MODetailsID order by e.dnmaketime desc";
                                 DataTable dtom1 = QueryTable(cmd, command, new SqlParameter("@MODetailsID", (object)s.OODetailID ?? ""));

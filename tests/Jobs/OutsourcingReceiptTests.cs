@@ -239,6 +239,27 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
+        public void CreatePOTnewIssuesEachMaterialOfTheLineOnce()
+        {
+            // Line 161 has a second material M16C; M16A and M16C were issued before by one issue voucher.
+            Order(16, 10);
+            StandIn.Execute(Catalog, @"
+                INSERT INTO Inventory (cInvCode, bInvBatch) VALUES ('M16C', 0);
+                INSERT INTO OM_MOMaterials (MOMaterialsID, MoDetailsID, MoId, cInvCode, iQuantity, iWIPtype, cWhCode) VALUES (1603, 161, 16, 'M16C', 20, 3, 'M12');
+                UPDATE OM_MOMaterials SET iSendQTY = 20 WHERE MoId = 16;
+                INSERT INTO rdrecord11 (ID, cCode, cBusType, cWhCode, dnmaketime) VALUES (9161, 'I161', N'委外发料', 'M12', '2024-05-03');
+                INSERT INTO rdrecords11 (AutoID, ID, irowno, cInvCode, iQuantity, iOMoDID, iOMoMID) VALUES (91611, 9161, 1, 'M16A', 20, 161, 1601), (91612, 9161, 2, 'M16C', 20, 161, 1603);");
+
+            JObject head = (JObject)Assert.Single(Data(Api.Post("api/CreateOutsourcingReceiveDocPOTnew/Create", new[] { Receipt(16, "", TwoLines(16)) })));
+
+            Assert.Equal("M16A|-4|1601;M16B|-6|1602;M16C|-4|1603", Rows("SELECT b.cInvCode, b.iQuantity, b.iOMoMID "
+                + "FROM rdrecord11 a JOIN rdrecords11 b ON b.ID = a.ID WHERE a.cBusCode = '" + head["ORCVTCode"] + "' ORDER BY b.iOMoMID"));
+            Assert.Equal("16;14;16", Rows("SELECT iSendQTY FROM OM_MOMaterials WHERE MoId = 16 ORDER BY MOMaterialsID"));
+            Assert.Equal("M16A|M12|4|0;M16B|M12|6|0;M16C|M12|4|0;P16A|W12|-4|0;P16B|W12|-6|0",
+                Rows("SELECT cInvCode, cWhCode, iQuantity, fInQuantity FROM CurrentStock WHERE cInvCode IN ('P16A', 'P16B', 'M16A', 'M16B', 'M16C') ORDER BY cInvCode"));
+        }
+
+        [Fact]
         public void CreateAmWritesTheReceiptFromTheOrderAndAddsToTheOrderAndStock()
         {
             Order(5, 0);
