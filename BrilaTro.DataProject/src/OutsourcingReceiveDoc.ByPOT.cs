@@ -359,9 +359,9 @@ namespace BrilaTro.DataProject
                                 cmd.Parameters.Clear(); //清除参数
                                 cmd.Parameters.Add(new SqlParameter("@ID", tempOutSsID));
                                 cmd.Parameters.Add(new SqlParameter("@cBusCode", OutCode));
-                                // The material-issue header takes the receipt's warehouse
-                                // (item.WHCode), not the warehouse code used for grouping.
-                                cmd.Parameters.Add(new SqlParameter("@cWhCode", item.WHCode));
+                                // The material-issue header takes the warehouse of its
+                                // backflush lines, the code used for grouping.
+                                cmd.Parameters.Add(new SqlParameter("@cWhCode", s01.WHCODE));
                                 cmd.Parameters.Add(new SqlParameter("@cCode", OutCodes));
                                 cmd.Parameters.Add(new SqlParameter("@cHandler", user.UserName));
                                 cmd.Parameters.Add(new SqlParameter("@cMaker", user.UserName));

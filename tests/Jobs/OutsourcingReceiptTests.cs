@@ -217,6 +217,8 @@ namespace BrilaTro.Tests
             Assert.Equal("1|P3A|-4|31|0;2|P3B|-6|32|0", ReceiptLines(head, (string)head["ORCVTCode"], "b.iOMoDID, b.iUnitCost"));
             Assert.Equal("6;4", Rows("SELECT freceivedqty FROM OM_MODetails WHERE MOID = 3 ORDER BY MODetailsID"));
             Assert.Equal("1|M3A;2|M3B", NestedIssueRows(head));
+            // The issue header of the back-flush lines is in their warehouse, not the receipt's.
+            Assert.Equal("M12", Rows("SELECT cWhCode FROM rdrecord11 WHERE cBusCode = '" + head["ORCVTCode"] + "'"));
             Assert.Equal("M3A|M12|4|0;M3B|M12|6|0;P3A|W12|-4|0;P3B|W12|-6|0", Stock(3));
         }
 
