@@ -946,7 +946,7 @@ left join Inventory b on a.cInvCode=b.cInvCode
                                 {
                                     decimal OutQuantity;
                                     OutQuantity = 0;
-                                    sql = $" select    isnull(freceivedqty,0) freceivedqty from OM_MODetails  WHERE MODetailsID=@OODetailID";
+                                    sql = $" select    isnull(freceivedqty,0)+isnull(iReceivedQTY,0) freceivedqty from OM_MODetails  WHERE MODetailsID=@OODetailID";
                                     DataTable OutDT = QueryWithParameters(cmd, sql, new SqlParameter("@OODetailID", (object)oneds.OODetailID ?? DBNull.Value));
                                     if (OutDT != null && OutDT.Rows.Count > 0)
                                     {
@@ -999,9 +999,9 @@ left join Inventory b on a.cInvCode=b.cInvCode
                                             {
                                                 throw new Exception("该物料：" + oneds.InvCode + "在订单内未领料<=0！");
                                             }
-                                            // OutQuantity is the cumulative freceivedqty read
-                                            // after this receipt was added, so the current
-                                            // quantity is included in the comparison.
+                                            // OutQuantity is the cumulative freceivedqty plus
+                                            // iReceivedQTY read after this receipt was added, so
+                                            // the current quantity is included in the comparison.
                                             if (Convert.ToDecimal(otEntuserDT.Rows[0]["min_lotqty"]) - OutQuantity < decimal.Zero)
                                             {
                                                 throw new Exception("该物料：" + oneds.InvCode + "入库数量大于关键物料领料套数！");

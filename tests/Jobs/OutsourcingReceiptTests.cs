@@ -202,6 +202,22 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
+        public void CreateFromTheArrivalCountsTheArrivalReceiptsInTheSetCheck()
+        {
+            // Line 1 has 10 of its 20 pieces of material (5 sets) and 2 received from arrivals already.
+            Order(15, 0);
+            Arrival(15, 1);
+            StandIn.Execute(Catalog, "UPDATE OM_MOMaterials SET iSendQTY = 10 WHERE MOMaterialsID = 1501; UPDATE OM_MOMaterials SET iSendQTY = 20 WHERE MOMaterialsID = 1502; UPDATE OM_MODetails SET iReceivedQTY = 2 WHERE MODetailsID = 151");
+            JObject receipt = JObject.FromObject(Receipt(15, "ODN15", TwoLines(15)));
+            receipt["CompleteVerification"] = true;
+
+            JObject result = Api.Post("api/OutsourcingReceiveDoc/Create", new[] { receipt });
+
+            Assert.Equal("False|该物料：P15A入库数量大于关键物料领料套数！", result["Success"] + "|" + result["Message"]);
+            Assert.Equal("0|2", Rows("SELECT (SELECT COUNT(*) FROM RdRecord01 WHERE cOrderCode = 'OO15'), (SELECT iReceivedQTY FROM OM_MODetails WHERE MODetailsID = 151)"));
+        }
+
+        [Fact]
         public void CreatePOTWritesARedReceiptAndTakesTheQuantityOffTheOrderAndStock()
         {
             Order(3, 10);
