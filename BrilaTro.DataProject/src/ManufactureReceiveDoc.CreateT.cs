@@ -491,7 +491,7 @@ namespace BrilaTro.DataProject
 
                                 // When amgd is "1", the completed quantity is reduced without any
                                 // bound. Otherwise the update matches only if the result stays
-                                // above 0, and a return that would bring it to 0 or below throws.
+                                // at 0 or above, and a return that would bring it below 0 throws.
                                 if (amgd == "1")
                                 {
                                     itemcode = @"UPDATE dbo.mom_orderdetail SET QualifiedInQty=ISNULL(QualifiedInQty,0)+" + (-bodys.Quantity).ToString() + " where MoDId=@MODetailID ";
@@ -499,7 +499,7 @@ namespace BrilaTro.DataProject
                                 }
                                 else
                                 {
-                                    itemcode = @"UPDATE dbo.mom_orderdetail SET QualifiedInQty=ISNULL(QualifiedInQty,0)+" + (-bodys.Quantity).ToString() + " where MoDId=@MODetailID and ISNULL(QualifiedInQty,0)+" + (-bodys.Quantity).ToString() + ">0";
+                                    itemcode = @"UPDATE dbo.mom_orderdetail SET QualifiedInQty=ISNULL(QualifiedInQty,0)+" + (-bodys.Quantity).ToString() + " where MoDId=@MODetailID and ISNULL(QualifiedInQty,0)+" + (-bodys.Quantity).ToString() + ">=0";
                                     ExecuteDetailUpdate(cmd, itemcode, "回写生产订单退库数量失败已超过需回写的数量！", new SqlParameter("@MODetailID", bodys.MODetailID ?? ""));
                                 }
 

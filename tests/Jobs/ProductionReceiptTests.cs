@@ -152,6 +152,22 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
+        public void CreateTReturnsTheWholeReceivedQuantityOfALine()
+        {
+            StandIn.Execute(Catalog, @"
+                INSERT INTO mom_order (MoId, MoCode) VALUES (311, 'MO15-311');
+                INSERT INTO mom_orderdetail (MoDId, MoId, SortSeq, InvCode, Qty, QualifiedInQty, MoClass, MDeptCode) VALUES (3111, 311, 1, 'FG-T3', 10, 4, 1, 'D15');");
+
+            JArray heads = Data(Api.Post("api/CreateManufactureReceiveDocT/Create", new[] { Receipt("MO15-311", false,
+                Line(new { Sequence = "1", InvCode = "FG-T3", Quantity = 4, MODetailID = "3111" })) }));
+
+            JObject head = (JObject)Assert.Single(heads);
+            Assert.Equal(head["MRCVCode"] + "|-4", Rows("SELECT a.cCode, b.iQuantity FROM rdrecord10 a JOIN rdrecords10 b ON b.ID = a.ID WHERE a.cMPoCode = 'MO15-311'"));
+            Assert.Equal("0", Rows("SELECT QualifiedInQty FROM mom_orderdetail WHERE MoDId = 3111"));
+            Assert.Equal("FG-T3|W15|-4", Rows("SELECT cInvCode, cWhCode, iQuantity FROM CurrentStock WHERE cInvCode = 'FG-T3'"));
+        }
+
+        [Fact]
         public void CreateLFReceivesByProductsAgainstTheirAllocationLines()
         {
             StandIn.Execute(Catalog, @"
