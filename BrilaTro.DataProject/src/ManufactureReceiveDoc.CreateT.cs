@@ -466,19 +466,21 @@ namespace BrilaTro.DataProject
                                         // 工单投料无需完成数量的验证
                                         foreach (DataRow s in fiqu.Rows)
                                         {
-                                            // The remainder is added only once the work-order line
-                                            // is fully received (QualifiedInQty equals Qty), it
-                                            // has a secondary quantity, and a difference is left.
+                                            // The remainder is added only when the return leaves the
+                                            // work-order line fully received (QualifiedInQty, not yet
+                                            // written back, less the return equals Qty), it has a
+                                            // secondary quantity, and a difference is left.
                                             // Example: AuxQty 10 against a summed iNum of 9.97
                                             // gives SiNum 0.03.
-                                            if (Convert.ToDecimal(s["fOutQuantity"].ToString()) == Convert.ToDecimal(s["iQuantity"].ToString()) && Convert.ToDecimal(s["iNum"].ToString()) != 0 && Convert.ToDecimal(s["SiNum"].ToString()) != 0)
+                                            if (Convert.ToDecimal(s["fOutQuantity"].ToString()) - bodys.Quantity == Convert.ToDecimal(s["iQuantity"].ToString()) && Convert.ToDecimal(s["iNum"].ToString()) != 0 && Convert.ToDecimal(s["SiNum"].ToString()) != 0)
                                             {
                                                 // The remainder goes onto the receipt row just
-                                                // written, by iChildIdOther. bodys.Amount is raised
-                                                // too, so the stock update below moves the same
-                                                // secondary quantity as the document.
+                                                // written, by iChildIdOther. The row holds -Amount, so
+                                                // bodys.Amount is lowered by the remainder, and the stock
+                                                // update below moves the same secondary quantity as the
+                                                // document.
                                                 itemcode = @"Update rdrecords10 set iNum=isnull(iNum,0)+(" + s["SiNum"].ToString() + ") where autoid='" + iChildIdOther.ToString() + "' ";
-                                                bodys.Amount = Convert.ToDecimal(bodys.Amount.ToString("0.00")) + Convert.ToDecimal(s["SiNum"].ToString());
+                                                bodys.Amount = Convert.ToDecimal(bodys.Amount.ToString("0.00")) - Convert.ToDecimal(s["SiNum"].ToString());
                                                 DBHelper.CmdExecuteNonQuery(itemcode, cmd, "辅计量余数处理失败！");
 
                                             }
@@ -690,7 +692,7 @@ namespace BrilaTro.DataProject
                                                         // issue row just inserted, because it is only
                                                         // decremented at the end of the loop body.
                                                         itemcode = @"Update rdrecords11 set iNum=isnull(iNum,0)+(" + s["SiNum"].ToString() + ") where autoid='" + iChildId2.ToString() + "' ";
-                                                        bodyss.Amount = Convert.ToDecimal(bodyss.Amount.ToString("0.00")) + Convert.ToDecimal(s["SiNum"].ToString());
+                                                        bodyss.Amount = Convert.ToDecimal(bodyss.Amount.ToString("0.00")) - Convert.ToDecimal(s["SiNum"].ToString());
                                                         DBHelper.CmdExecuteNonQuery(itemcode, cmd, "辅计量余数处理失败！");
                                                     }
                                                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -165,6 +166,42 @@ namespace BrilaTro.Tests
             Assert.Equal(head["MRCVCode"] + "|-4", Rows("SELECT a.cCode, b.iQuantity FROM rdrecord10 a JOIN rdrecords10 b ON b.ID = a.ID WHERE a.cMPoCode = 'MO15-311'"));
             Assert.Equal("0", Rows("SELECT QualifiedInQty FROM mom_orderdetail WHERE MoDId = 3111"));
             Assert.Equal("FG-T3|W15|-4", Rows("SELECT cInvCode, cWhCode, iQuantity FROM CurrentStock WHERE cInvCode = 'FG-T3'"));
+        }
+
+        [Fact]
+        public void CreateTPutsTheSecondaryRemainderOnlyOnAReturnThatLeavesTheLineFullAndMovesStockAsTheRow()
+        {
+            // Both lines hold 10 secondary units for 3 pieces: line 1 has received its 3 pieces
+            // (9.99 units), line 2 one piece more (13.32 units), and its material one piece more
+            // too. Each returns 1 piece of 3.33 units.
+            StandIn.Execute(Catalog, @"
+                INSERT INTO mom_order (MoId, MoCode) VALUES (321, 'MO15-321');
+                INSERT INTO mom_orderdetail (MoDId, MoId, SortSeq, InvCode, Qty, AuxQty, QualifiedInQty, MoClass, MDeptCode) VALUES (3211, 321, 1, 'FG-R1', 3, 10, 3, 1, 'D15'), (3212, 321, 2, 'FG-R2', 3, 10, 4, 1, 'D15');
+                INSERT INTO mom_moallocate (AllocateId, MoDId, SortSeq, InvCode, Qty, AuxQty, IssQty, RequisitionIssQty, WIPType) VALUES (32121, 3212, 1, 'RM-R', 3, 10, 4, 4, 1);
+                INSERT INTO rdrecords11 (AutoID, ID, cInvCode, iQuantity, iNum, ipesodid) VALUES (93213, 9322, 'RM-R', 4, 13.32, 32121);
+                INSERT INTO rdrecords10 (AutoID, ID, cInvCode, iQuantity, iNum, iMPoIds) VALUES (93211, 9321, 'FG-R1', 3, 9.99, 3211), (93212, 9321, 'FG-R2', 4, 13.32, 3212);");
+
+            // The site keeps secondary quantities (fjl) and moves them in stock (iscurrinum).
+            FieldInfo[] settings = new[] { "fjl", "iscurrinum" }.Select(n => typeof(BrilaTro.DataProject.ManufactureReceiveDoc).GetField(n, BindingFlags.NonPublic | BindingFlags.Static)).ToArray();
+            Array.ForEach(settings, f => f.SetValue(null, "1"));
+            try
+            {
+                Data(Api.Post("api/CreateManufactureReceiveDocT/Create", new[] { Receipt("MO15-321", false,
+                    Line(new { Sequence = "1", InvCode = "FG-R1", Quantity = 1, Amount = 3.33m, MODetailID = "3211" }),
+                    Line(new { Sequence = "2", InvCode = "FG-R2", Quantity = 1, Amount = 3.33m, MODetailID = "3212", detailss = new[] {
+                        Line(new { Sequence = "1", InvCode = "RM-R", Quantity = 1, Amount = 3.33m, PickID = "32121", WHCode = "W16" }) } })) }));
+            }
+            finally
+            {
+                Array.ForEach(settings, f => f.SetValue(null, "0"));
+            }
+
+            // Line 1 is left short, so its row keeps -3.33; line 2 is left full, so its row takes
+            // the remainder of 0.01, and so does its material. Stock moves as the rows do.
+            Assert.Equal("FG-R1|-1|-3.33;FG-R2|-1|-3.32",
+                Rows("SELECT b.cInvCode, b.iQuantity, b.iNum FROM rdrecords10 b JOIN rdrecord10 a ON a.ID = b.ID WHERE a.cMPoCode = 'MO15-321' ORDER BY b.irowno"));
+            Assert.Equal("RM-R|-1|-3.32", Rows("SELECT b.cInvCode, b.iQuantity, b.iNum FROM rdrecords11 b JOIN rdrecord11 a ON a.ID = b.ID WHERE a.cMPoCode = 'MO15-321'"));
+            Assert.Equal("FG-R1|-1|-3.33;FG-R2|-1|-3.32;RM-R|1|3.32", Rows("SELECT cInvCode, iQuantity, iNum FROM CurrentStock WHERE cInvCode IN ('FG-R1', 'FG-R2', 'RM-R') ORDER BY cInvCode"));
         }
 
         [Fact]
