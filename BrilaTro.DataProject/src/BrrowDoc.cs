@@ -225,7 +225,7 @@ namespace BrilaTro.DataProject
                             DBHelper.ISCFREE(details1.cFree1, details1.cFree2, details1.cFree3, details1.cFree4, details1.cFree5, details1.cFree6,
                                 details1.cFree7, details1.cFree8, details1.cFree9, details1.cFree10, cmd);
                             sql = @"INSERT INTO dbo.rdrecords09
-                                        ( AutoID ,ID ,cInvCode ,iQuantity ,iFlag ,bLPUseFree ,iRSRowNO ,iOriTrackID ,cBatch,iNNum,cItemCode,
+                                        ( AutoID ,ID ,cInvCode ,iQuantity ,iFlag ,bLPUseFree ,iRSRowNO ,iOriTrackID ,cBatch,iNum,cItemCode,
                                           bCosting ,bVMIUsed ,iExpiratDateCalcu ,iordertype ,isotype ,irowno ,iposflag,iDebitIDs ,cFree1,cFree2,cFree3,cFree4,cFree5,cFree6,cFree7,cFree8,cFree9,cFree10)
                                 select @AutoID,@ID,@cInvCode,@iQuantity,0,0,0,0,@cBatch,@iNNum,@cItemCode,
                                 		1,0,0,0,0,@irowno,1,@iDebitIDs,@cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10 
@@ -237,7 +237,7 @@ namespace BrilaTro.DataProject
                             cmd.Parameters.Add(new SqlParameter("@ID", ID));
                             cmd.Parameters.Add(new SqlParameter("@cInvCode", details1.InvCode));
                             cmd.Parameters.Add(new SqlParameter("@iQuantity", details1.Quantity));
-                            // Zero amount is stored as NULL in iNNum rather than 0.
+                            // Zero amount is stored as NULL in iNum rather than 0.
                             if (details1.Amount==0)
                             {
                                 cmd.Parameters.Add(new SqlParameter("@iNNum", DBNull.Value));
@@ -603,7 +603,7 @@ namespace BrilaTro.DataProject
                             // Plain INSERT with values and no source row, so one line is always
                             // written per detail unless the insert fails.
                             sql = @"INSERT INTO dbo.rdrecords09
-                                        ( AutoID ,ID ,cInvCode ,iQuantity ,iFlag ,bLPUseFree ,iRSRowNO ,iOriTrackID ,cBatch,iNNum,cItemCode,
+                                        ( AutoID ,ID ,cInvCode ,iQuantity ,iFlag ,bLPUseFree ,iRSRowNO ,iOriTrackID ,cBatch,iNum,cItemCode,
                                           bCosting ,bVMIUsed ,iExpiratDateCalcu ,iordertype ,isotype ,irowno ,iposflag ,cFree1,cFree2,cFree3,cFree4,cFree5,cFree6,cFree7,cFree8,cFree9,cFree10)
                                 select @AutoID,@ID,@cInvCode,@iQuantity,0,0,0,0,@cBatch,@iNNum,@cItemCode,
                                 		1,0,0,0,0,@irowno,1,@cFree1,@cFree2,@cFree3,@cFree4,@cFree5,@cFree6,@cFree7,@cFree8,@cFree9,@cFree10 

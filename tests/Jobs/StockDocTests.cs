@@ -149,6 +149,21 @@ INSERT INTO Rd_Style (cRdCode, cRdName, bRdFlag) VALUES ('41', N'其他入库', 
         }
 
         [Fact]
+        public void OtherOutAndBrrowCreateKeepTheLineAmount()
+        {
+            Loan(1806, (18061, "B6", 10));
+            var line = Line(1, "B6", 4, 18061);
+            line["Amount"] = 2.5m;
+            var brrow = Assert.Single(Data(Api.Post("api/BrrowDoc/Create", new[] { Bill("BO1806", line) })));
+            line = Line(1, "O6", 3);
+            line["Amount"] = 1.5m;
+            var otherOut = Assert.Single(Data(Api.Post("api/OtherOutDoc/Create", new[] { Bill(null, line) })));
+
+            Assert.Equal(new[] { 2.5m, 1.5m }, new[] { (decimal)brrow["details"][0]["Amount"], (decimal)otherOut["details"][0]["Amount"] });
+            Assert.Equal(new[] { "2.5", "1.5" }, Column("SELECT iNum FROM rdrecords09 WHERE ID IN (" + brrow["ID"] + ", " + otherOut["ID"] + ") ORDER BY cInvCode"));
+        }
+
+        [Fact]
         public void BrrowCreateForAMissingLoanAnswersItsMessage()
         {
             var result = Api.Post("api/BrrowDoc/Create", new[] { Bill("BO-NONE", Line(1, "B1", 1, 1)) });
