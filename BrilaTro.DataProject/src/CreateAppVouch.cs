@@ -220,13 +220,11 @@ namespace BrilaTro.DataProject
                             userinfo = DBHelper.GetPersonInfo(info.User, comm);
                             //得到主表ID
                             string ERPDB = info.WorkPoint.Split('_')[1];//账套
-                            // The header and line ID counters for this voucher type are read for
-                            // the account.
-                            DataTable dtID = DBHelper.SQlReturnData("SELECT * FROM UFSystem..UA_Identity where cVouchType='PU_AppVouch' and cacc_id='" + SqlText(ERPDB) + "'", null);
-                            // When the counter table has no row for the account, Rows[0] throws
-                            // and this site's transaction is rolled back.
-                            string ID = dtID.Rows[0]["iFatherId"].ToString();           //主表ID
-                            string AutoID = dtID.Rows[0]["iChildId"].ToString();        //表体ID
+                            // One header ID and one line ID per line of this voucher type are
+                            // reserved for the account on the site's transaction.
+                            Dictionary<string, int> dtID = DBHelper.GetAllCode(ERPDB, "PU_AppVouch", info.details.Count.ToString(), WorkPoint, comm);
+                            string ID = dtID["iFatherId"].ToString();           //主表ID
+                            int AutoID = dtID["iChildId"];        //表体ID
 
                             //主表
                             sql = @"Insert Into PU_AppVouch
@@ -294,6 +292,8 @@ namespace BrilaTro.DataProject
                                     log.Error("表体失败！");
                                     throw new Exception("程序异常，请联系开发人员！");
                                 }
+                                // Each line gets the next lower AutoID, counting down from iChildId.
+                                AutoID--;
                             }
                             comm.CommandType = CommandType.Text;
                             comm.Parameters.Clear();

@@ -44,8 +44,8 @@ namespace BrilaTro.Common
             DataTable dt = new DataTable();
             if (cmd == null)
             {
-                // CreateAppVouch reads UFSystem..UA_Identity without a command: the query names
-                // its catalog, so it runs on a connection of its own outside any transaction.
+                // A query without a command names its catalog, so it runs on a connection of
+                // its own outside any transaction.
                 using (SqlConnection conn = new SqlConnection(string.Format(ConfigurationManager.AppSettings["ERPConnStr"], "UFSystem")))
                 using (SqlCommand own = new SqlCommand(sql, conn))
                 {
