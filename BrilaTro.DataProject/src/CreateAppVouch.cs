@@ -225,6 +225,9 @@ namespace BrilaTro.DataProject
                             Dictionary<string, int> dtID = DBHelper.GetAllCode(ERPDB, "PU_AppVouch", info.details.Count.ToString(), WorkPoint, comm);
                             string ID = dtID["iFatherId"].ToString();           //主表ID
                             int AutoID = dtID["iChildId"];        //表体ID
+                            // The code's running number of this month comes from the requisitions'
+                            // code history, after its yyyyMM.
+                            string cCode = DBHelper.GetAllRDCode("27", DateTime.Now.ToString(), "admin", "", WorkPoint, comm);
 
                             //主表
                             sql = @"Insert Into PU_AppVouch
@@ -234,18 +237,21 @@ namespace BrilaTro.DataProject
                                     cMakeTime,cAuditTime,cDefine10,cDefine1,cDefine2
                                     ) 
                                     Values 
-                                    ('8171','@ID',Substring(Convert( varchar(100),GetDate(),112),1,6)+REPLICATE('0',4-len(@Num"+ ID + @"))+CAST(@Num"+ ID + @" AS nvarchar(10)),CONVERT(VARCHAR(10),GETDATE(),23),'@cdepcode',
-                                    null,'99','普通采购','@cmaker','@cverifier',
-                                    '2','0','0','@cAuditDate','0',
-                                    GETDATE(),GETDATE(),'job','@cDefine1','@cDefine2'
+                                    ('8171',@ID,Substring(Convert( varchar(100),GetDate(),112),1,6)+REPLICATE('0',4-len(@Num"+ ID + @"))+CAST(@Num"+ ID + @" AS nvarchar(10)),CONVERT(VARCHAR(10),GETDATE(),23),@cdepcode,
+                                    null,'99','普通采购',@cmaker,@cverifier,
+                                    '2','0','0',@cAuditDate,'0',
+                                    GETDATE(),GETDATE(),'job',@cDefine1,@cDefine2
                                     )" + Environment.NewLine;
                             // The parameters are reset before each header insert.
                             comm.Parameters.Clear();
                             comm.Parameters.Add("@ID", ID);
                             comm.Parameters.Add("@cdepcode", info.DepCode);
                             comm.Parameters.Add("@cmaker", userinfo.UserName);
+                            comm.Parameters.Add("@cverifier", userinfo.UserName);
                             comm.Parameters.Add("@cAuditDate", info.MTime.ToString());
                             comm.Parameters.Add("@cDefine1", info.PRCode);
+                            comm.Parameters.Add("@cDefine2", DBNull.Value);
+                            comm.Parameters.Add("@Num" + ID, Convert.ToInt32(cCode.Substring(6)));
                             comm.CommandText= sql;
                             try
                             {
