@@ -374,7 +374,7 @@ namespace BrilaTro.DataProject
                             // Each row is matched by ID. The helper is given a not-found message
                             // to use when no row is updated.
                             DBHelper.CmdExecuteNonQuery(string.Format(@"UPDATE dbo.PU_AppVouch SET cVerifier ='" + SqlText(userinfo.UserName) + @"' ,
-                            cAuditTime=CONVERT(VARCHAR(50),GETDATE(),112),cAuditDate=GETDATE() WHERE ID='" + SqlText(info.ID) + @"'", ERPDB), comm, "未查询到对应数据！");
+                            cAuditTime=GETDATE(),cAuditDate=CONVERT(NVARCHAR(10), GETDATE(), 23) WHERE ID='" + SqlText(info.ID) + @"'", ERPDB), comm, "未查询到对应数据！");
                             comm.CommandType = CommandType.Text;
                             comm.Parameters.Clear();
                         }

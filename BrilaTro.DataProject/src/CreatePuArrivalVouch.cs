@@ -1014,10 +1014,10 @@ isnull(b.cFree10,'') as cFree10
                             {
                                 throw new Exception("请输入正确的操作时间：" + bill.MTime.ToString());
                             }
-                            // Style 112 formats cAuditTime as yyyymmdd, while cAuditDate takes the
-                            // full current time.
+                            // As at creation, cAuditTime gets the full current time and cAuditDate
+                            // the date only.
                             str = @"UPDATE PU_ArrivalVouch SET cVerifier =@User ,
-                            cAuditTime=CONVERT(VARCHAR(50),GETDATE(),112),cAuditDate=GETDATE() WHERE ID=@ID";
+                            cAuditTime=GETDATE(),cAuditDate=CONVERT(NVARCHAR(10), GETDATE(), 23) WHERE ID=@ID";
                             sqlcmd.Parameters.Clear();
                             sqlcmd.Parameters.Add(new SqlParameter("@User", (object)user.UserName ?? DBNull.Value));
                             sqlcmd.Parameters.Add(new SqlParameter("@ID", (object)bill.ID ?? DBNull.Value));

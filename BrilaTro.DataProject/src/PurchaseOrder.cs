@@ -432,7 +432,7 @@ namespace BrilaTro.DataProject
                         }
                         //sql更新语句
                         DBHelper.CmdExecuteNonQuery(string.Format(@"UPDATE  PO_POMAIN SET cVerifier ='" + EscapeSql(user.UserName) + @"' ,
-                            cAuditTime=CONVERT(VARCHAR(50),GETDATE(),112),cAuditDate=GETDATE() WHERE POID='" + EscapeSql(info.ID) + "'", ERPDB), cmd, "未查询到对应数据！");
+                            cAuditTime=GETDATE(),cAuditDate=CONVERT(NVARCHAR(10), GETDATE(), 23) WHERE POID='" + EscapeSql(info.ID) + "'", ERPDB), cmd, "未查询到对应数据！");
                         cmd.CommandType = CommandType.Text;
                         cmd.Parameters.Clear();
                         #endregion

@@ -2401,10 +2401,10 @@ isnull(b.cFree10,'') as cFree10,cDefine33 as LogIds
                         {
                             throw new System.Exception("请输入正确的操作时间：" + item.MTime.ToString());
                         }
-                        // The database name is the item's work point. cAuditTime uses style 112,
-                        // giving yyyymmdd text.
+                        // The database name is the item's work point. cAuditTime gets the full
+                        // current time and cAuditDate the date only.
                         DBHelper.CmdExecuteNonQuery(String.Format(@"UPDATE [{0}].dbo.RdRecord01 SET cVerifier ='" + SqlText(personInfo.UserName) + @"' ,
-                            cAuditTime=CONVERT(VARCHAR(50),GETDATE(),112),cAuditDate=GETDATE() WHERE ID='" + SqlText(item.ID) + "'", SqlName(item.WorkPoint)), oCmd, "未查询到对应数据！");
+                            cAuditTime=GETDATE(),cAuditDate=CONVERT(NVARCHAR(10), GETDATE(), 23) WHERE ID='" + SqlText(item.ID) + "'", SqlName(item.WorkPoint)), oCmd, "未查询到对应数据！");
                         oCmd.CommandType = CommandType.Text;
                         oCmd.Parameters.Clear();
                     }

@@ -339,7 +339,7 @@ select a.ID,a.cCode,a.cDepCode ,c.cDepName,a.cMaker ,a.cMakeTime ,a.cVerifier ,a
                         }
 
                         DBHelper.CmdExecuteNonQuery(string.Format(@"UPDATE  dbo.PU_AppVouch SET cVerifier  ='{1}' ,
-                            cAuditTime =CONVERT(VARCHAR(50),GETDATE(),112),cAuditDate =GETDATE() WHERE ID='{0}'", SqlText(item.ID), SqlText(item.User)), cmd, "未查询到对应数据！");
+                            cAuditTime =GETDATE(),cAuditDate =CONVERT(NVARCHAR(10), GETDATE(), 23) WHERE ID='{0}'", SqlText(item.ID), SqlText(item.User)), cmd, "未查询到对应数据！");
                         cmd.CommandType = CommandType.Text;
                         cmd.Parameters.Clear();
                     }

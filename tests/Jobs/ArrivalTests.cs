@@ -223,6 +223,12 @@ namespace BrilaTro.Tests
 
             Assert.True((bool)result["Success"], (string)result["Message"]);
             Assert.Equal("张三|张三", Col(Rows("SELECT cverifier FROM PU_ArrivalVouch WHERE ID IN (9231, 9232)"), "cverifier"));
+            // The audit time with the time of day, the audit date without it, as at creation.
+            Assert.All(Api.Query(Catalog, "SELECT cAuditTime, cAuditDate FROM PU_ArrivalVouch WHERE ID IN (9231, 9232)").Rows.Cast<DataRow>(), r =>
+            {
+                Assert.InRange((DateTime)r["cAuditTime"], DateTime.Now.AddMinutes(-1), DateTime.Now);
+                Assert.Equal(DateTime.Today, r["cAuditDate"]);
+            });
         }
 
         [Fact]

@@ -179,6 +179,12 @@ namespace BrilaTro.Tests
             Assert.All(JArray.Parse((string)result["Data"]).SelectMany(d => d["details"]), d => Assert.True((bool)d["IsSuccess"], (string)d["Message"]));
             Assert.Equal(new[] { "900801|采购员甲", "900802|采购员甲" },
                 Column("SELECT ID, cVerifier FROM RdRecord01 WHERE ID IN (900801, 900802) AND cAuditDate IS NOT NULL ORDER BY ID"));
+            // The audit time with the time of day, the audit date without it, as at creation.
+            Assert.All(Api.Query(Catalog, "SELECT cAuditTime, cAuditDate FROM RdRecord01 WHERE ID IN (900801, 900802)").Rows.Cast<DataRow>(), r =>
+            {
+                Assert.InRange((DateTime)r["cAuditTime"], DateTime.Now.AddMinutes(-1), DateTime.Now);
+                Assert.Equal(DateTime.Today, r["cAuditDate"]);
+            });
         }
 
         [Fact]

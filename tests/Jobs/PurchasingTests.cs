@@ -112,6 +112,12 @@ namespace BrilaTro.Tests
             string today = DateTime.Now.ToString("yyyy-MM-dd");
             Assert.Equal(new[] { "804|P08|" + today + "|" + today, "805|P08|" + today + "|" + today },
                 Rows("SELECT ID, cVerifier, cAuditTime, cAuditDate FROM PU_AppVouch WHERE ID IN (804, 805) ORDER BY ID"));
+            // The audit time with the time of day, the audit date without it, as at creation.
+            Assert.All(Api.Query(Catalog, "SELECT cAuditTime, cAuditDate FROM PU_AppVouch WHERE ID IN (804, 805)").Rows.Cast<DataRow>(), r =>
+            {
+                Assert.InRange((DateTime)r["cAuditTime"], DateTime.Now.AddMinutes(-1), DateTime.Now);
+                Assert.Equal(DateTime.Today, r["cAuditDate"]);
+            });
         }
 
         [Fact]
@@ -197,6 +203,12 @@ namespace BrilaTro.Tests
             string today = DateTime.Now.ToString("yyyy-MM-dd");
             Assert.Equal(new[] { "903|采购员甲|" + today + "|" + today, "904|采购员甲|" + today + "|" + today },
                 Rows("SELECT POID, cVerifier, cAuditTime, cAuditDate FROM PO_Pomain WHERE POID IN (903, 904) ORDER BY POID"));
+            // The audit time with the time of day, the audit date without it, as at creation.
+            Assert.All(Api.Query(Catalog, "SELECT cAuditTime, cAuditDate FROM PO_Pomain WHERE POID IN (903, 904)").Rows.Cast<DataRow>(), r =>
+            {
+                Assert.InRange((DateTime)r["cAuditTime"], DateTime.Now.AddMinutes(-1), DateTime.Now);
+                Assert.Equal(DateTime.Today, r["cAuditDate"]);
+            });
         }
 
         [Fact]
