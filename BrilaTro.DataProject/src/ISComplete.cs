@@ -883,15 +883,14 @@ cFree6 自由项6,cFree7 自由项7,cFree8 自由项8,cFree9 自由项9,cFree10 
                             if (comScope == item.WorkPoint)
                             {
                                 count++;
+                                objCom.Parameters.Add(new SqlParameter("@WHCode" + count, item.WHCode ?? ""));
                                 if (count == 1)
                                 {
-                                    sqlstr += "cWhCode ='{0}'";
-                                    sqlstr = string.Format(sqlstr, item.WHCode);
+                                    sqlstr += "cWhCode =@WHCode" + count;
                                 }
                                 else
                                 {
-                                    sqlstr += " or cWhCode ='{0}'";
-                                    sqlstr = string.Format(sqlstr, item.WHCode);
+                                    sqlstr += " or cWhCode =@WHCode" + count;
                                 }
 
 
@@ -976,15 +975,14 @@ cFree6 自由项6,cFree7 自由项7,cFree8 自由项8,cFree9 自由项9,cFree10 
                             if (comScope == item.WorkPoint)
                             {
                                 count++;
+                                objCom.Parameters.Add(new SqlParameter("@WHCode" + count, item.WHCode ?? ""));
                                 if (count == 1)
                                 {
-                                    sqlstr += "cWhCode ='{0}'";
-                                    sqlstr = string.Format(sqlstr, item.WHCode);
+                                    sqlstr += "cWhCode =@WHCode" + count;
                                 }
                                 else
                                 {
-                                    sqlstr += " or cWhCode ='{0}'";
-                                    sqlstr = string.Format(sqlstr, item.WHCode);
+                                    sqlstr += " or cWhCode =@WHCode" + count;
                                 }
 
 
@@ -1076,16 +1074,15 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                             if (comScope == item.WorkPoint)
                             {
                                 count++;
+                                objCom.Parameters.Add(new SqlParameter("@INVNAME" + count, "%" + item.INVNAME + "%"));
                                 if (count == 1)
                                 {
-                                    sqlstr += "b.cInvName like '%{0}%'";
-                                    sqlstr = string.Format(sqlstr, item.INVNAME);
+                                    sqlstr += "b.cInvName like @INVNAME" + count;
 
                                 }
                                 else
                                 {
-                                    sqlstr += " or b.cInvName like '%{0}%'";
-                                    sqlstr = string.Format(sqlstr, item.INVNAME);
+                                    sqlstr += " or b.cInvName like @INVNAME" + count;
                                 }
 
 
@@ -1103,20 +1100,17 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                             if (comScope == item.WorkPoint)
                             {
                                 count++;
+                                objCom.Parameters.Add(new SqlParameter("@INVSTD" + count, "%" + item.INVSTD + "%"));
                                 if (count == 1)
                                 {
-                                    sqlstr += "b.cInvStd like '%{0}%'";
-                                    sqlstr = string.Format(sqlstr, item.INVSTD);
-                                    invsqlstr += "b.cInvCode like '%{0}%'";
-                                    invsqlstr = string.Format(invsqlstr, item.INVSTD);
+                                    sqlstr += "b.cInvStd like @INVSTD" + count;
+                                    invsqlstr += "b.cInvCode like @INVSTD" + count;
 
                                 }
                                 else
                                 {
-                                    sqlstr += " or b.cInvStd like '%{0}%'";
-                                    sqlstr = string.Format(sqlstr, item.INVSTD);
-                                    invsqlstr += " or b.cInvCode like '%{0}%'";
-                                    invsqlstr = string.Format(invsqlstr, item.INVSTD);
+                                    sqlstr += " or b.cInvStd like @INVSTD" + count;
+                                    invsqlstr += " or b.cInvCode like @INVSTD" + count;
                                 }
 
 

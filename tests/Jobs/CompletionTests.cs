@@ -230,6 +230,28 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
+        public void StockQueriesFindAWarehouseAndAnItemNamedWithAnApostrophe()
+        {
+            StandIn.Execute(Catalog, @"
+                INSERT INTO Inventory (cInvCode, cInvName, cInvStd, cInvCCode, iGroupType) VALUES ('S1981', N'O''Ring', '20x2', '0101', 0);
+                INSERT INTO CurrentStock (cWhCode, cInvCode, ItemId, cBatch, iQuantity, iNum) VALUES ('W''198', 'S1981', 1, '', 8, 0);");
+
+            JObject stock = Api.Post("api/CurrentStock/Get", new[] { new { WorkPoint = Catalog, WHCode = "W'198" } });
+            JObject lines = Api.Post("api/CurrentStockNEW/Get", new[] { new { WorkPoint = Catalog, WHCode = "W'198" } });
+            JObject items = Api.Post("api/CurrentStockam/Get", new[] { new { WorkPoint = Catalog, INVNAME = "O'Ring", INVSTD = "" } });
+
+            AssertSuccess(stock);
+            AssertSuccess(lines);
+            AssertSuccess(items);
+            Assert.Equal(new[] { "W'198|S1981|8" },
+                JObject.Parse((string)stock["Data"])["Table"].Select(r => string.Join("|", r["仓库"], r["物料编码"], (decimal)r["库位数量"])).ToArray());
+            Assert.Equal(new[] { "W'198|S1981", "|" },
+                JObject.Parse((string)lines["Data"])["Table"].Select(r => string.Join("|", r["仓库"], r["物料编码"])).ToArray());
+            Assert.Equal(new[] { "S1981|O'Ring|W'198|8" },
+                JObject.Parse((string)items["Data"])["Table"].Select(r => string.Join("|", r["cInvCode"], r["cInvName"], r["cWhCode"], Number(r["iQuantity"]))).ToArray());
+        }
+
+        [Fact]
         public void MOHKWamWritesTheDepartmentAndPlannedDatesOfTheLinesGiven()
         {
             SeedMO(1909, 5, 1);
