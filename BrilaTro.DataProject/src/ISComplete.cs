@@ -800,13 +800,16 @@ namespace BrilaTro.DataProject
                     objCom = new SqlCommand();//共享事务
                     objCom.Transaction = lc;
                     objCom.Connection = objCon;
+                    int n = 0;
                     foreach (var item in Bills)
                     {
-                        dt = DBHelper.SQlReturnData("select * from UFSystem..LANTAVIALotInfo where WMSAUTOID='" + item.Identification + "' and  LotNo='" + item.LotNo + "'  ", objCom);
+                        n++;
+                        objCom.Parameters.Add(new SqlParameter("@Identification" + n, item.Identification ?? ""));
+                        objCom.Parameters.Add(new SqlParameter("@LotNo" + n, item.LotNo ?? ""));
+                        dt = DBHelper.SQlReturnData("select * from UFSystem..LANTAVIALotInfo where WMSAUTOID=@Identification" + n + " and  LotNo=@LotNo" + n + "  ", objCom);
                         if (dt != null && dt.Rows.Count > 0)
                         {
-                            sqlupdatestr += "   DELETE UFSystem..LANTAVIALotInfo where WMSAUTOID='{0}'  and  LotNo='{1}'  ";//查询条件
-                            sqlupdatestr = string.Format(sqlupdatestr, item.Identification, item.LotNo);
+                            sqlupdatestr += "   DELETE UFSystem..LANTAVIALotInfo where WMSAUTOID=@Identification" + n + "  and  LotNo=@LotNo" + n + "  ";//查询条件
                         }
                         else
                         {

@@ -280,6 +280,17 @@ namespace BrilaTro.Tests
                 .Cast<DataRow>().Select(r => r[0] + "|" + r[1])));
         }
 
+        [Fact]
+        public void ERPLotDeletesALotNumberedWithAnApostrophe()
+        {
+            StandIn.Execute("UFSystem", "INSERT INTO LANTAVIALotInfo (AutoID, LotNo, Quantity, WMSAUTOID) VALUES (4, 'LOT''194', 1, 'WMS194'), (5, 'LOT195', 1, 'WMS194')");
+
+            JObject result = Api.Post("api/ERPLot/DELETE", new[] { new { WorkPoint = Catalog, LotNo = "LOT'194", Identification = "WMS194" } });
+
+            AssertSuccess(result);
+            Assert.Equal("LOT195", string.Join(";", Api.Query("UFSystem", "SELECT LotNo FROM LANTAVIALotInfo WHERE WMSAUTOID = 'WMS194'").Rows.Cast<DataRow>().Select(r => r[0])));
+        }
+
         private static object Delivery(string code, string seq, string name1, string value1, string name2, string value2)
         {
             return new { WorkPoint = Catalog, Code = code, Sequence = seq, Delivery1Name = name1, Delivery1Value = value1, Delivery2Name = name2, Delivery2Value = value2 };
