@@ -1246,6 +1246,7 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                     objCom.Connection = objCon;
 
                     string errorstr = "";
+                    int n = 0;
                     foreach (var item in Bills)
                     {
                         if (item.StartDate != "" & item.DueDate != "")
@@ -1264,7 +1265,12 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                             }
 
                         }
-                        DataTable da = DBHelper.SQlReturnData("select a.mocode\r\nfrom mom_order a left join mom_orderdetail b on a.moid =b.moid\r\nleft join mom_morder c on b.MoDId=c.modid\r\nwhere b.modid='" + item.MoDid + "'   ", objCom);
+                        n++;
+                        objCom.Parameters.Add(new SqlParameter("@MoDid" + n, item.MoDid ?? ""));
+                        objCom.Parameters.Add(new SqlParameter("@cDept" + n, item.cDept ?? ""));
+                        objCom.Parameters.Add(new SqlParameter("@StartDate" + n, item.StartDate ?? ""));
+                        objCom.Parameters.Add(new SqlParameter("@DueDate" + n, item.DueDate ?? ""));
+                        DataTable da = DBHelper.SQlReturnData("select a.mocode\r\nfrom mom_order a left join mom_orderdetail b on a.moid =b.moid\r\nleft join mom_morder c on b.MoDId=c.modid\r\nwhere b.modid=@MoDid" + n + "   ", objCom);
                         if (da == null || da.Rows.Count <= 0)
                         {
                             errorstr = errorstr + "明细id：" + item.MoDid + "对应订单不存在！";
@@ -1275,20 +1281,22 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                         throw new Exception(errorstr);
                     }
 
+                    n = 0;
                     foreach (var item in Bills)
                     {
+                        n++;
                         //SQL
                         if (item.cDept != "")
                         {
-                            sqls = sqls + "    update b set b.MDeptCode='" + item.cDept + "'\r\nfrom mom_order a left join mom_orderdetail b on a.moid =b.moid\r\nleft join mom_morder c on b.MoDId=c.modid\r\nwhere b.modid='" + item.MoDid + "' ";
+                            sqls = sqls + "    update b set b.MDeptCode=@cDept" + n + "\r\nfrom mom_order a left join mom_orderdetail b on a.moid =b.moid\r\nleft join mom_morder c on b.MoDId=c.modid\r\nwhere b.modid=@MoDid" + n + " ";
                         }
                         if (item.StartDate != "")
                         {
-                            sqls = sqls + " \r\nupdate c set c.StartDate='" + item.StartDate + "'\r\nfrom mom_order a left join mom_orderdetail b on a.moid =b.moid\r\nleft join mom_morder c on b.MoDId=c.modid\r\nwhere b.modid='" + item.MoDid + "'  ";
+                            sqls = sqls + " \r\nupdate c set c.StartDate=@StartDate" + n + "\r\nfrom mom_order a left join mom_orderdetail b on a.moid =b.moid\r\nleft join mom_morder c on b.MoDId=c.modid\r\nwhere b.modid=@MoDid" + n + "  ";
                         }
                         if (item.DueDate != "")
                         {
-                            sqls = sqls + " \r\nupdate c set c.DueDate='" + item.DueDate + "'\r\nfrom mom_order a left join mom_orderdetail b on a.moid =b.moid\r\nleft join mom_morder c on b.MoDId=c.modid\r\nwhere b.modid='" + item.MoDid + "'  ";
+                            sqls = sqls + " \r\nupdate c set c.DueDate=@DueDate" + n + "\r\nfrom mom_order a left join mom_orderdetail b on a.moid =b.moid\r\nleft join mom_morder c on b.MoDId=c.modid\r\nwhere b.modid=@MoDid" + n + "  ";
                         }
                     }
                     B = DBHelper.ExecuteNonQuery(sqls, objCom);

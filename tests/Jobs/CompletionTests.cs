@@ -268,6 +268,17 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
+        public void MOHKWamWritesADepartmentCodedWithAnApostrophe()
+        {
+            SeedMO(1913, 5, 1);
+
+            JObject result = Api.Post("api/MOHKWam/Update", new[] { new { WorkPoint = Catalog, MoDid = "19131", cDept = "D'19", StartDate = "", DueDate = "" } });
+
+            AssertSuccess(result);
+            Assert.Equal(new[] { "D'19" }, Rows("SELECT MDeptCode FROM mom_orderdetail WHERE MoDId = 19131"));
+        }
+
+        [Fact]
         public void ERPLotDeletesTheLotsOfTheWMSLinesGiven()
         {
             StandIn.Execute("UFSystem", "INSERT INTO LANTAVIALotInfo (AutoID, LotNo, Quantity, WMSAUTOID) VALUES (1, 'LOT191', 1, 'WMS191'), (2, 'LOT192', 2, 'WMS192'), (3, 'LOT193', 3, 'WMS192')");
