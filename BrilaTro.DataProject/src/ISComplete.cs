@@ -1480,12 +1480,15 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
 
                         foreach (var items in item.details)
                         {
-                            DataTable dt = DBHelper.SQlReturnData(string.Format(@" 
+                            objCom.Parameters.Clear();
+                            objCom.Parameters.Add(new SqlParameter("@ReturnDocID", items.ReturnDocID ?? ""));
+                            objCom.Parameters.Add(new SqlParameter("@ReturnDocLineID", items.ReturnDocLineID ?? ""));
+                            DataTable dt = DBHelper.SQlReturnData(@" 
                            select cPTCode  
                        from  RdRecord01 a
                            Left join  RdRecords01 b on a.ID = b.ID
                            
-                            Where a.ccode = '{0}'and b.autoid = '{1}'", items.ReturnDocID, items.ReturnDocLineID), objCom);
+                            Where a.ccode = @ReturnDocID and b.autoid = @ReturnDocLineID", objCom);
                             if (dt != null && dt.Rows.Count > 0 && !string.IsNullOrWhiteSpace(dt.Rows[0][0].ToString()))
                             {
                                 strcPTCode = dt.Rows[0]["cPTCode"].ToString();
@@ -1498,16 +1501,18 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                         //业务员名称
                         string cVenPerson = string.Empty;
 
-                        DataTable dts = DBHelper.SQlReturnData(string.Format("SELECT * FROM PurBillVouch WHERE cPBVCode = '{0}'", item.cPBVCode.Trim()), objCom);
+                        objCom.Parameters.Add(new SqlParameter("@cPBVCode", item.cPBVCode.Trim()));
+                        objCom.Parameters.Add(new SqlParameter("@cVenCode", item.cVenCode ?? ""));
+                        DataTable dts = DBHelper.SQlReturnData("SELECT * FROM PurBillVouch WHERE cPBVCode = @cPBVCode", objCom);
                         if (dts != null && dts.Rows.Count > 0 && !string.IsNullOrWhiteSpace(dts.Rows[0][0].ToString()))
                         {
                             throw new Exception("发票号" + item.cPBVCode.Trim() + "已存在!");
                         }
                         //获取供应商数据
-                        DataTable dt1 = DBHelper.SQlReturnData(string.Format(@"SELECT a.cVenCode,b.cContactCode,b.cContactName 
+                        DataTable dt1 = DBHelper.SQlReturnData(@"SELECT a.cVenCode,b.cContactCode,b.cContactName 
                                          FROM Vendor a 
                                          LEFT JOIN Ven_Contact b ON a.cVenPerson = b.cContactName
-                                         WHERE a.cVenCode='{0}'", item.cVenCode), objCom);
+                                         WHERE a.cVenCode=@cVenCode", objCom);
                         if (dt1 != null && dt1.Rows.Count > 0)
                         {
                             if (string.IsNullOrWhiteSpace(dt1.Rows[0]["cVenCode"].ToString()))
@@ -1554,10 +1559,10 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                         cPBVMaker,bNegative,bOriginal,bFirst,iVTid,cSource,iDiscountTaxType,
                         cContactCode,cVenPerson,IsWfControlled,cDepCode,cPayCode ,cVenAccount
                         ,cVenBank,dVouDate,cPersonCode )
-                        VALUES({0},'{1}','{2}',@cPTCode,CONVERT(varchar(12),GETDATE(),23),
-                        '{3}','{3}','人民币',1,{4},'','cInCode','普通采购',
-                        '{5}',0,0,0,131468,'采购',{16}
-                        ,'{7}','{8}',0,(select cDept_num from hr_hi_person where cPsn_Num='{15}'),'{10}','{11}','{12}','{13}','{15}')";
+                        VALUES({0},@cPBVBillType,@cPBVCode,@cPTCode,CONVERT(varchar(12),GETDATE(),23),
+                        @cVenCode,@cVenCode,'人民币',1,{4},'','cInCode','普通采购',
+                        @cPBVMaker,0,0,0,131468,'采购',{16}
+                        ,@cContactCode,@cVenPerson,0,(select cDept_num from hr_hi_person where cPsn_Num=@MUSER),@cPayCode,@cVenAccount,@cVenBank,@dPBVDate,@MUSER)";
                         }
                         else
                         {
@@ -1566,10 +1571,10 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                         cPBVMaker,bNegative,bOriginal,bFirst,iVTid,cSource,iDiscountTaxType,
                         cContactCode,cVenPerson,IsWfControlled,cDepCode,cPayCode ,cVenAccount,
                         cVenBank,dVouDate,cPersonCode )
-                        VALUES({0},'{1}','{2}',@cPTCode,CONVERT(varchar(12),GETDATE(),23),
-                        '{3}','{3}','人民币',1,{4},'','cInCode','普通采购',
-                        '{5}',0,0,0,131468,'采购',{16}
-                        ,'{7}','{8}',0,(select cDept_num from hr_hi_person where cPsn_Num='{15}'),NUll,'{11}','{12}','{13}','{15}')";
+                        VALUES({0},@cPBVBillType,@cPBVCode,@cPTCode,CONVERT(varchar(12),GETDATE(),23),
+                        @cVenCode,@cVenCode,'人民币',1,{4},'','cInCode','普通采购',
+                        @cPBVMaker,0,0,0,131468,'采购',{16}
+                        ,@cContactCode,@cVenPerson,0,(select cDept_num from hr_hi_person where cPsn_Num=@MUSER),NUll,@cVenAccount,@cVenBank,@dPBVDate,@MUSER)";
                         }
 
                         sqlstrddyzt = string.Format(sqlstrddyzt, PBVID, cPBVBillType, item.cPBVCode.Trim(), cVenCode, Convert.ToDecimal(iPBVTaxRate), cPBVMaker,
@@ -1587,6 +1592,17 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
 
                             objCom.Parameters.Add(new SqlParameter("@cPTCode", strcPTCode));
                         }
+                        objCom.Parameters.Add(new SqlParameter("@cPBVBillType", cPBVBillType ?? ""));
+                        objCom.Parameters.Add(new SqlParameter("@cPBVCode", item.cPBVCode.Trim()));
+                        objCom.Parameters.Add(new SqlParameter("@cVenCode", cVenCode ?? ""));
+                        objCom.Parameters.Add(new SqlParameter("@cPBVMaker", cPBVMaker));
+                        objCom.Parameters.Add(new SqlParameter("@cContactCode", strPersonCode));
+                        objCom.Parameters.Add(new SqlParameter("@cVenPerson", cVenPerson));
+                        objCom.Parameters.Add(new SqlParameter("@cPayCode", cVenPayCond ?? ""));
+                        objCom.Parameters.Add(new SqlParameter("@cVenAccount", cVenAccount ?? ""));
+                        objCom.Parameters.Add(new SqlParameter("@cVenBank", cVenBank ?? ""));
+                        objCom.Parameters.Add(new SqlParameter("@dPBVDate", dPBVDate ?? ""));
+                        objCom.Parameters.Add(new SqlParameter("@MUSER", item.MUSER ?? ""));
                         objCom.CommandText = sqlstrddyzt;
                         try
                         {
@@ -1621,7 +1637,7 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                             iOriSum,iCost,iMoney,iTaxPrice,iSum,
                             iTaxRate,RdsId,UpSoType,bCosting,bTaxCost,
                             iinvexchrate,brettax,ivouchrowno,iPOsID)
-                            select {0},{1},'{2}', 0,{3},
+                            select {0},{1},@cInvCode, 0,{3},
                             0,b.iOriCost,
                             ROUND(iOriTaxCost,4) AS iOriTaxCost,--原币含税单价 
                             ROUND(iOriTaxPrice,2) AS iOriTaxPrice ,--原币税额
@@ -1637,10 +1653,16 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                             0,{4},b.iPOsID     
                              from  RdRecord01 a
                            Left join  RdRecords01 b on a.ID =b.ID 
-                            LEFT JOIN dbo.exch z ON a.cExch_Name =z.cexch_name AND z.itype='2'  AND z.iYear='{7}' AND z.iperiod='{8}'
-                            Where a.ccode ='{5}'and b.autoid='{6}'";
-                            sqlstrodsde += "update b set iSumBillQuantity=isnull(c.iPBVQuantity,0)\r\n                             from RdRecord01 a inner join RdRecords01 b  on a.id=b.ID\r\n                            Left join RdRecord01 d on a.ID =d.ID \r\n                             left join (\r\n                             select RdsId,sum(isnull(iPBVQuantity ,0)) iPBVQuantity from PurBillVouchs group by RdsId) c on b.autoid=c.RdsId\r\n                            Where d.ccode ='{5}'and b.autoid='{6}'";
+                            LEFT JOIN dbo.exch z ON a.cExch_Name =z.cexch_name AND z.itype='2'  AND z.iYear=@Year AND z.iperiod=@Month
+                            Where a.ccode =@ReturnDocID and b.autoid=@ReturnDocLineID ";
+                            sqlstrodsde += "update b set iSumBillQuantity=isnull(c.iPBVQuantity,0)\r\n                             from RdRecord01 a inner join RdRecords01 b  on a.id=b.ID\r\n                            Left join RdRecord01 d on a.ID =d.ID \r\n                             left join (\r\n                             select RdsId,sum(isnull(iPBVQuantity ,0)) iPBVQuantity from PurBillVouchs group by RdsId) c on b.autoid=c.RdsId\r\n                            Where d.ccode =@ReturnDocID and b.autoid=@ReturnDocLineID";
                             sqlstrodsde = string.Format(sqlstrodsde, AutoId, PBVID, sInvCode, iPBVQuantity, idetailindex, ReturnDocID, ReturnDocLineID, items.Year, items.Month);
+                            objCom.Parameters.Clear();
+                            objCom.Parameters.Add(new SqlParameter("@cInvCode", sInvCode ?? ""));
+                            objCom.Parameters.Add(new SqlParameter("@ReturnDocID", ReturnDocID ?? ""));
+                            objCom.Parameters.Add(new SqlParameter("@ReturnDocLineID", ReturnDocLineID ?? ""));
+                            objCom.Parameters.Add(new SqlParameter("@Year", items.Year ?? ""));
+                            objCom.Parameters.Add(new SqlParameter("@Month", items.Month ?? ""));
                             objCom.CommandText = sqlstrodsde;
                             try
                             {

@@ -322,6 +322,22 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
+        public void PurBillVouchWritesAMakerAndABankNamedWithAnApostrophe()
+        {
+            StandIn.Execute(Catalog, "INSERT INTO PO_Podetails (ID, POID, ivouchrowno, cInvCode, iQuantity) VALUES (19141, 1914, 1, 'I1', 10);"
+                + "INSERT INTO RdRecord01 (ID, cCode, cExch_Name) VALUES (1914, 'RK1914', N'人民币');"
+                + "INSERT INTO RdRecords01 (AutoID, ID, iOriCost, iOriTaxCost, iOriTaxPrice, iOriMoney, iOriSum, iUnitCost, iPrice, iTaxPrice, iSum, iTaxRate, iPOsID) "
+                + "VALUES (19141, 1914, 10, 11.3, 13, 100, 113, 10, 100, 13, 113, 13, 19141)");
+
+            JObject result = Api.Post("api/PurBillVouch/Create", new[] { new { WorkPoint = Catalog, cPBVBillType = "01", cPBVCode = "FP1914", dPBVDate = "2024-05-20",
+                cVenCode = "V19", iPBVTaxRate = "13", cPBVMaker = "O'Neil", cVenBank = "Lloyd's", MUSER = "P19", VenPayCond = "", details = new[] {
+                    new { cInvCode = "I1", iPBVQuantity = "10", ReturnDocID = "RK1914", ReturnDocLineID = "19141", Year = "2024", Month = "5" } } } });
+
+            AssertSuccess(result);
+            Assert.Equal(new[] { "O'Neil|Lloyd's|I1|10" }, Rows("SELECT a.cPBVMaker, a.cVenBank, b.cInvCode, b.iPBVQuantity FROM PurBillVouch a JOIN PurBillVouchs b ON b.PBVID = a.PBVID WHERE a.cPBVCode = 'FP1914'"));
+        }
+
+        [Fact]
         public void CDEFINDNamesADeliveryFieldThatThePurchaseOrderLinesLack()
         {
             JObject result = Api.Post("api/CDEFIND/UPDATE", new[] { Delivery("PO1912", "1", "cDefine28", "A", "dDelivery", "2024-07-01") });
