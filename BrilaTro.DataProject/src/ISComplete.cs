@@ -782,8 +782,9 @@ namespace BrilaTro.DataProject
                     objCom = new SqlCommand();//共享事务
                     objCom.Transaction = lc;
                     objCom.Connection = objCon;
+                    sqlupdatestr = "";
                     int n = 0;
-                    foreach (var item in Bills)
+                    foreach (var item in Bills.Where(t => t.WorkPoint == comScope))
                     {
                         n++;
                         objCom.Parameters.Add(new SqlParameter("@Identification" + n, item.Identification ?? ""));
@@ -1230,8 +1231,9 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                     objCom.Connection = objCon;
 
                     string errorstr = "";
+                    sqls = "";
                     int n = 0;
-                    foreach (var item in Bills)
+                    foreach (var item in Bills.Where(t => t.WorkPoint == comScope))
                     {
                         if (item.StartDate != "" & item.DueDate != "")
                         {
@@ -1266,7 +1268,7 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                     }
 
                     n = 0;
-                    foreach (var item in Bills)
+                    foreach (var item in Bills.Where(t => t.WorkPoint == comScope))
                     {
                         n++;
                         //SQL

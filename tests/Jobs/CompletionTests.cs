@@ -302,6 +302,27 @@ namespace BrilaTro.Tests
             Assert.Equal("LOT195", string.Join(";", Api.Query("UFSystem", "SELECT LotNo FROM LANTAVIALotInfo WHERE WMSAUTOID = 'WMS194'").Rows.Cast<DataRow>().Select(r => r[0])));
         }
 
+        [Fact]
+        public void MOHKWamAndERPLotTakeEachLineInItsOwnWorkPoint()
+        {
+            SeedMO(1915, 5, 1);
+            StandIn.Execute(Other, "INSERT INTO mom_order (MoId, MoCode) VALUES (1916, 'MO1916');"
+                + "INSERT INTO mom_orderdetail (MoDId, MoId, SortSeq, InvCode, Qty, MDeptCode) VALUES (19161, 1916, 1, 'FG1916', 5, 'D0');"
+                + "INSERT INTO mom_morder (MoDId, MoId, StartDate, DueDate) VALUES (19161, 1916, '2024-01-01', '2024-01-31')");
+            StandIn.Execute("UFSystem", "INSERT INTO LANTAVIALotInfo (AutoID, LotNo, Quantity, WMSAUTOID) VALUES (6, 'LOT196', 1, 'WMS196'), (7, 'LOT197', 1, 'WMS197')");
+
+            JObject dept = Api.Post("api/MOHKWam/Update", new[] {
+                new { WorkPoint = Catalog, MoDid = "19151", cDept = "D15", StartDate = "", DueDate = "" }, new { WorkPoint = Other, MoDid = "19161", cDept = "D16", StartDate = "", DueDate = "" } });
+            JObject lots = Api.Post("api/ERPLot/DELETE", new[] {
+                new { WorkPoint = Catalog, LotNo = "LOT196", Identification = "WMS196" }, new { WorkPoint = Other, LotNo = "LOT197", Identification = "WMS197" } });
+
+            AssertSuccess(dept);
+            AssertSuccess(lots);
+            Assert.Equal(new[] { "D15" }, Rows("SELECT MDeptCode FROM mom_orderdetail WHERE MoDId = 19151"));
+            Assert.Equal("D16", Api.Query(Other, "SELECT MDeptCode FROM mom_orderdetail WHERE MoDId = 19161").Rows[0][0]);
+            Assert.Equal(0, Api.Query("UFSystem", "SELECT LotNo FROM LANTAVIALotInfo WHERE WMSAUTOID IN ('WMS196', 'WMS197')").Rows.Count);
+        }
+
         private static object Delivery(string code, string seq, string name1, string value1, string name2, string value2)
         {
             return new { WorkPoint = Catalog, Code = code, Sequence = seq, Delivery1Name = name1, Delivery1Value = value1, Delivery2Name = name2, Delivery2Value = value2 };
