@@ -171,6 +171,9 @@ namespace BrilaTro.Tests
         [Fact]
         public void CreateTPutsTheSecondaryRemainderOnlyOnAReturnThatLeavesTheLineFullAndMovesStockAsTheRow()
         {
+            // The site keeps secondary quantities (fjl) and moves them in stock (iscurrinum): the
+            // two settings are switched on in this process, so the case runs in-process only.
+            if (Api.Url != null) return;
             // Both lines hold 10 secondary units for 3 pieces: line 1 has received its 3 pieces
             // (9.99 units), line 2 one piece more (13.32 units), and its material one piece more
             // too. Each returns 1 piece of 3.33 units.
@@ -181,9 +184,6 @@ namespace BrilaTro.Tests
                 INSERT INTO rdrecords11 (AutoID, ID, cInvCode, iQuantity, iNum, ipesodid) VALUES (93213, 9322, 'RM-R', 4, 13.32, 32121);
                 INSERT INTO rdrecords10 (AutoID, ID, cInvCode, iQuantity, iNum, iMPoIds) VALUES (93211, 9321, 'FG-R1', 3, 9.99, 3211), (93212, 9321, 'FG-R2', 4, 13.32, 3212);");
 
-            // The site keeps secondary quantities (fjl) and moves them in stock (iscurrinum): the
-            // two settings are switched on in this process, so the case runs in-process only.
-            if (Api.Url != null) return;
             FieldInfo[] settings = new[] { "fjl", "iscurrinum" }.Select(n => typeof(BrilaTro.DataProject.ManufactureReceiveDoc).GetField(n, BindingFlags.NonPublic | BindingFlags.Static)).ToArray();
             Array.ForEach(settings, f => f.SetValue(null, "1"));
             try
