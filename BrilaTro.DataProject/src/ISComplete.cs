@@ -351,6 +351,11 @@ namespace BrilaTro.DataProject
                                     }
                                 }
                             }
+                            // A line over its share answers the whole check.
+                            if (retez.Mess != null)
+                            {
+                                return retez;
+                            }
                             if (ds != null)
                             {
                                 ds.Merge(DBHelper.SQlReturnDataSet(sqlstr, objCom));
@@ -535,6 +540,11 @@ namespace BrilaTro.DataProject
                                     }
                                 }
                             }
+                            // A line over its share answers the whole check.
+                            if (retez.Mess != null)
+                            {
+                                return retez;
+                            }
                             if (ds != null)
                             {
                                 ds.Merge(DBHelper.SQlReturnDataSet(sqlstr, objCom));
@@ -717,6 +727,11 @@ namespace BrilaTro.DataProject
                                         retez.Mess = "已生成数量:" + item.InQty + ",本次可生成数量:" + retez.AvailQty.ToString("0.0000") + ",总数量:" + retez.AllQty.ToString("0.0000") + "!请重新确认！";
                                     }
                                 }
+                            }
+                            // A line over its share answers the whole check.
+                            if (retez.Mess != null)
+                            {
+                                return retez;
                             }
                             if (ds != null)
                             {
@@ -1373,9 +1388,14 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
 
                     }
                     objCom.Parameters.Clear();
+                    sqlupdatestr = "";
                     for (int i = 0; i < Bills.Count; i++)
                     {
                         var item = Bills[i];
+                        if (item.WorkPoint != comScope)
+                        {
+                            continue;
+                        }
                         string idx = i.ToString();
                         objCom.Parameters.AddWithValue("@Value1_" + idx, (object)item.Delivery1Value ?? DBNull.Value);
                         objCom.Parameters.AddWithValue("@Value2_" + idx, (object)item.Delivery2Value ?? DBNull.Value);
@@ -1547,8 +1567,8 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                         ,cVenBank,dVouDate,cPersonCode )
                         VALUES({0},@cPBVBillType,@cPBVCode,@cPTCode,CONVERT(varchar(12),GETDATE(),23),
                         @cVenCode,@cVenCode,'人民币',1,{4},'','cInCode','普通采购',
-                        @cPBVMaker,0,0,0,131468,'采购',{16}
-                        ,@cContactCode,@cVenPerson,0,(select cDept_num from hr_hi_person where cPsn_Num=@MUSER),@cPayCode,@cVenAccount,@cVenBank,@dPBVDate,@MUSER)";
+                        @cPBVMaker,0,0,0,131468,'采购',0
+                        ,@cContactCode,@cVenPerson,{16},(select cDept_num from hr_hi_person where cPsn_Num=@MUSER),@cPayCode,@cVenAccount,@cVenBank,@dPBVDate,@MUSER)";
                         }
                         else
                         {
@@ -1559,8 +1579,8 @@ left join ComputationUnit c on b.cCAComUnitCode=c.cComUnitCode
                         cVenBank,dVouDate,cPersonCode )
                         VALUES({0},@cPBVBillType,@cPBVCode,@cPTCode,CONVERT(varchar(12),GETDATE(),23),
                         @cVenCode,@cVenCode,'人民币',1,{4},'','cInCode','普通采购',
-                        @cPBVMaker,0,0,0,131468,'采购',{16}
-                        ,@cContactCode,@cVenPerson,0,(select cDept_num from hr_hi_person where cPsn_Num=@MUSER),NUll,@cVenAccount,@cVenBank,@dPBVDate,@MUSER)";
+                        @cPBVMaker,0,0,0,131468,'采购',0
+                        ,@cContactCode,@cVenPerson,{16},(select cDept_num from hr_hi_person where cPsn_Num=@MUSER),NUll,@cVenAccount,@cVenBank,@dPBVDate,@MUSER)";
                         }
 
                         sqlstrddyzt = string.Format(sqlstrddyzt, PBVID, cPBVBillType, item.cPBVCode.Trim(), cVenCode, Convert.ToDecimal(iPBVTaxRate), cPBVMaker,

@@ -69,12 +69,13 @@ namespace BrilaTro.Tests
             Assert.Equal("接口调用成功！", (string)result["Message"]);
         }
 
-        // The one answer of a cumulative check: the last line's outcome and quantities, with the
-        // message of an earlier line that exceeded its share.
+        // The one answer of a cumulative check: the first line that exceeds its share fails the
+        // call with its message and quantities, though a later line passes.
         private static void AssertCheck(JObject result, string mess, decimal avail, decimal all)
         {
-            AssertSuccess(result);
-            Assert.True((bool)result["Data"]["IsSuccess"]);
+            Assert.False((bool)result["Success"]);
+            Assert.Equal(mess, (string)result["Message"]);
+            Assert.False((bool)result["Data"]["IsSuccess"]);
             Assert.Equal(mess, (string)result["Data"]["Mess"]);
             Assert.Equal(avail, (decimal)result["Data"]["AvailQty"]);
             Assert.Equal(all, (decimal)result["Data"]["AllQty"]);
@@ -113,7 +114,7 @@ namespace BrilaTro.Tests
             JObject result = Api.Post("api/Completeam/Approve", new[] {
                 Check("生产订单", 19031, "80%", 30, 60), Check("委外订单", 19041, "90%", 5, 10) });
 
-            AssertCheck(result, "已生成数量:30,本次可生成数量:-10.0000,总数量:80.0000!请重新确认！", 30, 45);
+            AssertCheck(result, "已生成数量:30,本次可生成数量:-10.0000,总数量:80.0000!请重新确认！", -10, 80);
         }
 
         [Fact]
@@ -130,7 +131,7 @@ namespace BrilaTro.Tests
             JObject result = Api.Post("api/Completeamnew/Approve", new[] {
                 Check("委外订单", 19061, "50%", 0, 3), Check("生产订单", 19051, "100%", 1, 2) });
 
-            AssertCheck(result, "已生成数量:0,本次可生成数量:-2.0000,总数量:1.0000!请重新确认！", 0.3334m, 3.3334m);
+            AssertCheck(result, "已生成数量:0,本次可生成数量:-2.0000,总数量:1.0000!请重新确认！", -2, 1);
         }
 
         [Fact]
@@ -144,7 +145,7 @@ namespace BrilaTro.Tests
             JObject result = Api.Post("api/Completeamnew05/Approve", new[] {
                 Check("生产订单", 19071, "100%", 2, 5), Check("生产订单", 19081, "100%", 1, 1) });
 
-            AssertCheck(result, "已生成数量:2,剩余可生成数量:-1.0000,总数量:6.0000!请重新确认！", 1, 3);
+            AssertCheck(result, "已生成数量:2,剩余可生成数量:-1.0000,总数量:6.0000!请重新确认！", -1, 6);
         }
 
         // Stock of the items I<wh>A and I<wh>B in each warehouse of a catalog.
@@ -343,6 +344,21 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
+        public void CDEFINDWritesEachLineInItsOwnWorkPoint()
+        {
+            foreach (string catalog in new[] { Catalog, Other })
+                StandIn.Execute(catalog, "INSERT INTO PO_Pomain (POID, cPOID) VALUES (1917, 'PO1917');"
+                    + "INSERT INTO PO_Podetails (ID, POID, ivouchrowno, cInvCode) VALUES (19171, 1917, 1, 'I1')");
+
+            JObject result = Api.Post("api/CDEFIND/UPDATE", new[] { Delivery("PO1917", "1", "cDefine28", "A", "", ""),
+                new { WorkPoint = Other, Code = "PO1917", Sequence = "1", Delivery1Name = "cDefine28", Delivery1Value = "B", Delivery2Name = "", Delivery2Value = "" } });
+
+            AssertSuccess(result);
+            Assert.Equal(new[] { "A" }, Rows("SELECT cDefine28 FROM PO_Podetails WHERE ID = 19171"));
+            Assert.Equal("B", Api.Query(Other, "SELECT cDefine28 FROM PO_Podetails WHERE ID = 19171").Rows[0][0]);
+        }
+
+        [Fact]
         public void PurBillVouchWritesAMakerAndABankNamedWithAnApostrophe()
         {
             StandIn.Execute(Catalog, "INSERT INTO PO_Podetails (ID, POID, ivouchrowno, cInvCode, iQuantity) VALUES (19141, 1914, 1, 'I1', 10);"
@@ -350,12 +366,13 @@ namespace BrilaTro.Tests
                 + "INSERT INTO RdRecords01 (AutoID, ID, iOriCost, iOriTaxCost, iOriTaxPrice, iOriMoney, iOriSum, iUnitCost, iPrice, iTaxPrice, iSum, iTaxRate, iPOsID) "
                 + "VALUES (19141, 1914, 10, 11.3, 13, 100, 113, 10, 100, 13, 113, 13, 19141)");
 
-            JObject result = Api.Post("api/PurBillVouch/Create", new[] { new { WorkPoint = Catalog, cPBVBillType = "01", cPBVCode = "FP1914", dPBVDate = "2024-05-20",
+            // Bill type 02 is workflow controlled.
+            JObject result = Api.Post("api/PurBillVouch/Create", new[] { new { WorkPoint = Catalog, cPBVBillType = "02", cPBVCode = "FP1914", dPBVDate = "2024-05-20",
                 cVenCode = "V19", iPBVTaxRate = "13", cPBVMaker = "O'Neil", cVenBank = "Lloyd's", MUSER = "P19", VenPayCond = "", details = new[] {
                     new { cInvCode = "I1", iPBVQuantity = "10", ReturnDocID = "RK1914", ReturnDocLineID = "19141", Year = "2024", Month = "5" } } } });
 
             AssertSuccess(result);
-            Assert.Equal(new[] { "O'Neil|Lloyd's|I1|10" }, Rows("SELECT a.cPBVMaker, a.cVenBank, b.cInvCode, b.iPBVQuantity FROM PurBillVouch a JOIN PurBillVouchs b ON b.PBVID = a.PBVID WHERE a.cPBVCode = 'FP1914'"));
+            Assert.Equal(new[] { "O'Neil|Lloyd's|1|0|I1|10" }, Rows("SELECT a.cPBVMaker, a.cVenBank, a.IsWfControlled, a.iDiscountTaxType, b.cInvCode, b.iPBVQuantity FROM PurBillVouch a JOIN PurBillVouchs b ON b.PBVID = a.PBVID WHERE a.cPBVCode = 'FP1914'"));
         }
 
         [Fact]
