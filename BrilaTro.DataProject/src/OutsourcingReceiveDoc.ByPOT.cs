@@ -792,8 +792,8 @@ left join Inventory b on a.cInvCode=b.cInvCode
                                     cmd.Parameters.Clear(); //清除参数
                                     cmd.Parameters.Add(new SqlParameter("@AutoID", tempOutssID));
                                     cmd.Parameters.Add(new SqlParameter("@ID", tempOutSsID));
-                                    cmd.Parameters.Add(new SqlParameter("@iQuantity", s1.Quantity));
-                                    cmd.Parameters.Add(new SqlParameter("@iNum", s1.Amount));
+                                    cmd.Parameters.Add(new SqlParameter("@iQuantity", -s1.Quantity));
+                                    cmd.Parameters.Add(new SqlParameter("@iNum", -s1.Amount));
                                     cmd.Parameters.Add(new SqlParameter("@cBatch", s1.BatchCode));
                                     cmd.Parameters.Add(new SqlParameter("@cItemCode", s1.ProjectCode));
                                     cmd.Parameters.Add(new SqlParameter("@irowno", tempSeq));
@@ -900,7 +900,7 @@ left join Inventory b on a.cInvCode=b.cInvCode
                                     #endregion 生成领料单表体
                                     #region 委外子件已领数量 
                                     // The material's issued quantity moves by the negated request
-                                    // quantity, the same sign convention as the receipt row.
+                                    // quantity, as the red issue row and the receipt row do.
                                     sqlstr = @"update OM_MOMaterials set iSendQTY=isnull(iSendQTY,0)+" + (-s1.Quantity) + " where MOMaterialsID=@PickID ";
                                     ExecuteWithParameters(sqlstr, cmd, "回写委外子件已领数量失败！", new SqlParameter("@PickID", s1.PickID));
                                     //处理控制数量误差可能存在的辅计量余数

@@ -235,6 +235,8 @@ namespace BrilaTro.Tests
             Assert.Equal("1|M3A;2|M3B", NestedIssueRows(head));
             // The issue header of the back-flush lines is in their warehouse, not the receipt's.
             Assert.Equal("M12", Rows("SELECT cWhCode FROM rdrecord11 WHERE cBusCode = '" + head["ORCVTCode"] + "'"));
+            // The red issue rows and the materials' sent quantities move as the stock comes back.
+            Assert.Equal("M3A|-4|-4;M3B|-6|-6", Rows("SELECT b.cInvCode, b.iQuantity, m.iSendQTY FROM rdrecords11 b JOIN OM_MOMaterials m ON m.MOMaterialsID = b.iOMoMID WHERE m.MoId = 3 ORDER BY b.cInvCode"));
             Assert.Equal("M3A|M12|4|0;M3B|M12|6|0;P3A|W12|-4|0;P3B|W12|-6|0", Stock(3));
         }
 
