@@ -57,9 +57,9 @@ namespace BrilaTro.DataProject
                     List<LANTAVIAManufactureReceiveDocam> LANTAVIAManufactureReceiveDocams = new List<LANTAVIAManufactureReceiveDocam>();
                     foreach (LANTAVIAManufactureReceiveDocam item1 in Bills)
                     {
-                        if (LANTAVIAManufactureReceiveDocams.Exists(x => x.DepCode == item1.DepCode && x.InvCode == item1.InvCode))
+                        if (LANTAVIAManufactureReceiveDocams.Exists(x => x.WorkPoint == item1.WorkPoint && x.DepCode == item1.DepCode && x.InvCode == item1.InvCode))
                         {
-                            LANTAVIAManufactureReceiveDocams.Find(x => x.DepCode == item1.DepCode && x.InvCode == item1.InvCode).Quantity += item1.Quantity;
+                            LANTAVIAManufactureReceiveDocams.Find(x => x.WorkPoint == item1.WorkPoint && x.DepCode == item1.DepCode && x.InvCode == item1.InvCode).Quantity += item1.Quantity;
                         }
                         else
                         {

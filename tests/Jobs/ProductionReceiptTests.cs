@@ -255,6 +255,31 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
+        public void CreateLFFTSharesEachWorkPointsByProductInItsOwnWorkPoint()
+        {
+            // Each account has order 701, which received 10 since the last share of 05BP-G.
+            const string other = "UFDATA_115_2024";
+            StandIn.Execute(other, @"
+                INSERT INTO Vouchers (CardNumber, CardName, DEF_ID) VALUES ('0411', N'产成品入库单', 63);
+                INSERT INTO Rd_Style (cRdCode, cRdName) VALUES ('102', N'生产入库');
+                INSERT INTO Person (cPersonCode, cPersonName, cDepCode) VALUES ('P15', N'赵六', 'D15');");
+            foreach (string catalog in new[] { Catalog, other })
+                StandIn.Execute(catalog, @"
+                    INSERT INTO ICSFT (InvCode, MDeptCode, DateTime) VALUES ('05BP-G', 'D15', '2024-02-01');
+                    INSERT INTO mom_order (MoId, MoCode) VALUES (701, 'MO15-701');
+                    INSERT INTO mom_orderdetail (MoDId, MoId, SortSeq, InvCode, Qty, QualifiedInQty, MDeptCode) VALUES (7011, 701, 1, 'FG-G', 40, 10, 'D15');
+                    INSERT INTO mom_moallocate (AllocateId, MoDId, SortSeq, InvCode, Qty, IssQty, ProductType) VALUES (70111, 7011, 2, '05BP-G', 10, 0, 2);
+                    INSERT INTO rdrecord10 (ID, cCode, cHandler, dnverifytime) VALUES (9701, 'R15-701', N'赵六', '2024-03-01');
+                    INSERT INTO rdrecords10 (AutoID, ID, cInvCode, iQuantity, cmocode) VALUES (97011, 9701, 'FG-G', 10, 'MO15-701');");
+
+            Func<string, int, JObject> share = (catalog, quantity) => Line(new { User = "P15", UserName = "赵六", MTime = DateTime.Now, WorkPoint = catalog, WHCode = "W15", UpdateStock = true, InvCode = "05BP-G", Quantity = quantity });
+            Data(Api.Post("api/ManufactureLFFTReceiveDoc/Create", new[] { share(Catalog, 3), share(other, 5) }));
+
+            Assert.Equal("3", Rows("SELECT IssQty FROM mom_moallocate WHERE AllocateId = 70111"));
+            Assert.Equal(5m, Api.Query(other, "SELECT IssQty FROM mom_moallocate WHERE AllocateId = 70111").Rows[0][0]);
+        }
+
+        [Fact]
         public void ApproveSetsTheApproverAndReceivesTheStock()
         {
             StandIn.Execute(Catalog, @"
